@@ -1,0 +1,1050 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace Predestination
+{
+    public class ResearchPanel : Panel
+    {
+        private ColouredUIElement expandedPaneImage;
+        private Panel.TextBox techInfoBox;
+        private Panel.Heading techName;
+        private ColouredUIElement scrollleft;
+        private ColouredUIElement scrollright;
+        private ColouredUIElement scrollbar;
+        private ColouredUIElement scrollnotch;
+        private ColouredUIElement line;
+        public List<ColouredUIElement> fieldButtons;
+        private ColouredUIElement synergiesButton;
+        private ColouredUIElement eraHeaderImage;
+        private ColouredUIElement startResearchButton;
+        public Texture2D blankTechImage;
+        private List<Texture2D> fieldImages;
+        private int lasty;
+        private bool scrolling;
+        private float xdifference;
+        private float ydifference;
+        private Vector3 bottomleft;
+        private Vector3 bottomright;
+        private Vector3 topleft;
+        public List<List<Technology>> techFields;
+        public List<List<Texture2D>> techImages;
+        private List<List<float>> techAlphas;
+        private List<List<bool>> techAlphaIncreasings;
+        private List<Vector2> eraButtonPos;
+        public int selectedFieldIndex;
+        private Texture2D researchPanelMask;
+        private Texture2D techButtonUnlockProgress;
+        private Texture2D highlightedResearch;
+        public Texture2D lockedTechImage;
+        private int eraHeight;
+        private int eraWidth;
+        private BasicEffect basicEffect;
+        private float blankTechAlpha;
+        private Matrix projection;
+        private Matrix viewMatrix;
+        private Vector3 coordinates;
+        private Effect starEffect;
+        private Texture2D starBillboard;
+        private Technology mouseOverTechnology;
+        private int mouseOverTechnologyInt;
+        private bool mouseOverTechnologyLocked;
+        public bool opened;
+        private int scrollX;
+        private int scrollXMax;
+        private Technology researchingTech;
+        private int researchingTechField;
+        private int researchingTechNumber;
+        public bool initialised;
+        public bool scheduleRefresh;
+        private List<ResearchField> fields;
+        private List<GalaxyBillboardHandler> stars;
+        private List<GalaxyBillboardHandler> blackStars;
+        private List<GalaxyBillboardHandler> fieldStars;
+        private List<GalaxyBillboardHandler> fieldStarsBlack;
+
+        public ResearchPanel(Rectangle area) : base(area)
+        {
+            selectedFieldIndex = 0;
+            coordinates = new Vector3(0f, 0f, 100f);
+            viewMatrix = Matrix.Invert(Matrix.CreateTranslation(coordinates));
+            projection = Shared.cameraGalaxy.projection;
+            basicEffect = new BasicEffect(Shared.Device);
+        }
+
+        public void Initialise()
+        {
+            this.Reset();
+            this.initialised = true;
+            this.fields = Level.races[Level.myRace].researchFields;
+            this.scrollX = 0;
+            this.selectedFieldIndex = 0;
+            this.eraWidth = (int)((float)this.bounds.Width * 0.95f);
+            // A quarter of the panel height less a small margin, so roughly four eras fit on
+            // screen.
+            this.eraHeight = this.bounds.Height / 4 - this.bounds.Height / 48;
+            Color white = new Color(0.7f, 0.7f, 0.7f, 1f);
+            this.researchPanelMask = Shared.Content.Load<Texture2D>(string.Concat(new object[]
+            {
+                "UIimages\\",
+                GameOptions.UIName,
+                "\\Menus\\Research\\researchpanemask.png"
+            }));
+            this.techButtonUnlockProgress = Shared.Content.Load<Texture2D>(string.Concat(new object[]
+            {
+                "UIimages\\",
+                GameOptions.UIName,
+                "\\Menus\\Research\\TechUnlock.png"
+            }));
+            this.highlightedResearch = Shared.Content.Load<Texture2D>(string.Concat(new object[]
+            {
+                "UIimages\\",
+                GameOptions.UIName,
+                "\\Planet Highlight White.png"
+            }));
+            this.blankTechImage = Shared.Content.Load<Texture2D>(string.Concat(new object[]
+            {
+                "UIimages\\",
+                GameOptions.UIName,
+                "\\Technology\\background.png"
+            }));
+            this.lockedTechImage = Shared.Content.Load<Texture2D>(string.Concat(new object[]
+            {
+                "UIimages\\",
+                GameOptions.UIName,
+                "\\Technology\\locked.png"
+            }));
+            this.eraHeaderImage = new ColouredUIElement("", "\\Technology\\header", "", 0, 0);
+            this.startResearchButton = new ColouredUIElement("Menus\\Button", 0, 0);
+            this.startResearchButton.Move(this.bounds.Right - (int)((float)this.startResearchButton.bounds.Width * 1.5f), this.bounds.Bottom - (int)((float)this.startResearchButton.bounds.Height * 1.5f));
+            this.startResearchButton.AddText(12f, true, "Select Research", Color.White, Color.White, true);
+            this.starBillboard = Shared.Content.Load<Texture2D>("star1");
+            this.starEffect = Shared.Content.Load<Effect>("Shaders\\optimisedgalaxybillboard");
+            this.scrollleft = new ColouredUIElement("scrollup", -1000, -1000);
+            this.scrollright = new ColouredUIElement("scrolldown", -1000, -1000);
+            this.scrollbar = new ColouredUIElement("scrollbar", -1000, -1000);
+            this.scrollnotch = new ColouredUIElement("scrollnotch", -1000, -1000);
+            int num = this.eraHeight / 8;
+            this.expandedPaneImage = new ColouredUIElement("", "Technology\\blank", "", 0, 0);
+            this.expandedPaneImage.Move(this.bounds.Left, this.bounds.Bottom - this.expandedPaneImage.bounds.Height - 2);
+            this.line = new ColouredUIElement("", "PlanetScreen\\Line White", "", 0, 0);
+            this.line.bounds = new Rectangle(this.bounds.Left, this.expandedPaneImage.bounds.Y - this.line.bounds.Height, this.bounds.Width, this.line.bounds.Height);
+            // Provisional scroll limit; Refresh and ScrollPage recompute it from ydifference
+            // before it is used for scrolling.
+            this.scrollXMax = (int)(((float)this.bounds.Height - this.expandedPaneImage.bounds.Height) * 0.5f * this.fields[0].eras.Count / 1f);
+            ColouredUIElement colouredUIElement = new ColouredUIElement("Menus\\Research\\Field Button", 0, 0);
+            this.fieldButtons = new List<ColouredUIElement>();
+            Rectangle area;
+            for (int i = 0; i < this.fields.Count; i++)
+            {
+                ColouredUIElement colouredUIElement2 = new ColouredUIElement("Menus\\Research\\Field Button", this.bounds.Left + colouredUIElement.bounds.Width * i, this.line.bounds.Top - colouredUIElement.bounds.Height);
+                colouredUIElement2.AddText(14f, true, this.fields[i].name, Color.White, Color.White, true);
+                colouredUIElement2.mouseoverOnActivatedAndMouseover = true;
+                this.fieldButtons.Add(colouredUIElement2);
+            }
+            this.fieldImages = new List<Texture2D>();
+            for (int j = 0; j < this.fields.Count; j++)
+            {
+                this.fieldImages.Add(Shared.Content.Load<Texture2D>(string.Concat(new object[]
+                {
+                    "UIimages\\",
+                    GameOptions.UIName,
+                    "\\Technology\\Field",
+                    j + 1,
+                    " Background.png"
+                })));
+            }
+            this.techName = new Panel.Heading(16f, true, "", new Vector2((float)(this.expandedPaneImage.bounds.Right + num), (float)(this.expandedPaneImage.bounds.Y + num / 2)), 0f, Shared.CentreAxis.none, white, true);
+            area = new Rectangle(this.expandedPaneImage.bounds.Right + num, this.expandedPaneImage.bounds.Y + num + num / 2, this.bounds.Width - this.expandedPaneImage.bounds.Right - num * 4, this.expandedPaneImage.bounds.Height - num / 2);
+            this.techInfoBox = new Panel.TextBox(14f, false, "", area, Color.White, true, Shared.CentreAxis.bothAxes);
+            this.fieldStars = new List<GalaxyBillboardHandler>();
+            this.fieldStarsBlack = new List<GalaxyBillboardHandler>();
+            // One pair of star handlers per field slot, fixed at five; Refresh indexes these by
+            // field number.
+            for (int k = 0; k < 5; k++)
+            {
+                this.fieldStars.Add(new GalaxyBillboardHandler(ref this.starBillboard, 0.67f, new Random(123), 40000));
+                this.fieldStarsBlack.Add(new GalaxyBillboardHandler(ref this.starBillboard, 0.67f, new Random(123), 40000));
+            }
+        }
+
+        public void Refresh(bool firstTime)
+        {
+            // Refresh may be called before the panel is opened, so it initialises on demand.
+            if (!this.initialised)
+            {
+                Initialise();
+            }
+            this.scheduleRefresh = false;
+            this.fields = Level.races[Level.myRace].researchFields;
+            for (int i = 0; i < this.fields.Count; i++)
+            {
+                this.fieldButtons[i].text = this.fields[i].name;
+            }
+            // Descriptions of every race are updated, not only the player's, before tooltips and
+            // preview text read them.
+            for (int i = 0; i < Level.races.Count; i++)
+            {
+                for (int j = 0; j < Level.races[i].researchFields.Count; j++)
+                {
+                    Race.UpdateTechDescriptions(Level.races[i].researchFields[j]);
+                }
+            }
+            this.stars = new List<GalaxyBillboardHandler>();
+            this.blackStars = new List<GalaxyBillboardHandler>();
+            if (firstTime)
+            {
+                this.techFields = new List<List<Technology>>();
+                this.techImages = new List<List<Texture2D>>();
+                this.techAlphas = new List<List<float>>();
+                this.techAlphaIncreasings = new List<List<bool>>();
+                // Unproject the panel corners at depth 0 into world space once, so the star layout
+                // scales with the screen area below the main UI line and above the field buttons.
+                Vector3 position = new Vector3(0f, (float)this.fieldButtons[0].bounds.Top, 0f);
+                this.bottomleft = Shared.cameraGalaxy.Viewport.Unproject(position, this.projection, this.viewMatrix, Matrix.Identity);
+                Vector3 position2 = new Vector3((float)MainUI.researchMenu.button.bounds.Right, (float)this.fieldButtons[0].bounds.Top, 0f);
+                this.bottomright = Shared.cameraGalaxy.Viewport.Unproject(position2, this.projection, this.viewMatrix, Matrix.Identity);
+                Vector3 position3 = new Vector3(0f, (float)(MainUI.line.bounds.Bottom + this.fieldButtons[0].bounds.Height * 2), 0f);
+                this.topleft = Shared.cameraGalaxy.Viewport.Unproject(position3, this.projection, this.viewMatrix, Matrix.Identity);
+                // Only five sixths of the projected width is used as the horizontal spacing unit.
+                this.xdifference = Math.Abs(this.bottomright.X - this.bottomleft.X) * 5f / 6f;
+                this.ydifference = Math.Abs(this.bottomleft.Y - this.topleft.Y);
+            }
+            this.eraButtonPos = new List<Vector2>();
+            // Scroll range grows with the number of eras: with 5 eras and ydifference 0.5 the
+            // limit is 4 * 645 * 0.5 = 1290.
+            this.scrollXMax = (int)(((float)(this.fields[0].eras.Count - 1) * 645f) * this.ydifference);
+            for (int i = 0; i < this.fields.Count; i++)
+            {
+                // Reset with the same seed each refresh keeps the star layout repeatable. Indexing
+                // by i assumes there are at most five fields, the number of handlers created in
+                // Initialise.
+                this.fieldStars[i].Reset(ref this.starBillboard, 0.67f, new Random(123));
+                this.fieldStarsBlack[i].Reset(ref this.starBillboard, 0.67f, new Random(123));
+                List<Technology> list = new List<Technology>();
+                List<Texture2D> list2 = new List<Texture2D>();
+                List<float> list3 = new List<float>();
+                List<bool> list4 = new List<bool>();
+                for (int j = 0; j < this.fields[i].eras.Count; j++)
+                {
+                    if (i == 0)
+                    {
+                        // Era header anchor in world space, using the same 100 * ydifference
+                        // per-era step as technology stars so headers stay level with their era.
+                        // Only computed for field 0; all fields are assumed to share the era count
+                        // of field 0.
+                        Vector3 position4 = new Vector3(85f * this.xdifference, (float)this.topleft.Y * 90f + (4f * this.ydifference + (float)j * 100f * this.ydifference), 0f);
+                        Vector3 vector = Shared.cameraGalaxy.Viewport.Project(position4, this.projection, this.viewMatrix, Matrix.Identity);
+                        this.eraButtonPos.Add(new Vector2((float)this.bounds.Center.X, vector.Y));
+                    }
+                    for (int k = 0; k < this.fields[i].eras[j].blocks.Count; k++)
+                    {
+                        for (int l = 0; l < this.fields[i].eras[j].blocks[k].technologies.Length; l++)
+                        {
+                            if (this.fields[i].eras[j].blocks[k].technologies[l] != null)
+                            {
+                                Technology technology = this.fields[i].eras[j].blocks[k].technologies[l];
+                                float num = (float)GameOptions.screenWidth / (float)GameOptions.screenHeight;
+                                float num2 = (float)GameOptions.screenHeight / (float)GameOptions.screenWidth;
+                                // World position of a technology: column l steps 20 * xdifference
+                                // across, block k steps 20 * ydifference down within the era, era
+                                // j steps 100 * ydifference. With ydifference 1, block 2 of era 3
+                                // sits at Y 340 before the offsets below.
+                                Vector3 vector2 = new Vector3((float)l * 20f * this.xdifference, (float)k * 20f * this.ydifference + (float)j * 100f * this.ydifference, 0f);
+                                float num3 = (float)GameOptions.screenWidth / (float)MainUI.researchMenu.button.bounds.Right;
+                                vector2.Y += this.ydifference * 4f;
+                                vector2.X += this.xdifference * 1f;
+                                vector2.X += (float)this.bottomleft.X * 90f;
+                                vector2.Y += (float)this.bottomleft.Y * 90f;
+                                // Star type picked by what the technology unlocks; modules beat
+                                // weapons, which beat buildings, because later assignments win.
+                                int num4 = 5;
+                                if (technology.buildings != null && technology.buildings.Count > 0)
+                                {
+                                    num4 = 6;
+                                }
+                                if (technology.weapons != null && technology.weapons.Count > 0)
+                                {
+                                    num4 = 1;
+                                }
+                                if (technology.modules != null && technology.modules.Count > 0)
+                                {
+                                    num4 = 4;
+                                }
+                                float num5 = 2f;
+                                float num6 = 1f;
+                                // Dimmer, smaller star for technologies still blocked by the tech
+                                // path and not yet owned.
+                                if (technology.researchPoints < technology.researchPointCost && technology.lockedByTechPath && !Level.races[Level.myRace].technology.Contains(technology))
+                                {
+                                    num6 = 0.5f;
+                                    num5 = 0.8f;
+                                }
+                                Star star = new Star(num4, vector2.X, vector2.Y, vector2.Z, num5, -1);
+                                Color c = new Color(star.starColour, num6);
+                                // Later checks override earlier ones, so improvement beats
+                                // synergy, which beats race-locked, when several flags are set.
+                                if (technology.raceLocked)
+                                {
+                                    c = new Color(0.5f, 1f, 0.5f, num6 * 1.1f);
+                                }
+                                if (technology.synergy)
+                                {
+                                    c = new Color(1f, 0.5f, 1f, num6 * 1.1f);
+                                }
+                                if (technology.improvement)
+                                {
+                                    c = new Color(0.33f, 0.66f, 1f, num6 * 1.1f);
+                                }
+                                if (technology.effects.Contains("enableScientificVictory"))
+                                {
+                                    num5 *= 3f;
+                                }
+                                else if (technology.cantselectmanually && technology.researchPoints < technology.researchPointCost)
+                                {
+                                    num5 /= 2f;
+                                }
+                                if (technology.locked)
+                                {
+                                    this.fieldStars[i].Add(vector2, c, num5, 1f);
+                                }
+                                else
+                                {
+                                    this.fieldStars[i].Add(vector2, c, num5 * 1.5f, 1f);
+                                }
+                                if (technology.researchPoints < technology.researchPointCost && !technology.lockedByTechPath && !technology.cantselectmanually)
+                                {
+                                    Color black = new Color(1f, 1f, 1f, 0.7f);
+                                    this.fieldStarsBlack[i].Add(vector2, black, num5 * 0.9f, 1f);
+                                }
+                                // Texture, alpha and flag lists are only built on the first
+                                // refresh, so their per-field order must match the nested
+                                // era/block/slot walk here, which HandleInput and the star tree
+                                // lists rely on for indexing.
+                                if (firstTime)
+                                {
+                                    list.Add(technology);
+                                    // File.Exists checks a path relative to the working directory
+                                    // while Content.Load resolves against the content root, so a
+                                    // missing image falls back to the blank texture.
+                                    bool flag = System.IO.File.Exists("UIimages\\" + GameOptions.UIName + "\\Technology\\" + technology.name + ".png");
+                                    if (flag)
+                                    {
+                                        Texture2D item = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Technology\\" + technology.name + ".png");
+                                        list2.Add(item);
+                                    }
+                                    else
+                                    {
+                                        Texture2D item2 = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Technology\\blank.png");
+                                        list2.Add(item2);
+                                    }
+                                    list4.Add(false);
+                                    list3.Add(0f);
+                                }
+                                float num7 = 10f * Shared.uiScale;
+                                Vector3 vector3 = Shared.cameraGalaxy.Viewport.Project(vector2, this.projection, this.viewMatrix, Matrix.Identity);
+                                int x = (int)vector3.X;
+                                int y = (int)vector3.Y;
+                                // Hit box is a square of side 10 * uiScale * 10 centred on the
+                                // projected star; at uiScale 1 that is 100 pixels, from centre
+                                // minus 50.
+                                technology.buttonBounds = new Rectangle(x - (int)(5f * num7), y - (int)(5f * num7), (int)(10f * num7), (int)(10f * num7));
+                            }
+                        }
+                    }
+                }
+                if (firstTime)
+                {
+                    this.techImages.Add(list2);
+                    this.techFields.Add(list);
+                    this.techAlphaIncreasings.Add(list4);
+                    this.techAlphas.Add(list3);
+                }
+                this.fieldStars[i].Build(false, false);
+                this.fieldStarsBlack[i].subtractive = true;
+                // Subtractive star set drawn after the additive stars darkens the halo of each
+                // selectable unresearched technology; the flag must be set before Build.
+                this.fieldStarsBlack[i].Build(false, false);
+                this.stars.Add(this.fieldStars[i]);
+                this.blackStars.Add(this.fieldStarsBlack[i]);
+            }
+            Technology tech = Level.races[Level.myRace].currentResearchProject;
+            MainUI.tooltips.DeRegister(MainUI.researchIcon);
+            if (tech == null)
+            {
+                MainUI.tooltips.Register(MainUI.researchIcon, "<No Current Research>", "You are currently not researching anything. Click this button to open the Research pane.");
+            }
+            else
+            {
+                MainUI.tooltips.Register(MainUI.researchIcon, tech.name, tech.description);
+            }
+        }
+
+        public override string HandleInput(int x, int y, bool click, int scrolldif, bool doubleclick, bool leftMouseDown)
+        {
+            string result = base.HandleInput(x, y, click, scrolldif, doubleclick, leftMouseDown);
+            // Input is ignored while a turn is ending or its cleanup has not finished, so research
+            // cannot be changed mid-turn.
+            if (Shared.endingTurn || !Shared.endingTurnCleanedUp)
+            {
+                return result;
+            }
+            // Arrow clicks are turned into a scroll step of 100 units, the same path as the mouse
+            // wheel.
+            if (click && this.scrollleft.bounds.Contains(x, y))
+            {
+                scrolldif += 100;
+            }
+            if (click && this.scrollright.bounds.Contains(x, y))
+            {
+                scrolldif -= 100;
+            }
+            this.ScrollPage(x, y, click, scrolldif, !leftMouseDown, leftMouseDown);
+            for (int i = 0; i < this.fieldButtons.Count; i++)
+            {
+                if (this.selectedFieldIndex == i)
+                {
+                    this.fieldButtons[i].activated = true;
+                }
+                else
+                {
+                    this.fieldButtons[i].activated = false;
+                }
+            }
+            Rectangle rectangle = new Rectangle(this.bounds.X, this.bounds.Y, this.bounds.Width, this.line.bounds.Y - this.bounds.Top);
+            // While the hovered technology is locked in place, the hover is kept instead of being
+            // rebuilt from the cursor.
+            if (!this.mouseOverTechnologyLocked)
+            {
+                this.mouseOverTechnology = null;
+                this.mouseOverTechnologyInt = -1;
+                if (rectangle.Contains(x, y))
+                {
+                    // num counts technologies of the selected field in walk order so the hovered
+                    // one indexes techAlphaIncreasings; it only advances on non-matching slots, so
+                    // the index equals the count of technologies before the hit only when earlier
+                    // slots did not match.
+                    int num = 0;
+                    for (int k = 0; k < this.fields[this.selectedFieldIndex].eras.Count; k++)
+                    {
+                        for (int l = 0; l < this.fields[this.selectedFieldIndex].eras[k].blocks.Count; l++)
+                        {
+                            for (int m = 0; m < this.fields[this.selectedFieldIndex].eras[k].blocks[l].technologies.Length; m++)
+                            {
+                                if (this.fields[this.selectedFieldIndex].eras[k].blocks[l].technologies[m] != null)
+                                {
+                                    Technology technology = this.fields[this.selectedFieldIndex].eras[k].blocks[l].technologies[m];
+                                    if (technology.buttonBounds.Contains(x, y))
+                                    {
+                                        this.mouseOverTechnology = technology;
+                                        this.mouseOverTechnologyInt = num;
+                                    }
+                                    else
+                                    {
+                                        num++;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            // Every fade target is cleared each frame, then at most one technology, the hovered
+            // one or else the current project, is marked to fade in.
+            for (int i = 0; i < this.techAlphaIncreasings.Count; i++)
+            {
+                for (int j = 0; j < this.techAlphaIncreasings[i].Count; j++)
+                {
+                    this.techAlphaIncreasings[i][j] = false;
+                }
+            }
+            if (this.mouseOverTechnology != null)
+            {
+                this.techAlphaIncreasings[this.selectedFieldIndex][this.mouseOverTechnologyInt] = true;
+                this.startResearchButton.visible = false;
+                if (click && !this.mouseOverTechnology.locked && !this.mouseOverTechnology.cantselectmanually)
+                {
+                    this.ResearchSelectedTech();
+                }
+            }
+            else if (this.researchingTech != null && this.researchingTechField >= 0 && this.researchingTechNumber >= 0 && this.techAlphaIncreasings.Count > this.researchingTechField && this.techAlphaIncreasings[this.researchingTechField].Count > this.researchingTechNumber)
+            {
+                this.techAlphaIncreasings[this.researchingTechField][this.researchingTechNumber] = true;
+            }
+            float num2 = 0f;
+            for (int i = 0; i < this.techAlphaIncreasings.Count; i++)
+            {
+                for (int j = 0; j < this.techAlphaIncreasings[i].Count; j++)
+                {
+                    if (this.techAlphaIncreasings[i][j])
+                    {
+                        // Fade in adds a step and then grows by 10 percent per animation unit, so
+                        // it accelerates toward the cap of 1.
+                        this.techAlphas[i][j] += 0.02f * Shared.animMult;
+                        this.techAlphas[i][j] *= 1f + 0.1f * Shared.animMult;
+                    }
+                    else if (this.techAlphas[i][j] > -0.12f)
+                    {
+                        this.techAlphas[i][j] *= 1f - 0.05f * Shared.animMult;
+                        this.techAlphas[i][j] -= 0.02f * Shared.animMult;
+                    }
+                    if (this.techAlphas[i][j] >= 1f)
+                    {
+                        this.techAlphas[i][j] = 1f;
+                    }
+                    if (this.techAlphas[i][j] <= -0.12f)
+                    {
+                        this.techAlphas[i][j] = -0.12f;
+                    }
+                    if (this.techAlphas[i][j] >= num2)
+                    {
+                        num2 = this.techAlphas[i][j];
+                    }
+                }
+            }
+            // The blank preview image shows through in proportion to how far the brightest preview
+            // has faded out.
+            this.blankTechAlpha = 1f - num2;
+            // Clears the remembered project once the race has no current research, so the
+            // highlight does not linger.
+            if (Level.races[Level.myRace].currentResearchProject == null)
+            {
+                this.researchingTech = null;
+                this.researchingTechField = -1;
+                this.researchingTechNumber = -1;
+            }
+            return result;
+        }
+
+        public void ScrollPage(int x, int y, bool click, int scrolldif, bool mouseup, bool mousedown)
+        {
+            // Recomputed each call because the era count or ydifference can change after a
+            // refresh.
+            this.scrollXMax = (int)(((float)(this.fields[0].eras.Count - 1) * 645f) * this.ydifference);
+            if (!this.initialised)
+            {
+                Initialise();
+            }
+            bool flag = false;
+            if (this.scrolling && mouseup)
+            {
+                this.scrolling = false;
+            }
+            if (!this.scrolling && mousedown && this.scrollbar.Contains(x, y))
+            {
+                this.scrolling = true;
+            }
+            if (this.scrolling)
+            {
+                // Dragging maps the cursor between the bottom of the up arrow and the top of the
+                // down arrow to the scroll range, inverted so the top of the bar gives scrollX =
+                // scrollXMax. Halfway gives scrollXMax / 2.
+                int num = this.scrollleft.bounds.Bottom;
+                int num2 = this.scrollright.bounds.Top;
+                y = Math.Max(y, num);
+                y = Math.Min(y, num2);
+                float num3 = (float)(y - num) / ((float)(num2 - num));
+                this.scrollX = (int)((float)this.scrollXMax * (1f - num3));
+                flag = true;
+            }
+            if (scrolldif != 0 && this.bounds.Contains(x, y))
+            {
+                this.scrollX += scrolldif;
+                if (this.scrollX < 0)
+                {
+                    this.scrollX = 0;
+                }
+                if (this.scrollX > this.scrollXMax)
+                {
+                    this.scrollX = this.scrollXMax;
+                }
+            }
+            if (scrolldif != 0 || flag)
+            {
+                // The camera moves 0.15 world units per scroll unit; only the view matrix changes,
+                // so hit boxes are reprojected below.
+                this.coordinates = new Vector3(0f, (float)this.scrollX * 0.15f, 100f);
+                this.viewMatrix = Matrix.Invert(Matrix.CreateTranslation(this.coordinates));
+                Shared.interactedWithMenu = true;
+            }
+            bool flag2 = false;
+            for (int i = 0; i < this.fieldButtons.Count; i++)
+            {
+                // Greyed-out buttons and the already selected field are ignored, so the click
+                // sound plays only on a real change.
+                if (this.fieldButtons[i].Contains(x, y) && click && !this.fieldButtons[i].grayedOut && this.selectedFieldIndex != i)
+                {
+                    this.selectedFieldIndex = i;
+                    Sound.Play("button clicked");
+                    flag2 = true;
+                }
+            }
+            // Hit boxes and era header positions are only reprojected when the view or field
+            // changed. treeList order is assumed to match techFields order for the field.
+            if (scrolldif != 0 || flag2 || flag)
+            {
+                float num4 = Shared.uiScale * 10f;
+                for (int j = 0; j < this.techFields[this.selectedFieldIndex].Count; j++)
+                {
+                    Vector3 vector = Shared.cameraGalaxy.Viewport.Project(this.stars[this.selectedFieldIndex].treeList[j], this.projection, this.viewMatrix, Matrix.Identity);
+                    int width = (int)vector.X;
+                    int num5 = (int)vector.Y;
+                    this.techFields[this.selectedFieldIndex][j].buttonBounds = new Rectangle((int)((float)width - 5f * num4), (int)((float)num5 - 5f * num4), (int)(10f * num4), (int)(10f * num4));
+                }
+                for (int k = 0; k < this.fields[0].eras.Count; k++)
+                {
+                    Vector3 position = new Vector3(85f * this.xdifference, (float)this.topleft.Y * 90f + (4f * this.ydifference + (float)k * 100f * this.ydifference), 0f);
+                    Vector3 vector2 = Shared.cameraGalaxy.Viewport.Project(position, this.projection, this.viewMatrix, Matrix.Identity);
+                    this.eraButtonPos[k] = new Vector2((float)this.bounds.Center.X, vector2.Y);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Makes the hovered technology the race's project, recalculates research points and closes
+        /// the research menu; remembers its field and index for the highlight.
+        /// </summary>
+        private void ResearchSelectedTech()
+        {
+            this.researchingTech = this.mouseOverTechnology;
+            this.researchingTechField = this.selectedFieldIndex;
+            this.researchingTechNumber = this.mouseOverTechnologyInt;
+            Sound.Play("button clicked");
+            Level.races[Level.myRace].currentResearchProject = this.mouseOverTechnology;
+            Level.races[Level.myRace].currentResearchProjectField = this.selectedFieldIndex;
+            Level.races[Level.myRace].CalculateResearchPoints();
+            if (Level.singleplayerMission != null && Level.singleplayerMission.realMission)
+            {
+            }
+            MainUI.tooltips.Register(MainUI.researchIcon, this.mouseOverTechnology.name, this.mouseOverTechnology.description);
+            MainUI.researchMenu.Close();
+        }
+
+        /// <summary>
+        /// Draws the field tabs, scrollbar, then a stencil mask over the map area, so links, era
+        /// backgrounds, labels and stars are clipped to the area above the field buttons.
+        /// </summary>
+        public override void Draw(Color white, Color uiColour, float alpha)
+        {
+            Color white2 = new Color(white, alpha);
+            Color black = new Color(uiColour, alpha);
+            for (int i = 0; i < this.fieldButtons.Count; i++)
+            {
+                this.fieldButtons[i].Draw(alpha, 0);
+            }
+            SpriteBatchXNA.Draw(this.blankTechImage, this.expandedPaneImage.bounds, white2);
+            this.line.Draw(0.5f * alpha, 0);
+            int x = this.bounds.Right - this.scrollleft.bounds.Width;
+            int y = this.bounds.Y;
+            this.scrollleft.bounds = new Rectangle(x, y, this.scrollleft.bounds.Width, this.scrollleft.bounds.Height);
+            this.scrollright.bounds = new Rectangle(x, this.line.bounds.Top - this.scrollleft.bounds.Height, this.scrollleft.bounds.Width, this.scrollleft.bounds.Height);
+            this.scrollbar.bounds = new Rectangle(x, this.scrollleft.bounds.Bottom, this.scrollleft.bounds.Width, this.scrollright.bounds.Top - this.scrollleft.bounds.Bottom);
+            int num = 40;
+            // Pixels of notch travel per scroll unit, with 40 pixels reserved for the notch
+            // itself. A scrollXMax of zero, as with a single era, divides by zero here.
+            float num2 = (float)(this.scrollbar.bounds.Height - num) / (float)this.scrollXMax;
+            int num3 = (int)((float)this.scrollX * num2);
+            // The notch sits at the bottom of the bar when scrollX is 0 and rises as scrollX
+            // grows, matching the inverted drag mapping.
+            this.scrollnotch.bounds = new Rectangle(this.scrollleft.bounds.Left, this.scrollright.bounds.Top - num3 - num, this.scrollleft.bounds.Width, num);
+            this.scrollbar.mouseoverOnActivated = true;
+            this.scrollbar.activated = false;
+            this.scrollleft.Draw(alpha, 0);
+            this.scrollright.Draw(alpha, 0);
+            this.scrollbar.Draw(alpha, 0);
+            this.scrollnotch.Draw(alpha, 0);
+            SpriteBatchXNA.End();
+            // Writes the stencil mask that every later stencil-use pass tests against.
+            SpriteBatchXNA.Begin(GraphicsStates.State.StencilMaskDraw, SpriteSortMode.Immediate, SpriteBatchXNA.alphaTestEffect);
+            SpriteBatchXNA.Draw(this.blankTechImage, new Rectangle(this.bounds.X, this.bounds.Y, this.bounds.Width, this.fieldButtons[0].bounds.Top - this.bounds.Top), white);
+            SpriteBatchXNA.End();
+            SpriteBatchXNA.Begin(GraphicsStates.State.StencilUseAdditive, SpriteSortMode.Immediate);
+            for (int i = 0; i < this.fields[this.selectedFieldIndex].eras.Count; i++)
+            {
+                for (int j = 0; j < this.fields[this.selectedFieldIndex].eras[i].blocks.Count; j++)
+                {
+                    for (int k = 0; k < this.fields[this.selectedFieldIndex].eras[i].blocks[j].technologies.Length; k++)
+                    {
+                        if (this.fields[this.selectedFieldIndex].eras[i].blocks[j].technologies[k] != null)
+                        {
+                            Technology technology = this.fields[this.selectedFieldIndex].eras[i].blocks[j].technologies[k];
+                            for (int l = 0; l < technology.techUnlocks.Count; l++)
+                            {
+                                // Links point to the next block of the same era, with the unlock
+                                // value as the slot index there; a technology in the last block
+                                // with unlocks would index past the block list.
+                                Technology technology2 = this.fields[this.selectedFieldIndex].eras[i].blocks[j + 1].technologies[technology.techUnlocks[l]];
+                                if (technology2 != null)
+                                {
+                                    Vector2 start = new Vector2((float)technology.buttonBounds.Center.X, (float)technology.buttonBounds.Center.Y);
+                                    Vector2 end = new Vector2((float)technology2.buttonBounds.Center.X, (float)technology2.buttonBounds.Center.Y);
+                                    Color black2 = Color.TransparentBlack;
+                                    // A link from a researched technology to an available
+                                    // unresearched one is drawn twice, a faint base and a pulsing
+                                    // wider line on top.
+                                    if (technology.researchPoints >= technology.researchPointCost && technology2.researchPoints < technology2.researchPointCost && !technology2.locked)
+                                    {
+                                        black2 = new Color(0.5f, 0.5f, 0.5f, 0.25f * alpha);
+                                        SpriteBatchXNA.DrawLine(start, end, black2, 4f);
+                                        black2 = new Color(1f, 1f, 1f, 0.5f * alpha * Shared.pulse);
+                                        SpriteBatchXNA.DrawLine(start, end, black2, 8f);
+                                    }
+                                    else if (technology.researchPoints >= technology.researchPointCost && technology2.researchPoints >= technology2.researchPointCost)
+                                    {
+                                        black2 = new Color(1f, 1f, 1f, 0.5f * alpha);
+                                        SpriteBatchXNA.DrawLine(start, end, black2, 6f);
+                                    }
+                                    else if (technology2.lockedByTechPath)
+                                    {
+                                        black2 = new Color(0.3f, 0.3f, 0.3f, 0.3f * alpha);
+                                        SpriteBatchXNA.DrawLine(start, end, black2, 4f);
+                                    }
+                                    else
+                                    {
+                                        black2 = new Color(0.3f, 0.3f, 0.3f, 0.3f * alpha);
+                                        SpriteBatchXNA.DrawLine(start, end, black2, 4f);
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            SpriteBatchXNA.Begin(GraphicsStates.State.StencilUseAlphaBlend, SpriteSortMode.Immediate);
+            // Era spacing defaults to the screen height when there is only one era; otherwise it
+            // is the on-screen distance between the first two era headers.
+            int eraSpacing = GameOptions.screenHeight;
+            if (this.eraButtonPos.Count > 1)
+            {
+                eraSpacing = (int)(this.eraButtonPos[0].Y - this.eraButtonPos[1].Y);
+            }
+            for (int i = 0; i < this.fields[this.selectedFieldIndex].eras.Count; i++)
+            {
+                this.eraHeaderImage.Move((int)this.eraButtonPos[i].X, (int)this.eraButtonPos[i].Y);
+                this.eraHeaderImage.Centre();
+                this.eraHeaderImage.AddText(12f, true, this.fields[this.selectedFieldIndex].eras[i].name, white2, white2, true);
+                this.eraHeaderImage.bounds = new Rectangle(0, this.eraHeaderImage.bounds.Y, this.bounds.Width - this.scrollleft.bounds.Width, this.eraHeaderImage.bounds.Height);
+                this.eraHeaderImage.Draw(white2, black, 0);
+                Color white3 = Color.White;
+                // Era background tint is chosen by field position, with alpha rising 0.1 per era,
+                // so later eras appear brighter; fields past index 4 keep plain white.
+                if (this.selectedFieldIndex == 0)
+                {
+                    white3 = new Color(1f, 0.5f, 0.5f, (0.2f + 0.1f * (float)i) * alpha);
+                }
+                if (this.selectedFieldIndex == 1)
+                {
+                    white3 = new Color(0.8f, 0.8f, 0.5f, (0.2f + 0.1f * (float)i) * alpha);
+                }
+                if (this.selectedFieldIndex == 2)
+                {
+                    white3 = new Color(0.5f, 1f, 0.5f, (0.2f + 0.1f * (float)i) * alpha);
+                }
+                if (this.selectedFieldIndex == 3)
+                {
+                    white3 = new Color(0.5f, 0.5f, 1f, (0.2f + 0.1f * (float)i) * alpha);
+                }
+                if (this.selectedFieldIndex == 4)
+                {
+                    white3 = new Color(0.5f, 0.5f, 0.5f, (0.2f + 0.1f * (float)i) * alpha);
+                }
+                // Uniform scale is the smaller of the width and height ratios against 1920 by
+                // 1080, so the background keeps its aspect.
+                float num4 = (float)GameOptions.screenWidth / 1920f;
+                float num5 = (float)GameOptions.screenHeight / 1080f;
+                float num6 = num4;
+                if (num4 > num5)
+                {
+                    num6 = num5;
+                }
+                float num7 = (float)(this.bounds.Width - this.scrollleft.bounds.Width);
+                float num8 = (float)eraSpacing;
+                float num9 = (float)this.fieldImages[this.selectedFieldIndex].Width * num6;
+                float num10 = (float)this.fieldImages[this.selectedFieldIndex].Height * num6;
+                // The background is scaled to exactly one era high; if it is then narrower than
+                // the map area it is stretched to fill, otherwise the excess width is shifted off
+                // the left edge.
+                float num11 = num8 / num10;
+                num9 *= num11;
+                float num12 = num9 - num7;
+                if (num12 < 0f)
+                {
+                    num9 -= num12;
+                    num12 = 0f;
+                }
+                SpriteBatchXNA.Draw(this.fieldImages[this.selectedFieldIndex], new Rectangle((int)((float)this.bounds.X - num12), this.eraHeaderImage.bounds.Y, (int)num9, eraSpacing), white3);
+                for (int j = 0; j < this.fields[this.selectedFieldIndex].eras[i].blocks.Count; j++)
+                {
+                    for (int k = 0; k < this.fields[this.selectedFieldIndex].eras[i].blocks[j].technologies.Length; k++)
+                    {
+                        if (this.fields[this.selectedFieldIndex].eras[i].blocks[j].technologies[k] != null)
+                        {
+                            Technology technology = this.fields[this.selectedFieldIndex].eras[i].blocks[j].technologies[k];
+                            int num13 = (int)(10f * Shared.uiScale);
+                            Rectangle area = new Rectangle(technology.buttonBounds.X - num13, technology.buttonBounds.Center.Y - num13 * 2, technology.buttonBounds.Width + num13 * 2, technology.buttonBounds.Height);
+                            Color col = new Color(1f, 1f, 1f, 1f * alpha);
+                            if (technology.locked && technology.researchPoints < technology.researchPointCost)
+                            {
+                                col = new Color(0.4f, 0.4f, 0.4f, 1f * alpha);
+                            }
+                            int num14 = 10;
+                            int num15 = 3;
+                            int num16 = 0;
+                            bool flag = true;
+                            if (technology.effects.Contains("enableScientificVictory"))
+                            {
+                                num14 = 14;
+                                num15 = 4;
+                                num16 = 1;
+                                flag = false;
+                            }
+                            // The first call only measures the wrapped name height, which is then
+                            // used to lift the label above the star.
+                            float num17 = Shared.DrawTextInBox((float)num14, true, technology.name, area, col, Shared.CentreAxis.bothAxes, true, 1f, true, false);
+                            area.Y -= (int)num17;
+                            area.Y -= num13 * num16;
+                            Shared.DrawTextInBox((float)num14, true, technology.name, area, col, Shared.CentreAxis.xAxis, true);
+                            if (technology == Level.races[Level.myRace].currentResearchProject)
+                            {
+                                Shared.DrawTextInBox(10f, true, technology.name, area, Shared.blue, Shared.CentreAxis.xAxis, true);
+                            }
+                            // Costs of 1 or less are not shown, nor is the cost of the scientific
+                            // victory technology.
+                            if (technology.researchPointCost > 1 & flag)
+                            {
+                                Shared.DrawText((float)num14, true, "(" + technology.researchPointCost + ")", new Vector2((float)technology.buttonBounds.Center.X, (float)(technology.buttonBounds.Center.Y + num13 * num15)), col, Shared.CentreAxis.bothAxes, true);
+                            }
+                        }
+                    }
+                }
+            }
+            SpriteBatchXNA.End();
+            // Only the selected field's stars are drawn: additive bright stars first with the
+            // hovered index highlighted, then the subtractive set.
+            for (int i = 0; i < this.stars.Count; i++)
+            {
+                if (this.selectedFieldIndex == i)
+                {
+                    GraphicsStates.SetState(GraphicsStates.State.DrawAdditive);
+                    GraphicsStates.SetStencilMode(GraphicsStates.StencilState.Use);
+                    GraphicsStates.SetCullMode(GraphicsStates.CullState.cullNoneSolid);
+                    this.stars[i].alpha = alpha * 0.75f;
+                    this.stars[i].DrawResearchStars(this.starEffect, false, this.coordinates, this.viewMatrix, this.projection, this.mouseOverTechnologyInt);
+                    GraphicsStates.SetState(GraphicsStates.State.DrawSubtractive);
+                    GraphicsStates.SetStencilMode(GraphicsStates.StencilState.Use);
+                    GraphicsStates.SetCullMode(GraphicsStates.CullState.cullNoneSolid);
+                    this.blackStars[i].alpha = alpha * 0.62f;
+                    this.blackStars[i].DrawResearchStars(this.starEffect, false, this.coordinates, this.viewMatrix, this.projection, -1);
+                }
+            }
+            this.DrawTechPreviewModels(alpha);
+            base.Draw(white, uiColour, alpha);
+            this.DrawTechPreviewText(alpha);
+        }
+
+        /// <summary>
+        /// Draws the name, cost and turns, description, image and lock marker of every technology
+        /// whose preview alpha is above zero, so a fading preview overlaps the next one.
+        /// </summary>
+        private void DrawTechPreviewText(float alpha)
+        {
+            SpriteBatchXNA.Begin(GraphicsStates.State.DrawAlphaBlend, SpriteSortMode.Immediate);
+            for (int i = 0; i < this.techAlphas.Count; i++)
+            {
+                for (int j = 0; j < this.techAlphas[i].Count; j++)
+                {
+                    if (this.techAlphas[i][j] > 0f)
+                    {
+                        Technology technology = this.techFields[i][j];
+                        Color color = new Color(1f, 1f, 1f, Math.Max(0f, this.techAlphas[i][j] * alpha));
+                        string name = "";
+                        if (!Level.races[Level.myRace].technology.Contains(technology))
+                        {
+                            if (technology.lockedByTechPath)
+                            {
+                                name = technology.name + " - " + (technology.researchPointCost - technology.researchPoints) + " RP(Locked)";
+                            }
+                            else if (technology.researchPointCost <= 1)
+                            {
+                                name = technology.name ?? "";
+                            }
+                            else if (Level.races[Level.myRace].calculatedResearchPerTurn > 0)
+                            {
+                                // Turns left rounds up: 250 RP left at 60 RP per turn shows 5
+                                // turns. It is skipped when research per turn is zero to avoid
+                                // dividing by zero.
+                                name = technology.name + " - " + (technology.researchPointCost - technology.researchPoints) + " RP (" + Math.Ceiling((double)((float)(technology.researchPointCost - technology.researchPoints) / (float)Level.races[Level.myRace].calculatedResearchPerTurn)) + " turns)";
+                            }
+                            else
+                            {
+                                name = technology.name + " - " + (technology.researchPointCost - technology.researchPoints) + " RP";
+                            }
+                        }
+                        else
+                        {
+                            name = technology.name ?? "";
+                        }
+                        if (technology == this.researchingTech)
+                        {
+                            name = "[Researching] " + name;
+                        }
+                        SpriteBatchXNA.Draw(this.techImages[i][j], this.expandedPaneImage.bounds, color);
+                        if (technology.raceLocked)
+                        {
+                            Shared.DrawText(12f, true, technology.raceLockRace.ToString() + " Only", new Vector2((float)this.expandedPaneImage.bounds.Left + Shared.uiScale * 10f, (float)this.expandedPaneImage.bounds.Bottom - Shared.uiScale * 20f), color, Shared.CentreAxis.yAxis, true);
+                        }
+                        if (technology.locked && !Level.races[Level.myRace].technology.Contains(technology))
+                        {
+                            Rectangle area = new Rectangle(this.expandedPaneImage.bounds.Right - this.expandedPaneImage.bounds.Width / 3, this.expandedPaneImage.bounds.Bottom - this.expandedPaneImage.bounds.Height / 3, this.expandedPaneImage.bounds.Width / 3, this.expandedPaneImage.bounds.Height / 3);
+                            SpriteBatchXNA.Draw(this.lockedTechImage, area, color);
+                        }
+                        Shared.DrawText(this.techName.fontSize, this.techName.fontBold, name, this.techName.headingPosition, color, this.techName.centreAxis);
+                        Shared.DrawTextInBox(this.techInfoBox.fontSize, this.techInfoBox.fontBold, technology.description, this.techInfoBox.bounds, color, Shared.CentreAxis.none, true);
+                        this.startResearchButton.textColour = color;
+                        this.startResearchButton.textMousedOverColour = color;
+                        this.startResearchButton.Draw(color, color, 0);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gathers every preview model of every visible technology with its alpha and a kind code,
+        /// 0 building, 1 ship part, 2 biosphere string, but only the first entry is drawn.
+        /// </summary>
+        private void DrawTechPreviewModels(float alpha)
+        {
+            GraphicsStates.SetState(GraphicsStates.State.DrawAlphaBlend);
+            GraphicsStates.SetDepthState(GraphicsStates.DepthState.ReadOnWriteOn);
+            GraphicsStates.SetCullMode(GraphicsStates.CullState.cullNoneSolid);
+            List<float> list = new List<float>();
+            List<object> list2 = new List<object>();
+            List<int> list3 = new List<int>();
+            for (int i = 0; i < this.techAlphas.Count; i++)
+            {
+                for (int j = 0; j < this.techAlphas[i].Count; j++)
+                {
+                    if (this.techAlphas[i][j] > 0f)
+                    {
+                        Technology technology = this.techFields[i][j];
+                        for (int k = 0; k < technology.buildings.Count; k++)
+                        {
+                            list.Add(this.techAlphas[i][j] * alpha);
+                            list2.Add(Building.Fetch(technology.buildings[k]));
+                            list3.Add(0);
+                        }
+                        if (technology.infrastructure != null)
+                        {
+                            list.Add(this.techAlphas[i][j] * alpha);
+                            list2.Add(Building.Fetch(technology.infrastructure.building.name));
+                            list3.Add(0);
+                        }
+                        if (technology.effects.Contains("enableExpeditionBiospheres") || technology.effects.Contains("enableCityBiospheres"))
+                        {
+                            list.Add(this.techAlphas[i][j] * alpha);
+                            list2.Add("biosphere");
+                            list3.Add(2);
+                        }
+                        if (technology.effects.Contains("enableBarrenBiospheres"))
+                        {
+                            list.Add(this.techAlphas[i][j] * alpha);
+                            list2.Add("biospheregray");
+                            list3.Add(2);
+                        }
+                        if (technology.effects.Contains("enableMoltenBiospheres"))
+                        {
+                            list.Add(this.techAlphas[i][j] * alpha);
+                            list2.Add("biospherered");
+                            list3.Add(2);
+                        }
+                        if (technology.effects.Contains("enableToxicBiospheres"))
+                        {
+                            list.Add(this.techAlphas[i][j] * alpha);
+                            list2.Add("biospherepurple");
+                            list3.Add(2);
+                        }
+                        for (int l = 0; l < technology.weapons.Count; l++)
+                        {
+                            list.Add(this.techAlphas[i][j] * alpha);
+                            // Falls back to the race's first ship part when no part matches the
+                            // weapon; the last matching part wins.
+                            ModularShipPart modularShipPart = Race.raceModels[Level.races[Level.myRace].name].shipParts[0];
+                            for (int m = 0; m < Race.raceModels[Level.races[Level.myRace].name].shipParts.Count; m++)
+                            {
+                                if (Race.raceModels[Level.races[Level.myRace].name].shipParts[m].weapon == technology.weapons[l])
+                                {
+                                    modularShipPart = Race.raceModels[Level.races[Level.myRace].name].shipParts[m];
+                                }
+                            }
+                            list2.Add(modularShipPart);
+                            list3.Add(1);
+                        }
+                        for (int l = 0; l < technology.modules.Count; l++)
+                        {
+                            list.Add(this.techAlphas[i][j] * alpha);
+                            ModularShipPart modularShipPart2 = Race.raceModels[Level.races[Level.myRace].name].shipParts[0];
+                            for (int m = 0; m < Race.raceModels[Level.races[Level.myRace].name].shipParts.Count; m++)
+                            {
+                                if (Race.raceModels[Level.races[Level.myRace].name].shipParts[m].module == technology.modules[l])
+                                {
+                                    modularShipPart2 = Race.raceModels[Level.races[Level.myRace].name].shipParts[m];
+                                }
+                            }
+                            list2.Add(modularShipPart2);
+                            list3.Add(1);
+                        }
+                    }
+                }
+            }
+            for (int i = 0; i < Math.Min(list2.Count, 1); i++)
+            {
+                if (list3[i] == 0)
+                {
+                    Building building = (Building)list2[i];
+                    Vector3 vector = new Vector3(0f, 30f + Shared.bounce * 120f, 0f);
+                    Shared.DrawBuilding2D((Camera)null, 1f * alpha * list[i], building, new Vector2((float)this.expandedPaneImage.bounds.Center.X, (float)this.expandedPaneImage.bounds.Center.Y), 3f, (Planet)null, 3f, vector);
+                }
+                if (list3[i] == 1)
+                {
+                    ModularShipPart modularShipPart3 = (ModularShipPart)list2[i];
+                    ModularShip modularShip = new ModularShip();
+                    modularShip.hulls.Add(modularShipPart3);
+                    // The part's scale is set on the shared part object taken from the race
+                    // models, not on a copy made here.
+                    modularShipPart3.partScale = new Vector3(0.4f, 0.4f, 0.4f);
+                    Vector2 position = new Vector2((float)this.expandedPaneImage.bounds.Center.X, (float)(this.expandedPaneImage.bounds.Center.Y + (int)(this.expandedPaneImage.bounds.Height * 0.105f)));
+                    float num = (float)GameOptions.screenWidth / 1920f;
+                    float num2 = (float)GameOptions.screenHeight / 1080f;
+                    // Ship parts are sized by the inverse of the larger screen ratio against 1920
+                    // by 1080, keeping the preview the same visual size across resolutions.
+                    float num3 = Math.Max(num, num2);
+                    modularShip.Draw2D(null, position, new Vector3(180f + 180f * Shared.bounce, 0f, 0f), 0.061f, Ship.ShipState.Alive, list[i], 0, 1f / num3);
+                }
+                if (list3[i] == 2)
+                {
+                    float num4 = 6000f;
+                    float num5 = 6000f;
+                    float num6 = 1f;
+                    Vector3 vector2 = new Vector3(0f, 30f + Shared.bounce * 120f, 0f);
+                    if ((string)list2[i] == "biospheregray")
+                    {
+                        Shared.DrawBuilding2D(Shared.cameraPlanet, 1f * alpha * list[i], 0.25f * alpha * list[i], Building.Fetch("Biosphere Metal"), Building.Fetch("Biosphere Glass Gray"), new Vector2((float)this.expandedPaneImage.bounds.Center.X, (float)this.expandedPaneImage.bounds.Center.Y), 3f, (Planet)null, 3f, vector2);
+                    }
+                    else if ((string)list2[i] == "biospherepurple")
+                    {
+                        Shared.DrawBuilding2D(Shared.cameraPlanet, 1f * alpha * list[i], 0.25f * alpha * list[i], Building.Fetch("Biosphere Metal"), Building.Fetch("Biosphere Glass Purple"), new Vector2((float)this.expandedPaneImage.bounds.Center.X, (float)this.expandedPaneImage.bounds.Center.Y), 3f, (Planet)null, 3f, vector2);
+                    }
+                    else if ((string)list2[i] == "biospherered")
+                    {
+                        Shared.DrawBuilding2D(Shared.cameraPlanet, 1f * alpha * list[i], 0.25f * alpha * list[i], Building.Fetch("Biosphere Metal"), Building.Fetch("Biosphere Glass Red"), new Vector2((float)this.expandedPaneImage.bounds.Center.X, (float)this.expandedPaneImage.bounds.Center.Y), 3f, (Planet)null, 3f, vector2);
+                    }
+                    else
+                    {
+                        Shared.DrawBuilding2D(Shared.cameraPlanet, 1f * alpha * list[i], 0.25f * alpha * list[i], Building.Fetch("Biosphere Metal"), Building.Fetch("Biosphere Glass"), new Vector2((float)this.expandedPaneImage.bounds.Center.X, (float)this.expandedPaneImage.bounds.Center.Y), 3f, (Planet)null, 3f, vector2);
+                    }
+                }
+            }
+        }
+    }
+}
