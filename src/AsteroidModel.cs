@@ -48,7 +48,7 @@ namespace Predestination
 
             loadingThread = new Thread(LoadTextureThreaded);
 
-            string[] dirs = System.IO.Directory.GetDirectories(@"Content\Models\Asteroids\");
+            string[] dirs = System.IO.Directory.GetDirectories("Content/Models/Asteroids/");
 
             foreach (string dir in dirs)
             {
@@ -287,8 +287,8 @@ namespace Predestination
             diffuseColors[0] = new Vector4(1f, 1f, 1f, 1f);
             diffuseColors[1] = new Vector4(0.6f, 0.6f, 0.8f, 1f);
             diffuseColors[2] = new Vector4(0.67f, 0.6f, 0.5f, 1f);
-            specularColors[0] = Color.TransparentBlack.ToVector4();
-            specularColors[1] = Color.TransparentBlack.ToVector4();
+            specularColors[0] = Color.Transparent.ToVector4();
+            specularColors[1] = Color.Transparent.ToVector4();
             specularColors[2] = Color.Blue.ToVector4();
 
             diffuseIntensities[0] = 1f;

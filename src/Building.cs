@@ -290,16 +290,16 @@ namespace Predestination
                 model = Shared.Content.Load<Model>("Models\\OLDBuildings\\Small");
             }
 
-            if (Directory.Exists("Content\\Models\\Buildings\\" + modelName))
+            if (Directory.Exists("Content/Models/Buildings/" + modelName))
             {
                 model = Shared.Content.Load<Model>("Models\\Buildings\\" + modelName + "\\model");
 
                 // Loose PNG textures are used when present, and otherwise the textures built into
                 // the content pipeline are loaded.
-                if (File.Exists("Content\\Models\\Buildings\\" + modelName + "\\" + GameOptions.graphicsBuildingTextureSize + "\\DefaultMaterial_Base_Color.png"))
+                if (File.Exists("Content/Models/Buildings/" + modelName + "/" + GameOptions.graphicsBuildingTextureSize + "/DefaultMaterial_Base_Color.png"))
                 {
-                    textureColour = FromFile.Tex2D("Content\\Models\\Buildings\\" + modelName + "\\" + GameOptions.graphicsBuildingTextureSize + "\\DefaultMaterial_Base_Color.png");
-                    textureNormal = FromFile.Tex2D("Content\\Models\\Buildings\\" + modelName + "\\" + GameOptions.graphicsBuildingTextureSize + "\\DefaultMaterial_Normal_DirectX.png");
+                    textureColour = FromFile.Tex2D("Content/Models/Buildings/" + modelName + "/" + GameOptions.graphicsBuildingTextureSize + "/DefaultMaterial_Base_Color.png");
+                    textureNormal = FromFile.Tex2D("Content/Models/Buildings/" + modelName + "/" + GameOptions.graphicsBuildingTextureSize + "/DefaultMaterial_Normal_DirectX.png");
                 }
                 else
                 {
@@ -332,7 +332,7 @@ namespace Predestination
         {
             pool = new Dictionary<string, Building>();
 
-            string loc = "Content\\buildings.txt";
+            string loc = "Content/buildings.txt";
 
             LoadIntoPoolFromFile(loc);
         }

@@ -45,7 +45,7 @@ namespace Predestination {
         /// Rebuilds the camera, view, projection and frustum matrices once per frame, with shake
         /// added on top of the user rotation and position.
         /// </summary>
-        public void Update(bool sway) {
+        public void Update(bool sway = false, bool allowClipping = false) {
             // FLEET COMBAT SCREEN SHAKE START
 
             for (int i = 0; i < screenShakeExplosions.Count; i++) {

@@ -857,7 +857,7 @@ namespace Predestination
 									planet.deposits[infrastructure[i].depositsConnected[k]].type == Deposit.DepositType.Crystals ||
 									planet.deposits[infrastructure[i].depositsConnected[k]].type == Deposit.DepositType.GoldDeposits ||
 									planet.deposits[infrastructure[i].depositsConnected[k]].type == Deposit.DepositType.Neodymium ||
-									planet.deposits[infrastructure[i].depositsConnected[k]].type == Deposit.DepositType.None ||
+									planet.deposits[infrastructure[i].depositsConnected[k]].type == Deposit.DepositType.Invalid ||
 									planet.deposits[infrastructure[i].depositsConnected[k]].type == Deposit.DepositType.OreDepleted ||
 									planet.deposits[infrastructure[i].depositsConnected[k]].type == Deposit.DepositType.Osmium)
 								{
@@ -1365,7 +1365,7 @@ namespace Predestination
 			return BuildingList(false, false);
 		}
 
-		public List<Building> BuildingList(bool includeInfrastructure, bool onlyIncludeStaffed)
+		public List<Building> BuildingList(bool includeInfrastructure, bool onlyIncludeStaffed = false)
 		{
 			List<Building> buildings = new List<Building>();
 

@@ -286,7 +286,7 @@ namespace Predestination
         /// The size comes from the loaded texture scaled by Shared.uiScale. For example, a 200×50
         /// texture at uiScale 1.5 gives 300×75.
         /// </summary>
-        public ColouredUIElement(string colouredImageName, string whiteImageName, string mouseoverImageName, int topLeftX, int topLeftY)
+        public ColouredUIElement(string colouredImageName, string whiteImageName, string mouseoverImageName = "", int topLeftX = 0, int topLeftY = 0)
         {
             if (whiteImageName.Length == 0 || whiteImageName == "blank")
             {
@@ -340,7 +340,7 @@ namespace Predestination
                 mouseoverImage = Shared.Content.Load<Texture2D>("UIimages\\blank.png");
                 hasMouseover = false;
             }
-            else if (System.IO.File.Exists("Content\\UIimages\\" + GameOptions.UIName + "\\" + fileName + " Mouseover.png"))
+            else if (System.IO.File.Exists(("Content\\UIimages\\" + GameOptions.UIName + "\\" + fileName + " Mouseover.png").Replace('\\', '/')))
             {
                 mouseoverImage = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\" + fileName + " Mouseover.png");
                 hasMouseover = true;
@@ -352,7 +352,7 @@ namespace Predestination
                     mouseoverImage = Shared.Content.Load<Texture2D>("UIimages\\blank.png");
                     hasMouseover = false;
                 }
-                else if (System.IO.File.Exists("Content\\UIimages\\" + GameOptions.UIName + "\\" + fileName + " White.png"))
+                else if (System.IO.File.Exists(("Content\\UIimages\\" + GameOptions.UIName + "\\" + fileName + " White.png").Replace('\\', '/')))
                 {
                     mouseoverImage = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\" + fileName + " White.png");
                     hasMouseover = true;
@@ -381,13 +381,13 @@ namespace Predestination
             }
             else
             {
-                if (System.IO.File.Exists(Shared.Content.RootDirectory + "\\UIimages\\" + GameOptions.UIName + "\\" + fileName + " White.png"))
+                if (System.IO.File.Exists((Shared.Content.RootDirectory + "\\UIimages\\" + GameOptions.UIName + "\\" + fileName + " White.png").Replace('\\', '/')))
                 {
                     whiteImage = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\" + fileName + " White.png");
                 }
                 else
                 {
-                    if (System.IO.File.Exists(Shared.Content.RootDirectory + "\\UIimages\\" + GameOptions.UIName + "\\" + fileName + ".png"))
+                    if (System.IO.File.Exists((Shared.Content.RootDirectory + "\\UIimages\\" + GameOptions.UIName + "\\" + fileName + ".png").Replace('\\', '/')))
                     {
                         whiteImage = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\" + fileName + ".png");
                     }
@@ -407,17 +407,17 @@ namespace Predestination
                 {
                     // Hover image lookup order: Mouseover, then White, then plain name, then
                     // blank. Only the blank case disables highlighting.
-                    if (System.IO.File.Exists(Shared.Content.RootDirectory + "\\UIimages\\" + GameOptions.UIName + "\\" + fileName + " Mouseover.png"))
+                    if (System.IO.File.Exists((Shared.Content.RootDirectory + "\\UIimages\\" + GameOptions.UIName + "\\" + fileName + " Mouseover.png").Replace('\\', '/')))
                     {
                         mouseoverImage = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\" + fileName + " Mouseover.png");
                         hasMouseover = true;
                     }
-                    else if (System.IO.File.Exists(Shared.Content.RootDirectory + "\\UIimages\\" + GameOptions.UIName + "\\" + fileName + " White.png"))
+                    else if (System.IO.File.Exists((Shared.Content.RootDirectory + "\\UIimages\\" + GameOptions.UIName + "\\" + fileName + " White.png").Replace('\\', '/')))
                     {
                         mouseoverImage = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\" + fileName + " White.png");
                         hasMouseover = true;
                     }
-                    else if (System.IO.File.Exists(Shared.Content.RootDirectory + "\\UIimages\\" + GameOptions.UIName + "\\" + fileName + ".png"))
+                    else if (System.IO.File.Exists((Shared.Content.RootDirectory + "\\UIimages\\" + GameOptions.UIName + "\\" + fileName + ".png").Replace('\\', '/')))
                     {
                         mouseoverImage = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\" + fileName + ".png");
                         hasMouseover = true;
@@ -466,12 +466,12 @@ namespace Predestination
                 }
                 else
                 {
-                    if (System.IO.File.Exists(Shared.Content.RootDirectory + "\\UIimages\\" + GameOptions.UIName + "\\" + fileName + " Mouseover.png"))
+                    if (System.IO.File.Exists((Shared.Content.RootDirectory + "\\UIimages\\" + GameOptions.UIName + "\\" + fileName + " Mouseover.png").Replace('\\', '/')))
                     {
                         mouseoverImage = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\" + fileName + " Mouseover.png");
                         hasMouseover = true;
                     }
-                    else if (System.IO.File.Exists(Shared.Content.RootDirectory + "\\UIimages\\" + GameOptions.UIName + "\\" + fileName + " White.png"))
+                    else if (System.IO.File.Exists((Shared.Content.RootDirectory + "\\UIimages\\" + GameOptions.UIName + "\\" + fileName + " White.png").Replace('\\', '/')))
                     {
                         mouseoverImage = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\" + fileName + " White.png");
                         hasMouseover = true;
@@ -500,6 +500,11 @@ namespace Predestination
         public void Draw(Color white, Color uiColour, int id=0)
         {
             Draw(white, uiColour, 1.0f, id);
+        }
+
+        public void Draw(Color colour, int id = 0)
+        {
+            Draw(colour, colour, id);
         }
 
         /// <summary>

@@ -4,12 +4,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using System.IO;
-using System.Windows.Forms;
 using System.Linq.Expressions;
 
 #endregion
@@ -212,11 +210,11 @@ namespace Predestination
 
             // A mission may supply its own shader. Any file in its folder whose name contains
             // "conversationShader" selects it; otherwise the stock holographic shader is used.
-            string shaderPath = mission.directory + "\\conversationShader";
+            string shaderPath = mission.directory + "/conversationShader";
             // The content manager resolves asset names from its own root folder, so the "Content"
             // segment is removed from the mission path in either position.
-            shaderPath = shaderPath.Replace("Content\\", "");
-            shaderPath = shaderPath.Replace("\\Content", "");
+            shaderPath = shaderPath.Replace("Content/", "");
+            shaderPath = shaderPath.Replace("/Content", "");
             string[] shaderMatches = Directory.GetFiles(mission.directory, "*conversationShader*", SearchOption.TopDirectoryOnly);
             if(shaderMatches.Length == 0)
             {

@@ -74,7 +74,7 @@ namespace Predestination
             exitButton = new ColouredUIElement("\\DiplomacyScreen\\Button", 0, 0);
             exitButton.AddText(12f, true, "Exit Credits", Color.White, Color.White);
 
-            LoadCreditsFromFile("Content\\CreditsSequence\\CreditsData.txt");
+            LoadCreditsFromFile("Content/CreditsSequence/CreditsData.txt");
 
             if (!Music.initialised)
             {
@@ -129,7 +129,7 @@ namespace Predestination
                     // CreditsSequence folder; the key is matched without regard to case.
                     if (arguments[0].ToLowerInvariant() == "imglogo")
                     {
-                        string path = "Content\\CreditsSequence\\" + arguments[1];
+                        string path = "Content/CreditsSequence/" + arguments[1];
 
                         images.Add(FromFile.Tex2D(path));
                         // The two lists stay parallel: every entry adds exactly one item to each,
@@ -329,7 +329,7 @@ namespace Predestination
             
 
             exitButton.Move(GameOptions.screenWidth - exitButton.bounds.Width * 2, GameOptions.screenHeight - exitButton.bounds.Height * 2);
-            exitButton.Draw(state: 0);
+            exitButton.Draw(id: 0);
             SpriteBatchXNA.End();
             #endregion
             

@@ -1374,7 +1374,7 @@ namespace Predestination
           element.tag = disaster.options[i];
           element.grayedOut = false;
           Color textColShadow = new Color(1.0f, 1.0f, 1.0f, 1.0f);
-          Color textColour = Color.TransparentBlack;
+          Color textColour = Color.Transparent;
           string option = disaster.options[i].name ?? "";
           if (disaster.options[i].costInMetal > planet.metalStored)
           {

@@ -31,7 +31,7 @@ namespace Predestination
 
         DialogResult result;
 
-        public Dialog_ConfirmCancel(string popupText, bool disableClicking, bool disableMapMovement, bool pauseGame)
+        public Dialog_ConfirmCancel(string popupText, bool disableClicking, bool disableMapMovement, bool pauseGame = true)
         {
             background = new ColouredUIElement("blank", "tutorialbackground", "blank", GameOptions.screenWidth / 2, GameOptions.screenHeight / 2);
             background.Centre();

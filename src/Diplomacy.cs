@@ -1357,8 +1357,8 @@ namespace Predestination
 						for (int i = 0; i < largestFleet.ships.Count; i++)
 						{
 							int militaryScore = largestFleet.ships[i].MilitaryScore();
-							// Barracks ships and ships with no military score stay behind.
-							if (militaryScore > 0 && largestFleet.ships[i].shipClass != ShipClass.Barracks)
+							// Structures and ships with no military score stay behind.
+							if (militaryScore > 0 && largestFleet.ships[i].shipClass != Ship.ShipClass.Structure)
 								splitFleetShips.Add(largestFleet.ships[i]);
 						}
 						Fleet splitFleet = largestFleet.Split(splitFleetShips);

@@ -326,11 +326,11 @@ namespace Predestination
                     // the compared range.
                     if (Level.myRace < war[x].Count && (war[x][Level.myRace] || war[Level.myRace][x]))
                     {
-                        favourBarNotch.AddText(10, true, "WAR", Color.TransparentBlack, Color.Red);
+                        favourBarNotch.AddText(10, true, "WAR", Color.Transparent, Color.Red);
                     }
                     else
                     {
-                        favourBarNotch.AddText(10, true, (int)Level.races[x].favour[Level.myRace] + "%", Color.TransparentBlack, white);
+                        favourBarNotch.AddText(10, true, (int)Level.races[x].favour[Level.myRace] + "%", Color.Transparent, white);
                     }
 
                     favourBarNotch.Draw(a, a, 0);

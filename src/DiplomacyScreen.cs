@@ -5,9 +5,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using GraphicsStates = StarFury.GraphicsStates;
 using Microsoft.Xna.Framework.Graphics.PackedVector;
-using System.Windows.Forms;
 
 namespace Predestination
 {
@@ -243,7 +241,7 @@ namespace Predestination
                 MainUI.diplomacyMenu.CloseInstantly();
                 //they sort of close themselves without "closing"
                 //go through their handleinput again and set up current available data
-                ((CouncilPanel)MainUI.diplomacyMenu.panels[(int)MenuPanel.Panels.CouncilPanel]).UpdatePossibleProposals();
+                ((CouncilPanel)MainUI.diplomacyMenu.panels[1]).UpdatePossibleProposals();
                 MainUI.diplomacyMenu.HandleInput(x, y, click, scrolldif, doubleClick, leftmousedown);
             }
 
@@ -1055,7 +1053,7 @@ namespace Predestination
             // Tells the galaxy screen that it has just been returned to, and refreshes research so
             // any changes from a deal are shown.
             Game1.galaxyScreen.justReOpened = true;
-            ((ResearchPanel)MainUI.researchMenu.panels[(int)MenuPanel.Panels.ResearchPanel]).Refresh(false);
+            ((ResearchPanel)MainUI.researchMenu.panels[0]).Refresh(false);
 
             // Stats are updated for both sides.
             Level.UpdateStats(enemy);

@@ -1737,7 +1737,7 @@ namespace Predestination
                     float spaceLeftOver = favourBar.bounds.Width - favourBarNotch.bounds.Width;
 
                     favourBarNotch.Move((int)(favourBar.bounds.X + (spaceLeftOver * modularFav)), favourBar.bounds.Y);
-                    favourBarNotch.AddText(10, true, (int)Level.races[otherRace].favour[race] + "%", Color.TransparentBlack,  Color.White);
+                    favourBarNotch.AddText(10, true, (int)Level.races[otherRace].favour[race] + "%", Color.Transparent,  Color.White);
                     favourBarNotch.Draw(0);
 
                     // The grayed-out states are set after the earlier updates on the same frame,

@@ -1,7 +1,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Predestination.GraphicsStates;
+using static Predestination.GraphicsStates;
 using System;
 using System.Collections.Generic;
 using System.Linq;

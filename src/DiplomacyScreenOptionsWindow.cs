@@ -153,7 +153,7 @@ namespace Predestination
             {
                 // Spy, claim and first-contact events turn the whole panel and all three
                 // sub-windows off, so no deal offers are filled in for them.
-                if (optionalEvent.spyCaught || optionalEvent.claimViolated || optionalEvent.claimingAStar || optionalEvent.firstContactCondition != Diplomacy.Event.FirstContactConditionType.CONDITIONTYPE_NONE)
+                if (optionalEvent.spyCaught || optionalEvent.claimViolated || optionalEvent.claimingAStar || optionalEvent.firstContactCondition != Diplomacy.Event.FirstContactCondition.None)
                 {
                     treatiesWindow.activated = false;
                     treatiesWindow.animating = false;

@@ -61,25 +61,25 @@ namespace Predestination
             eventIcons = new Dictionary<string, Texture2D>();
             optionIcons = new Dictionary<string, Texture2D>();
 
-            string[] files = System.IO.Directory.GetFiles("Content\\UIImages\\" + GameOptions.UIName + "\\", "Random Event *.png");
+            string[] files = System.IO.Directory.GetFiles("Content/UIimages/" + GameOptions.UIName + "/", "Random Event *.png");
             foreach (string sourcefile in files)
             {
-                string name = sourcefile.Replace("Content\\UIImages\\" + GameOptions.UIName + "\\Random Event ", "");
+                string name = sourcefile.Replace("Content/UIimages/" + GameOptions.UIName + "/Random Event ", "");
                 name = name.Replace(".png", "");
                 eventIcons.Add(name, FromFile.Tex2D(sourcefile));
             }
 
-            files = System.IO.Directory.GetFiles("Content\\UIImages\\" + GameOptions.UIName + "\\", "Event Option *.png");
+            files = System.IO.Directory.GetFiles("Content/UIimages/" + GameOptions.UIName + "/", "Event Option *.png");
             foreach (string sourcefile in files)
             {
-                string name = sourcefile.Replace("Content\\UIImages\\" + GameOptions.UIName + "\\Event Option ", "");
+                string name = sourcefile.Replace("Content/UIimages/" + GameOptions.UIName + "/Event Option ", "");
                 name = name.Replace(".png", "");
                 optionIcons.Add(name, FromFile.Tex2D(sourcefile));
             }
 
             disasters = new List<Disaster>();
 
-            string dataIn = System.IO.File.ReadAllText("Content\\disasters.txt");
+            string dataIn = System.IO.File.ReadAllText("Content/disasters.txt");
             // Both CR and LF become the separator, so CRLF, LF and CR files all split the same
             // way.
             dataIn = dataIn.Replace("\r", "†");

@@ -32,7 +32,7 @@ namespace Predestination
             explosions = new List<Predestination.Explosion>();
         }
 
-        public Explosion(Nebula.NebulaType explosionType, int square, int size, bool planetScreen)
+        public Explosion(Nebula.NebulaType explosionType, int square, int size = 0, bool planetScreen = false)
         {
 
             SetExplosionType(explosionType);
@@ -85,7 +85,7 @@ namespace Predestination
 
 
 
-        public static void ProcessExplosions(bool planetScreen)
+        public static void ProcessExplosions(bool planetScreen = false)
         {
             Camera camera = Shared.cameraFleet;
             if (planetScreen)

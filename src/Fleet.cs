@@ -422,7 +422,7 @@ namespace Predestination
                                 // bonus.
                                 if (p.environmentType == Planet.EnvironmentType.Arid
                                            || p.environmentType == Planet.EnvironmentType.Desert
-                                           || p.environmentType == Planet.EnvironmentType.Energon
+                                           || p.environmentType == Planet.EnvironmentType.Gaia
                                            || p.environmentType == Planet.EnvironmentType.Ice
                                            || p.environmentType == Planet.EnvironmentType.Ocean
                                            || p.environmentType == Planet.EnvironmentType.Swamp
@@ -670,13 +670,13 @@ namespace Predestination
             }
         }
 
-        public void SetDestination(int starToGoTo)
+        public void SetDestination(int starToGoTo, bool elimateCommands = true)
         {
             // Auto-wormhole routing is used when the game option is on, or always for AI races.
-            SetDestination(starToGoTo, true, (GameOptions.gameplayAutoWormholes || Level.races[owner].galaxyAI != null), false);
+            SetDestination(starToGoTo, elimateCommands, (GameOptions.gameplayAutoWormholes || Level.races[owner].galaxyAI != null), false);
         }
 
-        public void SetDestination(int starToGoTo, bool elimateCommands, bool autoWormholes, bool keepAutoPilot)
+        public void SetDestination(int starToGoTo, bool elimateCommands, bool autoWormholes, bool keepAutoPilot = false)
         {
             MainUI.uiUpdateShipFleets = true;
 
@@ -841,7 +841,7 @@ namespace Predestination
         /// testSpeed. The wormhole loop moves startStar about but sets it back to oldStar
         /// afterwards.
         /// </summary>
-        public void SetTestDestination(int starToGoTo, bool autoWormholes)
+        public void SetTestDestination(int starToGoTo, bool autoWormholes = true)
         {
             if (starToGoTo < 0)
             {

@@ -9,6 +9,8 @@ namespace Predestination
 {
     public partial class FleetCombat : GameScreen
     {
+        // A star's nebulaColour, in the order of Galaxy.nebulaColours (1 is the green one).
+        public enum NebulaColour { Blue, Cyan, Red, Orange, Purple }
 
 
                 /// <summary>
@@ -486,7 +488,7 @@ namespace Predestination
                 {
                     case Weapon.WeaponSpawn.Asteroid:
                     case Weapon.WeaponSpawn.LargeAsteroid:
-                        ShipDesign rockDesign = deployable.type == Weapon.WeaponSpawn.LargeAsteroid ? asteroidLargeShipDesign : asteroidShipDesign;
+                        ModularShip rockDesign = deployable.type == Weapon.WeaponSpawn.LargeAsteroid ? asteroidLargeShipDesign : asteroidShipDesign;
                         // Asteroids are neutral obstacle ships that are not counted as ships, with
                         // a random facing from 0 to 6.
                         Ship rock = new Ship(rockDesign.Clone(Level.races.Count - 1), Level.races.Count - 1);

@@ -447,8 +447,8 @@ namespace Predestination
                                     && (FleetCombatState.GetState().weaponBeingHighlighted.squares.Contains(over) || FleetCombatState.GetState().weaponBeingHighlighted.ignoreRange)
                                     && (FleetCombatState.GetState().weaponBeingHighlighted.CanOnlyFireAtMissiles == false ||
                                         (FleetCombatState.GetState().weaponBeingHighlighted.CanOnlyFireAtMissiles && ships[targetedShip].missile))
-                                    && ((ships[targetedShip].isPlanet == true && FleetCombatState.GetState().weaponBeingHighlighted.type == Weapon.WeaponType.Ammo) ||
-                                        (FleetCombatState.GetState().weaponBeingHighlighted.type != Weapon.WeaponType.Ammo))) //planets are broken!
+                                    && ((ships[targetedShip].isPlanet == true && FleetCombatState.GetState().weaponBeingHighlighted.type == Weapon.WeaponType.Bomb) ||
+                                        (FleetCombatState.GetState().weaponBeingHighlighted.type != Weapon.WeaponType.Bomb))) //planets are broken!
                                 {
                                     SetHexColour(over, Colours.firingArcMouseOverEnemy);
                                 }
@@ -469,8 +469,8 @@ namespace Predestination
                                             shipmouseovercache = targetedShip;
                                         }
 
-                                        if ((ships[targetedShip].isPlanet == true && FleetCombatState.GetState().weaponBeingHighlighted.type == Weapon.WeaponType.Ammo) ||
-                                            (FleetCombatState.GetState().weaponBeingHighlighted.type != Weapon.WeaponType.Ammo))
+                                        if ((ships[targetedShip].isPlanet == true && FleetCombatState.GetState().weaponBeingHighlighted.type == Weapon.WeaponType.Bomb) ||
+                                            (FleetCombatState.GetState().weaponBeingHighlighted.type != Weapon.WeaponType.Bomb))
                                         {
                                             shipmouseovercache = targetedShip;
                                         }
@@ -497,8 +497,8 @@ namespace Predestination
                                         || FleetCombatState.GetState().weaponBeingHighlighted.ignoreRange)
                                     && (FleetCombatState.GetState().weaponBeingHighlighted.CanOnlyFireAtMissiles == false ||
                                         (FleetCombatState.GetState().weaponBeingHighlighted.CanOnlyFireAtMissiles && ships[targetedShip].missile))
-                                    && ((ships[targetedShip].isPlanet == true && FleetCombatState.GetState().weaponBeingHighlighted.type == Weapon.WeaponType.Ammo) ||
-                                        (FleetCombatState.GetState().weaponBeingHighlighted.type != Weapon.WeaponType.Ammo))) //can interact, or not moving and can shoot like state. Fire a weapon SAT enemy ship!
+                                    && ((ships[targetedShip].isPlanet == true && FleetCombatState.GetState().weaponBeingHighlighted.type == Weapon.WeaponType.Bomb) ||
+                                        (FleetCombatState.GetState().weaponBeingHighlighted.type != Weapon.WeaponType.Bomb))) //can interact, or not moving and can shoot like state. Fire a weapon SAT enemy ship!
                                 {
                                     FleetCombatState next = new FleetCombatState(FleetCombatState.FleetCombatStateInternal.PreparingToFire);
                                     next.shipAttacking = activeShip;

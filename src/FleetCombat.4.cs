@@ -629,7 +629,7 @@ namespace Predestination
                                     // attempt adds another 10.
                                     if (Level.races[target.owner].warlord)
                                         defend += 15;
-                                    if (Level.races[target.owner].archetype == RaceArchetypes.RaceArchetype.Defensive && Level.races[attacker.owner].archetype != RaceArchetypes.RaceArchetype.Defensive)
+                                    if (Level.races[target.owner].archetype == Race.Archetype.Defensive && Level.races[attacker.owner].archetype != Race.Archetype.Defensive)
                                         defend += 15;
                                     if (type == Weapon.WeaponSpecialEffect.Takeover)
                                         defend += 10;
@@ -893,7 +893,7 @@ namespace Predestination
                     if (ships[j].squares.Contains(p))
                     {                        
                         if (ships[j].state == Ship.ShipState.Alive && ships[j].missile==false && ships[j].shipClass != Ship.ShipClass.Fighter &&
-                            ships[j].shipClass != Ship.ShipClass.Missile && ships[j].shipClass != Ship.ShipClass.Base && j!=exempt)
+                            ships[j].shipClass != Ship.ShipClass.Missile && ships[j].shipClass != Ship.ShipClass.Structure && j!=exempt)
                         return true;
                     }
                 }

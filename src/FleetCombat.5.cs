@@ -34,8 +34,8 @@ namespace Predestination
                     }
                     else
                     {
-                        gridsBorder[squares[i] * 12 + l * 2].Color = Color.TransparentBlack;
-                        gridsBorder[squares[i] * 12 + l * 2 + 1].Color = Color.TransparentBlack;
+                        gridsBorder[squares[i] * 12 + l * 2].Color = Color.Transparent;
+                        gridsBorder[squares[i] * 12 + l * 2 + 1].Color = Color.Transparent;
                     }
                 }
             }
@@ -321,7 +321,7 @@ namespace Predestination
             WorkOutMoveCostForMap(activeShip);
         }
 
-        public void EndTurn(bool resetShip)
+        public void EndTurn(bool resetShip = true)
         {
             UpdateFleetBonuses();
             State.endTurnAfterFire = false;
@@ -630,7 +630,7 @@ namespace Predestination
                     bool foundGoodWeapon = false;
                     for (int l = 0; l < activeShip.weapons.Count; l++)
                     {
-                        if(activeShip.weapons[l].type != Weapon.WeaponType.PointDefence)
+                        if(!activeShip.weapons[l].CanOnlyFireAtMissiles)
                         {
                             foundGoodWeapon = true;
                         }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SlimDX.DXGI;
-using SlimDX.D3DCompiler;
 using SlimDX.Direct3D9;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -160,7 +158,7 @@ namespace Predestination
                                             // ship.
                                             if (ships[j].weapons[k].squares.Contains(moveTo))
                                             {
-                                                if (ships[j].weapons[k].type != Weapon.WeaponType.None && !ships[j].weapons[k].CanOnlyFireAtMissiles)
+                                                if (ships[j].weapons[k].type != Weapon.WeaponType.Bomb && !ships[j].weapons[k].CanOnlyFireAtMissiles)
                                                 {
                                                     // We have a chance of being hit by this weapon.
                                                     // So, what's the result?
@@ -286,7 +284,7 @@ namespace Predestination
                                             {
                                                 // A weapon of type None is only considered against
                                                 // planets.
-                                                if (activeShip.weapons[weapon].type != Weapon.WeaponType.None || ships[i].isPlanet)
+                                                if (activeShip.weapons[weapon].type != Weapon.WeaponType.Bomb || ships[i].isPlanet)
                                                 {
                                                     for (int j = 0; j < ships[i].squares.Count; j++)
                                                     {

@@ -275,7 +275,7 @@ namespace Predestination
             // The ghost is shown only for squares the remaining move points can reach, and only
             // outside part-states and weapon highlighting. Unreachable squares keep a cost of
             // 1000, so they never pass this test.
-            if (moveCost[over] <= activeShip.movePointsLeft && State.state == States.FleetCombatPartStates.None && State.weaponBeingHighlighted == null)//we don't want a ghost ship when in targetting mode so we can see firing area
+            if (moveCost[over] <= activeShip.movePointsLeft && State.state == FleetCombatState.FleetCombatStateInternal.None && State.weaponBeingHighlighted == null)//we don't want a ghost ship when in targetting mode so we can see firing area
             {
                 Vector3 cpos = centres[over].Position;
 
@@ -352,7 +352,7 @@ namespace Predestination
 
             // This gray-out state is overwritten below for the three move buttons by the
             // move-point check. Only endTurnButton keeps the owner and state rule.
-            if (activeShip.owner != Level.myRace || State.state != States.FleetCombatPartStates.None)
+            if (activeShip.owner != Level.myRace || State.state != FleetCombatState.FleetCombatStateInternal.None)
             {
                 endTurnButton.grayedOut = true;
                 moveClockwiseButton.grayedOut = true;

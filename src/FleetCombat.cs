@@ -349,7 +349,7 @@ namespace Predestination
                 }
             }
 
-            string renpath = System.IO.Path.Combine(Shared.Content.RootDirectory, "Races\\Renegades\\DefaultShipDesigns\\");
+            string renpath = System.IO.Path.Combine(Shared.Content.RootDirectory, "Races/Renegades/DefaultShipDesigns/");
             this.asteroidShipDesign = ModularShip.Load(renpath + "Asteroid.ship", "Revenants");
             this.asteroidLargeShipDesign = ModularShip.Load(renpath + "AsteroidLarge.ship", "Revenants");
 
@@ -595,7 +595,7 @@ namespace Predestination
             this.alwaysdeploy = true;
 
             // sort out initialisation
-            while (ships[this.currentShipTurn].state != ShipState.Moving)
+            while (ships[this.currentShipTurn].state != Ship.ShipState.Alive)
             {
                 this.turn += 1;
                 this.currentShipTurn = this.shipInitiativeOrder[this.turn];

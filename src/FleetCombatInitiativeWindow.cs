@@ -266,7 +266,7 @@ namespace Predestination
             // the scrollbar may use it to measure how far the list extends.
             header.Move(background.bounds.Right / 2 - gap - gap / 2, top);
             header.Centre();
-            header.Draw(Color.TransparentBlack, Color.TransparentBlack, 0);
+            header.Draw(Color.Transparent, Color.Transparent, 0);
 
             scrollbar.Draw(temp);
         }

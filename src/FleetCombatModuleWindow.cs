@@ -51,7 +51,7 @@ namespace Predestination
             ships = new List<Ship>();
             weaponActivateButtons = new List<ColouredUIElement>();
             weaponDeactivateButtons = new List<ColouredUIElement>();
-            string fileLoc = "Content\\UIimages\\" + GameOptions.UIName + "\\UIDetails.txt";
+            string fileLoc = "Content/UIimages/" + GameOptions.UIName + "/UIDetails.txt";
             string text = System.IO.File.ReadAllText(fileLoc);
             string[] tokens = text.Split(Convert.ToChar(","));
             // Fields 2 and 3 of the comma-separated UI details file give the scrollbar offset from

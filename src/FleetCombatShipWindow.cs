@@ -87,7 +87,7 @@ namespace Predestination
         {
             ships = new List<Ship>();
             shipInitiativeOrder = new List<int>();
-            string uiDetailsTextFile = "Content\\UIimages\\" + GameOptions.UIName + "\\UIDetails.txt";
+            string uiDetailsTextFile = "Content/UIimages/" + GameOptions.UIName + "/UIDetails.txt";
             string wholetext = File.ReadAllText(uiDetailsTextFile);
             string[] removechars = wholetext.Split(new Char[] { ',' });
 
@@ -183,7 +183,7 @@ namespace Predestination
             {
                 // Only ships in the Normal state get a button. Missiles, mines and drones never
                 // get one.
-                if (ships[shipInitiativeOrder[i]].state == ShipStates.Normal && !ships[shipInitiativeOrder[i]].missile && !ships[shipInitiativeOrder[i]].mine && !ships[shipInitiativeOrder[i]].drone)
+                if (ships[shipInitiativeOrder[i]].state == Ship.ShipState.Alive && !ships[shipInitiativeOrder[i]].missile && !ships[shipInitiativeOrder[i]].mine && !ships[shipInitiativeOrder[i]].drone)
                 {
                     // Ships still waiting to come through a closed rift are left out until the
                     // rift opens.

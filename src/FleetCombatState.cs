@@ -16,7 +16,8 @@ namespace Predestination
             Idle = 0,
             Moving = 1,
             Firing = 2,
-            PreparingToFire = 3
+            PreparingToFire = 3,
+            None = Idle, Normal = Idle, Animating = Idle
         }
 
         public static List<FleetCombatState> fleetCombatStates;
@@ -43,6 +44,7 @@ namespace Predestination
         public float maxTimer;
 
         public static FleetCombatState defaultState;
+        public static FleetCombatState GetState() { return FleetCombat.instance.State; }
         public FleetCombatStateInternal state;
 
         // TURN OF EVENTS

@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
-using GraphicsStates;
+using static Predestination.GraphicsStates;
 
 namespace Predestination
 {

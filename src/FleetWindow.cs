@@ -55,14 +55,14 @@ namespace Predestination
             background = new ColouredUIElement("", "\\Windows\\ShipDesign", "", topLeftX, topLeftY);
 			modulePanelMask = new ColouredUIElement("", "\\ShipDesign Background", "", topLeftX, topLeftY);
 
-            softLine = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\softline.png");
-			metalicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\metalicon.png");
-			moneyicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\moneyicon.png");
-			popicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\populationicon.png");
-			foodicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\foodicon.png");
-			coalicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\coalicon.png");
-			energyicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\powericonon.png");
-			researchicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\researchicon.png");
+            softLine = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\softline.png");
+			metalicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\metalicon.png");
+			moneyicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\moneyicon.png");
+			popicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\populationicon.png");
+			foodicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\foodicon.png");
+			coalicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\coalicon.png");
+			energyicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\powericonon.png");
+			researchicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\researchicon.png");
 
 
 			smallTab = new ColouredUIElement("", "PlanetScreen\\PlanetScreen Small Tab", "", 0, 0);
@@ -74,7 +74,7 @@ namespace Predestination
 			scrollbar = new Scrollbar(modulePanelMask, 0, Scrollbar.ScrollbarType.FarRightBlock);
 
 			planetIconFuzzy = Shared.Content.Load<Texture2D>("PlanetMaps\\SmallPreviews\\fuzzy.png");
-			planetIconNone = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Medium Territory Icon White.png");
+			planetIconNone = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Medium Territory Icon White.png");
 
 			header = new ColouredUIElement("", "shipDesignHeader", "", 0, 0);
 		}

@@ -1,4 +1,4 @@
-using Diplomacy;
+using static Predestination.Diplomacy;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System;
@@ -345,7 +345,7 @@ namespace Predestination
 		{
 			possibleResolutions = new List<CouncilResolution>();
 
-			string path = "Content\\galacticcouncilresolutions.txt";
+			string path = "Content/galacticcouncilresolutions.txt";
 			string text = File.ReadAllText (path);
 			// Spaces around '=' are stripped, but other spaces are kept, so names and descriptions
 			// keep their inner spacing.

@@ -252,7 +252,7 @@ namespace Predestination
         }
 
         /// sets the legendary leader parameters and resets each race's leader offer counter
-        public void SetLegendaryLeaderParameters(bool mapLegendaryLeaders, int mapLegendaryLeaderFrequency, int mapLegendaryLeaderCounter, int mapLegendaryLeaderVariance)
+        public void SetLegendaryLeaderParameters(bool mapLegendaryLeaders, int mapLegendaryLeaderFrequency = -1, int mapLegendaryLeaderCounter = -1, int mapLegendaryLeaderVariance = -1)
         {
             legendaryLeaders = mapLegendaryLeaders;
             if (mapLegendaryLeaderFrequency >= 0)
@@ -304,7 +304,7 @@ namespace Predestination
         private static void LoadStarProbabilities()
         {
             StarProbabilities = new Dictionary<GalaxyAge, List<int>>();
-            string path = "Content\\starprobabilities.txt";
+            string path = "Content/starprobabilities.txt";
             string text = File.ReadAllText(path);
             // Spaces around '=' are removed so the key and value can be split on '=' without
             // trimming.
@@ -462,7 +462,7 @@ namespace Predestination
             StarPlanetChance = new Dictionary<int, int>();
             StarMinPlanets = new Dictionary<int, int>();
 
-            string path = "Content\\starmodifiers.txt";
+            string path = "Content/starmodifiers.txt";
             string text = File.ReadAllText(path);
             text = text.Replace(" = ", "=");
             text = text.Replace("= ", "=");
@@ -646,7 +646,7 @@ namespace Predestination
         private static void LoadPlanetProbabilities()
         {
             PlanetProbabilities = new Dictionary<int, List<int>>();
-            string path = "Content\\planetprobabilities.txt";
+            string path = "Content/planetprobabilities.txt";
             string text = File.ReadAllText(path);
             text = text.Replace(" = ", "=");
             text = text.Replace("= ", "=");

@@ -2344,12 +2344,12 @@ namespace Predestination
         /// </summary>
         private int ScorePlanet(Planet planet, Race race)
         {
-            // Uninhabitable planets, and deserts for Organic races, get -5000, far below any real
+            // Uninhabitable planets, and deserts for Aquatic races, get -5000, far below any real
             // score, so they are never chosen.
             if (!TestHabitabilityOfPlanet(race, planet))
                 return -5000;
 
-            if (race.archetype == Race.Archetype.Organic && planet.environmentType == Planet.EnvironmentType.Desert)
+            if (race.archetype == Race.Archetype.Aquatic && planet.environmentType == Planet.EnvironmentType.Desert)
                 return -5000;
 
             float score = 0;
@@ -2914,7 +2914,7 @@ namespace Predestination
                 // Terran, Ocean or Ice can settle all eight. Barren, Molten and Toxic need an
                 // exact match.
                 if (planet.environmentType == Planet.EnvironmentType.Desert || planet.environmentType == Planet.EnvironmentType.Terran || planet.environmentType == Planet.EnvironmentType.Ice 
-                    || planet.environmentType == Planet.EnvironmentType.Arctic || planet.environmentType == Planet.EnvironmentType.Ocean 
+                    || planet.environmentType == Planet.EnvironmentType.Gaia || planet.environmentType == Planet.EnvironmentType.Ocean 
                     || planet.environmentType == Planet.EnvironmentType.Swamp || planet.environmentType == Planet.EnvironmentType.Arid || planet.environmentType == Planet.EnvironmentType.Tundra)
                     if (race.environmentsCanPlaceColonyIn[o] == Planet.EnvironmentType.Desert || race.environmentsCanPlaceColonyIn[o] == Planet.EnvironmentType.Terran || race.environmentsCanPlaceColonyIn[o] == Planet.EnvironmentType.Ocean || race.environmentsCanPlaceColonyIn[o]== Planet.EnvironmentType.Ice)
                         goodfit = true;
@@ -2935,7 +2935,7 @@ namespace Predestination
             if (race.environmentsCanPlaceColonyIn[0] == Planet.EnvironmentType.Toxic && planet.environmentType == Planet.EnvironmentType.Toxic)
                 goodfit = true;
             if (planet.environmentType == Planet.EnvironmentType.Desert || planet.environmentType == Planet.EnvironmentType.Terran || planet.environmentType == Planet.EnvironmentType.Ice
-                    || planet.environmentType == Planet.EnvironmentType.Arctic || planet.environmentType == Planet.EnvironmentType.Ocean
+                    || planet.environmentType == Planet.EnvironmentType.Gaia || planet.environmentType == Planet.EnvironmentType.Ocean
                     || planet.environmentType == Planet.EnvironmentType.Swamp || planet.environmentType == Planet.EnvironmentType.Arid || planet.environmentType == Planet.EnvironmentType.Tundra)
                 if (race.environmentsCanPlaceColonyIn[0] == Planet.EnvironmentType.Desert || race.environmentsCanPlaceColonyIn[0] == Planet.EnvironmentType.Terran || race.environmentsCanPlaceColonyIn[0] == Planet.EnvironmentType.Ocean || race.environmentsCanPlaceColonyIn[0] == Planet.EnvironmentType.Ice)            
                     goodfit = true;

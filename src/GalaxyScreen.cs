@@ -1034,7 +1034,7 @@ namespace Predestination {
 		/// Picks the race's idle colony ship nearest the target. A ship with ftlSpeedCap 0 only
 		/// qualifies if it already sits at the target star. If no ship fits, nothing happens.
 		/// </summary>
-		public void SendColonyShip(int starToSendTo, int planetToSendTo, int race, PlanetAI ai) {
+		public void SendColonyShip(int starToSendTo, int planetToSendTo, int race, PlanetAI ai = null) {
 			Fleet colonyFleet = null;
 			Ship colonyShip = null;
 			float colonyShipDistFromTarget = float.MaxValue;
@@ -3353,7 +3353,7 @@ namespace Predestination {
 			}
 			var wormholeStarsUsed = new List<int>();
 			for (int i = 0; i < Level.galaxy.stars.Count; i++) {
-				if (Level.galaxy.stars[i].special != null && Level.galaxy.stars[i].special.type == Special.Type.Wormhole) {
+				if (Level.galaxy.stars[i].special != null && Level.galaxy.stars[i].special.type == Star.Special.SpecialType.Wormhole) {
 					if (wormholeStarsUsed.Contains(i))
 						continue;
 					if (Level.galaxy.stars[i].visited[Level.myRace] || Level.galaxy.stars[Level.galaxy.stars[i].wormhole].visited[Level.myRace] || GameOptions.CHEAT_OMNISCIENT || Level.races[Level.myRace].transdimensional) {
@@ -3385,7 +3385,7 @@ namespace Predestination {
 		/// <summary>
 		/// Draws the grid below the 3d star chart and the height lines from each star down to it.
 		/// </summary>
-		public void DrawStarChartPlane(float planealpha, float linesAlpha, bool splitSensorRange, float alphaInsideSensorRange, float alphaOutsideSensorRange, Star starOvered) {
+		public void DrawStarChartPlane(float planealpha, float linesAlpha, bool splitSensorRange, float alphaInsideSensorRange, float alphaOutsideSensorRange, Star starOvered = null) {
 			lock (instance.playableStarFieldLock) {
 				lock (instance.linesLock) {
 					lock (instance.gridsLock) {

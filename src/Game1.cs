@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
 using Predestination.ContentTracker;
-using SlimDX.XInput;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -39,7 +37,7 @@ namespace Predestination
 
         public AudioEngine audioEngine;
 
-        public Form form;
+        public GameWindow form;
 
         public static PlanetScreen planetScreen;
         public static GalaxyScreen galaxyScreen;
@@ -53,11 +51,11 @@ namespace Predestination
 
         public static Galaxy galaxy;
 
-        public static Cursor cursorStandard;
-        public static Cursor cursorThinking;
-        public static Cursor cursorWait;
+        public static MouseCursor cursorStandard;
+        public static MouseCursor cursorThinking;
+        public static MouseCursor cursorWait;
 
-        public static Cursor cursor;
+        public static MouseCursor cursor;
         static int oldWidth;
         static int oldHeight;
         public Game1()
@@ -80,18 +78,17 @@ namespace Predestination
 
             GameOptions.Initialize();
 
-            // The window handle is wrapped as a Windows Forms Form so its border style and cursor
-            // can be set directly.
-            form = (Form)Control.FromHandle(Window.Handle);
+            // The game window is kept so its border style can be set directly.
+            form = Window;
             if (GameOptions.graphicsBorderlessRESETADAPTOR)
             {
-                form.FormBorderStyle = FormBorderStyle.None;
+                form.IsBorderless = true;
             }
-            cursorStandard = Cursors.Arrow;
-            cursorThinking = Cursors.WaitCursor;
-            cursorWait = Cursors.WaitCursor;
+            cursorStandard = MouseCursor.Arrow;
+            cursorThinking = MouseCursor.Wait;
+            cursorWait = MouseCursor.Wait;
             cursor = cursorStandard;
-            form.Cursor = cursor;
+            Mouse.SetCursor(cursor);
 
             // The working directory is set to the executable's folder so relative paths such as
             // the Content root resolve no matter where the game was launched from.

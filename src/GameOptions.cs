@@ -5,7 +5,6 @@ using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
-using System.Windows.Forms;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -75,10 +74,10 @@ namespace Predestination
         /// </summary>
         internal static void ResetGraphicsAdaptor()
         {
-            Game1.reference.form.FormBorderStyle = FormBorderStyle.None;
+            Game1.reference.form.IsBorderless = true;
             if (!GameOptions.graphicsBorderlessRESETADAPTOR)
             {
-                Game1.reference.form.FormBorderStyle = FormBorderStyle.FixedSingle;
+                Game1.reference.form.IsBorderless = false;
             }
             Game1.reference.graphics.PreferredBackBufferWidth = GameOptions.screenWidth;
             Game1.reference.graphics.PreferredBackBufferHeight = GameOptions.screenHeight;
@@ -310,10 +309,10 @@ namespace Predestination
         {
             // Portable mode is chosen only by the presence of Content\portable.txt under the
             // working directory. Its contents are never read.
-            string facetPath = Path.Combine(Environment.CurrentDirectory, "Content\\portable.txt");
+            string facetPath = Path.Combine(Environment.CurrentDirectory, "Content/portable.txt");
             if (File.Exists(facetPath))
             {
-                applicationDataDirectory = Environment.CurrentDirectory + "\\AppData\\";
+                applicationDataDirectory = Environment.CurrentDirectory + "/AppData/";
                 if (!Directory.Exists(applicationDataDirectory))
                 {
                     Directory.CreateDirectory(applicationDataDirectory);
@@ -513,7 +512,7 @@ namespace Predestination
                 Directory.CreateDirectory(saveFileFolder);
             }
             // Callers get a trailing separator so they can append a file name directly.
-            return saveFileFolder + "\\";
+            return saveFileFolder + "/";
         }
 
         /// <summary>

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using System.Linq;
 using System.IO;
-using System.Windows.Forms;
 using System.Globalization;
 
 namespace Predestination
@@ -363,7 +361,7 @@ namespace Predestination
         private static void LoadPlanetLeaders(string directoryOverride = null)
         {
             availableLeaders = new List<PlanetLeader>();
-            string filepath = "Content\\planetleaders.txt";
+            string filepath = "Content/planetleaders.txt";
             if (directoryOverride != null && directoryOverride.Length > 0)
             {
                 filepath = directoryOverride;
@@ -520,7 +518,7 @@ namespace Predestination
         private static void LoadShipCaptains(string directoryOverride = null)
         {
             availableCaptains = new List<ShipCaptain>();
-            string filepath = "Content\\shipcaptains.txt";
+            string filepath = "Content/shipcaptains.txt";
             if (directoryOverride != null && directoryOverride.Length > 0)
             {
                 filepath = directoryOverride;
@@ -864,7 +862,7 @@ namespace Predestination
         public static void PickRaces(int numPlayers, List<Race> racesToExplicitlyPick, bool fakeGen)
         {
             races = new List<Race>();
-            string filepath = @"Content\Races\races.txt";
+            string filepath = "Content/Races/races.txt";
             string data = File.ReadAllText(filepath);
 
             // get rid of excess spaces

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Windows.Forms;
 
 using Microsoft.Xna.Framework;
 
@@ -32,15 +31,15 @@ namespace Predestination
 
 			if (singleplayerMission != null && singleplayerMission.realMission)
 			{
-				Building.LoadIntoPoolFromFile(singleplayerMission.directory + @"\Unique Buildings.txt");
-				Module.LoadIntoPoolFromFile(singleplayerMission.directory + @"\Unique Modules.txt");
-				Weapon.LoadIntoPoolFromFile(singleplayerMission.directory + @"\Unique Weapons.txt");
+				Building.LoadIntoPoolFromFile(singleplayerMission.directory + "/Unique Buildings.txt");
+				Module.LoadIntoPoolFromFile(singleplayerMission.directory + "/Unique Modules.txt");
+				Weapon.LoadIntoPoolFromFile(singleplayerMission.directory + "/Unique Weapons.txt");
 			}
 			for (int i = 0; i < races.Count; i++)
 			{
-				Building.LoadIntoPoolFromFile("Content\\Races\\" + races[i].name + "\\Unique Buildings.txt");
-				Module.LoadIntoPoolFromFile("Content\\Races\\" + races[i].name + "\\Unique Modules.txt");
-				Weapon.LoadIntoPoolFromFile("Content\\Races\\" + races[i].name + "\\Unique Weapons.txt");
+				Building.LoadIntoPoolFromFile("Content/Races/" + races[i].name + "/Unique Buildings.txt");
+				Module.LoadIntoPoolFromFile("Content/Races/" + races[i].name + "/Unique Modules.txt");
+				Weapon.LoadIntoPoolFromFile("Content/Races/" + races[i].name + "/Unique Weapons.txt");
 			}
 			// Research infrastructure is relinked to fresh clones from the pool, so it does not
 			// share state with loaded copies.

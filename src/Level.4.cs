@@ -29,8 +29,8 @@ namespace Predestination
 
 			string nameAI = "";
 			string nameP = "";
-			if (System.IO.File.Exists(mission.directory + "\\" + "shipcaptains.txt")) nameAI = mission.directory + "\\" + "shipcaptains.txt";
-			if (System.IO.File.Exists(mission.directory + "\\" + "planetleaders.txt")) nameP = mission.directory + "\\" + "planetleaders.txt";
+			if (System.IO.File.Exists(mission.directory + "/" + "shipcaptains.txt")) nameAI = mission.directory + "/" + "shipcaptains.txt";
+			if (System.IO.File.Exists(mission.directory + "/" + "planetleaders.txt")) nameP = mission.directory + "/" + "planetleaders.txt";
 			Level.LoadShipCaptains(nameAI);
 			Level.LoadPlanetLeaders(nameP);
 			Level.globalSendShips = new List<Ship>();
@@ -70,9 +70,9 @@ namespace Predestination
 			Building.Initialise();
 			Module.Initialise();
 			Weapon.Initialise();
-			Building.LoadIntoPoolFromFile(mission.directory + "\\" + "Unique Buildings.txt");
-			Module.LoadIntoPoolFromFile(mission.directory + "\\" + "Unique Modules.txt");
-			Weapon.LoadIntoPoolFromFile(mission.directory + "\\" + "Unique Weapons.txt");
+			Building.LoadIntoPoolFromFile(mission.directory + "/" + "Unique Buildings.txt");
+			Module.LoadIntoPoolFromFile(mission.directory + "/" + "Unique Modules.txt");
+			Weapon.LoadIntoPoolFromFile(mission.directory + "/" + "Unique Weapons.txt");
 
 
 			Level.myRace = mission.myRace;
@@ -465,8 +465,8 @@ namespace Predestination
 			RevertAllAncientRuins();
 			ReFindPlanets();
 
-			// Stone Age games skip re-exploring, leaving colonised worlds unexplored.
-			if (mission.mapEmpireAge != Level.EmpireAge.StoneAge)
+			// PreWarp games skip re-exploring, leaving colonised worlds unexplored.
+			if (mission.mapEmpireAge != Level.EmpireAge.PreWarp)
 			{
 				ReexploreColonisedWorlds();
 			}

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using CrashReporterDotNET;
 using System.Security.Permissions;
-using Savegames;
 using System.Runtime.ExceptionServices;
 using System.Security;
 

@@ -543,7 +543,7 @@ namespace Predestination
                             }
                         }
 
-                        if (globalSendShips[i].state == Ship.ShipState.Exist)
+                        if (globalSendShips[i].state == Ship.ShipState.Alive)
                         {
                             //Find destination star
                             int destStar = globalSendShips[i].fakeFleetStarDest;

@@ -415,7 +415,7 @@ namespace Predestination
                 Star starO = galaxy.stars[tradeRoutes[i].starOrigin];
                 Planet planetO = starO.planets[tradeRoutes[i].planetOrigin];
                 whyInvalid = planetO.CanTradeWith((int)tradeRoutes[i].owner, (int)tradeRoutes[i].starDestination, (int)tradeRoutes[i].planetDestination);
-                if (whyInvalid != Planet.CanTradeResponse.Valid)
+                if (whyInvalid != Planet.CanTradeResponse.CanTrade)
                 {
                     // i-- steps back so the next route is not skipped after removal.
                     tradeRoutes.RemoveAt(i--);
@@ -825,7 +825,7 @@ namespace Predestination
                 List<Ship> crashedShip = new List<Ship>();
                 string raceF = races[i].name;
                 string raceName = raceF;
-                string replacementPath = "Content\\Races\\" + raceF + "\\useModelsOverride.txt";
+                string replacementPath = "Content/Races/" + raceF + "/useModelsOverride.txt";
                 if (System.IO.File.Exists(replacementPath))
                 {
                     // The override file's text is used verbatim as the folder name, so stray
@@ -836,7 +836,7 @@ namespace Predestination
                 {
                     replacementPath = "Renegades";
                 }
-                string defaultPath = System.IO.Path.Combine(Shared.Content.RootDirectory,"Races\\" + raceName + "\\DefaultShipDesigns\\");
+                string defaultPath = System.IO.Path.Combine(Shared.Content.RootDirectory,"Races/" + raceName + "/DefaultShipDesigns/");
 
                 // Races with no homeworld get the era unlock but no ship. The checks come after
                 // the tech unlock for that reason.

@@ -158,7 +158,7 @@ namespace Predestination
         /// set, one guardian ship is spawned at Orion and advanced one turn. Either way, one popup
         /// is queued.
         /// </summary>
-        internal static void RevenantDecloakEvent(bool guardian)
+        internal static void RevenantDecloakEvent(bool guardian = true)
         {
 			if (singleplayerMission != null && singleplayerMission.realMission && singleplayerMission.revenantDecloakDisabled)
 			{

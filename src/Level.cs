@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using System.Reflection;
-using Predestination.PlanetAI;
+using static Predestination.PlanetAI;
 namespace Predestination
 {
     public static partial class Level
@@ -48,7 +48,7 @@ namespace Predestination
         [NonSerialized] public static VictoryScreen.VictoryCondition victoryCondition;
         public static void Load(int slotNumber)
         {
-            string verfile = GameOptions.GetSaveDirectory() + "Save" + slotNumber + "\\SaveFileInfo.ver";
+            string verfile = GameOptions.GetSaveDirectory() + "Save" + slotNumber + "/SaveFileInfo.ver";
             string savegameVersion = File.ReadAllText(verfile);
             var str = (savegameVersion ?? "").Replace(".", "");
             int result;
@@ -64,9 +64,9 @@ namespace Predestination
             {
                 try
                 {
-                    using (FileStream fileStream = new FileStream(GameOptions.GetSaveDirectory() + "Save" + slotNumber + "\\SaveFile.sav", FileMode.Open, FileAccess.Read, FileShare.Read))
+                    using (FileStream fileStream = new FileStream(GameOptions.GetSaveDirectory() + "Save" + slotNumber + "/SaveFile.sav", FileMode.Open, FileAccess.Read, FileShare.Read))
                     {
-                        System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binaryFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                        System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binaryFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter() { SurrogateSelector = new SerializationSurrogates() };
                         fileStream.Position = 0;
                         galaxy = (Galaxy)binaryFormatter.Deserialize(fileStream);
                         int num6 = (int)binaryFormatter.Deserialize(fileStream);
@@ -208,16 +208,16 @@ namespace Predestination
             Shared.victoryConditionMet = VictoryScreen.VictoryCondition.None;
             string path = GameOptions.GetSaveDirectory() + "Save" + slotNumber;
             Directory.CreateDirectory(path);
-            string filename = path + "\\SaveFile.sav";
-            string path2 = path + "\\SaveFileInfo.svi";
-            string path3 = path + "\\SaveFileInfo.ver";
+            string filename = path + "/SaveFile.sav";
+            string path2 = path + "/SaveFileInfo.svi";
+            string path3 = path + "/SaveFileInfo.ver";
             for (int saveattempts = 0; saveattempts < GameOptions.saveNumberOfRetries; saveattempts++)
             {
                 try
                 {
                     using (FileStream fileStream = File.Create(filename))
                     {
-                        System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binaryFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                        System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binaryFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter() { SurrogateSelector = new SerializationSurrogates() };
                         int num5 = 0;
                         int num6 = 0;
                         binaryFormatter.Serialize(fileStream, galaxy);
@@ -296,7 +296,7 @@ namespace Predestination
             {
                 try
                 {
-                    string shipsFolder = Path.Combine(GameOptions.GetAppDataDirectory(), "Saves\\Save" + slotNumber + "\\Ships");
+                    string shipsFolder = Path.Combine(GameOptions.GetAppDataDirectory(), "Saves/Save" + slotNumber + "/Ships");
                     if (Directory.Exists(shipsFolder))
                     {
                         Directory.Delete(shipsFolder, true);
@@ -331,7 +331,7 @@ namespace Predestination
             MainUI.SaveUpdate();
             GameOptions.SaveSettingsToFile();
         }
-        internal static bool BehindInPlanets(int racenum, int myRace, float severity)
+        internal static bool BehindInPlanets(int racenum, int myRace, float severity = 1.0f)
         {
             float p = GalaxyAI.planetsControlled[racenum].Count;
             float pc = GalaxyAI.planetsControlled[myRace].Count;
@@ -354,7 +354,7 @@ namespace Predestination
             }
             return p < (pc * (n / severity));
         }
-        internal static bool BehindInPopulation(int racenum, int myRace, float severity)
+        internal static bool BehindInPopulation(int racenum, int myRace, float severity = 1.0f)
         {
             float p = 0;
             for (int i = 0; i < GalaxyAI.planetsControlled[racenum].Count; i++)
@@ -381,7 +381,7 @@ namespace Predestination
             }            
             return p < (pc * (n / severity));
         }
-        internal static bool BehindInFleet(int racenum, int myRace, float severity)
+        internal static bool BehindInFleet(int racenum, int myRace, float severity = 1.0f)
         {
             float p = GalaxyAI.militaryFleetStrengthScore[racenum];
             float pc = GalaxyAI.militaryFleetStrengthScore[myRace];
@@ -418,7 +418,7 @@ namespace Predestination
                 singleplayerMission = new SingleplayerMission();
             }
         }
-        internal static bool BehindInResearchPoints(int racenum, int myRace, float severity)
+        internal static bool BehindInResearchPoints(int racenum, int myRace, float severity = 1.0f)
         {
             float p = GalaxyAI.totalRP[racenum];
             float pc = GalaxyAI.totalRP[myRace];           

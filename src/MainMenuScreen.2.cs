@@ -1,12 +1,8 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Predestination.Render;
-using Predestination.UI;
 using System;
 using System.Linq;
 using Microsoft.Xna.Framework.Audio;
-using Predestination.Common;
-using Predestination.Interop;
 using Microsoft.Xna.Framework.Input;
 
 namespace Predestination

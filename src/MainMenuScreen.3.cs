@@ -82,7 +82,7 @@ namespace Predestination
                 TutorialPopup.Initialise();
 
                 // Popups must be initialised before the tutorial script is loaded into them.
-                TutorialPopup.LoadTutorials("Content\\Tutorials\\1.txt");
+                TutorialPopup.LoadTutorials("Content/Tutorials/1.txt");
 
                 // The tutorial runs on a fixed tiny, young galaxy with two races and no revenant
                 // attacks, so its scripted steps always meet the same setup.
@@ -131,14 +131,14 @@ namespace Predestination
                 //-----------Initialisation----------
                 int i = 0;
                 modelsLeftToInitialise = 0;
-                string[] raceDirectories = System.IO.Directory.GetDirectories("Content\\Races\\");
+                string[] raceDirectories = System.IO.Directory.GetDirectories("Content/Races/");
                 // One model step runs per race directory.
                 modelsLeftToInitialise = raceDirectories.Length;
                 for (int m = 0; m < raceDirectories.Length; m++)
                 {
                     // Only the folder name is kept. It is used in the progress text and is not a
                     // path.
-                    raceDirectories[m] = raceDirectories[m].Replace("Content\\Races\\", "");
+                    raceDirectories[m] = raceDirectories[m].Replace("Content/Races/", "");
                 }
                 //Camera
                 if (firstOpenCounter == i++) { TransitionPosition = 0.5f; canAdvanceAFrame = true; FadeMessage = "Initialising Cameras..."; }

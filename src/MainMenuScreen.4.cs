@@ -2,19 +2,11 @@ using System;
 using System.IO.Compression;
 using System.Linq;
 using System.Management;
-using System.Windows.Forms;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Predestination.Achievements;
-using Predestination.Editors;
-using Predestination.GalaxyStory;
-using Predestination.Galaxy_Map;
-using Predestination.IncreaseLevelBonus;
-using Predestination.ImprovedInvasions;
-using Predestination.Zones;
 namespace Predestination
 {
     public partial class MainMenuScreen : GameScreen

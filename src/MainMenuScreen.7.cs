@@ -4,10 +4,8 @@ using Microsoft.Xna.Framework.Graphics;
 
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
-using System.Windows.Forms;
 using System.Drawing.Imaging;
 using Microsoft.Xna.Framework;
-using SlimDX.DirectSound;
 
 namespace Predestination
 {

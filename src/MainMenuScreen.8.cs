@@ -576,6 +576,5 @@ namespace Predestination
 			// Ends the batch opened at the top, even when no species was drawn.
 			SpriteBatchXNA.End();
 		}
-		private enum PanelMode { LoadGame, ChallengeMap, Options, StoryMode, None };
     }
 }

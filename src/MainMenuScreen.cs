@@ -131,7 +131,7 @@ namespace Predestination
 
         enum PanelMode
         {
-            None, NewGameGalaxy, NewGameRace, Options, Quit, Story, Challenge
+            None, NewGameGalaxy, NewGameRace, Options, Quit, Story, Challenge, LoadGame, ChallengeMap, StoryMode
         }
 
         /// <summary>
@@ -408,7 +408,7 @@ namespace Predestination
             saveRacesEliminated = new List<List<bool>>();
             for (int i = 0; i < 9; i++)
             {
-                string dir = GameOptions.GetSaveDirectory() + "Save" + (i + 1) + "\\Ships\\";
+                string dir = GameOptions.GetSaveDirectory() + "Save" + (i + 1) + "/Ships/";
                 if (Directory.Exists(dir))
                 {
                     List<string> races = new List<string>();
@@ -418,7 +418,7 @@ namespace Predestination
 
                     for (int j = 0; j < files.Length; j++)
                     {
-                        string eliminated = files[j] + "\\eliminated.tag";
+                        string eliminated = files[j] + "/eliminated.tag";
                         // The race name is the folder path with the Ships directory prefix
                         // removed.
                         string raceName = files[j].Replace(dir, "");

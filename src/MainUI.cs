@@ -60,6 +60,11 @@ namespace Predestination
         public static ColouredUIElement test1;
         public static ColouredUIElement test2;
         /// <summary>
+        /// What a window's HandleInput returns when it took the input: Window while it shows,
+        /// FleetCombatVictory (40 or more ends fleet combat input) on the frame it closes.
+        /// </summary>
+        public enum HandledWindow { Window = 1, FleetCombatVictory = 40 }
+        /// <summary>
         /// Queues a popup at the front, so it is shown before anything already waiting.
         /// </summary>
         public static void AddPopupToOpenedQueue(MainUI.PopupInfo popupInfo)
@@ -111,7 +116,7 @@ namespace Predestination
             // between menu buttons, before scaling. The second is the opacity of the black strip
             // behind the top bar. The file must exist and contain at least one comma, or
             // ReadAllText or the index into array throws.
-            string path = "Content\\UIimages\\" + GameOptions.UIName + "\\UIDetails.txt";
+            string path = "Content/UIimages/" + GameOptions.UIName + "/UIDetails.txt";
             string text = System.IO.File.ReadAllText(path);
             string[] array = text.Split(new char[]
             {
@@ -1897,7 +1902,7 @@ namespace Predestination
                     GameOptions.GetSaveDirectory(),
                     "Save",
                     i,
-                    "\\SaveFileInfo.svi"
+                    "/SaveFileInfo.svi"
                 });
                 if (System.IO.File.Exists(path))
                 {
@@ -1906,7 +1911,7 @@ namespace Predestination
                         GameOptions.GetSaveDirectory(),
                         "Save",
                         i,
-                        "\\SaveFileInfo.ver"
+                        "/SaveFileInfo.ver"
                     });
                     if (System.IO.File.Exists(path2))
                     {
@@ -2250,7 +2255,7 @@ namespace Predestination
         /// </summary>
         internal static void RescaleResolution()
         {
-            string path = "Content\\UIimages\\" + GameOptions.UIName + "\\UIDetails.txt";
+            string path = "Content/UIimages/" + GameOptions.UIName + "/UIDetails.txt";
             string text = System.IO.File.ReadAllText(path);
             string[] array = text.Split(new char[]
             {
@@ -2484,7 +2489,7 @@ namespace Predestination
                 this.topleftImagesScale.Add(scale);
                 this.topleftImagesPositionPercentage.Add(positionPercentage);
             }
-            public void AddTitle(string s, float fontSize, bool fontBold)
+            public void AddTitle(string s, float fontSize, bool fontBold = true)
             {
                 this.name = s;
             }
@@ -2499,7 +2504,7 @@ namespace Predestination
                 this.leftButtonText = buttonText;
                 this.leftButtonObject = buttonObject;
             }
-            public void AddRightButton(string buttonText, object buttonObject)
+            public void AddRightButton(string buttonText, object buttonObject = null)
             {
                 this.rightButtonText = buttonText;
                 this.rightButtonObject = buttonObject;
@@ -2669,7 +2674,7 @@ namespace Predestination
             {
                 this.openTaxWindow = true;
             }
-            internal void AddJingle(string jingleName, float jingleVolume)
+            internal void AddJingle(string jingleName, float jingleVolume = 0.5f)
             {
                 this.jingleName = jingleName;
                 this.jingleVolume = jingleVolume;

@@ -379,4 +379,12 @@ namespace Predestination
             bounds = new Rectangle(0, lineheight, button.bounds.Right, (int)totalTabHeight);
         }
     }
+
+    /// <summary>
+    /// Where a panel sits in its menu's panels list, in the order MainUI adds them.
+    /// </summary>
+    public static class MenuPanel
+    {
+        public enum Panels { ResearchPanel = 0, CouncilPanel = 1 }
+    }
 }

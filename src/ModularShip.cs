@@ -6,12 +6,10 @@ using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Media;
 using System.Text;
 using System.Globalization;
-using System.Windows.Forms;
 // ReSharper disable AccessToModifiedClosure
 // ReSharper disable ConvertToConstant.Local
 // ReSharper disable FieldCanBeMadeReadOnly.Local
@@ -595,7 +593,7 @@ namespace Predestination
             // The shared preview target is cleared on every call, so every 2D preview redraws the
             // ship from scratch. It uses PreserveContents, and without the clear an earlier ship
             // would show through.
-            Shared.Device.Clear(ClearOptions.DepthBuffer | ClearOptions.Target, Color.TransparentBlack, 1, 0);
+            Shared.Device.Clear(ClearOptions.DepthBuffer | ClearOptions.Target, Color.Transparent, 1, 0);
             var camDist = new Vector3(-1.5f, 1.5f, 1.5f);
             if (shipClass == Ship.ShipClass.Cruiser && hulls[0].multiHull)
             {

@@ -3,11 +3,8 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Media;
-using System.Windows.Forms;
 using Predestination;
 using System.Threading;
-using Predestination.Graphics;
-using Predestination.StarSystems;
 
 namespace Predestination
 {
@@ -414,8 +411,8 @@ namespace Predestination
             DiffuseColour[1] = new Vector4(0.6f, 0.6f, 0.8f, 1);
             DiffuseColour[2] = new Vector4(0.67f, 0.6f, 0.5f, 1);
 
-            SpecularColour[0] = Color.TransparentBlack.ToVector4();
-            SpecularColour[1] = Color.TransparentBlack.ToVector4();
+            SpecularColour[0] = Color.Transparent.ToVector4();
+            SpecularColour[1] = Color.Transparent.ToVector4();
             SpecularColour[2] = Color.Blue.ToVector4();
 
             DiffuseIntensity[0] = 1f;

@@ -405,7 +405,7 @@ public class ModularShipPart
     /// </summary>
     public void DrawFleetCombat(Camera camera, Vector3 position, Vector3 globalPosition, Quaternion rotation,
         Quaternion globalRotation, Ship.ShipState state, float scale, float alpha, int highlightPartID,
-        int highlightHullID, MirrorAxis flipOverride, int hullID, Random rand)
+        int highlightHullID = 0, MirrorAxis flipOverride = MirrorAxis.None, int hullID = 0, Random rand = null)
     {
         //Reset position recursion counter (for safety)
         getPositionEscapeCounter = 0;

@@ -374,7 +374,7 @@ namespace Predestination {
     internal static void Initialise() {
       pool = new Dictionary<string, Module> ();
 
-      string str = "Content\\modules.txt";
+      string str = "Content/modules.txt";
       LoadIntoPoolFromFile (str);
     }
 

@@ -107,7 +107,7 @@ namespace Predestination
             }
 
             // now add the others
-            string[] musicFileNames = System.IO.Directory.GetFiles(@"Content\Audio\Music\");
+            string[] musicFileNames = System.IO.Directory.GetFiles("Content/Audio/Music/").Select(f => f.Replace('/', '\\')).ToArray();
 
             foreach (string musicFileName in musicFileNames)
             {
@@ -218,7 +218,7 @@ namespace Predestination
                 oldglobalVolume = globalVolume;
             }
         }
-        public static void SetVolume(String soundName, float volume, Boolean stopatZero, float volumeTweak = 1F)
+        public static void SetVolume(String soundName, float volume, Boolean stopatZero = false, float volumeTweak = 1F)
         {
             if (GameOptions.musicVolume <= 0) return;
 

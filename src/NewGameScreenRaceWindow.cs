@@ -163,7 +163,7 @@ namespace Predestination
 				// A race may reuse another race's ship models when useModelsOverride.txt names
 				// that folder. The file text is used as read, so trailing whitespace or a newline
 				// becomes part of the folder name.
-				string text3 = "Content\\Races\\" + text + "\\useModelsOverride.txt";
+				string text3 = "Content/Races/" + text + "/useModelsOverride.txt";
 				if (File.Exists(text3))
 				{
 					text2 = File.ReadAllText(text3);
@@ -173,7 +173,7 @@ namespace Predestination
 					text3 = "Renegades";
 				}
 				List<string> list3 = new List<string>();
-				string text4 = Path.Combine(Shared.Content.RootDirectory, "Races\\" + text2 + "\\DefaultShipDesigns\\");
+				string text4 = Path.Combine(Shared.Content.RootDirectory, "Races/" + text2 + "/DefaultShipDesigns/");
 				// Throws DirectoryNotFoundException when the race, or its override, has no
 				// DefaultShipDesigns folder.
 				string[] files = Directory.GetFiles(text4, "*.ship");
@@ -251,7 +251,7 @@ namespace Predestination
 		{
 			this.races = new List<Race>();
 			Level.singleplayerMission = new SingleplayerMission();
-			string path = "Content\\Races\\races.txt";
+			string path = "Content/Races/races.txt";
 			string text = File.ReadAllText(path);
 			// Spaces around separators and all line breaks and tabs are stripped, so names may
 			// span lines. Spaces inside a name are kept.

@@ -36,6 +36,9 @@ namespace Predestination
 
         static unsafe NvOptimusEnablementExporter()
         {
+            // kernel32 exists only on Windows; elsewhere the default card choice stands.
+            if (!OperatingSystem.IsWindows())
+                return;
             Assembly ExeAssembly = Assembly.GetExecutingAssembly();
             IntPtr ExeAssemblyBaseAddr = IntPtr.Zero;
             // If the module for the executable can't be found, this quits without doing anything.

@@ -104,17 +104,17 @@ namespace Predestination
             {
                 // Help, feedback and bug-report each open a web page in the system's default
                 // handler. The game stays paused.
-                System.Diagnostics.Process.Start("http://game-support.example/bugreportgalaxy2");
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://game-support.example/bugreportgalaxy2") { UseShellExecute = true });
             }
 
             if (click && feedbackButton.Contains(x, y))
             {
-                System.Diagnostics.Process.Start("http://game-support.example/feedbackgalaxy2");
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://game-support.example/feedbackgalaxy2") { UseShellExecute = true });
             }
 
             if (click && helpButton.Contains(x, y))
             {
-                System.Diagnostics.Process.Start("http://game-support.example/helpgalaxy2");
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://game-support.example/helpgalaxy2") { UseShellExecute = true });
             }
 
         }

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
-using System.Windows.Forms;
 namespace Predestination
 {
 	public partial class Planet
@@ -1153,6 +1152,7 @@ namespace Predestination
 					text2 = text2 + text3 + "\n";
 				}
 			}
+			this.modString = text2;
 		}
 
 

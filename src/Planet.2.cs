@@ -4,8 +4,7 @@ using System.Linq;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using System.Windows.Forms;
-using Predestination.Spying;
+using static Predestination.Spying;
 
 namespace Predestination
 {
@@ -864,7 +863,7 @@ namespace Predestination
 		/// squares. A howMany of -1 replaces all of them. If there are fewer old deposits than
 		/// requested, only those are replaced.
 		/// </summary>
-		public void replaceDeposit(Deposit.DepositType oldDepositType, Deposit.DepositType newDepositType, int howMany)
+		public void replaceDeposit(Deposit.DepositType oldDepositType, Deposit.DepositType newDepositType, int howMany = -1)
 		{
 			List<int> oldDeps = new List<int>();
 			for (int i = 0; i < this.deposits.Count; i++)

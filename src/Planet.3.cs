@@ -26,7 +26,7 @@ namespace Predestination
                     {
                         // Surface resources are only placed on these environment types. On any
                         // other planet the call returns without placing anything.
-                        if (this.environmentType != Planet.EnvironmentType.Terran && this.environmentType != Planet.EnvironmentType.Ice && this.environmentType != Planet.EnvironmentType.Swamp && this.environmentType != Planet.EnvironmentType.Ocean && this.environmentType != Planet.EnvironmentType.Arid && this.environmentType != Planet.EnvironmentType.Tundra && this.environmentType != Planet.EnvironmentType.Desert && this.environmentType != Planet.EnvironmentType.Necroplanet && this.environmentType != Planet.EnvironmentType.Revenant)
+                        if (this.environmentType != Planet.EnvironmentType.Terran && this.environmentType != Planet.EnvironmentType.Ice && this.environmentType != Planet.EnvironmentType.Swamp && this.environmentType != Planet.EnvironmentType.Ocean && this.environmentType != Planet.EnvironmentType.Arid && this.environmentType != Planet.EnvironmentType.Tundra && this.environmentType != Planet.EnvironmentType.Desert && this.environmentType != Planet.EnvironmentType.Gaia && this.environmentType != Planet.EnvironmentType.Revenant)
                         {
                             return;
                         }
@@ -638,7 +638,7 @@ namespace Predestination
         /// </summary>
         internal void MakeRevenantHomeworld()
         {
-            this.planetCacheFile = this.PickCacheFile(Planet.EnvironmentType.Revenant, this.sizeClass, new Random(this.seed + 12));
+            this.planetCacheFile = PickCacheFile(Planet.EnvironmentType.Revenant, this.sizeClass, new Random(this.seed + 12));
             this.GeneratePlanet(null, null);
             this.parentStar.homeworld = true;
             this.Homeworld = true;

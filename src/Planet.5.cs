@@ -1,8 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Predestination.Internal;
-using Predestination.Internal.Content;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -746,7 +744,7 @@ namespace Predestination
             {
                 newmaxColonies++;
             }
-            if (Level.races[oldOwner].archetype == Race.Archetype.Insectoid && planet.terraformOcean == 1)
+            if (Level.races[oldOwner].archetype == Race.Archetype.Aquatic && planet.terraformOcean == 1)
             {
                 newmaxColonies++;
             }

@@ -10,9 +10,6 @@ using Microsoft.Xna.Framework.Input;
 
 using Predestination;
 
-using Forms = System.Windows.Forms;
-using SlimDX.Direct2D;
-using System.Windows.Forms;
 
 namespace Predestination
 {
@@ -945,7 +942,7 @@ namespace Predestination
                                     {
                                         organicEnv = true;
                                     }
-                                    if (environmentType == EnvironmentType.Farmland)
+                                    if (environmentType == EnvironmentType.Gaia)
                                     {
                                         organicEnv = true;
                                     }

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using Predestination;
 using CrashReporterDotNET;
-using Predestination.Diplomacy;
-using Predestination.Endgame;
-using Predestination.Saving;
-using Predestination.Spying;
-using Predestination.Systems;
+using static Predestination.Diplomacy;
+using static Predestination.Spying;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SlimDX;
@@ -199,7 +196,7 @@ namespace Predestination
                         // Exhausted ore under a metal-producing building becomes OreDepleted.
                         // Fields are copied from a freshly built deposit onto the existing entry,
                         // so its index in depositsConnected and in deposits stays the same.
-                        Deposit deposit2 = new Deposit(Deposit.DepositType.OreDepleted, deposit.sq, Planet.rand, this);
+                        Deposit deposit2 = new Deposit(Deposit.DepositType.OreDepleted, deposit.sq, rand, this);
                         this.deposits[this.infrastructure[i].depositsConnected[j]].depleted = deposit2.depleted;
                         this.deposits[this.infrastructure[i].depositsConnected[j]].canDeplete = deposit2.canDeplete;
                         this.deposits[this.infrastructure[i].depositsConnected[j]].depositAmount = deposit2.depositAmount;
@@ -241,7 +238,7 @@ namespace Predestination
                         Infrastructure infrastructure = null;
                         if (deposit.type == Deposit.DepositType.CrashedShip)
                         {
-                            Deposit deposit2 = new Deposit(Deposit.DepositType.ExcavatedShip, deposit.sq, Planet.rand, this);
+                            Deposit deposit2 = new Deposit(Deposit.DepositType.ExcavatedShip, deposit.sq, rand, this);
                             this.deposits[this.infrastructure[i].depositsConnected[j]].depleted = deposit2.depleted;
                             this.deposits[this.infrastructure[i].depositsConnected[j]].canDeplete = deposit2.canDeplete;
                             this.deposits[this.infrastructure[i].depositsConnected[j]].depositAmount = deposit2.depositAmount;
@@ -261,7 +258,7 @@ namespace Predestination
                             if (infrastructure != null)
                             {
                                 infrastructure.owner = this.infrastructure[i].owner;
-                                Deposit deposit3 = new Deposit(Deposit.DepositType.ExcavatedRuins2, deposit.sq, Planet.rand, this);
+                                Deposit deposit3 = new Deposit(Deposit.DepositType.ExcavatedRuins2, deposit.sq, rand, this);
                                 this.deposits[this.infrastructure[i].depositsConnected[j]].depleted = deposit3.depleted;
                                 this.deposits[this.infrastructure[i].depositsConnected[j]].canDeplete = deposit3.canDeplete;
                                 this.deposits[this.infrastructure[i].depositsConnected[j]].depositAmount = deposit3.depositAmount;
@@ -280,7 +277,7 @@ namespace Predestination
                             }
                             else
                             {
-                                Deposit deposit4 = new Deposit(Deposit.DepositType.ExcavatedRuins, deposit.sq, Planet.rand, this);
+                                Deposit deposit4 = new Deposit(Deposit.DepositType.ExcavatedRuins, deposit.sq, rand, this);
                                 this.deposits[this.infrastructure[i].depositsConnected[j]].depleted = deposit4.depleted;
                                 this.deposits[this.infrastructure[i].depositsConnected[j]].canDeplete = deposit4.canDeplete;
                                 this.deposits[this.infrastructure[i].depositsConnected[j]].depositAmount = deposit4.depositAmount;

@@ -471,7 +471,7 @@ namespace Predestination {
 						}
 					}
 					for (int i = 0; i < infrastructure.Count; i++) {
-						if (infrastructure[i].building != null && infrastructure[i].building.orbitalType != Building.OrbitalType.NotOrbital) {
+						if (infrastructure[i].building != null && infrastructure[i].building.orbitalType != Building.OrbitalType.None) {
 							if (!newinfrastructure.Contains(infrastructure[i])) {
 								newinfrastructure.Add(infrastructure[i]);
 								indexOrder.Add(i);

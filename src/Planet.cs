@@ -1175,9 +1175,9 @@ namespace Predestination
 
         public static string PickCacheFile(EnvironmentType envType, int sizeClass, Random randomR)
         {
-            // An environment with no cache table returns an empty string, and so does an empty
-            // file list.
-            if ((int)envType >= PlanetCacheSystem.planetCacheFiles.Count)
+            // An environment or size with no cache table returns an empty string, and so does an
+            // empty file list.
+            if ((int)envType >= PlanetCacheSystem.planetCacheFiles.Count || sizeClass > PlanetCacheSystem.planetCacheFiles[(int)envType].Count)
                 return "";
 
             // sizeClass is 1-based, matching its use in the constructor.
@@ -1195,7 +1195,7 @@ namespace Predestination
 
         public static string PickHomeworldCacheFile(string raceName, Random randomR)
         {
-            string homeworldPath = "Content\\Races\\" + raceName + "\\Homeworlds\\";
+            string homeworldPath = "Content/Races/" + raceName + "/Homeworlds/";
 
             // Directory.GetFiles throws if the folder is missing. The order of its results is not
             // guaranteed, so the same Random state can pick a different file on another machine.

@@ -1494,7 +1494,7 @@ namespace Predestination
 								if (stillNeeded && orbitalInfs[j].building.terraforming > 0) {
 									if (planet.environmentTypeOriginal == Planet.EnvironmentType.Arid ||
 										planet.environmentTypeOriginal == Planet.EnvironmentType.Desert ||
-										planet.environmentTypeOriginal == Planet.EnvironmentType.Forest ||
+										planet.environmentTypeOriginal == Planet.EnvironmentType.Gaia ||
 										planet.environmentTypeOriginal == Planet.EnvironmentType.Ice ||
 										planet.environmentTypeOriginal == Planet.EnvironmentType.Ocean ||
 										planet.environmentTypeOriginal == Planet.EnvironmentType.Swamp ||
@@ -1992,7 +1992,7 @@ namespace Predestination
 				bool desert = Level.races [planet.owner].environmentsCanPlaceColonyIn [0] == Planet.EnvironmentType.Desert && planet.percentageDesert > 0.1f;
 				bool submerged = Level.races [planet.owner].environmentsCanPlaceColonyIn [0] == Planet.EnvironmentType.Ocean && planet.waterHeight > 500;
 				bool arctic = Level.races [planet.owner].environmentsCanPlaceColonyIn [0] == Planet.EnvironmentType.Ice && planet.percentageIce > 0.1f;
-				bool natural = planet.environmentType == Planet.EnvironmentType.Tundra || planet.environmentType == Planet.EnvironmentType.Terran || planet.environmentType == Planet.EnvironmentType.Swamp || planet.environmentType == Planet.EnvironmentType.Ocean || planet.environmentType == Planet.EnvironmentType.Ice || planet.environmentType == Planet.EnvironmentType.Forest || planet.environmentType == Planet.EnvironmentType.Desert || planet.environmentType == Planet.EnvironmentType.Arid;
+				bool natural = planet.environmentType == Planet.EnvironmentType.Tundra || planet.environmentType == Planet.EnvironmentType.Terran || planet.environmentType == Planet.EnvironmentType.Swamp || planet.environmentType == Planet.EnvironmentType.Ocean || planet.environmentType == Planet.EnvironmentType.Ice || planet.environmentType == Planet.EnvironmentType.Gaia || planet.environmentType == Planet.EnvironmentType.Desert || planet.environmentType == Planet.EnvironmentType.Arid;
 				bool farmable = (arid || desert || arctic || submerged);
 				// Farming cities are ruled out with -1000 unless the planet is natural and has the
 				// race's home environment.

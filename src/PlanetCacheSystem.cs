@@ -177,7 +177,7 @@ namespace Predestination
                     {
                         planetSize = "Colossal";
                     }
-                    string path = "Content\\PlanetMaps\\PlanetCache\\" + ((Planet.EnvironmentType)i).ToString();
+                    string path = "Content/PlanetMaps/PlanetCache/" + ((Planet.EnvironmentType)i).ToString();
                     // Matches files whose names start with the size word. A missing folder throws
                     // DirectoryNotFoundException.
                     List<string> planetFiles = new List<string>(Directory.GetFiles(path, planetSize + "*.pln"));

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EleCS;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using MonoGame.Demos;
 
 namespace Predestination
 {
@@ -112,14 +110,14 @@ namespace Predestination
             // mask.
             scrollbar = new Scrollbar(modulePanelMask, 0, Scrollbar.ScrollbarType.FarRightBlock);
 
-            softLine = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\softline.png");
-            metalicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\metalicon.png");
-            moneyicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\moneyicon.png");
-            popicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\populationicon.png");
-            foodicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\foodicon.png");
-            coalicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\coalicon.png");
-            energyicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\powericonon.png");
-            researchicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\researchicon.png");
+            softLine = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\softline.png");
+            metalicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\metalicon.png");
+            moneyicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\moneyicon.png");
+            popicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\populationicon.png");
+            foodicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\foodicon.png");
+            coalicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\coalicon.png");
+            energyicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\powericonon.png");
+            researchicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\researchicon.png");
 
             hexTop = new ColouredUIElement("PlanetScreen\\Resource Top Indicator", 0, 0);
             hexMiddle = new ColouredUIElement("PlanetScreen\\Resource Middle Indicator", 0, 0);

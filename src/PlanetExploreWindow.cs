@@ -114,9 +114,9 @@ namespace Predestination
             base.background = new ColouredUIElement("", "\\Windows\\ShipDesign", "", topLeftX, topLeftY);
             this.modulePanelMask = new ColouredUIElement("", "\\ShipDesign Background", "", topLeftX, topLeftY);
             this.scrollbar = new Scrollbar(this.modulePanelMask, 0, Scrollbar.ScrollbarType.FarRightBlock);
-            this.softLine = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\softline.png");
-            this.metalicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\metalicon.png");
-            this.moneyicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\moneyicon.png");
+            this.softLine = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\softline.png");
+            this.metalicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\metalicon.png");
+            this.moneyicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\moneyicon.png");
             this.squareBackground = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Ship Design Panel Background.png");
             this.nameTab = new ColouredUIElement("", "\\PlanetScreen\\Planet Dropdown Tab White", "", 0, 0);
             this.ownerTab = new ColouredUIElement("", "\\PlanetScreen\\Planet Dropdown Tab White", "", 0, 0);
@@ -1136,7 +1136,7 @@ namespace Predestination
             }
             if (this.tooltipOver != null)
             {
-                Game1.cursor = System.Windows.Forms.Cursors.Help;
+                Game1.cursor = Microsoft.Xna.Framework.Input.MouseCursor.Hand;
             }
             // Hovering nothing, or moving to a different element, closes any open tooltip and
             // restarts the full delay.

@@ -46,15 +46,15 @@ namespace Predestination
             modulePanelMask = new ColouredUIElement("", "\\ShipDesign Background", "", topLeftX, topLeftY);
             this.scrollbar = new Scrollbar(modulePanelMask, 0, Scrollbar.ScrollbarType.RightBlock);
 
-            softLine = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\softline.png");
+            softLine = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\softline.png");
 
-            metalicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\metalicon.png");
-            moneyicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\moneyicon.png");
-            popicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\populationicon.png");
-            foodicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\foodicon.png");
-            coalicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\coalicon.png");
-            energyicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\powericonon.png");
-            researchicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\researchicon.png");
+            metalicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\metalicon.png");
+            moneyicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\moneyicon.png");
+            popicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\populationicon.png");
+            foodicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\foodicon.png");
+            coalicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\coalicon.png");
+            energyicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\powericonon.png");
+            researchicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\researchicon.png");
 
             this.smallTab = new ColouredUIElement("", "PlanetScreen\\PlanetScreen Small Tab", "", 0, 0);
             this.mediumTab = new ColouredUIElement("", "PlanetScreen\\PlanetScreen Medium Tab", "", 0, 0);

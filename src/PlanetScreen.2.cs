@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
-using System.Windows.Forms;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 
@@ -89,7 +88,7 @@ namespace Predestination
             biosphereMetal.built = true;
             biosphereGlass.built = true;
 
-            scouticon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\scouticon.png");
+            scouticon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\scouticon.png");
 
             upgradeButton = new ColouredUIElement("Upgrade");
 
@@ -203,27 +202,27 @@ namespace Predestination
 
             infrastructureStatWindow = new PlanetScreenInfrastructureStatWindow("Ship", 0, 0, 0, 0);
 
-            roadTex = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Straight.png");
-            roadTexCurved = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Curved.png");
-            roadTex2 = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Railway Straight.png");
-            roadTexCurved2 = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Railway Curved.png");
-            roadTex3 = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Tube Straight.png");
-            roadTexCurved3 = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Tube Curved.png");
-            roadTex4 = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Underground Straight.png");
-            roadTexCurved4 = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Underground Curved.png");
-            roadTex5 = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Teleporter Straight.png");
-            roadTexCurved5 = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Teleporter Curved.png");
+            roadTex = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Straight.png");
+            roadTexCurved = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Curved.png");
+            roadTex2 = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Railway Straight.png");
+            roadTexCurved2 = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Railway Curved.png");
+            roadTex3 = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Tube Straight.png");
+            roadTexCurved3 = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Tube Curved.png");
+            roadTex4 = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Underground Straight.png");
+            roadTexCurved4 = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Underground Curved.png");
+            roadTex5 = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Teleporter Straight.png");
+            roadTexCurved5 = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Teleporter Curved.png");
 
-            ghostroadTex = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Straight.png");
-            ghostroadTexCurved = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Curved.png");
-            ghostroadTex2 = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Railway Straight.png");
-            ghostroadTexCurved2 = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Railway Curved.png");
-            ghostroadTex3 = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Tube Straight.png");
-            ghostroadTexCurved3 = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Tube Curved.png");
-            ghostroadTex4 = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Underground Straight.png");
-            ghostroadTexCurved4 = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Underground Curved.png");
-            ghostroadTex5 = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Teleporter Straight.png");
-            ghostroadTexCurved5 = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Teleporter Curved.png");
+            ghostroadTex = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Straight.png");
+            ghostroadTexCurved = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Curved.png");
+            ghostroadTex2 = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Railway Straight.png");
+            ghostroadTexCurved2 = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Railway Curved.png");
+            ghostroadTex3 = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Tube Straight.png");
+            ghostroadTexCurved3 = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Tube Curved.png");
+            ghostroadTex4 = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Underground Straight.png");
+            ghostroadTexCurved4 = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Underground Curved.png");
+            ghostroadTex5 = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Teleporter Straight.png");
+            ghostroadTexCurved5 = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\Road Teleporter Curved.png");
 
             roadHandler = new RoadHandler(roadTex, roadTexCurved, starNumber, planetNumber, Road.RoadType.Road);
             roadHandlerRailway = new RoadHandler(roadTex2, roadTexCurved2, starNumber, planetNumber, Road.RoadType.Railway);

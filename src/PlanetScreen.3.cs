@@ -149,6 +149,13 @@ public partial class PlanetScreen : GameScreen
         terrain.zoffset = 30000 - (int)((float)colonyzoomHeight * 30000f);
     }
 
+    public override void HandleInput(ref GameTime gameTime, ref int x, ref int y, ref int xdif, ref int ydif, ref int scrolldif, ref bool click, ref bool clickRelease, ref bool rightClick, ref bool rightClickRelease, ref bool leftmousedown, ref bool rightmousedown, ref bool doubleClick)
+    {
+        MainUI.HandleInput(this, ref gameTime, ref x, ref y, ref xdif, ref ydif, ref scrolldif, ref click, ref clickRelease, ref rightClick, ref rightClickRelease, ref leftmousedown, ref rightmousedown, ref doubleClick);
+        if (!Shared.executingEndTurnMethod)
+            HandleRadialMenus(x, y, click, rightClickRelease);
+    }
+
     /// <summary>
     /// At planet scale, this routes right-click ring menus in priority order: roads, then cities,
     /// then facilities, then the map-overlay menu. alreadyOpenedOne makes sure one right-click

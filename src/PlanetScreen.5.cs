@@ -244,7 +244,7 @@ namespace Predestination
 
                 // Only the depth buffer is cleared, so the colony draws over the terrain while the
                 // colour already drawn is kept.
-                Shared.Device.Clear(ClearOptions.DepthBuffer, Color.TransparentBlack, 1, 0);
+                Shared.Device.Clear(ClearOptions.DepthBuffer, Color.Transparent, 1, 0);
 
                 planet.colonies[colonyNearest].Draw(colonyPlaneCentres, terrain.zoffset, GetColonySquare(MouseHandler.x, MouseHandler.y, 0));
 

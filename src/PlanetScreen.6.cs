@@ -6,9 +6,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
-using System.Windows.Forms;
 
-using EventInput;
 using Color = Microsoft.Xna.Framework.Color;
 using Point = Microsoft.Xna.Framework.Point;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;
@@ -456,7 +454,7 @@ namespace Predestination
         /// The parameter j is not used. This method places one pulsing or steady icon on the curved
         /// surface with the same maths as the deposit icons.
         /// </summary>
-        public void DrawQuadOnSurface(int j, Quad quad, Vector3 pos, float alpha, Vector3 camCorrect, Color colour, bool pulse)
+        public void DrawQuadOnSurface(int j, Quad quad, Vector3 pos, float alpha, Vector3 camCorrect, Color colour, bool pulse = false)
         {
             float dd = Vector3.Distance(new Vector3(pos.X - Shared.cameraPlanet.cameraPosition.X, pos.Y, pos.Z - Shared.cameraPlanet.cameraPosition.Z), Vector3.Zero);
             float d = (dd * dd / 2560000);
@@ -750,8 +748,8 @@ namespace Predestination
                         {
                             if (transp)
                             {
-                                gridsBorder[squares[j] * 12 + i * 2].Color = Color.TransparentBlack;
-                                gridsBorder[squares[j] * 12 + i * 2 + 1].Color = Color.TransparentBlack;
+                                gridsBorder[squares[j] * 12 + i * 2].Color = Color.Transparent;
+                                gridsBorder[squares[j] * 12 + i * 2 + 1].Color = Color.Transparent;
                             }
                         }
                     }

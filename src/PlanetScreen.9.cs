@@ -189,76 +189,76 @@ namespace Predestination
         /// </summary>
         public void SetUpUI()
         {
-            combatQuadHexTex = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\PlanetScreen\hex plain.png");
-            combatQuadHealthBackgroundTex = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\PlanetScreen\city health hex plain.png");
-            combatQuadHealthRedTex = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\PlanetScreen\city health hex red.png");
+            combatQuadHexTex = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\PlanetScreen\hex plain.png");
+            combatQuadHealthBackgroundTex = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\PlanetScreen\city health hex plain.png");
+            combatQuadHealthRedTex = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\PlanetScreen\city health hex red.png");
             combatQuadStarRatingsTex = new Texture2D[10];
-            combatQuadStarRatingsTex[0] = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\PlanetScreen\bronze star one.png");
-            combatQuadStarRatingsTex[1] = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\PlanetScreen\bronze star two.png");
-            combatQuadStarRatingsTex[2] = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\PlanetScreen\bronze star three.png");
-            combatQuadStarRatingsTex[3] = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\PlanetScreen\silver star one.png");
-            combatQuadStarRatingsTex[4] = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\PlanetScreen\silver star two.png");
-            combatQuadStarRatingsTex[5] = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\PlanetScreen\silver star three.png");
-            combatQuadStarRatingsTex[6] = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\PlanetScreen\gold star one.png");
-            combatQuadStarRatingsTex[7] = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\PlanetScreen\gold star two.png");
-            combatQuadStarRatingsTex[8] = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\PlanetScreen\gold star three.png");
-            combatQuadStarRatingsTex[9] = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\PlanetScreen\gold star four.png");
+            combatQuadStarRatingsTex[0] = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\PlanetScreen\bronze star one.png");
+            combatQuadStarRatingsTex[1] = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\PlanetScreen\bronze star two.png");
+            combatQuadStarRatingsTex[2] = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\PlanetScreen\bronze star three.png");
+            combatQuadStarRatingsTex[3] = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\PlanetScreen\silver star one.png");
+            combatQuadStarRatingsTex[4] = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\PlanetScreen\silver star two.png");
+            combatQuadStarRatingsTex[5] = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\PlanetScreen\silver star three.png");
+            combatQuadStarRatingsTex[6] = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\PlanetScreen\gold star one.png");
+            combatQuadStarRatingsTex[7] = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\PlanetScreen\gold star two.png");
+            combatQuadStarRatingsTex[8] = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\PlanetScreen\gold star three.png");
+            combatQuadStarRatingsTex[9] = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\PlanetScreen\gold star four.png");
             numbers = new Texture2D[101];
             // Loads 0.png through 100.png. A missing file in this range makes the content load
             // throw, and screen setup stops.
             for (int i = 0; i < 101; i++)
             {
-                numbers[i] = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\Numbers\" + i + ".png"); ;
+                numbers[i] = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\Numbers\" + i + ".png"); ;
             }
             percents = new Texture2D[101];
             for (int i = 0; i < 101; i++)
             {
-                percents[i] = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\Percents\" + i + ".png"); ;
+                percents[i] = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\Percents\" + i + ".png"); ;
             }
-            shieldTex = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\PlanetScreen\cityshield.png");
-            mineralIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\mineralicon.png");
-            coalIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\coalicon.png");
-            researchIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\researchicon.png");
+            shieldTex = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\PlanetScreen\cityshield.png");
+            mineralIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\mineralicon.png");
+            coalIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\coalicon.png");
+            researchIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\researchicon.png");
             // The crop and food icons both load foodicon.png, so they show the same image.
-            cropIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\foodicon.png");
-            uraniumIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\uraniumicon.png");
-            unknownIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\unknowndepositicon.png");
-            errorIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\errordepositicon.png");
-            populationIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\populationicon.png");
-            metalIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\metalicon.png");
-            foodIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\foodicon.png");
-            moneyIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\moneyicon.png");
+            cropIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\foodicon.png");
+            uraniumIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\uraniumicon.png");
+            unknownIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\unknowndepositicon.png");
+            errorIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\errordepositicon.png");
+            populationIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\populationicon.png");
+            metalIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\metalicon.png");
+            foodIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\foodicon.png");
+            moneyIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\moneyicon.png");
 
-            cactusIcon      = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\cactusicon.png");
-            gasAmmoniaIcon  = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\gasammoniaicon.png");
-            gasMethaneIcon  = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\gasmethaneicon.png");
-            gasXenonIcon    = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\gasxenonicon.png");
-            coffeebeanIcon  = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\coffeebeansicon.png");
-            coralIcon       = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\coralicon.png");
-            fishIcon        = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\fishicon.png");
-            heliumIcon      = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\helium3icon.png");
-            landanimalsIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\landanimalsicon.png");
-            osmiumIcon      = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\osmiumicon.png");
-            neodymiumIcon   = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\neodymiumicon.png");
-            terranHexIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\Hex Icon Terran.png");
-            desertHexIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\Hex Icon Desert.png");
-            iceHexIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\Hex Icon Ice.png");
-            oceanHexIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\Hex Icon Ocean.png");
-            toxicHexIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\Hex Icon Toxic.png");
-            barrenHexIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\Hex Icon Barren.png");
-            moltenHexIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\Hex Icon Molten.png");
-            swampHexIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\Hex Icon Swamp.png");
-            gaiaHexIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\Hex Icon Gaia.png");
-            hardyLandIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\Hex Icon Hardy.png");
-            ancientruinsIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\ancientruinsicon.png");
-            crashedshipIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\crashedshipicon.png");
-            energyIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\powericonon.png");
-            noEnergyIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\powericonoff.png");
-            crystalsIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\crystalsicon.png");
-            golddepositsIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\golddepositsicon.png");
-            splintercolonyIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\splintercolonyicon.png");
-            tribeIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\tribeicon.png");
-            geothermalIcon = Shared.Content.Load<Texture2D>(@"UIImages\" + GameOptions.UIName + @"\geothermalicon.png");
+            cactusIcon      = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\cactusicon.png");
+            gasAmmoniaIcon  = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\gasammoniaicon.png");
+            gasMethaneIcon  = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\gasmethaneicon.png");
+            gasXenonIcon    = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\gasxenonicon.png");
+            coffeebeanIcon  = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\coffeebeansicon.png");
+            coralIcon       = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\coralicon.png");
+            fishIcon        = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\fishicon.png");
+            heliumIcon      = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\helium3icon.png");
+            landanimalsIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\landanimalsicon.png");
+            osmiumIcon      = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\osmiumicon.png");
+            neodymiumIcon   = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\neodymiumicon.png");
+            terranHexIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\Hex Icon Terran.png");
+            desertHexIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\Hex Icon Desert.png");
+            iceHexIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\Hex Icon Ice.png");
+            oceanHexIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\Hex Icon Ocean.png");
+            toxicHexIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\Hex Icon Toxic.png");
+            barrenHexIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\Hex Icon Barren.png");
+            moltenHexIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\Hex Icon Molten.png");
+            swampHexIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\Hex Icon Swamp.png");
+            gaiaHexIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\Hex Icon Gaia.png");
+            hardyLandIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\Hex Icon Hardy.png");
+            ancientruinsIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\ancientruinsicon.png");
+            crashedshipIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\crashedshipicon.png");
+            energyIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\powericonon.png");
+            noEnergyIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\powericonoff.png");
+            crystalsIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\crystalsicon.png");
+            golddepositsIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\golddepositsicon.png");
+            splintercolonyIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\splintercolonyicon.png");
+            tribeIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\tribeicon.png");
+            geothermalIcon = Shared.Content.Load<Texture2D>(@"UIimages\" + GameOptions.UIName + @"\geothermalicon.png");
         }
 
         private int GetClosestMapSquareByRayPlaneIntersection(int xPosition, int yPosition)

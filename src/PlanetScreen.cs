@@ -4,7 +4,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using System.Timers;
@@ -93,7 +92,7 @@ namespace Predestination
         /// <summary>
         /// The previewed road starts as a plain road until another type is chosen.
         /// </summary>
-        private Road.RoadType ghostRoadType = Road.RoadType.ROAD;
+        private Road.RoadType ghostRoadType = Road.RoadType.Road;
         private bool plantedRecently;
         /// <summary>
         /// Starts at -1, which no zero-based index can equal, until a colony index is stored here.

@@ -245,7 +245,7 @@ namespace Predestination
         /// </summary>
         public int HandleInput(bool click, bool clickRelease, bool rightclick, bool rightmousedown, bool leftmousedown, int x, int y, int xdif, int ydif, int scrolldif)
         {
-            if (PlanetScreen.instance.resourceWindow.graphActivatedType != PlanetScreenResourceWindow.GraphType.Undefined)
+            if (PlanetScreen.instance.resourceWindow.graphActivatedType != PlanetScreenResourceWindow.ResourceTypeW.None)
                 return 0;
             if (this.bounds.Contains(x, y))
             {
@@ -587,7 +587,7 @@ namespace Predestination
                     // set, so captured buildings show the design of the race that built them.
                     if (inf.building.originalOwner >= 0)
                         owner = inf.building.originalOwner;
-                    Ship buildingProject = Level.races[owner].FindShipDesign((Ship)inf.building.shipInFleetCombat[0]);
+                    Ship buildingProject = Level.races[owner].FindShipDesign(inf.building.shipInFleetCombat[0]);
                     buildingProject.Draw2D(Shared.cameraPlanet, pos, Vector3.Zero, 0.034f, 0);
                 }
                 else

@@ -380,7 +380,7 @@ namespace Predestination
             }
 
             // -1 tells the caller that input was blocked while a graph is open.
-            if (PlanetScreen.instance.resourceWindow.graphActivatedType != PlanetScreenResourceWindow.GraphType.none)
+            if (PlanetScreen.instance.resourceWindow.graphActivatedType != PlanetScreenResourceWindow.ResourceTypeW.None)
             {
                 //Block input when the graph is activated.
                 return -1;
@@ -529,13 +529,13 @@ namespace Predestination
 
             float _alpha = transition;
 
-            if (PlanetScreen.instance.resourceWindow.graphActivatedType != PlanetScreenResourceWindow.GraphType.none)
+            if (PlanetScreen.instance.resourceWindow.graphActivatedType != PlanetScreenResourceWindow.ResourceTypeW.None)
             {
                 // While a resource graph is showing, the panel fades out as the graph fades in,
                 // never brighter than the window's own transition.
                 _alpha = Math.Min(transition, 1f - PlanetScreen.instance.resourceWindow.graphAlpha);
             }
-            if (PlanetScreen.instance.resourceWindow.graphActivatedTypePrevious != PlanetScreenResourceWindow.GraphType.none)
+            if (PlanetScreen.instance.resourceWindow.graphActivatedTypePrevious != PlanetScreenResourceWindow.ResourceTypeW.None)
             {
                 // Any previous graph type forces the content fully transparent; this runs after
                 // the graph-alpha step, so it overrides it.

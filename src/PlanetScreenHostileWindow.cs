@@ -792,7 +792,7 @@ namespace Predestination
             }
             // Tab clicks are handled before this check, so the tabs still work while a resource
             // graph is open. Everything in the list below is blocked until the graph closes.
-            if (PlanetScreen.instance.resourceWindow.graphActivatedType != PlanetScreenResourceWindow.GraphType.None)
+            if (PlanetScreen.instance.resourceWindow.graphActivatedType != PlanetScreenResourceWindow.ResourceTypeW.None)
             {
                 return 0;
             }
@@ -1087,11 +1087,11 @@ namespace Predestination
 
             float alpha = 1 - PlanetScreen.instance.colonyWindow.transition;
             alpha = Math.Min(alpha, 1 - PlanetScreen.instance.infrastructureStatWindow.transition);
-            if (PlanetScreen.instance.resourceWindow.graphActivatedType != PlanetScreenResourceWindow.GraphType.None)
+            if (PlanetScreen.instance.resourceWindow.graphActivatedType != PlanetScreenResourceWindow.ResourceTypeW.None)
             {
                 alpha = Math.Min(alpha, 1 - PlanetScreen.instance.resourceWindow.graphAlpha);
             }
-            if (PlanetScreen.instance.resourceWindow.graphActivatedTypePrevious != PlanetScreenResourceWindow.GraphType.None)
+            if (PlanetScreen.instance.resourceWindow.graphActivatedTypePrevious != PlanetScreenResourceWindow.ResourceTypeW.None)
             {
                 // While a resource graph is closing, the list stays fully hidden instead of fading
                 // back in alongside it.

@@ -370,7 +370,7 @@ namespace Predestination
         {
             // While a resource graph is open, this panel takes no input except a click on its tab,
             // which closes the graph.
-            if (PlanetScreen.instance.resourceWindow.graphActivatedType != PlanetScreenResourceWindow.Graph.None)
+            if (PlanetScreen.instance.resourceWindow.graphActivatedType != PlanetScreenResourceWindow.ResourceTypeW.None)
             {
                 if (click && this.singleTab.bounds.Contains(x, y))
                 {
@@ -427,11 +427,11 @@ namespace Predestination
             else
             {
                 float mainWindowTransition = transition;
-                if (PlanetScreen.instance.resourceWindow.graphActivatedType != PlanetScreenResourceWindow.Graph.None)
+                if (PlanetScreen.instance.resourceWindow.graphActivatedType != PlanetScreenResourceWindow.ResourceTypeW.None)
                 {
                     mainWindowTransition = Math.Min(transition, 1f - PlanetScreen.instance.resourceWindow.graphAlpha);
                 }
-                if (PlanetScreen.instance.resourceWindow.graphActivatedTypePrevious != PlanetScreenResourceWindow.Graph.None)
+                if (PlanetScreen.instance.resourceWindow.graphActivatedTypePrevious != PlanetScreenResourceWindow.ResourceTypeW.None)
                 {
                     mainWindowTransition = 0f;
                 }
@@ -475,7 +475,7 @@ namespace Predestination
 
                     this.singleTab.Draw(taxTransition, 0);
 
-                    if (PlanetScreen.instance.resourceWindow.graphActivatedType != PlanetScreenResourceWindow.Graph.None)
+                    if (PlanetScreen.instance.resourceWindow.graphActivatedType != PlanetScreenResourceWindow.ResourceTypeW.None)
                     {
                         return;
                     }

@@ -794,7 +794,7 @@ namespace Predestination
 
 			// The tab switch above already happened; everything after this is suppressed while a
 			// graph is shown.
-			if (PlanetScreen.instance.resourceWindow.graphActivatedType != PlanetResourceGraphWindow.GraphType.None)
+			if (PlanetScreen.instance.resourceWindow.graphActivatedType != PlanetScreenResourceWindow.ResourceTypeW.None)
 				return 0;
 
 
@@ -882,7 +882,7 @@ namespace Predestination
 
 			// True for Arid, Desert, Radiated, Ice, Ocean, Swamp, Terran and Tundra. Soil
 			// enrichment and oil drilling need one of these.
-			isClimate = !(planet.environmentType != Planet.EnvironmentType.Arid && planet.environmentType != Planet.EnvironmentType.Desert && planet.environmentType != Planet.EnvironmentType.Radiated && planet.environmentType != Planet.EnvironmentType.Ice && planet.environmentType != Planet.EnvironmentType.Ocean && planet.environmentType != Planet.EnvironmentType.Swamp && planet.environmentType != Planet.EnvironmentType.Terran) || (planet.environmentType == Planet.EnvironmentType.Tundra);
+			isClimate = !(planet.environmentType != Planet.EnvironmentType.Arid && planet.environmentType != Planet.EnvironmentType.Desert && planet.environmentType != Planet.EnvironmentType.Gaia && planet.environmentType != Planet.EnvironmentType.Ice && planet.environmentType != Planet.EnvironmentType.Ocean && planet.environmentType != Planet.EnvironmentType.Swamp && planet.environmentType != Planet.EnvironmentType.Terran) || (planet.environmentType == Planet.EnvironmentType.Tundra);
 
 			// Clicking the selected scout again clears the selection; clicking another scout
 			// selects it. mouseoverScout is set while drawing.
@@ -1350,10 +1350,10 @@ namespace Predestination
 				// showing / hiding
 				float alpha = 1.0f - PlanetScreen.instance.colonyWindow.transition;
 				alpha = Math.Min(alpha, 1.0f - PlanetScreen.instance.infrastructureStatWindow.transition);
-				if (PlanetScreen.instance.resourceWindow.graphActivatedType != PlanetResourceGraphWindow.GraphType.None)
+				if (PlanetScreen.instance.resourceWindow.graphActivatedType != PlanetScreenResourceWindow.ResourceTypeW.None)
 					alpha = Math.Min(alpha, 1.0f - PlanetScreen.instance.resourceWindow.graphAlpha);
 				// While a previous graph type is still set, the inner panel is hidden completely.
-				if (PlanetScreen.instance.resourceWindow.graphActivatedTypePrevious != PlanetResourceGraphWindow.GraphType.None)
+				if (PlanetScreen.instance.resourceWindow.graphActivatedTypePrevious != PlanetScreenResourceWindow.ResourceTypeW.None)
 					alpha = 0.0f;
 				// starting off with a pop up
 				float alphaNoTrans = 1.0f - PlanetScreen.instance.colonyWindow.transition;
@@ -1441,7 +1441,7 @@ namespace Predestination
 		{
 			SpriteBatchXNA.End();
 			Shared.Device.Clear(ClearOptions.Stencil, Color.Black, 0f, 0);
-			SpriteBatchXNA.Begin(GraphicsStates.State.StencilMaskDraw, alphaTest: SpriteBatchXNA.alphaTestEffect);
+			SpriteBatchXNA.Begin(GraphicsStates.State.StencilMaskDraw, SpriteSortMode.Immediate, SpriteBatchXNA.alphaTestEffect);
 			SpriteBatchXNA.Draw(PlanetScreen.instance.globalWindow.modulePanelMask.whiteImage, PlanetScreen.instance.globalWindow.modulePanelMask.bounds, Color.White);
 			SpriteBatchXNA.End();
 			SpriteBatchXNA.Begin(GraphicsStates.State.StencilUseAlphaBlend);
@@ -1790,7 +1790,7 @@ namespace Predestination
 
 				if (!Level.races[planet.originalOwner].enableForgePatchCanabalism)
                 {
-					Texture2D tex = MainUI.researchMenu.panels[0].lockedTechImage;
+					Texture2D tex = ((ResearchPanel)MainUI.researchMenu.panels[0]).lockedTechImage;
 					int dim = (int)(forgeCannabalismButton.bounds.Width);
 					int height = (int)(((float)dim / (float)tex.Width) * tex.Height);
 					dark = transColour2Red;
@@ -1853,7 +1853,7 @@ namespace Predestination
 
 				if (!Level.races[planet.originalOwner].enableSeedShip)
 				{
-					Texture2D tex = MainUI.researchMenu.panels[0].lockedTechImage;
+					Texture2D tex = ((ResearchPanel)MainUI.researchMenu.panels[0]).lockedTechImage;
 					int dim = (int)(forgeConstructSeedShipButton.bounds.Width);
 					int height = (int)(((float)dim / (float)tex.Width) * tex.Height);
 					dark = transColour2Red;
@@ -1968,7 +1968,7 @@ namespace Predestination
 
 				if (!Level.races[planet.originalOwner].enableForgePatchAntiVirus)
 				{
-					Texture2D tex = MainUI.researchMenu.panels[0].lockedTechImage;
+					Texture2D tex = ((ResearchPanel)MainUI.researchMenu.panels[0]).lockedTechImage;
 					int dim = (int)(forgeVirusScanButton.bounds.Width*0.75f);
 					int height = (int)(((float)dim / (float)tex.Width) * tex.Height);
 					dark = transColour2Red;
@@ -2023,7 +2023,7 @@ namespace Predestination
 
 				if (!Level.races[planet.originalOwner].enableForgePatchSpyScan)
 				{
-					Texture2D tex = MainUI.researchMenu.panels[0].lockedTechImage;
+					Texture2D tex = ((ResearchPanel)MainUI.researchMenu.panels[0]).lockedTechImage;
 					int dim = (int)(forgeSpyScanButton.bounds.Width * 0.75f);
 					int height = (int)(((float)dim / (float)tex.Width) * tex.Height);
 					dark = transColour2Red;
@@ -2080,7 +2080,7 @@ namespace Predestination
 
 				if (!Level.races[planet.originalOwner].enableForgePatchScience)
 				{
-					Texture2D tex = MainUI.researchMenu.panels[0].lockedTechImage;
+					Texture2D tex = ((ResearchPanel)MainUI.researchMenu.panels[0]).lockedTechImage;
 					int dim = (int)(forgeScienceButton.bounds.Width * 0.75f);
 					int height = (int)(((float)dim / (float)tex.Width) * tex.Height);
 					dark = transColour2Red;
@@ -2135,7 +2135,7 @@ namespace Predestination
 
 				if (!Level.races[planet.originalOwner].enableForgePatchMoney)
 				{
-					Texture2D tex = MainUI.researchMenu.panels[0].lockedTechImage;
+					Texture2D tex = ((ResearchPanel)MainUI.researchMenu.panels[0]).lockedTechImage;
 					int dim = (int)(forgeMoneyButton.bounds.Width * 0.75f);
 					int height = (int)(((float)dim / (float)tex.Width) * tex.Height);
 					dark = transColour2Red;
@@ -2201,7 +2201,7 @@ namespace Predestination
 			xStart = xMid - header.bounds.Width / 2;
 			bool isClimate;
 
-			isClimate = !(planet.environmentType != Planet.EnvironmentType.Arid && planet.environmentType != Planet.EnvironmentType.Desert && planet.environmentType != Planet.EnvironmentType.Radiated && planet.environmentType != Planet.EnvironmentType.Ice && planet.environmentType != Planet.EnvironmentType.Ocean && planet.environmentType != Planet.EnvironmentType.Swamp && planet.environmentType != Planet.EnvironmentType.Terran) || (planet.environmentType == Planet.EnvironmentType.Tundra);
+			isClimate = !(planet.environmentType != Planet.EnvironmentType.Arid && planet.environmentType != Planet.EnvironmentType.Desert && planet.environmentType != Planet.EnvironmentType.Gaia && planet.environmentType != Planet.EnvironmentType.Ice && planet.environmentType != Planet.EnvironmentType.Ocean && planet.environmentType != Planet.EnvironmentType.Swamp && planet.environmentType != Planet.EnvironmentType.Terran) || (planet.environmentType == Planet.EnvironmentType.Tundra);
 
 			// weather control stuff
 			if (Level.races[planet.owner].enableTerraformingSatellites && isClimate)

@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
-using SlimDX.DirectInput;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -541,8 +539,8 @@ namespace Predestination
                 if (planet.foodWarning == Planet.WarningLight.Green) greenFade = new Color(0.25f, 1f, 0.25f, alpha);
                 if (planet.foodWarning == Planet.WarningLight.Amber) greenFade = new Color(1f, 1f, 0.25f, alpha);
                 if (planet.foodWarning == Planet.WarningLight.Red) greenFade = new Color(1f, 0.25f, 0.25f, alpha);
-                foodWarningLight.AddText(8, true, toolTopText, Color.TransparentBlack, Color.White);
-                foodButtonInfo.AddText(8, true, toolBottomText, Color.TransparentBlack, Color.White);
+                foodWarningLight.AddText(8, true, toolTopText, Color.Transparent, Color.White);
+                foodButtonInfo.AddText(8, true, toolBottomText, Color.Transparent, Color.White);
                 foodButton2.Draw(alpha, 0);
                 foodButtonInfo.Draw(alpha, 0);
                 foodButton.Draw(alpha, 0);
@@ -556,8 +554,8 @@ namespace Predestination
                 if (planet.metalWarning == Planet.WarningLight.Green) redFade = new Color(0.25f, 1f, 0.25f, alpha);
                 if (planet.metalWarning == Planet.WarningLight.Amber) redFade = new Color(1f, 1f, 0.25f, alpha);
                 if (planet.metalWarning == Planet.WarningLight.Red) redFade = new Color(1f, 0.25f, 0.25f, alpha);
-                metalWarningLight.AddText(8, true, toolTopText, Color.TransparentBlack, Color.White);
-                metalButtonInfo.AddText(8, true, toolBottomText, Color.TransparentBlack, Color.White);
+                metalWarningLight.AddText(8, true, toolTopText, Color.Transparent, Color.White);
+                metalButtonInfo.AddText(8, true, toolBottomText, Color.Transparent, Color.White);
                 metalButton2.Draw(alpha, 0);
                 metalButtonInfo.Draw(alpha, 0);
                 metalButton.Draw(alpha, 0);
@@ -582,8 +580,8 @@ namespace Predestination
                 if (planet.populationWarning == Planet.WarningLight.Green) greenFade2 = new Color(0.25f, 1f, 0.25f, alpha);
                 if (planet.populationWarning == Planet.WarningLight.Amber) greenFade2 = new Color(1f, 1f, 0.25f, alpha);
                 if (planet.populationWarning == Planet.WarningLight.Red) greenFade2 = new Color(1f, 0.25f, 0.25f, alpha);
-                populationWarningLight.AddText(8, true, toolTopText, Color.TransparentBlack, Color.White);
-                populationButtonInfo.AddText(8, true, toolBottomText, Color.TransparentBlack, Color.White);
+                populationWarningLight.AddText(8, true, toolTopText, Color.Transparent, Color.White);
+                populationButtonInfo.AddText(8, true, toolBottomText, Color.Transparent, Color.White);
                 populationButton2.Draw(alpha, 0);
                 populationButtonInfo.Draw(alpha, 0);
                 populationButton.Draw(alpha, 0);
@@ -597,8 +595,8 @@ namespace Predestination
                 if (planet.energyWarning == Planet.WarningLight.Green) amberFade = new Color(0.25f, 1f, 0.25f, alpha);
                 if (planet.energyWarning == Planet.WarningLight.Amber) amberFade = new Color(1f, 1f, 0.25f, alpha);
                 if (planet.energyWarning == Planet.WarningLight.Red) amberFade = new Color(1f, 0.25f, 0.25f, alpha);
-                energyWarningLight.AddText(8, true, toolTopText, Color.TransparentBlack, Color.White);
-                energyButtonInfo.AddText(8, true, toolBottomText, Color.TransparentBlack, Color.White);
+                energyWarningLight.AddText(8, true, toolTopText, Color.Transparent, Color.White);
+                energyButtonInfo.AddText(8, true, toolBottomText, Color.Transparent, Color.White);
                 energyButton2.Draw(alpha, 0);
                 energyButtonInfo.Draw(alpha, 0);
                 energyButton.Draw(alpha, 0);
@@ -610,7 +608,7 @@ namespace Predestination
                 if (planet.loyaltyWarning == Planet.WarningLight.Green) greenFade3 = new Color(0.3f, 0.5f, 0.3f, alpha);
                 if (planet.loyaltyWarning == Planet.WarningLight.Amber) greenFade3 = new Color(1f, 1f, 0.25f, alpha);
                 if (planet.loyaltyWarning == Planet.WarningLight.Red) greenFade3 = new Color(1f, 0.25f, 0.25f, alpha);
-                loyaltyWarningLight.AddText(8, true, toolTopText, Color.TransparentBlack, Color.White);
+                loyaltyWarningLight.AddText(8, true, toolTopText, Color.Transparent, Color.White);
                 loyaltyWarningLight.Draw(greenFade3, new Color(0.25f, 1f, 0.25f, alpha), 0);
                 loyaltyWarningOutside.Draw(alpha, 0);
 

@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using System.Windows.Forms;
 using Microsoft.Xna.Framework.Graphics;
 using System.Management;
 using CrashReporterDotNET;
@@ -28,10 +27,8 @@ namespace Predestination
         [STAThread]
         static void Main()
         {
-            // ThreadException catches exceptions thrown on the Windows Forms UI thread. The
-            // AppDomain handler catches everything else, but the process is ending by then, so
-            // that path exits once the report has been made.
-            System.Windows.Forms.Application.ThreadException += new ThreadExceptionEventHandler(ApplicationThreadException);
+            // The AppDomain handler catches every unhandled exception, but the process is ending
+            // by then, so that path exits once the report has been made.
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomainOnUnhandledException);
             game = new Game1();
             game.Run();

@@ -10,7 +10,7 @@ namespace Predestination
 {
 	public partial class Race
 	{
-		public Race(string raceName, int raceNum, int totalNumPlayers, bool fakeGen)
+		public Race(string raceName = null, int raceNum = 0, int totalNumPlayers = 0, bool fakeGen = true)
 		{
 			stealPlanetFromRace = -1;
 			stealPlanetFromRaceCondition = "";
@@ -147,7 +147,7 @@ namespace Predestination
 			{
 				// Reads the species' stats file only when fakeGen is false; a fake race keeps the
 				// defaults set above and loads no files.
-				string path = "Content\\Races\\" + raceName + "\\stats.txt";
+				string path = "Content/Races/" + raceName + "/stats.txt";
 				string text = File.ReadAllText(path);
 				// Spaces around '=' are stripped so "Key = Value", "Key= Value" and "Key =Value"
 				// all split into the same two parts. Spaces elsewhere on the line are kept.
@@ -727,9 +727,9 @@ namespace Predestination
 				// The unique content files are loaded into the shared pools before the research
 				// fields, whose techs may refer to these items. Update runs last, once the fields
 				// are set.
-				Building.LoadIntoPoolFromFile("Content\\Races\\" + this.name + "\\Unique Buildings.txt");
-				Module.LoadIntoPoolFromFile("Content\\Races\\" + this.name + "\\Unique Modules.txt");
-				Weapon.LoadIntoPoolFromFile("Content\\Races\\" + this.name + "\\Unique Weapons.txt");
+				Building.LoadIntoPoolFromFile("Content/Races/" + this.name + "/Unique Buildings.txt");
+				Module.LoadIntoPoolFromFile("Content/Races/" + this.name + "/Unique Modules.txt");
+				Weapon.LoadIntoPoolFromFile("Content/Races/" + this.name + "/Unique Weapons.txt");
 				this.LoadResearchFields(maxEra, Level.singleplayerMission);
 				this.LoadAISettings();
 				this.LoadImages();
@@ -784,27 +784,27 @@ namespace Predestination
 			{
 				text = replaceBaseDir;
 			}
-			ResearchField researchField = Race.LoadResearchFieldFromFile("Content\\TechTrees\\" + text + "\\", fieldName, maxEra, true, race);
+			ResearchField researchField = Race.LoadResearchFieldFromFile("Content/TechTrees/" + text + "/", fieldName, maxEra, true, race);
 			if (race != null)
 			{
 				// Merging is done only when a race is given. With race null, only the base tree
 				// and the mission trees apply.
-				ResearchField overwritingResearchField = Race.LoadResearchFieldFromFile("Content\\TechTrees\\" + race.archetype + "\\", fieldName, maxEra, true, race);
+				ResearchField overwritingResearchField = Race.LoadResearchFieldFromFile("Content/TechTrees/" + race.archetype + "/", fieldName, maxEra, true, race);
 				researchField = Race.MergeResearchFields(researchField, overwritingResearchField);
 			}
 			// A mission's TechTrees folder is used only for a real mission and only if the folder
 			// exists. Otherwise the race's replacements still apply further down.
 			if (mission.realMission)
 			{
-				string text2 = mission.directory + "\\TechTrees\\";
+				string text2 = mission.directory + "/TechTrees/";
 				if (Directory.Exists(text2))
 				{
 					if (mission.mergeTechs)
 					{
-						ResearchField researchField2 = Race.LoadResearchFieldFromFile(text2 + text + "\\", fieldName, maxEra, true, race);
+						ResearchField researchField2 = Race.LoadResearchFieldFromFile(text2 + text + "/", fieldName, maxEra, true, race);
 						if (race != null)
 						{
-							ResearchField researchField3 = Race.LoadResearchFieldFromFile(text2 + race.archetype + "\\", fieldName, maxEra, true, race);
+							ResearchField researchField3 = Race.LoadResearchFieldFromFile(text2 + race.archetype + "/", fieldName, maxEra, true, race);
 							// StartingTech trees are appended instead of merged, so mission
 							// starting techs add to the base list instead of overwriting it.
 							if (fieldName == "StartingTech")
@@ -829,11 +829,11 @@ namespace Predestination
 					{
 						// Without mergeTechs the mission tree replaces the base result entirely. A
 						// mission archetype tree, if present, replaces that too.
-						ResearchField researchField4 = Race.LoadResearchFieldFromFile(text2 + text + "\\", fieldName, maxEra, true, race);
+						ResearchField researchField4 = Race.LoadResearchFieldFromFile(text2 + text + "/", fieldName, maxEra, true, race);
 						researchField = researchField4;
 						if (race != null)
 						{
-							ResearchField researchField5 = Race.LoadResearchFieldFromFile(text2 + race.archetype + "\\", fieldName, maxEra, true, race);
+							ResearchField researchField5 = Race.LoadResearchFieldFromFile(text2 + race.archetype + "/", fieldName, maxEra, true, race);
 							if (researchField5 != null)
 							{
 								researchField = researchField5;
@@ -846,8 +846,8 @@ namespace Predestination
 			{
 				// Race-specific replacements run last, so they override both the base trees and
 				// any mission trees.
-				string basefile = "Content\\Races\\" + race.name + "\\techReplacementInstructions";
-				string folder = "Content\\Races\\" + race.name + "\\techReplacements";
+				string basefile = "Content/Races/" + race.name + "/techReplacementInstructions";
+				string folder = "Content/Races/" + race.name + "/techReplacements";
 				Race.ReplaceTechsInField(researchField, basefile, folder, race, maxEra);
 			}
 			return researchField;

@@ -207,7 +207,7 @@ namespace Predestination
         /// </summary>
         public void LoadAISettings()
         {
-            string path = "Content\\Races\\" + this.name + "\\ai.txt";
+            string path = "Content/Races/" + this.name + "/ai.txt";
             string input = File.ReadAllText(path);
             input = input.Replace(" = ", "=");
             input = input.Replace(" = ", "=");
@@ -341,12 +341,12 @@ namespace Predestination
         {
             racePreMadeShipDesigns = new Dictionary<string, List<ModularShip>>();
             //For each one of those races, load the preset ship designs
-            string[] directories = Directory.GetDirectories("Content\\Races\\");
+            string[] directories = Directory.GetDirectories("Content/Races/");
             for (int i = 0; i < directories.Length; i++)
             {
-                string raceName = directories[i].Replace("Content\\Races\\", "");
+                string raceName = directories[i].Replace("Content/Races/", "");
                 string effectiveRaceName = raceName;
-                string useModels = directories[i] + "\\useModelsOverride.txt";
+                string useModels = directories[i] + "/useModelsOverride.txt";
                 if (File.Exists(useModels))
                 {
                     // The override file's whole text is used as a folder name, so stray whitespace
@@ -354,12 +354,12 @@ namespace Predestination
                     effectiveRaceName = File.ReadAllText(useModels);
                 }
                 List<ModularShip> designs = new List<ModularShip>();
-                string saveFilePath = directories[i].Replace("Content\\Races\\", "");
+                string saveFilePath = directories[i].Replace("Content/Races/", "");
                 // Default designs are skipped only when a real singleplayer mission sets
                 // dontUseDefaultShipDesigns. In every other case they are loaded.
                 if (!(Level.singleplayerMission != null && Level.singleplayerMission.realMission) || !Level.singleplayerMission.dontUseDefaultShipDesigns)
                 {
-                    List<string> trials = new List<string>(Directory.GetFiles("Content\\Races\\" + effectiveRaceName + "\\PremadeShipDesigns\\", "*.ship"));
+                    List<string> trials = new List<string>(Directory.GetFiles("Content/Races/" + effectiveRaceName + "/PremadeShipDesigns/", "*.ship"));
                     for (int j = 0; j < trials.Count; j++)
                     {
                         // Designs that load as null are dropped rather than stored.
@@ -374,7 +374,7 @@ namespace Predestination
                 // a design present in both places appears twice.
                 if (Level.singleplayerMission != null && Level.singleplayerMission.realMission)
                 {
-                    string missionPath = Level.singleplayerMission.directory + "\\Ship Designs\\" + effectiveRaceName + "\\PremadeShipDesigns\\";
+                    string missionPath = Level.singleplayerMission.directory + "/Ship Designs/" + effectiveRaceName + "/PremadeShipDesigns/";
                     if (Directory.Exists(missionPath))
                     {
                         List<string> trials2 = new List<string>(Directory.GetFiles(missionPath, "*.ship"));
@@ -403,13 +403,13 @@ namespace Predestination
             {
                 raceModels = new Dictionary<string, RaceModels>();
             }
-            string[] directories = Directory.GetDirectories("Content\\Races\\");
+            string[] directories = Directory.GetDirectories("Content/Races/");
             RaceModels rm = new RaceModels();
-            string raceName = directories[i].Replace("Content\\Races\\", "");
-            string racePathName = directories[i].Replace("Content\\Races\\", "");
+            string raceName = directories[i].Replace("Content/Races/", "");
+            string racePathName = directories[i].Replace("Content/Races/", "");
             string effectiveRaceName = racePathName;
-            string useModelsOverride = directories[i] + "\\useModelsOverride.txt";
-            string useShaderOverride = directories[i] + "\\ShipShaderVariables.txt";
+            string useModelsOverride = directories[i] + "/useModelsOverride.txt";
+            string useShaderOverride = directories[i] + "/ShipShaderVariables.txt";
             // A missing ShipShaderVariables.txt leaves this empty, so every shader value below
             // stays at its default and all the colours and vectors come out as zero.
             string shaderData = "";
@@ -557,7 +557,7 @@ namespace Predestination
             // 255.
             rm.scrollColour = new Color(tempScrollColourR, tempScrollColourG, tempScrollColourB, tempScrollColourA);
             //Load default ship models
-            List<string> allPartFolders = new List<string>(Directory.GetDirectories("Content\\Races\\" + effectiveRaceName + "\\Ship Part Models\\"));
+            List<string> allPartFolders = new List<string>(Directory.GetDirectories("Content/Races/" + effectiveRaceName + "/Ship Part Models/"));
             for (int j = 0; j < allPartFolders.Count; j++)
             {
                 List<string> partFiles = new List<string>(Directory.GetFiles(allPartFolders[j], "*.dat"));
@@ -600,7 +600,7 @@ namespace Predestination
         {
             RaceModels rm = Race.raceModels[racename];
             string folderName = racename;
-            string useModelsOverride = "Content\\Races\\" + racename + "\\useModelsOverride.txt";
+            string useModelsOverride = "Content/Races/" + racename + "/useModelsOverride.txt";
             if (File.Exists(useModelsOverride))
             {
                 folderName = File.ReadAllText(useModelsOverride);
@@ -611,7 +611,7 @@ namespace Predestination
             }
             if (Level.singleplayerMission != null && Level.singleplayerMission.realMission)
             {
-                string missionPath = Level.singleplayerMission.directory + "\\Ship Designs\\" + folderName + "\\Ship Part Data Files\\";
+                string missionPath = Level.singleplayerMission.directory + "/Ship Designs/" + folderName + "/Ship Part Data Files/";
                 if (Directory.Exists(missionPath))
                 {
                     List<string> partFiles = new List<string>(Directory.GetFiles(missionPath, "*.dat"));
@@ -644,13 +644,13 @@ namespace Predestination
         public static void InitialiseMessages()
         {
             raceMessages = new Dictionary<string, RaceMessages>();
-            string[] directories = Directory.GetDirectories("Content\\Races\\");
+            string[] directories = Directory.GetDirectories("Content/Races/");
             //For each one of those races, load the messages
             for (int i = 0; i < directories.Length; i++)
             {
                 RaceMessages im = new RaceMessages();
-                string raceName = directories[i].Replace("Content\\Races\\", "");
-                string[] allLines = File.ReadAllLines("Content\\Races\\" + raceName + "\\DiplomacyMessages.txt");
+                string raceName = directories[i].Replace("Content/Races/", "");
+                string[] allLines = File.ReadAllLines("Content/Races/" + raceName + "/DiplomacyMessages.txt");
                 im.LoadMessages(raceName, allLines);
                 raceMessages.Add(raceName, im);
             }
@@ -668,11 +668,11 @@ namespace Predestination
                 return;
             }
             raceImages = new Dictionary<string, RaceImages>();
-            string[] directories = Directory.GetDirectories("Content\\Races\\");
+            string[] directories = Directory.GetDirectories("Content/Races/");
             //For each one of those races, create new images
             for (int i = 0; i < directories.Length; i++)
             {
-                string raceName = directories[i].Replace("Content\\Races\\", "");
+                string raceName = directories[i].Replace("Content/Races/", "");
                 RaceImages im = new RaceImages();
                 im.icon = Shared.Content.Load<Texture2D>("Races\\" + raceName + "\\icon.png");
                 // These elements take paths relative to a different content root than
@@ -691,7 +691,7 @@ namespace Predestination
                 im.scrollTexture = Shared.Content.Load<Texture2D>("Races\\" + raceName + "\\scroll.png");
                 im.shipEffect = Shared.Content.Load<Effect>("Races\\" + raceName + "\\Ships");
                 //Load effects
-                string effectString = File.ReadAllText("Content\\Races\\" + raceName + "\\effect.txt");
+                string effectString = File.ReadAllText("Content/Races/" + raceName + "/effect.txt");
                 // All spaces and line breaks are removed before splitting on ';'. The two effect
                 // names therefore cannot contain spaces, and the values may span several lines.
                 effectString = effectString.Replace(" ", "");

@@ -15,7 +15,7 @@ namespace Predestination
 		/// Only designs this race has the tech for survive, and the result is grouped by hull
 		/// class.
 		/// </summary>
-		public void LoadShipDesignList(int slotNumber)
+		public void LoadShipDesignList(int slotNumber = -1)
 		{
 			// Rebuilt first, presumably so module fitting below works from the race's current
 			// tech.
@@ -47,7 +47,7 @@ namespace Predestination
 			string directoryToLook = race;
 			// A race can borrow another race's design folder. The file's whole text is used as the
 			// folder name, so a trailing newline in it would break the path.
-			string filename = "Content\\Races\\" + race + "\\useModelsOverride.txt";
+			string filename = "Content/Races/" + race + "/useModelsOverride.txt";
 			if (File.Exists(filename))
 			{
 				directoryToLook = File.ReadAllText(filename);
@@ -61,14 +61,14 @@ namespace Predestination
 			}
 			else
 			{
-				string sourceDirectory = Path.Combine(Shared.Content.RootDirectory, "Races\\" + directoryToLook + "\\DefaultShipDesigns\\");
+				string sourceDirectory = Path.Combine(Shared.Content.RootDirectory, "Races/" + directoryToLook + "/DefaultShipDesigns/");
 				string[] fileNames = Directory.GetFiles(sourceDirectory, "*.ship");
 				files.AddRange(fileNames);
 			}
 			
 			if (Level.singleplayerMission.realMission)
 			{
-					string sourceDir = Path.Combine(Level.singleplayerMission.directory, "Ship Designs\\" + directoryToLook + "\\DefaultShipDesigns\\");
+					string sourceDir = Path.Combine(Level.singleplayerMission.directory, "Ship Designs/" + directoryToLook + "/DefaultShipDesigns/");
 					if (Directory.Exists(sourceDir))
 					{
 						string[] fileNames = Directory.GetFiles(sourceDir, "*.ship");
@@ -118,7 +118,7 @@ namespace Predestination
 					{
 						// Turns the file name into a keyword source, for example
 						// "...\\DefaultShipDesigns\\Beam_Frigate.ship" becomes "Beam Frigate".
-						int direc = files[i].LastIndexOf("\\");
+						int direc = files[i].LastIndexOf("/");
 						string name = files[i];
 						name = name.Substring(direc + 1, name.Length - direc - 1);
 						name = name.Replace(".ship", "");

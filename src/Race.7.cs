@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Predestination.Diplomacy;
-using Predestination.Spying;
+using static Predestination.Diplomacy;
+using static Predestination.Spying;
 
 namespace Predestination
 {

@@ -12,7 +12,8 @@ namespace Predestination
             Aquatic,
             Humanoid,
             Robotic,
-            Reptilian
+            Reptilian,
+            Defensive
         }
 
         public enum CrashedShipType
@@ -326,43 +327,43 @@ namespace Predestination
                 // File.ReadAllLines throws if a race folder lacks any of these three files. These
                 // lists replace the constructor's empty ones instead of being appended to, and
                 // blank lines in the files become empty names.
-                LeaderNamesDiplomat = new List<string>(File.ReadAllLines("Content\\Races\\" + name + "\\LeaderNamesDiplomat.txt"));
-                LeaderNamesScientist = new List<string>(File.ReadAllLines("Content\\Races\\" + name + "\\LeaderNamesScientist.txt"));
-                LeaderNamesSoldier = new List<string>(File.ReadAllLines("Content\\Races\\" + name + "\\LeaderNamesSoldier.txt"));
+                LeaderNamesDiplomat = new List<string>(File.ReadAllLines("Content/Races/" + name + "/LeaderNamesDiplomat.txt"));
+                LeaderNamesScientist = new List<string>(File.ReadAllLines("Content/Races/" + name + "/LeaderNamesScientist.txt"));
+                LeaderNamesSoldier = new List<string>(File.ReadAllLines("Content/Races/" + name + "/LeaderNamesSoldier.txt"));
 
                 // Directory.GetFiles throws DirectoryNotFoundException if a situation folder is
                 // missing, so every race needs all of these folders, even empty ones. The entries
                 // are full relative paths that still end in .xnb, and GetFiles does not guarantee
                 // any order.
-                AcceptDealBegrudginglyAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\AcceptDealBegrudgingly\\","*.xnb"));
-                AcceptDealNeutralFairAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\AcceptDealNeutralFair\\", "*.xnb"));
-                AcceptDealPositiveAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\AcceptDealPositive\\", "*.xnb"));
-                AcceptGiftGenerousAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\AcceptGiftGenerous\\", "*.xnb"));
-                CaughtSpyAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\CaughtSpy\\", "*.xnb"));
-                CounterOfferMadeAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\CounterOfferMade\\", "*.xnb"));
-                DealCancelledAngryAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\DealCancelledAngry\\", "*.xnb"));
-                DealCancelledHappyAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\DealCancelledHappy\\", "*.xnb"));
-                DealCancelledNeutralAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\DealCancelledNeutral\\", "*.xnb"));
-                DiplomatBusyAngryAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\DiplomatBusyAngry\\", "*.xnb"));
-                DiplomatBusyNeutralAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\DiplomatBusyNeutral\\", "*.xnb"));
-                DiplomatBusyWarAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\DiplomatBusyWar\\", "*.xnb"));
-                FirstContactAmbassadorShipAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\FirstContactAmbassadorShip\\", "*.xnb"));
-                FirstContactColonyShipAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\FirstContactColonyShip\\", "*.xnb"));
-                FirstContactCombatShipAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\FirstContactCombatShip\\", "*.xnb"));
-                FirstContactMissileAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\FirstContactMissile\\", "*.xnb"));
-                FirstContactPlanetInRangeAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\FirstContactPlanetInRange\\", "*.xnb"));
-                FirstContactScoutShipAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\FirstContactScoutShip\\", "*.xnb"));
-                FirstContactWormholeAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\FirstContactWormhole\\", "*.xnb"));
-                GreetingFriendlyAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\GreetingFriendly\\", "*.xnb"));
-                GreetingHostileAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\GreetingHostile\\", "*.xnb"));
-                GreetingNeutralAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\GreetingNeutral\\", "*.xnb"));
-                OffendedByDealAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\OffendedByDeal\\", "*.xnb"));
-                RejectDealFairPositiveAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\RejectDealFairPositive\\", "*.xnb"));
-                RejectDealNeutralAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\RejectDealNeutral\\", "*.xnb"));
-                TheirDealIsRejectedHostileAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\TheirDealIsRejectedHostile\\", "*.xnb"));
-                TheirDealIsRejectedNeutralAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\TheirDealIsRejectedNeutral\\", "*.xnb"));
-                TheirDealIsRejectedPositiveAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\TheirDealIsRejectedPositive\\", "*.xnb"));
-                WiseDecisionAudioFile.AddRange(Directory.GetFiles("Content\\Races\\" + name + "\\DiplomacyAudio\\WiseDecision\\","*.xnb"));
+                AcceptDealBegrudginglyAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/AcceptDealBegrudgingly/","*.xnb"));
+                AcceptDealNeutralFairAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/AcceptDealNeutralFair/", "*.xnb"));
+                AcceptDealPositiveAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/AcceptDealPositive/", "*.xnb"));
+                AcceptGiftGenerousAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/AcceptGiftGenerous/", "*.xnb"));
+                CaughtSpyAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/CaughtSpy/", "*.xnb"));
+                CounterOfferMadeAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/CounterOfferMade/", "*.xnb"));
+                DealCancelledAngryAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/DealCancelledAngry/", "*.xnb"));
+                DealCancelledHappyAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/DealCancelledHappy/", "*.xnb"));
+                DealCancelledNeutralAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/DealCancelledNeutral/", "*.xnb"));
+                DiplomatBusyAngryAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/DiplomatBusyAngry/", "*.xnb"));
+                DiplomatBusyNeutralAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/DiplomatBusyNeutral/", "*.xnb"));
+                DiplomatBusyWarAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/DiplomatBusyWar/", "*.xnb"));
+                FirstContactAmbassadorShipAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/FirstContactAmbassadorShip/", "*.xnb"));
+                FirstContactColonyShipAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/FirstContactColonyShip/", "*.xnb"));
+                FirstContactCombatShipAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/FirstContactCombatShip/", "*.xnb"));
+                FirstContactMissileAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/FirstContactMissile/", "*.xnb"));
+                FirstContactPlanetInRangeAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/FirstContactPlanetInRange/", "*.xnb"));
+                FirstContactScoutShipAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/FirstContactScoutShip/", "*.xnb"));
+                FirstContactWormholeAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/FirstContactWormhole/", "*.xnb"));
+                GreetingFriendlyAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/GreetingFriendly/", "*.xnb"));
+                GreetingHostileAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/GreetingHostile/", "*.xnb"));
+                GreetingNeutralAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/GreetingNeutral/", "*.xnb"));
+                OffendedByDealAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/OffendedByDeal/", "*.xnb"));
+                RejectDealFairPositiveAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/RejectDealFairPositive/", "*.xnb"));
+                RejectDealNeutralAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/RejectDealNeutral/", "*.xnb"));
+                TheirDealIsRejectedHostileAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/TheirDealIsRejectedHostile/", "*.xnb"));
+                TheirDealIsRejectedNeutralAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/TheirDealIsRejectedNeutral/", "*.xnb"));
+                TheirDealIsRejectedPositiveAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/TheirDealIsRejectedPositive/", "*.xnb"));
+                WiseDecisionAudioFile.AddRange(Directory.GetFiles("Content/Races/" + name + "/DiplomacyAudio/WiseDecision/","*.xnb"));
                 
             }
         }

@@ -169,7 +169,7 @@ namespace Predestination
             }
         }
 
-        public void Refresh(bool firstTime)
+        public void Refresh(bool firstTime = true)
         {
             // Refresh may be called before the panel is opened, so it initialises on demand.
             if (!this.initialised)
@@ -325,10 +325,9 @@ namespace Predestination
                                 if (firstTime)
                                 {
                                     list.Add(technology);
-                                    // File.Exists checks a path relative to the working directory
-                                    // while Content.Load resolves against the content root, so a
-                                    // missing image falls back to the blank texture.
-                                    bool flag = System.IO.File.Exists("UIimages\\" + GameOptions.UIName + "\\Technology\\" + technology.name + ".png");
+                                    // A technology with no image of its own falls back to the
+                                    // blank texture.
+                                    bool flag = System.IO.File.Exists("Content/UIimages/" + GameOptions.UIName + "/Technology/" + technology.name + ".png");
                                     if (flag)
                                     {
                                         Texture2D item = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Technology\\" + technology.name + ".png");
@@ -517,7 +516,7 @@ namespace Predestination
             return result;
         }
 
-        public void ScrollPage(int x, int y, bool click, int scrolldif, bool mouseup, bool mousedown)
+        public void ScrollPage(int x, int y, bool click, int scrolldif = -10000, bool mouseup = true, bool mousedown = false)
         {
             // Recomputed each call because the era count or ydifference can change after a
             // refresh.
@@ -679,7 +678,7 @@ namespace Predestination
                                 {
                                     Vector2 start = new Vector2((float)technology.buttonBounds.Center.X, (float)technology.buttonBounds.Center.Y);
                                     Vector2 end = new Vector2((float)technology2.buttonBounds.Center.X, (float)technology2.buttonBounds.Center.Y);
-                                    Color black2 = Color.TransparentBlack;
+                                    Color black2 = Color.Transparent;
                                     // A link from a researched technology to an available
                                     // unresearched one is drawn twice, a faint base and a pulsing
                                     // wider line on top.

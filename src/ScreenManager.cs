@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using System.Windows.Forms;
 
 namespace Predestination
 {
@@ -152,7 +151,7 @@ namespace Predestination
                 HandleTutorials(ref gameTime);
                 if (Shared.executingEndTurnMethod)
                 {
-                    Game1.cursor = System.Windows.Forms.Cursors.AppStarting;
+                    Game1.cursor = MouseCursor.WaitArrow;
                 }
                 else
                 {
@@ -190,11 +189,11 @@ namespace Predestination
                             // Input is dropped while the cursor is outside the client area or
                             // another window is active, so clicks aimed at other forms never reach
                             // the game.
-                            if (!(new Rectangle(0, 0, Game1.reference.form.Bounds.Width, Game1.reference.form.Bounds.Height).Contains(MouseHandler.x, MouseHandler.y)))
+                            if (!(new Rectangle(0, 0, Game1.reference.form.ClientBounds.Width, Game1.reference.form.ClientBounds.Height).Contains(MouseHandler.x, MouseHandler.y)))
                             {
                                 disableInput = true; ;
                             }
-                            if (Form.ActiveForm != Game1.reference.form)
+                            if (!Game1.reference.IsActive)
                             {
                                 disableInput = true;
 
@@ -362,7 +361,7 @@ namespace Predestination
             {
                 Shared.frame++;
 
-                Game1.reference.form.Cursor = Game1.cursor;
+                Mouse.SetCursor(Game1.cursor);
 
                 // Add new screens if applicable
                 if (screensToAdd.Count > 0)
@@ -657,7 +656,7 @@ namespace Predestination
         /// <summary>
         /// Adds a new screen to the screen manager, and fades out the other screens
         /// </summary>
-        public void AddScreen(GameScreen screen, PlayerIndex? controllingPlayer)
+        public void AddScreen(GameScreen screen, PlayerIndex? controllingPlayer = null)
         {
             lock (screens)
             {
@@ -806,7 +805,7 @@ namespace Predestination
         /// UI components call this so the fade out is down to one component only
         /// Sets the activeOutglow of the highlight, so will fade out only
         /// </summary>
-        internal static void RemoveHighlight(ColouredUIElement highlight, int id, bool deactivateMouseoverHighlightsAlso = false)
+        internal static void RemoveHighlight(ColouredUIElement highlight, int id = -1, bool deactivateMouseoverHighlightsAlso = false)
         {
             if (highlights.Contains(highlight))
             {

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using System;
-using System.Windows.Forms;
 
 namespace Predestination
 {
@@ -29,7 +28,7 @@ namespace Predestination
         {
             this.scrollbarType = scrollbarType;
 
-            string path = "Content\\UIimages\\" + GameOptions.UIName + "\\" + "UIDetails.txt";
+            string path = "Content/UIimages/" + GameOptions.UIName + "/" + "UIDetails.txt";
             string readText = System.IO.File.ReadAllText(path);
             string[] readTextarray = readText.Split(',');
 

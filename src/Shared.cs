@@ -148,7 +148,7 @@ namespace Predestination {
         /// once during the blocking collection that follows. Waiting for finalisers lets objects
         /// that are only kept alive by their finalisers be freed by a later collection.
         /// </summary>
-        internal static void MemoryCleanup(bool waitForPendingFinalisers, bool compactLOH) {
+        internal static void MemoryCleanup(bool waitForPendingFinalisers = true, bool compactLOH = true) {
             if (compactLOH)
             {
                 // CompactOnce takes effect at the next blocking full collection, so the forced
@@ -853,11 +853,11 @@ namespace Predestination {
             return distance.HasValue ? ray.Position + ray.Direction * distance.Value : Vector3.Zero;
         }
 
-        internal static float DrawTextInBox(float fontSize, string p, Rectangle rectangle, Color color, CentreAxis centreAxis, bool border) {
+        internal static float DrawTextInBox(float fontSize, string p, Rectangle rectangle, Color color, CentreAxis centreAxis, bool border = false) {
             return DrawTextInBox(fontSize, false, p, rectangle, color, centreAxis, border, 1f, false, false);
         }
 
-        internal static float DrawTextInBox(float fontSize, bool bold, string p, Rectangle rectangle, Color color, CentreAxis centreAxis, bool border) {
+        internal static float DrawTextInBox(float fontSize, bool bold, string p, Rectangle rectangle, Color color, CentreAxis centreAxis, bool border = false) {
             return DrawTextInBox(fontSize, bold, p, rectangle, color, centreAxis, border, 1f, false, false);
         }
 
@@ -865,8 +865,8 @@ namespace Predestination {
             return DrawTextInBox(fontSize, false, p, rectangle, color, centreAxis, border, 1f, false, false);
         }
 
-        internal static float DrawTextInBox(float fontSize, bool bold, string p, Rectangle rectangle, Color color, CentreAxis centreAxis, bool border, float textScale) {
-            return DrawTextInBox(fontSize, bold, p, rectangle, color, centreAxis, border, textScale, false, false);
+        internal static float DrawTextInBox(float fontSize, bool centreText, string p, Rectangle rectangle, Color color, CentreAxis centreAxis, bool border, float textScale = 1f) {
+            return DrawTextInBox(fontSize, centreText, p, rectangle, color, centreAxis, border, textScale, false, false);
         }
 
         /// <summary>
@@ -1241,7 +1241,7 @@ namespace Predestination {
         /// up clamped to 0 or to the last index rather than -1, so callers always get an index that
         /// is in range.
         /// </summary>
-        public static int[] HexList(int startSquare, int numGridsx, int numGridsy, bool wrap) {
+        public static int[] HexList(int startSquare, int numGridsx, int numGridsy, bool wrap = false) {
             int startSquareMain = startSquare;
             int startSquareRow = startSquare % numGridsx;
             // Despite the name, this is the row index. Even rows are shifted left, so (row + 1) %
@@ -1505,7 +1505,7 @@ namespace Predestination {
             Vector3[] lightDirections = new Vector3[2] { direction, Vector3.Transform(direction, rotationMatrix2) };
             Vector4[] diffuseColours = new Vector4[2] { diffuseColourWithAlpha, ambientColourWithAlpha };
             float[] diffuseIntensities = new float[2] { 1, 0.34f };
-            Vector4[] specularColours = new Vector4[2] { Color.TransparentBlack.ToVector4(), Color.TransparentBlack.ToVector4() };
+            Vector4[] specularColours = new Vector4[2] { Color.Transparent.ToVector4(), Color.Transparent.ToVector4() };
             float[] specularIntenisties = new float[2] { 32, 32 };
             buildingEffect.Parameters["DiffuseColor"].SetValue(diffuseColours);
             buildingEffect.Parameters["DiffuseIntensity"].SetValue(diffuseIntensities);
@@ -1574,7 +1574,7 @@ namespace Predestination {
 
             // Clears depth before each model so the building draws over anything drawn earlier,
             // regardless of scene depth.
-            Device.Clear(ClearOptions.DepthBuffer, Color.TransparentBlack, 1f, 0);
+            Device.Clear(ClearOptions.DepthBuffer, Color.Transparent, 1f, 0);
 
             model.CopyAbsoluteBoneTransformsTo(transforms);
 
@@ -1678,7 +1678,7 @@ namespace Predestination {
             Game1.reference.Exit();
         }
 
-        public static void DrawBuilding2D(Camera camera, float alpha, Building building, Vector2 coords, float scaleMultiplier, Planet planetOn, float scaleArea) {
+        public static void DrawBuilding2D(Camera camera, float alpha, Building building, Vector2 coords, float scaleMultiplier, Planet planetOn, float scaleArea = 1f) {
             DrawBuilding2D(camera, alpha, building, coords, scaleMultiplier, planetOn, scaleArea, new Vector3(0, 0, 0));
         }
 
@@ -1702,7 +1702,7 @@ namespace Predestination {
             GraphicsStates.SetCullMode(GraphicsStates.CullState.cullCounterClockwiseSolid);
 
             Device.SetRenderTarget(ModularShip.shipPartRenderTarget2D);
-            Device.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.TransparentBlack, 1f, 0);
+            Device.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.Transparent, 1f, 0);
 
             Building buildingBase = Building.Fetch(building.name);
 
@@ -2027,7 +2027,7 @@ namespace Predestination {
         /// so only one instance is ever on the stack. The camera starts at a fixed high position
         /// looking straight down (-1.57 rad pitch).
         /// </summary>
-        internal static void SwitchToPlanetScreen(int starNumber, int planetNumber, bool instant) {
+        internal static void SwitchToPlanetScreen(int starNumber, int planetNumber, bool instant = false) {
             UnloadShipModels();
             if (MainUI.taxWindow.activated) {
                 MainUI.taxWindow.Close();
@@ -2599,7 +2599,7 @@ namespace Predestination {
         /// <summary>
         /// A null shipyard does nothing except mark the menu as used.
         /// </summary>
-        public static void OpenShipyard(Shipyard shipyard, Planet previousPlanetOptional) {
+        public static void OpenShipyard(Shipyard shipyard, Planet previousPlanetOptional = null) {
             if (shipyard != null) {
                 UnloadShipModels();
                 if (MainUI.taxWindow.activated) {

@@ -1092,7 +1092,7 @@ namespace Predestination
             return Squares(facingToUse, centreSquare, true);
         }
 
-        public List<int> Squares(int facingToUse, int squareToUse, bool cache)
+        public List<int> Squares(int facingToUse, int squareToUse, bool cache = false)
         {
             //First add the square the ship is on
             List<int> squares = new List<int>();
@@ -1234,7 +1234,7 @@ namespace Predestination
         {
             Draw2D(camera, coords, rotation, scale, 1f, numbero);
         }
-        public void Draw2D(Camera camera, Vector2 coords, Vector3 rotation, float scale, float alpha, int numbero)
+        public void Draw2D(Camera camera, Vector2 coords, Vector3 rotation, float scale, float alpha, int numbero = 0)
         {
             shipDesign.Draw2D(camera, coords, rotation, scale, state, alpha, numbero, 1f/Shared.uiScale);
         }
@@ -1298,7 +1298,7 @@ namespace Predestination
         /// <param name="range">used to determine the effect of the weapon</param>
         /// <param name="angleOfAttack"></param>
         /// <returns></returns>
-        public float Attack(Ship attacker, Weapon weapon, int range, float angleOfAttack, bool reacting, bool falseAttack)
+        public float Attack(Ship attacker, Weapon weapon, int range, float angleOfAttack, bool reacting = false, bool falseAttack = false)
         {
             return Attack(attacker, weapon, range, angleOfAttack, reacting, falseAttack, true, 1f);
         }
@@ -1308,7 +1308,7 @@ namespace Predestination
             return Attack(attacker, weapon, range, angleOfAttack, reacting, falseAttack, true, damageMod);
         }
 
-        public float Attack(Ship attacker, Weapon weapon, int range, float angleOfAttack, bool reacting, bool falseAttack, bool inRealFleetCombat, float damageMod)
+        public float Attack(Ship attacker, Weapon weapon, int range, float angleOfAttack, bool reacting, bool falseAttack, bool inRealFleetCombat, float damageMod = 1f)
         {
             // Without an attacker this default of 2 is left in place. With an attacker it is
             // overwritten by the attacker's size.
@@ -1697,7 +1697,7 @@ namespace Predestination
             // elite at level 2 adds 6.
             for (int x = 0; x < this.crew.crewList.Count; x++)
             {
-                if (crew.crewList[x].type == CrewMember.CrewType.Warrior || crew.crewList[x].type == CrewMember.CrewType.Soldier
+                if (crew.crewList[x].type == CrewMember.CrewType.Crewman || crew.crewList[x].type == CrewMember.CrewType.Soldier
                     || this.crew.crewList[x].type == CrewMember.CrewType.Civilian)
                 {
                     bonus += crew.crewList[x].level + 1;
@@ -1734,7 +1734,7 @@ namespace Predestination
         /// Simulates X attacks on this ship and returns what percentage of its hp would be lost under these conditions.
         /// </summary>
         /// <returns></returns>
-        public Vector3 SimulateAttack(Ship attacker, Weapon weapon, int range, float angleOfAttack, int howManyIterations, bool reacting)
+        public Vector3 SimulateAttack(Ship attacker, Weapon weapon, int range, float angleOfAttack, int howManyIterations, bool reacting = false)
         {
             int hexNumber = centreSquare;
 

@@ -163,7 +163,7 @@ namespace Predestination
         }
 
 		//Method for getting the value of a stat, taking captain bonuses into account
-		public float FetchStat(ShipCaptainStatType type, float bonus)
+		public float FetchStat(ShipCaptainStatType type, float bonus = 1f)
 		{
 			// This refreshes the totals on every read, so it also applies the xp cap and the
 			// current owner's trait.
@@ -197,15 +197,15 @@ namespace Predestination
             imagePool = new Dictionary<string, Texture2D>();
             // This path is relative to the working directory, and GetFiles throws if the folder is
             // missing.
-            List<string> filelist = new List<string>(System.IO.Directory.GetFiles("Content\\CommanderPortraits\\"));
+            List<string> filelist = new List<string>(System.IO.Directory.GetFiles("Content/CommanderPortraits/"));
             for (int i = 0; i < filelist.Count; i++)
             {
                 // The match is case-sensitive, so ".PNG" files are not loaded.
                 if (filelist[i].EndsWith(".png") == true)
                 {
                     // This drops the directory and the last 4 characters. For example,
-                    // "Content\\CommanderPortraits\\Ava.png" becomes "Ava".
-                    string subPath = filelist[i].Substring(filelist[i].LastIndexOf("\\") + 1, filelist[i].Length - (filelist[i].LastIndexOf("\\") + 1) - 4);
+                    // "Content/CommanderPortraits/Ava.png" becomes "Ava".
+                    string subPath = filelist[i].Substring(filelist[i].LastIndexOf("/") + 1, filelist[i].Length - (filelist[i].LastIndexOf("/") + 1) - 4);
                     imagePool.Add(subPath, Predestination.FromFile.Tex2D(filelist[i]));
                 }
             }

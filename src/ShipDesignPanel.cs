@@ -3,8 +3,6 @@ using Microsoft.Xna.Framework ;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 namespace Predestination
 {
     /// <summary>

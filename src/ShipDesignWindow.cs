@@ -1,11 +1,8 @@
-using IrisUI;
-using Predestination.Interface;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using static Predestination.StarSystem;
 
 namespace Predestination
 {
@@ -824,7 +821,7 @@ namespace Predestination
         /// full pass draws the tabs, the missing-tech text, then the cards clipped to the mask
         /// panel, the 3D ship previews, and finally the buttons and costs over the top.
         /// </summary>
-        public void Draw(Color white, Color uiColour, bool justStencillableParts, float alphap, bool drawBuildButton)
+        public void Draw(Color white, Color uiColour, bool justStencillableParts, float alphap, bool drawBuildButton = true)
         {
             ColouredUIElement.ResetScrollbar();
 

@@ -191,7 +191,7 @@ namespace Predestination
 
             MainUI.tooltips.Register(deleteButton, "Dismiss Captain", "This option will dismiss the ship captain from your service. Dismissed captains will no longer be available to command your ships and will no longer draw a salary from your empire's treasury.");
             MainUI.tooltips.Register(infoButton, "Captain Info", "Look up information on this Ship Captain, including the stats he grants ships under his control, his current level and XP, and the salary he draws from your empire's trasury each turn.");
-            closeCaret = new ColouredUIElement("Windows\\closeChevron", GameOptions.screenWidth / 2, GameOptions.screenHeight / 2, 32);
+            closeCaret = new ColouredUIElement("Windows\\closeChevron", GameOptions.screenWidth / 2, GameOptions.screenHeight / 2);
             MainUI.tooltips.Register(closeCaret, "Close Ship Info", "Close the ship info pane and go back to the previous window.");
 
             this.disableClicking = disableClicking;
@@ -386,7 +386,7 @@ namespace Predestination
 
                 // The model is drawn last, with its rotation driven by Shared.bounce, so it sits
                 // over the 2D panel at the axis point.
-                ship.Draw2D(Shared.cameraGalaxy, axis, new Vector3(30f + (Shared.bounce * 60f), 0f, 0f), drawScale, alpha, _lod: 1);
+                ship.Draw2D(Shared.cameraGalaxy, axis, new Vector3(30f + (Shared.bounce * 60f), 0f, 0f), drawScale, alpha, 1);
             }
         }
 
@@ -1308,7 +1308,7 @@ namespace Predestination
         /// Resets design-screen ships first so the recalculated stats start from a clean state.
         /// Stats are updated every time the panel opens.
         /// </summary>
-        public void Open(Ship shipToShowData, Rectangle bounds, bool fromDesignScreen)
+        public void Open(Ship shipToShowData, Rectangle bounds, bool fromDesignScreen = false)
         {
             if (fromDesignScreen)
             {

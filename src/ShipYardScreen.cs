@@ -5,8 +5,7 @@ using CrashReporterDotNET;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Predestination.Graphics.Implementation;
-using Predestination.Sound;
+using static Predestination.Sound;
 
 namespace Predestination
 {
@@ -283,7 +282,7 @@ namespace Predestination
 
             SetUpStencilBufferAndTarget();
 
-            dialTexture = FromFile.Tex2D("Content\\UIimages\\" + GameOptions.UIName + "\\Dial\\WheelBase.png");
+            dialTexture = FromFile.Tex2D("Content/UIimages/" + GameOptions.UIName + "/Dial/WheelBase.png");
             string buttonImage = "ShipDesignHalfButton";
             closeEditorButton = new ColouredUIElement(buttonImage, 0,0);
             closeEditorButton.AddText(10f, true, "Exit Editor", Color.White, Color.White);
@@ -426,7 +425,7 @@ namespace Predestination
                 float zPos = f;
                 this.playableStarField.Add(Level.galaxy.stars[i].StarPosition, Level.galaxy.stars[i].starColour, Level.galaxy.stars[i].size * zPos);
             }
-            this.playableStarField.Build(enableDelaunzingStars: false, enableHyperlanes: false);
+            this.playableStarField.Build(false, false);
         }
         
         public void SetUpStencilBufferAndTarget()
@@ -575,7 +574,7 @@ namespace Predestination
                 this.gridsBorder[i * (6 * 2) + 10] = new VertexPositionColor(b10, Microsoft.Xna.Framework.Color.White);
                 this.gridsBorder[i * (6 * 2) + 11] = new VertexPositionColor(b11, Microsoft.Xna.Framework.Color.White);
 
-                SetHexColour(i, Microsoft.Xna.Framework.Color.TransparentBlack);
+                SetHexColour(i, Microsoft.Xna.Framework.Color.Transparent);
             }
 
             // Rings are collected at facings 0, 2 and 4 with the Extended arc and merged, so that
@@ -783,7 +782,7 @@ namespace Predestination
             {
                 // Hexes left TransparentBlack are outside the play area from SetUpSectorGrid. They
                 // must stay invisible, so only tinted hexes are reset.
-                if (grids[i].Color != Microsoft.Xna.Framework.Color.TransparentBlack)
+                if (grids[i].Color != Microsoft.Xna.Framework.Color.Transparent)
                     ResetHexColour(i / 6);
             }
         }
@@ -796,7 +795,7 @@ namespace Predestination
             List<int> validHexes = GetShipHexes();
 
             foreach (int i in validHexes)
-                SetHexColourBorder(i, Microsoft.Xna.Framework.Color.TransparentBlack); //clear the border
+                SetHexColourBorder(i, Microsoft.Xna.Framework.Color.Transparent); //clear the border
             MergeHexColour(validHexes, new Colour(0.8f, 0.8f, 0.8f, 0.6f), 0.85f);
             MergeHexBorderColour(validHexes, Colours.validMoveHex, 0.85f);
         }
@@ -2446,9 +2445,9 @@ namespace Predestination
         {
         }
 
-        private Quad rotationCircleX = null;
-        private Quad rotationCircleY = null;
-        private Quad rotationCircleZ = null;
+        private Quad rotationCircleX;
+        private Quad rotationCircleY;
+        private Quad rotationCircleZ;
         private Texture2D dialTexture = null;
 
         private void DrawDraggyArrowsRotate(ModularShipPart selectedPart, ref Vector3 origPos, ref Quaternion origRot,

@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using System.Windows;
-using System.Windows.Forms;
 using System.IO;
 using Predestination;
 
@@ -1213,7 +1212,7 @@ namespace Predestination
         {
 
 
-            string directory = "Content" + "\\" + "SingleplayerMissions" + "\\";
+            string directory = "Content" + "/" + "SingleplayerMissions" + "/";
 
 
             missions = new List<SingleplayerMission>();
@@ -1455,9 +1454,9 @@ namespace Predestination
             Level.myRace = 0;
             SingleplayerMission newMission = new SingleplayerMission();
 
-            newMission.victoryPath = directory + "\\";
-            newMission.voicePath = directory + "\\" + "Voiceover" + "\\";
-            newMission.imagePath = directory + "\\" + "Images" + "\\";
+            newMission.victoryPath = directory + "/";
+            newMission.voicePath = directory + "/" + "Voiceover" + "/";
+            newMission.imagePath = directory + "/" + "Images" + "/";
 
             newMission.directory = directory;
             newMission.started = false;
@@ -1500,7 +1499,7 @@ namespace Predestination
 
             List<Planet.EnvironmentType> homesystemcreate = new List<Planet.EnvironmentType>();
             List<int> distances = new List<int>();
-            string GalaxyDataPath = directory + "\\" + "GalaxySetupData.txt";
+            string GalaxyDataPath = directory + "/" + "GalaxySetupData.txt";
 
             string GalaxyData = File.ReadAllText(GalaxyDataPath);
 
@@ -2264,7 +2263,7 @@ namespace Predestination
 
 
 
-            string missionDataPath = directory + "\\" + "MissionData.txt";
+            string missionDataPath = directory + "/" + "MissionData.txt";
 
             string missionData = File.ReadAllText(missionDataPath);
                         
@@ -2583,7 +2582,7 @@ namespace Predestination
         /// Does nothing during regeneration, before the galaxy exists, or before the mission has
         /// started. Only active stages are evaluated.
         /// </summary>
-        internal void Evaluate(bool advanceOneTurn)
+        internal void Evaluate(bool advanceOneTurn = false)
         {
 
             if (Shared.regenerating)
@@ -2905,7 +2904,7 @@ namespace Predestination
 
         public void TriggerConversation(string name)
         {
-            Game1.reference.screenManager.AddScreen(new ConversationScreen(Level.myRace, directory + "\\" + "Conversations" + "\\", name, voicePath + "Conversations\\", imagePath, this), null);
+            Game1.reference.screenManager.AddScreen(new ConversationScreen(Level.myRace, directory + "/" + "Conversations" + "/", name, voicePath + "Conversations/", imagePath, this), null);
         }
 
         /// <summary>

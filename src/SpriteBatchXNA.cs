@@ -70,21 +70,21 @@ namespace Predestination
             masking = false;
         }
 
-        public static void Begin(GraphicsStates.State state, SpriteSortMode spriteSort)
+        public static void Begin(GraphicsStates.State state, SpriteSortMode sortMode = SpriteSortMode.Immediate)
         {
             // Clears any effect left from an earlier Begin, because the three-argument overload
             // keeps the old shader when it is passed null.
             shader = null;
-            Begin(state, spriteSort, null);
+            Begin(state, sortMode, null);
         }
 
-        public static void Begin(GraphicsStates.State state, SpriteSortMode spriteSort, Effect effect)
+        public static void Begin(GraphicsStates.State state, SpriteSortMode sortMode, Effect effect)
         {
             // Ends the batch that is already open so that calling Begin twice never throws;
             // drawing done so far is flushed with the old state.
             if (active)
             { SpriteBatchXNA.spriteBatch.End(); }
-            spriteSortMode = spriteSort;
+            spriteSortMode = sortMode;
             currentState = state;
             if (effect != null)
             { shader = effect; }
@@ -92,7 +92,7 @@ namespace Predestination
             // back from the device.
             GraphicsStates.SetState(state);
             active = true;
-            // The matrix overload is only used for a non-identity transform; the spriteSort
+            // The matrix overload is only used for a non-identity transform; the sortMode
             // argument is stored, but the batch itself always runs Immediate.
             if (transform != Matrix.Identity)
             {

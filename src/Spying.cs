@@ -82,12 +82,12 @@ namespace Predestination
             public static void Initialise()
             {
                 icons = new Dictionary<SpyMission.MissionType, Texture2D>();
-                Texture2D texture2D = FromFile.Tex2D("Content\\UIimages\\" + GameOptions.UIName + "\\Spy Mission Default Icon.png");
-                Texture2D texture2D2 = FromFile.Tex2D("Content\\UIimages\\" + GameOptions.UIName + "\\Spy Mission Default Icon.png");
-                Texture2D texture2D3 = FromFile.Tex2D("Content\\UIimages\\" + GameOptions.UIName + "\\Spy Mission Default Icon.png");
-                Texture2D texture2D4 = FromFile.Tex2D("Content\\UIimages\\" + GameOptions.UIName + "\\Spy Mission Default Icon.png");
-                Texture2D texture2D5 = FromFile.Tex2D("Content\\UIimages\\" + GameOptions.UIName + "\\Spy Mission Default Icon.png");
-                Texture2D texture2D6 = FromFile.Tex2D("Content\\UIimages\\" + GameOptions.UIName + "\\Spy Mission Default Icon.png");
+                Texture2D texture2D = FromFile.Tex2D("Content/UIimages/" + GameOptions.UIName + "/Spy Mission Default Icon.png");
+                Texture2D texture2D2 = FromFile.Tex2D("Content/UIimages/" + GameOptions.UIName + "/Spy Mission Default Icon.png");
+                Texture2D texture2D3 = FromFile.Tex2D("Content/UIimages/" + GameOptions.UIName + "/Spy Mission Default Icon.png");
+                Texture2D texture2D4 = FromFile.Tex2D("Content/UIimages/" + GameOptions.UIName + "/Spy Mission Default Icon.png");
+                Texture2D texture2D5 = FromFile.Tex2D("Content/UIimages/" + GameOptions.UIName + "/Spy Mission Default Icon.png");
+                Texture2D texture2D6 = FromFile.Tex2D("Content/UIimages/" + GameOptions.UIName + "/Spy Mission Default Icon.png");
                 icons.Add(SpyMission.MissionType.Hide, texture2D);
                 icons.Add(SpyMission.MissionType.HackComputers, texture2D2);
                 icons.Add(SpyMission.MissionType.SabotageComputers, texture2D3);

@@ -471,57 +471,57 @@ namespace Predestination
                 
                 names.Add("Wormhole Detected at %star!");
                 descriptions.Add("On entering the %star system, you detected a stable wormhole leading across the galaxy. Ships can travel through the wormhole in either direction in a single turn.");
-                icons.Add(Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\Planet Special Wormhole.png"));
+                icons.Add(Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Planet Special Wormhole.png"));
                 namesSmall.Add("Wormhole");
 
                 names.Add("Ancient Cities Detected!");
                 descriptions.Add("An ancient civilization once inhabited %planet, but has long since died off. Several ruined structures remain on the planet, which can be excavated for a research bonus and a chance to uncover ancient infrastructure.");
-                icons.Add(Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\Planet Special Ancient Ruins.png"));
+                icons.Add(Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Planet Special Ancient Ruins.png"));
                 namesSmall.Add("Ancient Civ");
 
                 names.Add("Crashed Warships Detected!");
                 descriptions.Add("The remains of an ancient warship has been found on %planet. The wreckage covers several hexes, each of which can be excavated to provide a research bonus and a chance to discover ancient ship modules and weapons.");
-                icons.Add(Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\Planet Special Crashed Ship.png"));
+                icons.Add(Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Planet Special Crashed Ship.png"));
                 namesSmall.Add("Crashed Warship");
 
                 names.Add("Gold Deposits Detected!");
                 descriptions.Add("Gold Deposits have been detected on %planet. Each gold deposit harvested by an Ore Refinery will produce 1BC/turn and increases the revenue from Trade Pacts signed with other races by a further 0.5BC/turn.");
-                icons.Add(Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\Planet Special Gold.png"));
+                icons.Add(Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Planet Special Gold.png"));
                 namesSmall.Add("Gold Deposits");
 
                 names.Add("Crystal Deposits Detected!");
                 descriptions.Add("Crystal Deposits have been detected on %planet. These don't do anything right now.");
-                icons.Add(Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\Planet Special Crystals.png"));
+                icons.Add(Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Planet Special Crystals.png"));
                 namesSmall.Add("Crystals");
 
                 names.Add("Space Debris Detected!");
                 descriptions.Add("Debris from the battle with the Revenants is floating in space throughout the %star system. Salvaging the debris has brought in %number% BC.");
-                icons.Add(Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\Planet Special Space Debris.png"));
+                icons.Add(Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Planet Special Space Debris.png"));
                 namesSmall.Add("Space Debris");
 
                 names.Add(Deposit.name[(int)Deposit.DepositType.Osmium] + " Detected!");
                 descriptions.Add("Rare " + Deposit.name[(int)Deposit.DepositType.Osmium] + " Deposits have been detected in the %star system. \n \n " + Deposit.description[(int)Deposit.DepositType.Osmium]);
-                icons.Add(Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\Planet Special Osmium.png"));
+                icons.Add(Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Planet Special Osmium.png"));
                 namesSmall.Add(Deposit.name[(int)Deposit.DepositType.Osmium]);
 
                 names.Add(Deposit.name[(int)Deposit.DepositType.Neodymium] + " Detected!");
                 descriptions.Add("Rare " + Deposit.name[(int)Deposit.DepositType.Neodymium] + " Deposits have been detected in the %star system. \n \n " + Deposit.description[(int)Deposit.DepositType.Neodymium]);
-                icons.Add(Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\Planet Special Neodymium.png"));
+                icons.Add(Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Planet Special Neodymium.png"));
                 namesSmall.Add(Deposit.name[(int)Deposit.DepositType.Neodymium]);
 
-                names.Add(Deposit.name[(int)Deposit.DepositType.Coffee] + " Detected!");
-                descriptions.Add("Rare " + Deposit.name[(int)Deposit.DepositType.Coffee] + " Deposits have been detected in the %star system. \n \n " + Deposit.description[(int)Deposit.DepositType.Coffee]);
-                icons.Add(Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\Planet Special Coffee.png"));
-                namesSmall.Add(Deposit.name[(int)Deposit.DepositType.Coffee]);
+                names.Add(Deposit.name[(int)Deposit.DepositType.CoffeeBeans] + " Detected!");
+                descriptions.Add("Rare " + Deposit.name[(int)Deposit.DepositType.CoffeeBeans] + " Deposits have been detected in the %star system. \n \n " + Deposit.description[(int)Deposit.DepositType.CoffeeBeans]);
+                icons.Add(Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Planet Special Coffee.png"));
+                namesSmall.Add(Deposit.name[(int)Deposit.DepositType.CoffeeBeans]);
 
                 names.Add(Deposit.name[(int)Deposit.DepositType.Helium3] + " Detected!");
                 descriptions.Add("Rare " + Deposit.name[(int)Deposit.DepositType.Helium3] + " Deposits have been detected in the %star system. \n \n " + Deposit.description[(int)Deposit.DepositType.Helium3]);
-                icons.Add(Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\Planet Special Helium3.png"));
+                icons.Add(Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Planet Special Helium3.png"));
                 namesSmall.Add(Deposit.name[(int)Deposit.DepositType.Helium3]);
 
                 names.Add("Temporal Rift DONOTUSE");
                 descriptions.Add("Temporal Rift Icon Receptor. Should not be used in the actual game");
-                icons.Add(Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\Planet Special Temporal Rift.png"));
+                icons.Add(Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Planet Special Temporal Rift.png"));
                 namesSmall.Add("Temporal Rift");
             }
 
@@ -780,7 +780,7 @@ namespace Predestination
                 Level.revenants.homePlanet = planet;
                 Level.revenants.homeSystem = this.starNumber;
 
-                string folder = "Content\\Races\\Revenants\\Homeworlds\\";
+                string folder = "Content/Races/Revenants/Homeworlds/";
                 List<string> files = new List<string>(System.IO.Directory.GetFiles(folder, "*.pln"));
                 string file = "";
                 // With no .pln files the name stays empty, and the planet is built from that empty
@@ -989,9 +989,9 @@ namespace Predestination
 
             string file = Planet.PickHomeworldCacheFile(race.name, rand);
 
-            // Without a cache file, for the player at Age0, or for manually created races, the
+            // Without a cache file, for the player at PreWarp, or for manually created races, the
             // homeworld is generated fresh. Otherwise it is loaded from a cache.
-            if (file == null || file.Length == 0 || (empireAge == Level.EmpireAge.Age0 && race.number == Level.myRace) || race.manualPlanetCreation)
+            if (file == null || file.Length == 0 || (empireAge == Level.EmpireAge.PreWarp && race.number == Level.myRace) || race.manualPlanetCreation)
             {
                 planets[planet1] = new Planet(seed + 101, raceNum, race.homePlanetType, race.homePlanetSize, planet1, this);
                 planets[planet1].LoadImages(null, null);

@@ -112,7 +112,7 @@ namespace Predestination
             planetTextures[12] = Shared.Content.Load<Texture2D>("Models\\Planets\\Tech\\1");
             
             // The mask path depends on the current UI skin name.
-            mask = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\Windows\\SystemMask.png");
+            mask = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Windows\\SystemMask.png");
 
             CreateRenderTargets();
         }
@@ -251,7 +251,7 @@ namespace Predestination
         public Texture2D ImprintPlanetFrame(Texture2D newPlanetFrame)
         {
             Shared.Device.SetRenderTarget(planetRenderTarget);
-            Shared.Device.Clear(Color.TransparentBlack);
+            Shared.Device.Clear(Color.Transparent);
 
             SpriteBatchXNA.Begin(GraphicsStates.State.DrawAlphaBlend, SpriteSortMode.Immediate);
             SpriteBatchXNA.Draw(newPlanetFrame, Vector2.Zero, Color.White);
@@ -358,7 +358,7 @@ namespace Predestination
         public Texture2D DrawPlanets(float mapTransition, int planetOver)
         {
             Shared.Device.SetRenderTarget(planetRenderTarget);
-            Shared.Device.Clear(Color.TransparentBlack);
+            Shared.Device.Clear(Color.Transparent);
 
             DrawOrbits(star, mapTransition);
 

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Forms;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -714,7 +713,7 @@ namespace Predestination {
             var mouseoverDuration = Shared.time.TotalGameTime.TotalMilliseconds - mouseoverPlanetTimer;
             if (star != null && star.planets != null && mouseoverPlanet >= 0 && mouseoverPlanet < star.planets.Count &&
                 star.planets[mouseoverPlanet].environmentType != Planet.EnvironmentType.AsteroidField) {
-                Game1.cursor = Cursors.Help;
+                Game1.cursor = Microsoft.Xna.Framework.Input.MouseCursor.Hand;
                 // The planet tooltip opens only after the hover delay and is not reopened while
                 // one is open.
                 if (mouseoverDuration > GameOptions.timerTooltipTimer)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Forms;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -63,7 +62,7 @@ namespace Predestination
             }
         }
 
-        public void AddArrivedAtSystem(Star star, bool dropdown)
+        public void AddArrivedAtSystem(Star star, bool dropdown = false)
         {
             PopupInfo info = new PopupInfo(PopupInfo.PopupType.OpenStar);
             info.AddArriveAtStar(star);
@@ -134,7 +133,7 @@ namespace Predestination
             Sound.Play("sonar2");
         }
 
-        public void AddConquerMessage(Planet planet, string conquerTitle, string conquerMessage, bool dropdown)
+        public void AddConquerMessage(Planet planet, string conquerTitle, string conquerMessage, bool dropdown = false)
         {
             PopupInfo info = new PopupInfo(PopupInfo.PopupType.Basic);
             info.AddPlanetConquer(planet, conquerTitle, conquerMessage);
@@ -204,7 +203,7 @@ namespace Predestination
             Sound.Play("sonar2");
         }
 
-        public void AddResearchComplete(Technology technology, bool dropdown)
+        public void AddResearchComplete(Technology technology, bool dropdown = false)
         {
             PopupInfo info = new PopupInfo(PopupInfo.PopupType.Basic);
             info.AddResearchComplete(technology);
@@ -223,7 +222,7 @@ namespace Predestination
             Sound.Play("sonar2");
         }
 
-        internal void AddTemporalRift(TemporalRift rift, bool dropdown)
+        internal void AddTemporalRift(TemporalRift rift, bool dropdown = false)
         {
             PopupInfo info = new PopupInfo(PopupInfo.PopupType.Basic);
             info.AddTemporalRift(rift);
@@ -237,7 +236,7 @@ namespace Predestination
         /// Appends an icon in the next free slot and animates it in. With dropdown false it slides
         /// in from just off the left edge; with dropdown true it falls from just above the top.
         /// </summary>
-        public void AddPopup(TaskbarType type, PopupInfo popupInfo, bool dropdown)
+        public void AddPopup(TaskbarType type, PopupInfo popupInfo, bool dropdown = false)
         {
             // NextButtonLocation is evaluated before the Add below, so the new icon takes the slot
             // after the existing ones.

@@ -420,7 +420,7 @@ namespace Predestination
             {
                 // The renegade designs are loaded under the name of the last race in Level.races.
                 // That race also owns every fleet made from them here.
-                string path = System.IO.Path.Combine(Shared.Content.RootDirectory, "Races\\Renegades\\DefaultShipDesigns\\");
+                string path = System.IO.Path.Combine(Shared.Content.RootDirectory, "Races/Renegades/DefaultShipDesigns/");
                 ModularShip ms = ModularShip.Load(path+"Asteroid.ship", Level.races[Level.races.Count - 1].name);
                 
                 shipsToEncounter = new Fleet(Level.races.Count - 1, star.starNumber, new List<Ship>());
@@ -445,7 +445,7 @@ namespace Predestination
             }
             if (type == RiftType.Commander)
             {
-                string path = System.IO.Path.Combine(Shared.Content.RootDirectory, "Races\\Renegades\\DefaultShipDesigns\\");
+                string path = System.IO.Path.Combine(Shared.Content.RootDirectory, "Races/Renegades/DefaultShipDesigns/");
                 ModularShip ms = ModularShip.Load(path+"Asteroid.ship", Level.races[Level.races.Count - 1].name);
 
                 shipsToEncounter = new Fleet(Level.races.Count - 1, star.starNumber, new List<Ship>());
@@ -466,7 +466,7 @@ namespace Predestination
             }
             if (type == RiftType.DestroyShip)
             {
-                string path = System.IO.Path.Combine(Shared.Content.RootDirectory, "Races\\Renegades\\DefaultShipDesigns\\");
+                string path = System.IO.Path.Combine(Shared.Content.RootDirectory, "Races/Renegades/DefaultShipDesigns/");
                 ModularShip ms = ModularShip.Load(path+"Missile.ship", Level.races[Level.races.Count - 1].name);
 
                 shipsToEncounter = new Fleet(Level.races.Count - 1, star.starNumber, new List<Ship>());
@@ -627,7 +627,7 @@ namespace Predestination
                 {
                     // With nothing to spawn, an invisible Unexist placeholder keeps the attacker
                     // list from being empty so the battle screen can still open.
-                    string path = System.IO.Path.Combine(Shared.Content.RootDirectory, "Races\\Renegades\\DefaultShipDesigns\\");
+                    string path = System.IO.Path.Combine(Shared.Content.RootDirectory, "Races/Renegades/DefaultShipDesigns/");
                     ModularShip ms = ModularShip.Load(path+"Asteroid.ship", Level.races[Level.races.Count - 1].name);
 
                     shipsToEncounter = new Fleet(Level.races.Count - 1, star.starNumber, new List<Ship>());

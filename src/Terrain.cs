@@ -108,7 +108,7 @@ namespace Predestination
             this.gridEffect = referenceEffect;
 
             // Indexed by the EnvironmentType value cast to int, so every type drawn must have a
-            // value below 12. Tundra is given no entry here and keeps the default Color.
+            // value below 12.
             fogColours = new Color[12];
             fogColours[(int)Planet.EnvironmentType.Arid] = new Color(0.05f, 0.05f, 0.05f);
             fogColours[(int)Planet.EnvironmentType.Barren] = new Color(0.22f, 0.20f, 0.20f);
@@ -121,7 +121,7 @@ namespace Predestination
             fogColours[(int)Planet.EnvironmentType.Swamp] = new Color(0.3f, 0.3f, 0.3f);
             fogColours[(int)Planet.EnvironmentType.Terran] = new Color(0.3f, 0.3f, 0.3f);
             fogColours[(int)Planet.EnvironmentType.Toxic] = new Color(0.3f, 0.3f, 0.3f);
-            fogColours[(int)Planet.EnvironmentType.Unbound] = new Color(0.15f, 0.2f, 0.165f);
+            fogColours[(int)Planet.EnvironmentType.Tundra] = new Color(0.15f, 0.2f, 0.165f);
 
             // Rows 0 to 6 are preset water looks. The draw code indexes them by envType and by the
             // fixed row numbers used in the terraform blend.
@@ -241,11 +241,11 @@ namespace Predestination
             detailMapsRevenant = new List<Texture2D>();
 
             //Load All the textures and perform any manipulation on the resultant pixel data if necessary.
-            string[] diffuseMaps = System.IO.Directory.GetFiles("Content\\PlanetMaps\\HiResTextures\\");
+            string[] diffuseMaps = System.IO.Directory.GetFiles("Content/PlanetMaps/HiResTextures/");
             for (int i = 0; i < diffuseMaps.Length; i++)
             {
                 {
-                    string trueStringToParse = diffuseMaps[i].Replace("Content\\PlanetMaps\\HiResTextures\\", "");
+                    string trueStringToParse = diffuseMaps[i].Replace("Content/PlanetMaps/HiResTextures/", "");
                     trueStringToParse = trueStringToParse.Replace(".png", "");
                     trueStringToParse = trueStringToParse.Replace(".xnb", "");
                     string stringToParse = trueStringToParse.ToLowerInvariant();
@@ -276,11 +276,11 @@ namespace Predestination
             }
             // Detail maps go through ProcessDetailMap instead of plain content loading. They are
             // sorted into pools by the same prefixes as the colour maps.
-            string[] detailMaps = System.IO.Directory.GetFiles("Content\\PlanetMaps\\HiResTexturesHeight\\");
+            string[] detailMaps = System.IO.Directory.GetFiles("Content/PlanetMaps/HiResTexturesHeight/");
             for (int i = 0; i < detailMaps.Length; i++)
             {
                 {
-                    string trueStringToParse = detailMaps[i].Replace("Content\\PlanetMaps\\HiResTexturesHeight\\", "");
+                    string trueStringToParse = detailMaps[i].Replace("Content/PlanetMaps/HiResTexturesHeight/", "");
                     trueStringToParse = trueStringToParse.Replace(".png", "");
                     trueStringToParse = trueStringToParse.Replace(".xnb", "");
                     string stringToParse = trueStringToParse.ToLowerInvariant();

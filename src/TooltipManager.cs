@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
-using System.Windows.Forms;
 
 namespace Predestination
 {
@@ -176,7 +175,7 @@ namespace Predestination
             }
         }
 
-        public void HandleInput(int x, int y, bool leftClick, bool rightclick, bool isEnterPressed)
+        public void HandleInput(int x, int y, bool leftClick, bool rightclick, bool isEnterPressed = false)
         {
             if (tooltipsDisabledTemporarily)
             {
@@ -217,9 +216,9 @@ namespace Predestination
                     }
                     if (over != null)
                     {
-                        // The help cursor shows as soon as an element is hovered, before the delay
+                        // The hand cursor shows as soon as an element is hovered, before the delay
                         // has passed.
-                        Game1.cursor = Cursors.Help;
+                        Game1.cursor = Microsoft.Xna.Framework.Input.MouseCursor.Hand;
                     }
                     // if the tooltip is not being displayed
                     if (!tooltip.shouldDraw && Shared.time != null)
@@ -325,7 +324,7 @@ namespace Predestination
                 }
         }
 
-        public void ForceTooltipOpen(int x, int y, TooltipWindow.TooltipType type, string title, string text, string bigText, object obj, Rectangle bounds, bool halfHeight)
+        public void ForceTooltipOpen(int x, int y, TooltipWindow.TooltipType type, string title, string text, string bigText, object obj, Rectangle bounds, bool halfHeight = false)
         {
             if (tooltipsDisabledTemporarily)
             {

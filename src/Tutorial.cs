@@ -1159,7 +1159,7 @@ namespace Predestination
 
             // The file is named after the one-based set number and is loaded after the setup
             // above.
-            TutorialPopup.LoadTutorials("Content\\Tutorials\\" + whichFile + ".txt");
+            TutorialPopup.LoadTutorials("Content/Tutorials/" + whichFile + ".txt");
         }
     }
 }

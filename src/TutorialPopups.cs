@@ -5,7 +5,6 @@ using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Predestination;
@@ -727,8 +726,9 @@ namespace Predestination
         /// or an Infrastructure. Any other type is never drawn or clicked, so the popup cannot be
         /// closed by a highlight click.
         /// </summary>
-        private object GetHighlight(GameScreen callingScreen)
+        private object GetHighlight(GameScreen callingScreen, string path = null)
         {
+            string highlightName = path ?? this.highlightName;
             object objectHolder = null;
 
             string[] methodVar = new string[1];
@@ -832,6 +832,27 @@ namespace Predestination
                 return null;
             }
             return objectHolder;
+        }
+
+        /// <summary>
+        /// Resolves the latch path like the highlight path and returns the screen area of what it
+        /// names: the bounds of a UI element, or a point for a screen position (Vector2) or a
+        /// planet screen world position (Vector3). A rectangle at 0,0 means no area was found.
+        /// </summary>
+        private Rectangle GetLatchArea(GameScreen callingScreen)
+        {
+            object latch = GetHighlight(callingScreen, latchOnto);
+            if (latch is Vector3)
+            {
+                Vector3 projected = Shared.cameraPlanet.Viewport.Project((Vector3)latch, Shared.cameraPlanet.projection, Shared.cameraPlanet.viewMatrix, Matrix.Identity);
+                latch = new Vector2(projected.X, projected.Y);
+            }
+            if (latch is Vector2)
+            {
+                return new Rectangle((int)((Vector2)latch).X, (int)((Vector2)latch).Y, 0, 0);
+            }
+            FieldInfo bounds = latch == null ? null : latch.GetType().GetField("bounds");
+            return bounds == null ? Rectangle.Empty : (Rectangle)bounds.GetValue(latch);
         }
 
         /// <summary>

@@ -81,7 +81,7 @@ namespace Predestination
         /// A mission is kept for activation only if it is a real mission not yet completed.
         /// Otherwise closing leads to the score screen.
         /// </summary>
-        public VictoryScreen(VictoryCondition victory, int winnerRace, string victoryPathOverride, string voiceoverPathOverride, string imagesPathOverride, SingleplayerMission singleplayerMission)
+        public VictoryScreen(VictoryCondition victory, int winnerRace, string victoryPathOverride = null, string voiceoverPathOverride = null, string imagesPathOverride = null, SingleplayerMission singleplayerMission = null)
         {
             if (singleplayerMission != null)
             {
@@ -144,7 +144,7 @@ namespace Predestination
             }
             else
             {
-                LoadVictoryFromFile("Content\\VictoryConditions\\" + victoryCondition.ToString() + "Text.txt", "Content\\Audio\\Voiceover\\", "Content\\VictoryConditions\\");
+                LoadVictoryFromFile("Content/VictoryConditions/" + victoryCondition.ToString() + "Text.txt", "Content/Audio/Voiceover/", "Content/VictoryConditions/");
             }
             // Elapsed time is reset so the load time above is not counted as the first frame's
             // delta, which would skip the first slide.

@@ -82,8 +82,8 @@ namespace Predestination
 
 			oldglobalVolume = GameOptions.voiceVolume;
 
-			if (Directory.Exists(subDirectory + "\\")) {
-				string[] files = Directory.GetFiles(subDirectory + "\\");
+			if (Directory.Exists(subDirectory.Replace('\\', '/'))) {
+				string[] files = Directory.GetFiles(subDirectory.Replace('\\', '/')).Select(f => f.Replace('/', '\\')).ToArray();
 				foreach (string file in files) {
 					// Cuts at the first '.', so a folder name containing a dot would truncate the
 					// path.

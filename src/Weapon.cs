@@ -967,12 +967,12 @@ namespace Predestination
         internal static void Initialise()
         {
             pool = new Dictionary<string, Weapon>();
-            string path = "Content\\weapons.txt";
+            string path = "Content/weapons.txt";
             LoadIntoPoolFromFile(path);
 
             gfxpool = new Dictionary<string, Texture2D>();
 
-            string graphicsDir = "Content\\Models\\WeaponTextures\\";
+            string graphicsDir = "Content/Models/WeaponTextures/";
             LoadGFXIntoPoolFromDirectory(graphicsDir);
         }
 
@@ -988,7 +988,7 @@ namespace Predestination
             {
                 if (files[i].EndsWith(".png"))
                 {
-                    string replaced = files[i].Replace("Content\\", "");
+                    string replaced = files[i].Replace("Content/", "");
                     Texture2D graphic;
                     graphic = Shared.Content.Load<Texture2D>(replaced);
                     string name = System.IO.Path.GetFileNameWithoutExtension(files[i]);
