@@ -359,10 +359,10 @@ namespace Predestination
             // numberIcon1 to numberIcon12.
             for (int n = 0; n < 12; n++)
             {
-                this.turnNumberIcons[n] = new Quad(Vector3.Zero, Vector3.Backward, Vector3.Up, 10.0f, 10.0f, Shared.Content.Load<Texture2D>("UIImages\\numberIcon" + (n + 1).ToString()), 0.25f);
+                this.turnNumberIcons[n] = new Quad(Vector3.Zero, Vector3.Backward, Vector3.Up, 10.0f, 10.0f, Shared.Content.Load<Texture2D>("UIimages\\numberIcon" + (n + 1).ToString()), 0.25f);
             }
 
-            this.arrowIcon = new Quad(Vector3.Zero, Vector3.Backward, Vector3.Up, 14.0f, 14.0f, Shared.Content.Load<Texture2D>("UIImages\\arrowIcon"), 0.2f);
+            this.arrowIcon = new Quad(Vector3.Zero, Vector3.Backward, Vector3.Up, 14.0f, 14.0f, Shared.Content.Load<Texture2D>("UIimages\\arrowIcon"), 0.2f);
 
             // Load organic nebulae
             this.nebulaGraphics = new Dictionary<Nebula.NebulaType, List<NebulaGraphics>>();

@@ -154,6 +154,10 @@ namespace Predestination
                 // Shared.random before this point cannot change the results after it.
                 Shared.random = new Random(Shared.seed.GetHashCode() + 555); //reset so its reproduceable (and previous menu creation doesn't affect later anything past this point)
 
+                // Music.Initialise loads each race's music from Race.raceImages, so the images come first.
+                //Race Images
+                if (firstOpenCounter == i++) { canAdvanceAFrame = true; FadeMessage = "Initialising Race Images..."; }
+                if (firstOpenCounter == i++) { canAdvanceAFrame = true; Race.InitialiseImages(); }
                 //Music
                 if (firstOpenCounter == i++) { canAdvanceAFrame = true; FadeMessage = "Initialising Music..."; }
                 if (firstOpenCounter == i++) { canAdvanceAFrame = true; Music.Initialise(); Music.Play("Galaxy", 1f); }
@@ -173,10 +177,6 @@ namespace Predestination
                 //Road
                 if (firstOpenCounter == i++) { canAdvanceAFrame = true; FadeMessage = "Initialising Roads..."; }
                 if (firstOpenCounter == i++) { canAdvanceAFrame = true; Road.Initialise(); }
-
-                //Race Images
-                if (firstOpenCounter == i++) { canAdvanceAFrame = true; FadeMessage = "Initialising Race Images..."; }
-                if (firstOpenCounter == i++) { canAdvanceAFrame = true; Race.InitialiseImages(); }
 
                 //Race Messages
                 if (firstOpenCounter == i++) { canAdvanceAFrame = true; FadeMessage = "Initialising Race Messages..."; }

@@ -63,21 +63,21 @@ namespace Predestination
 			this.background = new ColouredUIElement("", "\\Windows\\ShipDesign", "", topLeftX, topLeftY);
 			this.modulePanelMask = new ColouredUIElement("", "\\ShipDesign Background", "", topLeftX, topLeftY);
 			this.scrollbar = new Scrollbar(this.modulePanelMask, 0, Scrollbar.ScrollbarType.RightBlock);
-			this.softLine = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\softline.png");
-			this.metalicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\metalicon.png");
-			this.moneyicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\moneyicon.png");
-			this.popicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\populationicon.png");
-			this.foodicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\foodicon.png");
-			this.coalicon = Shared.Content.Load<Texture2D>("UIImages"+"\\"+GameOptions.UIName+"\\"+"coalicon.png");
-			this.energyicon = Shared.Content.Load<Texture2D>("UIImages"+"\\"+GameOptions.UIName+"\\"+"powericonon.png");
-			this.researchicon = Shared.Content.Load<Texture2D>("UIImages"+"\\"+GameOptions.UIName+"\\researchicon.png");
+			this.softLine = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\softline.png");
+			this.metalicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\metalicon.png");
+			this.moneyicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\moneyicon.png");
+			this.popicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\populationicon.png");
+			this.foodicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\foodicon.png");
+			this.coalicon = Shared.Content.Load<Texture2D>("UIimages"+"\\"+GameOptions.UIName+"\\"+"coalicon.png");
+			this.energyicon = Shared.Content.Load<Texture2D>("UIimages"+"\\"+GameOptions.UIName+"\\"+"powericonon.png");
+			this.researchicon = Shared.Content.Load<Texture2D>("UIimages"+"\\"+GameOptions.UIName+"\\researchicon.png");
 			this.smallTab = new ColouredUIElement("", "PlanetScreen\\PlanetScreen Small Tab", "", 0, 0);
 			this.mediumTab = new ColouredUIElement("", "PlanetScreen\\PlanetScreen Medium Tab", "", 0, 0);
 			this.square = new ColouredUIElement("PlanetScreen\\Territory Icon", 0, 0);
 			this.squareBackground = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Ship Design Panel Background.png");
 			this.tinyButton = new ColouredUIElement("PlanetScreen\\Teensy Weensy Territory Icon", 0, 0);
 			this.planetIconFuzzy = Shared.Content.Load<Texture2D>("PlanetMaps\\SmallPreviews\\fuzzy.png");
-			this.planetIconNone = Shared.Content.Load<Texture2D>("UIImages\\"+GameOptions.UIName+"\\PlanetScreen\\Medium Territory Icon White.png");
+			this.planetIconNone = Shared.Content.Load<Texture2D>("UIimages\\"+GameOptions.UIName+"\\PlanetScreen\\Medium Territory Icon White.png");
 			this.header = new ColouredUIElement("", "shipDesignHeader", "", 0, 0);
 		}
 

@@ -166,8 +166,8 @@ namespace Predestination
 
             confirmDeleteShipDesign = new Dialog_ConfirmCancel("Are you sure you want to delete this ship design? Cannot be undone.", true, true, true);
 
-            metalicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\metalicon.png");
-            moneyicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\moneyicon.png");
+            metalicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\metalicon.png");
+            moneyicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\moneyicon.png");
             squareBackground = Shared.Content.Load<Texture2D>("UIimages\\"+GameOptions.UIName+"\\Ship Design Panel Background.png");
 
             designButton = new ColouredUIElement("ShipDesignButton", 0, 0);

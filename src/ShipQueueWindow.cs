@@ -69,8 +69,8 @@ namespace Predestination
 
 			confirmDeleteShipDesign = new Dialog_ConfirmCancel("Are you sure you want to cancel this ship build? Cannot be undone.",true,true,true);
 
-			metalicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\metalicon.png");
-			moneyicon = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\moneyicon.png");
+			metalicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\metalicon.png");
+			moneyicon = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\moneyicon.png");
 
 			shipButton = new ColouredUIElement("ShipDesignButton", 0, 0);
 			deleteButton = new ColouredUIElement("ShipQueueDeleteButton", 0, 0);

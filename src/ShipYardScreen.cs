@@ -300,7 +300,7 @@ namespace Predestination
             simpleEditorRightScroll = new ColouredUIElement("", "Ship Design Simple Right", "", 0, 0);
 
             arrowIcon = new Quad(Vector3.Zero, Vector3.Backward, Vector3.Up, 14f, 14f,
-                Shared.Content.Load<Texture2D>("UIImages\\arrowIcon"), 0.2f);
+                Shared.Content.Load<Texture2D>("UIimages\\arrowIcon"), 0.2f);
 
             SetUpSectorGrid(0.0f);
 

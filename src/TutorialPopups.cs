@@ -1239,14 +1239,14 @@ namespace Predestination
             // lets get arbitrary
             int getRidOfZeros = (int)(5675550f / equal);
             float conversion = getRidOfZeros * 0.00003205128f;
-            Texture2D cityShield = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\cityshield.png");
-            Texture2D hexShield = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\city health hex plain.png");
+            Texture2D cityShield = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\cityshield.png");
+            Texture2D hexShield = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\city health hex plain.png");
             highlightPlanetCity = new Quad(cityShield.Width * conversion, cityShield.Height * conversion, cityShield, 1);
             highlightPlanetHex = new Quad(hexShield.Width * conversion, hexShield.Height * conversion, hexShield, 1);
 
             // asing arbitrary values for other things
             float colonyDif = 0.13f;
-            Texture2D colonyShield = Shared.Content.Load<Texture2D>("UIImages\\" + GameOptions.UIName + "\\PlanetScreen\\cityshield.png");
+            Texture2D colonyShield = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\PlanetScreen\\cityshield.png");
             highlightPlanetColonyHex = new Quad(colonyShield.Width * colonyDif, colonyShield.Height * colonyDif, colonyShield, 1);
 
         }
