@@ -97,7 +97,7 @@ namespace Predestination
             plusButton.AddText(16, true, "+", new Microsoft.Xna.Framework.Color(185, 185, 185, 255), new Microsoft.Xna.Framework.Color(255, 255, 255, 255));
             minusButton.AddText(16, true, "-", new Microsoft.Xna.Framework.Color(185, 185, 185, 255), new Microsoft.Xna.Framework.Color(255, 255, 255, 255));
 
-            this.moneyIcon = new ColouredUIElement("", "moneyIcon", "", 0, 0);
+            this.moneyIcon = new ColouredUIElement("", "moneyicon", "", 0, 0);
 
             this.strategicResourceButton = new ColouredUIElement("PlanetScreen\\Tiny Territory Icon", 0, 0);
 
