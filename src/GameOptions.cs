@@ -883,7 +883,7 @@ namespace Predestination
         /// </summary>
         public static string GetShipSaveFilePath(string raceName, int saveDir)
         {
-            string text = Path.Combine(applicationDataDirectory, "Saves\\Save" + saveDir + "\\Ships\\");
+            string text = Path.Combine(applicationDataDirectory, "Saves/Save" + saveDir + "/Ships/");
             text = Path.Combine(text, raceName);
             return text;
         }
@@ -892,7 +892,7 @@ namespace Predestination
         /// </summary>
         public static string GetDeletedShipSaveFilePath(string raceName, int saveDir)
         {
-            string text = Path.Combine(applicationDataDirectory, "Saves\\Save" + saveDir + "\\Ships\\");
+            string text = Path.Combine(applicationDataDirectory, "Saves/Save" + saveDir + "/Ships/");
             text = Path.Combine(text, raceName);
             text = Path.Combine(text, "Deleted");
             return text;

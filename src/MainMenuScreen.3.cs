@@ -17,6 +17,9 @@ namespace Predestination
         /// </summary>
         public override void FadeBlackCommandHandler(string command, string commandTag)
         {
+            // The load panel fades with "LoadN"; its slot is what the loadingLevel branch below loads.
+            if (command.StartsWith("Load")) loadingLevel = int.Parse(command.Substring(4));
+
             // The tutorial also goes through the new game path. Clearing startingNewGame here
             // stops the startingNewGame branch below from taking over the tutorial start.
             if (startingTutorial)

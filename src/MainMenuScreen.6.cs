@@ -809,11 +809,11 @@ namespace Predestination
             panelRectangle.MoveBy(panelSquare.bounds.Width / 3 - ten / 5 * 2 / 3, 0);
             panelRectangle.Draw(white, white, 0);
 
-            // Gameplay
+            // Graphics
             sliderHeader.Move(x, y);
             sliderHeader.Draw(white, white, 0);
 
-            Shared.DrawTextInBox(12, true, "Gameplay:", sliderHeader.bounds,
+            Shared.DrawTextInBox(12, true, "Graphics:", sliderHeader.bounds,
                 white, Shared.CentreAxis.bothAxes);
 
             y += sliderHeader.bounds.Height + ten * 3;
@@ -855,7 +855,7 @@ namespace Predestination
             }
             #endregion
 
-            #region Graphics
+            #region Gameplay
             // The second column starts one third of the panel width to the right, with the same
             // top margin as the first.
             x = panelSquare.bounds.X + panelSquare.bounds.Width / 3 + ten * 3;
@@ -864,7 +864,7 @@ namespace Predestination
             sliderHeader.Move(x, y);
             sliderHeader.Draw(white, white, 0);
 
-            Shared.DrawTextInBox(12, true, "Graphics:", sliderHeader.bounds,
+            Shared.DrawTextInBox(12, true, "Gameplay:", sliderHeader.bounds,
                 white, Shared.CentreAxis.bothAxes);
 
             y += sliderHeader.bounds.Height + ten * 3;

@@ -347,8 +347,8 @@ namespace Predestination
         /// </summary>
         public void UpdateOptionsPanel()
         {
-            // Panel 1 supplies the gameplay options and panel 0 the graphics options.
-            Panel p = MainUI.menuMenu.panels[1];
+            // Panel 0 supplies the gameplay options and panel 1 the graphics options.
+            Panel p = MainUI.menuMenu.panels[0];
 
             optionsCheckboxesGameplay = new List<Panel.CheckBox>();
             optionsCheckboxesGameplayText = new List<string>();
@@ -376,7 +376,7 @@ namespace Predestination
                 s.SetTooltip(p.sliders[i].tooltipNameForMainMenu, p.sliders[i].tooltipDescForMainMenu);
             }
 
-            p = MainUI.menuMenu.panels[0];
+            p = MainUI.menuMenu.panels[1];
             optionsCheckboxesGraphics = new List<Panel.CheckBox>();
             optionsCheckboxesGraphicsText = new List<string>();
             for (int i = 0; i < p.checkboxes.Count; i++)

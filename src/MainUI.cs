@@ -1831,12 +1831,12 @@ namespace Predestination
                         }
                         if (action.StartsWith("Report Bugs"))
                         {
-                            System.Diagnostics.Process.Start("http://studio.example/bugreportearlyaccess");
+                            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://studio.example/bugreportearlyaccess") { UseShellExecute = true });
                             return;
                         }
                         if (action.StartsWith("Give Feedback"))
                         {
-                            System.Diagnostics.Process.Start("http://studio.example/feedbackearlyaccess");
+                            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://studio.example/feedbackearlyaccess") { UseShellExecute = true });
                             return;
                         }
                         if (action.StartsWith("Exit to Main Menu"))

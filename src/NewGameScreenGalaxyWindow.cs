@@ -795,7 +795,7 @@ namespace Predestination
         /// When justStencillableParts is true, only the base window is drawn. Otherwise the rows
         /// are drawn faded, and the base window is drawn last, on top of them.
         /// </summary>
-        public void Draw(Color white, Color uiColor, bool justStencillableParts)
+        public void Draw(Color white, Color uiColor, bool justStencillableParts = false)
         {
             if (justStencillableParts)
             {

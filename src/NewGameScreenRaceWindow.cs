@@ -360,7 +360,7 @@ namespace Predestination
 			base.Animate();
 		}
 
-		public void Draw(Color white, Color uiColor, bool justStencillableParts)
+		public void Draw(Color white, Color uiColor, bool justStencillableParts = false)
 		{
 			if (justStencillableParts)
 			{

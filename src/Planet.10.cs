@@ -103,6 +103,7 @@ namespace Predestination
 		/// </summary>
 		internal bool CheckIfCanPlaceColonyHere(int sq, int race)
 		{
+			this.placingColonySquare = sq;
 			this.canPlaceColony = false;
 			if (sq >= 0 && this.colonies.Count < this.maxColonies)
 			{

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 namespace Predestination
 {
 public partial class PlanetScreen : GameScreen
@@ -149,11 +150,176 @@ public partial class PlanetScreen : GameScreen
         terrain.zoffset = 30000 - (int)((float)colonyzoomHeight * 30000f);
     }
 
+    /// <summary>
+    /// After the shared UI, the side windows take their input, then the hex under the mouse is
+    /// found, the ring menus run, the map pans (drag or WASD) and zooms (wheel), and a click on the
+    /// map places whatever the windows picked: a building, a city, a facility, a road, a scout
+    /// target, a bomb, troops or a spy pod. A right click drops the picked building, facility or
+    /// scout.
+    /// </summary>
     public override void HandleInput(ref GameTime gameTime, ref int x, ref int y, ref int xdif, ref int ydif, ref int scrolldif, ref bool click, ref bool clickRelease, ref bool rightClick, ref bool rightClickRelease, ref bool leftmousedown, ref bool rightmousedown, ref bool doubleClick)
     {
         MainUI.HandleInput(this, ref gameTime, ref x, ref y, ref xdif, ref ydif, ref scrolldif, ref click, ref clickRelease, ref rightClick, ref rightClickRelease, ref leftmousedown, ref rightmousedown, ref doubleClick);
-        if (!Shared.executingEndTurnMethod)
-            HandleRadialMenus(x, y, click, rightClickRelease);
+        if (Shared.executingEndTurnMethod || Shared.paused || MainUI.menusDisabled || planet == null)
+            return;
+        resourceWindow.HandleInput(click, clickRelease, rightClick, rightmousedown, leftmousedown, x, y, xdif, ydif);
+        if (globalWindow.activated)
+            globalWindow.HandleInput(click, clickRelease, rightClick, rightmousedown, leftmousedown, x, y, xdif, ydif, scrolldif);
+        if (colonyWindow.activated)
+            colonyWindow.HandleInput(click, clickRelease, rightClick, rightmousedown, leftmousedown, x, y, xdif, ydif, scrolldif);
+        if (hostileWindow.activated)
+            hostileWindow.HandleInput(click, clickRelease, rightClick, rightmousedown, leftmousedown, x, y, xdif, ydif, scrolldif);
+        if (infrastructureStatWindow.activated)
+            infrastructureStatWindow.HandleInput(click, clickRelease, rightClick, rightmousedown, leftmousedown, x, y, xdif, ydif, scrolldif);
+        if (click && !zoomedout && zoomOutButton.Contains(x, y))
+        {
+            ZoomOut();
+            Shared.interactedWithMenu = true;
+        }
+        if (planet.environmentType == Planet.EnvironmentType.AsteroidField)
+            return;
+        // All the side windows share the resource window's rectangle.
+        bool overUI = Shared.interactedWithMenu || resourceWindow.bounds.Contains(x, y);
+        closestHexToMouse = GetClosestMapSquare(x, y);
+        mouseoverHex = closestHexToMouse;
+        if (infrastructureBeingPlaced == null)
+            ghostRoad = null;
+        else if (ghostRoad == null || previousMouseoverHex != closestHexToMouse)
+            RefreshGhostRoad();
+        HandleRadialMenus(x, y, click, rightClickRelease);
+
+        if ((leftmousedown || rightmousedown) && (xdif != 0 || ydif != 0) && !overUI && !zooming)
+        {
+            // The map follows the mouse; a pixel covers more ground the higher the camera.
+            float panSpeed = Shared.cameraPlanet.cameraPosition.Y * 1.7f / GameOptions.screenHeight;
+            Shared.cameraPlanet.cameraPosition.X -= xdif * panSpeed;
+            Shared.cameraPlanet.cameraPosition.Z -= ydif * panSpeed;
+            movingMap = true;
+            movedMap = true;
+        }
+        if (!KeyboardHandler.keyboardLock && !zooming)
+        {
+            float keySpeed = Shared.cameraPlanet.cameraPosition.Y * Shared.deltaTime;
+            if (KeyboardHandler.IsKeyHeld(Keys.W)) Shared.cameraPlanet.cameraPosition.Z -= keySpeed;
+            if (KeyboardHandler.IsKeyHeld(Keys.S)) Shared.cameraPlanet.cameraPosition.Z += keySpeed;
+            if (KeyboardHandler.IsKeyHeld(Keys.A)) Shared.cameraPlanet.cameraPosition.X -= keySpeed;
+            if (KeyboardHandler.IsKeyHeld(Keys.D)) Shared.cameraPlanet.cameraPosition.X += keySpeed;
+        }
+        if (scrolldif > 0 && !overUI)
+            TryToZoomIn();
+        if (scrolldif < 0 && !overUI && !zoomedout)
+            ZoomOut();
+        if (!leftmousedown && !rightmousedown)
+            movedMap = false;
+
+        if (rightClick && !overUI)
+        {
+            placingBuilding = false;
+            infrastructureBeingPlaced = null;
+            globalWindow.selectedScout = -1;
+        }
+        if (!click || overUI || closestHexToMouse < 0)
+            return;
+        if (placingBuilding && canPlaceBuildingHere && buildingBeingPlaced != null && buildingBeingPlacedSquare >= 0 && colonyNearest >= 0 && colonyNearest < planet.colonies.Count)
+        {
+            Colony colony = planet.colonies[colonyNearest];
+            if (colony.CanBuildMore(buildingBeingPlaced, Level.myRace))
+            {
+                colony.PlaceBuilding(buildingBeingPlaced, buildingBeingPlacedSquare);
+                planet.UpdateStats();
+                placingBuilding = !placeOnlyOne;
+            }
+        }
+        else if (placingCity && planet.CheckIfCanPlaceColonyHere(closestHexToMouse, Level.myRace))
+        {
+            planet.ColonisePlanet(closestHexToMouse, Level.myRace);
+            // A city from a blueprint costs the race's colony price; one landed from orbit costs
+            // its colony ship.
+            if (cityBeingPlacedBlueprint != null)
+            {
+                planet.colonies[planet.colonies.Count - 1].ApplyBlueprint(cityBeingPlacedBlueprint, false, false, false);
+                planet.metalStored -= Level.races[Level.myRace].colonyCostInMetal;
+                Level.races[Level.myRace].spaceMoney -= Level.races[Level.myRace].colonyCostInMoney;
+            }
+            if (colonyShip != null)
+            {
+                colonyShip.coloniseOnArrival = false;
+                colonyShip.state = Ship.ShipState.Unexist;
+                colonyShip = null;
+            }
+            planet.placingColonyFromOrbit = false;
+            placingCity = false;
+            cityBeingPlacedBlueprint = null;
+        }
+        else if (infrastructureBeingPlaced != null && infrastructureBeingPlaced.canplace)
+        {
+            if (planet.AddInfrastructure(infrastructureBeingPlaced, closestHexToMouse, Level.myRace, false) != null)
+            {
+                planet.metalStored -= infrastructureBeingPlaced.costMetal;
+                Level.races[Level.myRace].spaceMoney -= infrastructureBeingPlaced.costMoney;
+                infrastructureBeingPlaced = null;
+            }
+        }
+        else if (roadBeingPlaced != null && planet.AddRoad(roadBeingPlaced.type, closestHexToMouse))
+        {
+            planet.metalStored -= roadBeingPlaced.costMetal;
+            Level.races[Level.myRace].spaceMoney -= roadBeingPlaced.costMoney;
+            planet.RefreshRoads(false);
+        }
+        else if (globalWindow.selectedScout >= 0 && !planet.map[closestHexToMouse].isExplored[Level.myRace])
+        {
+            // Clicking a target this scout is already heading for cancels it.
+            int sent = planet.CheckIfSurveyMissionSentToSquare(closestHexToMouse, globalWindow.selectedScout);
+            if (sent >= 0)
+                planet.DeleteScoutMission(sent, true);
+            else
+                planet.SendScoutMission(planet.mapHex[closestHexToMouse].center, planet.scoutDrones[globalWindow.selectedScout], true);
+        }
+        else if (hostileWindow.activated && hostileWindow.selectedBomb >= 0)
+        {
+            // The icon pools every ship's copy of the weapon; the first one ready fires.
+            Weapon bomb = ((List<Weapon>)hostileWindow.bombIcon[hostileWindow.selectedBomb].tag).FirstOrDefault(w => w.CanFire());
+            if (bomb != null)
+                planet.DropBombOnPlanet(bomb, closestHexToMouse, Level.myRace, false);
+        }
+        else if (hostileWindow.activated && hostileWindow.selectedTroop >= 0)
+        {
+            Weapon troops = (Weapon)hostileWindow.troopIcon[hostileWindow.selectedTroop].tag;
+            planet.DropTroopOnPlanet(troops, closestHexToMouse, Level.myRace, troops.firedFromShip, true, false, troops.isShipCrew);
+        }
+        else if (hostileWindow.activated && hostileWindow.selectedSpyPod >= 0)
+        {
+            planet.DropSpyOnPlanet((Module)hostileWindow.spyPodIcon[hostileWindow.selectedSpyPod].tag, closestHexToMouse, Level.myRace, hostileWindow.spyPodIconShip[hostileWindow.selectedSpyPod], true, false);
+        }
+    }
+
+    /// <summary>
+    /// Previews the road a facility on the hovered hex would be joined by: the shortest route from
+    /// any city. AddInfrastructure builds it and charges its cost; it is valid only when a route
+    /// exists and the facility and road together are affordable.
+    /// </summary>
+    void RefreshGhostRoad()
+    {
+        previousMouseoverHex = closestHexToMouse;
+        ghostRoadInts = null;
+        for (int c = 0; c < planet.colonies.Count; c++)
+        {
+            List<int> path = planet.CalculateRoadPath(c, new Infrastructure(infrastructureBeingPlaced.building, closestHexToMouse, Level.myRace, planet.numGridsx, planet.numGridsy));
+            if (path != null && path.Count > 0 && (ghostRoadInts == null || path.Count < ghostRoadInts.Count))
+            {
+                ghostRoadInts = path;
+                ghostRoadColony = c;
+            }
+        }
+        ghostRoad = new List<Road>();
+        if (ghostRoadInts != null)
+            foreach (int sq in ghostRoadInts)
+                ghostRoad.Add(new Road(ghostRoadType, sq, 0, false));
+        Road road = new Road(ghostRoadType, 0, 0, false);
+        ghostRoadMetalCost = ghostRoad.Count * road.costMetal;
+        ghostRoadMoneyCost = ghostRoad.Count * road.costMoney;
+        ghostRoadValid = ghostRoad.Count > 0 && planet.metalStored >= ghostRoadMetalCost + infrastructureBeingPlaced.costMetal && Level.races[Level.myRace].spaceMoney >= ghostRoadMoneyCost + infrastructureBeingPlaced.costMoney;
+        ghostRoadMessage = ghostRoad.Count == 0 ? "No road to a city" : ghostRoadValid ? "" : "Not enough metal or money";
     }
 
     /// <summary>

@@ -295,6 +295,7 @@ namespace Predestination
                             !colony.IsValidHexToPlace(buildingBeingPlacedSquares))
                         {
                             alpha = 0.3f;
+                            canPlaceBuildingHere = false;
                         }
 
                         // When the colony cannot afford the building's metal cost, scaffolding is

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using Microsoft.Xna.Framework;
@@ -6,16 +7,17 @@ using Microsoft.Xna.Framework;
 namespace Predestination
 {
     /// <summary>
-    /// MonoGame's structs are not [Serializable] as XNA's were. Saves and planet caches give their
-    /// BinaryFormatter this selector, which stores each of these structs field by field.
+    /// MonoGame's structs are not [Serializable] as XNA's were, nor is .NET's Random (with the types
+    /// that hold its state). Saves and planet caches give their BinaryFormatter this selector, which
+    /// stores each of these field by field.
     /// </summary>
     public class SerializationSurrogates : SurrogateSelector, ISerializationSurrogate
     {
-        static readonly Type[] types = { typeof(Vector2), typeof(Vector3), typeof(Vector4), typeof(Color), typeof(Matrix), typeof(Rectangle), typeof(Point), typeof(Quaternion), typeof(BoundingSphere), typeof(BoundingBox), typeof(Plane), typeof(Ray) };
+        static readonly Type[] types = { typeof(Vector2), typeof(Vector3), typeof(Vector4), typeof(Color), typeof(Matrix), typeof(Rectangle), typeof(Point), typeof(Quaternion), typeof(BoundingSphere), typeof(BoundingBox), typeof(Plane), typeof(Ray), typeof(Microsoft.Xna.Framework.Graphics.VertexPositionColor) };
 
         public SerializationSurrogates()
         {
-            foreach (Type type in types)
+            foreach (Type type in types.Concat(typeof(Random).GetNestedTypes(BindingFlags.NonPublic)).Append(typeof(Random)))
                 AddSurrogate(type, new StreamingContext(StreamingContextStates.All), this);
         }
 

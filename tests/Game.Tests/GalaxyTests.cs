@@ -10,7 +10,7 @@ namespace Game.Tests
         readonly GameFixture game;
         public GalaxyTests(GameFixture game) { this.game = game; }
 
-        static void Create(string seed, Galaxy.GalaxySize size)
+        internal static void Create(string seed, Galaxy.GalaxySize size)
         {
             Level.Create(seed, Galaxy.GalaxyAge.Average, size, Galaxy.GalaxyType.StellarNursery, false, false, 2,
                 new Race("Sauros", 0, 3, false), 0, false, Level.EmpireAge.PreWarp, 0, Galaxy.RevenantAttackType.Off,

@@ -1,0 +1,49 @@
+using System.IO;
+using Microsoft.Xna.Framework;
+using Predestination;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Game")]
+    public class MenuTests
+    {
+        readonly GameFixture game;
+        public MenuTests(GameFixture game) { this.game = game; }
+
+        [Fact]
+        public void OptionsWrittenToTheSettingsFileAreReadBackAtTheNextStart()
+        {
+            game.Run(() =>
+            {
+                bool autoEndTurn = GameOptions.gameplayAutoEndTurn;
+                float music = GameOptions.musicVolume;
+                Color colour = GameOptions.uiColour;
+                try
+                {
+                    GameOptions.gameplayAutoEndTurn = !autoEndTurn;
+                    GameOptions.musicVolume = 0.35f;
+                    GameOptions.uiColour = new Color(10, 20, 30, 40);
+                    GameOptions.SaveSettingsToFile();
+                    string ini = File.ReadAllText(Path.Combine(GameOptions.GetAppDataDirectory(), "Predestination.ini"));
+                    Assert.Contains("musicVolume = 0.35\r\n", ini);
+
+                    GameOptions.gameplayAutoEndTurn = autoEndTurn;
+                    GameOptions.musicVolume = 1f;
+                    GameOptions.uiColour = Color.White;
+                    GameOptions.Initialize();
+                    Assert.Equal(!autoEndTurn, GameOptions.gameplayAutoEndTurn);
+                    Assert.Equal(0.35f, GameOptions.musicVolume);
+                    Assert.Equal(new Color(10, 20, 30, 40), GameOptions.uiColour);
+                }
+                finally
+                {
+                    GameOptions.gameplayAutoEndTurn = autoEndTurn;
+                    GameOptions.musicVolume = music;
+                    GameOptions.uiColour = colour;
+                    GameOptions.SaveSettingsToFile();
+                }
+            });
+        }
+    }
+}
