@@ -47,7 +47,7 @@ namespace Predestination
             }
             else if (startingChallenge)
             {
-                startingStory = false;
+                startingChallenge = false;
                 missionChallenge[loadingChallenge].ActivateMissionFromMainMenu();
                 justReOpened = true;
             }

@@ -50,7 +50,7 @@ namespace Predestination
             // Files are GZip-compressed BinaryFormatter graphs of a whole Planet.
             using (GZipStream input = new GZipStream(File.OpenRead(planetCacheFilename), CompressionMode.Decompress))
             {
-                BinaryFormatter formatter = new BinaryFormatter();
+                BinaryFormatter formatter = new BinaryFormatter() { SurrogateSelector = new SerializationSurrogates() };
                 planetFromCache = (Planet)formatter.Deserialize(input);
             }
             // Per-race arrays from the cached file are rebuilt to numRacesInGalaxy. This way the

@@ -560,9 +560,7 @@ namespace Predestination
                 }
                 else if (type == WeaponType.Projectile)
                 {
-                    // Unlike the other race totals, the projectile total is added without
-                    // subtracting 1, so a total of 1 here doubles the multiplier.
-                    percentMultiplier += Level.races[attacker.owner].projectileWeaponDamageTotal;
+                    percentMultiplier += Level.races[attacker.owner].projectileWeaponDamageTotal - 1;
                 }
                 if (attacker.captain != null && type == WeaponType.Beam)
                 {
