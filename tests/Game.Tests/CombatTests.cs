@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using System.Linq;
+using Predestination;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Game")]
+    public class CombatTests
+    {
+        readonly GameFixture game;
+        public CombatTests(GameFixture game) { this.game = game; }
+
+        // A tiny galaxy where the player starts with the Prototype Warship (Laser Beams, Mass Drivers,
+        // Electron Shields, Heavy Armour), as the new-game race window's crashed-ship choice gives it.
+        static Fleet StartWithWarship()
+        {
+            Shared.random = new System.Random(17);
+            Level.Create("4242", Galaxy.GalaxyAge.Average, Galaxy.GalaxySize.Tiny, Galaxy.GalaxyType.StellarNursery, false, false, 2,
+                new Race("Sauros", 0, 3, false), 0, false, Level.EmpireAge.PreWarp, 0, Galaxy.RevenantAttackType.Off,
+                PlanetAI.PlanetAIDifficulty.Easy, 0, Race.CrashedShipType.Warship);
+            Fleet fleet = Level.fleets.Single(f => f.owner == Level.myRace);
+            foreach (Ship ship in fleet.ships)
+            {
+                ship.UpdateModulesAndWeaponsAttached();
+                ship.UpdateStats();
+                ship.Reset();
+            }
+            return fleet;
+        }
+
+        [Fact]
+        public void AMassDriverHitIsBlockedByTheFacingShieldAndWhatPassesASpentShieldHitsTheArmour()
+        {
+            game.Run(() =>
+            {
+                Ship target = StartWithWarship().ships[0];
+                Ship attacker = target.Clone();
+                Weapon massDriver = attacker.weapons.First(w => w.type == Weapon.WeaponType.Projectile);
+                Shield rear = Assert.Single(target.GetShieldByAngle(0));
+                float shieldHP = rear.currentHP, armour = target.armour;
+                // Point blank, a projectile rolls 100% to 150% of its damage (plus 1% per crew
+                // point the attacker has over the target); the shield stops its block and takes the rest.
+                float low = massDriver.damage - rear.blockAmount, high = massDriver.damage * 1.5f * 1.1f - rear.blockAmount;
+
+                target.Attack(attacker, massDriver, 0, 0, false, false, false);
+                Assert.InRange(shieldHP - rear.currentHP, low, high);
+                Assert.Equal(armour, target.armour);
+
+                rear.currentHP = 0;
+                target.Attack(attacker, massDriver, 0, 0, false, false, false);
+                Assert.Equal(0f, rear.currentHP);
+                Assert.InRange(armour - target.armour, low, high);
+            });
+        }
+
+        [Fact]
+        public void AutoResolveWrecksTheWeakerFleetAndExitingTakesTheLossOutOfTheGalaxy()
+        {
+            game.Run(() =>
+            {
+                Fleet mine = StartWithWarship();
+                Ship warship = mine.ships[0];
+                int star = mine.startStar, enemy = Level.races.FindIndex(r => r.galaxyAI != null && !r.revenant);
+                string designs = System.IO.Path.Combine(Shared.Content.RootDirectory, "Races/Renegades/DefaultShipDesigns/");
+                Ship raider = new Ship(ModularShip.Load(designs + "War Cruiser.ship", Level.races[enemy].name), enemy);
+                Fleet theirs = new Fleet(enemy, star, new List<Ship> { raider });
+                Level.fleets.Add(theirs);
+
+                // As the interception popup's Auto-Resolve button calls it.
+                Shared.AutoResolveFleetCombat(theirs.ships, mine.ships, null, star);
+                Assert.NotEqual(Ship.ShipState.Alive, raider.state);
+                Assert.Equal(Ship.ShipState.Alive, warship.state);
+                Assert.True(warship.armour < warship.maxArmour || warship.shields.Any(s => s.currentHP < s.maxHP));
+                Assert.True(Shared.victoryWindow.open);
+
+                // Exit Combat on the results window settles the battle as the combat screen's does.
+                Shared.CloseFleetCombat(new Fleet(Level.myRace, star, mine.ships), new Fleet(enemy, star, theirs.ships), null, mine.ships.Concat(theirs.ships).ToList(), null);
+                Assert.DoesNotContain(Level.fleets, f => f.ships.Contains(raider));
+                Assert.Contains(Level.fleets, f => f.owner == Level.myRace && f.startStar == star && f.ships.Contains(warship));
+                Assert.Contains(Level.diplomacyQueue, e => e.declareWar && e.raceOrigin == enemy && e.raceTarget == Level.myRace);
+            });
+        }
+    }
+}

@@ -1,0 +1,73 @@
+using System.Linq;
+using Predestination;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Game")]
+    public class TurnTests
+    {
+        readonly GameFixture game;
+        public TurnTests(GameFixture game) { this.game = game; }
+
+        /// <summary>A tiny galaxy with its opening popups dismissed and a research project chosen.</summary>
+        static Race Start(string techName)
+        {
+            GalaxyTests.Create("2468", Galaxy.GalaxySize.Tiny);
+            MainUI.popupQueue.Clear();
+            Race me = Level.races[Level.myRace];
+            me.currentResearchProject = me.researchFields.SelectMany(f => f.eras).SelectMany(e => e.blocks)
+                .SelectMany(b => b.technologies).First(t => t != null && t.name == techName);
+            return me;
+        }
+
+        /// <summary>Ends a turn as the End Turn button does: the turn thread, then the cleanup on this thread.</summary>
+        static void EndTurn()
+        {
+            Shared.EndTurnThread();
+            Assert.True(Shared.endingTurn);
+            Shared.endTurnThread.Join();
+            Shared.EndTurnThreadCleanupAndUI();
+        }
+
+        [Fact]
+        public void EndTurnGrowsTheHomeworldAndPaysItsIncome()
+        {
+            game.Run(() =>
+            {
+                Race me = Start("Laser Beam");
+                Planet home = Level.galaxy.stars[me.homeSystem].planets[me.homePlanet];
+                home.populationStored = home.populationStorage / 2;
+                int turn = Level.turn, money = me.spaceMoney, population = home.populationStored;
+
+                EndTurn();
+
+                Assert.Equal(turn + 1, Level.turn);
+                Assert.True(me.spaceMoneyPerTurn > 0);
+                Assert.Equal(money + me.spaceMoneyPerTurn, me.spaceMoney);
+                Assert.True(home.foodProduced > home.foodUsed);
+                Assert.True(home.populationStored > population);
+                Assert.Equal(me.calculatedResearchPerTurn, me.currentResearchProject.researchPoints);
+            });
+        }
+
+        [Fact]
+        public void FinishedResearchIsLearntAndLeavesNoProject()
+        {
+            game.Run(() =>
+            {
+                Race me = Start("Laser Beam");
+                Technology laser = me.currentResearchProject;
+                laser.researchPoints = laser.researchPointCost - 1;
+                int icons = MainUI.taskBar.buttons.Count;
+
+                EndTurn();
+
+                Assert.Null(me.currentResearchProject);
+                Assert.Contains(laser, me.technology);
+                Assert.True(laser.locked);
+                Assert.True(MainUI.taskBar.buttons.Count > icons);
+            });
+        }
+    }
+}
