@@ -43,10 +43,10 @@ namespace Predestination
 
         public static void LoadTextureThreaded(object obj)
         {
-            // The lock on loadingThread keeps UnloadTexture from clearing textures in the middle
-            // of a load. The thread field is swapped for every load, though, so the lock object
-            // changes too.
-            lock (loadingThread)
+            // The textures are made outside the lock: on OpenGL a texture made on this thread
+            // waits for the game thread, which may itself be waiting for the lock in
+            // UnloadTexture. The lock on loadingThread keeps UnloadTexture out while they are
+            // stored. The thread field is swapped for every load, so the lock object changes too.
             {
                 ModularShipModel model = (ModularShipModel)obj;
 
@@ -61,10 +61,15 @@ namespace Predestination
                 if (model.loaded) return;
 
                 string modPath = "Races\\" + model.raceName + "\\Ship Part Models\\" + model.modelFileName + "\\";
-                model.normalMap = Shared.Content.Load<Texture2D>(modPath + "\\" + GameOptions.graphicsShipPartTextureSizeNormal + "\\DefaultMaterial_Normal_DirectX" );
-                model.colorMap = Shared.Content.Load<Texture2D>(modPath + "\\" + GameOptions.graphicsShipPartTextureSize + "\\DefaultMaterial_Base_Color");
-                model.loaded = true;
-                loading = false;
+                Texture2D normalMap = Shared.Content.Load<Texture2D>(modPath + "\\" + GameOptions.graphicsShipPartTextureSizeNormal + "\\DefaultMaterial_Normal_DirectX" );
+                Texture2D colorMap = Shared.Content.Load<Texture2D>(modPath + "\\" + GameOptions.graphicsShipPartTextureSize + "\\DefaultMaterial_Base_Color");
+                lock (loadingThread)
+                {
+                    model.normalMap = normalMap;
+                    model.colorMap = colorMap;
+                    model.loaded = true;
+                    loading = false;
+                }
             }
         }
 

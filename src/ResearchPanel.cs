@@ -201,12 +201,14 @@ namespace Predestination
                 this.techAlphaIncreasings = new List<List<bool>>();
                 // Unproject the panel corners at depth 0 into world space once, so the star layout
                 // scales with the screen area below the main UI line and above the field buttons.
+                // The unscrolled view is used, so a scrolled pane keeps its layout.
+                Matrix view = Matrix.Invert(Matrix.CreateTranslation(new Vector3(0f, 0f, 100f)));
                 Vector3 position = new Vector3(0f, (float)this.fieldButtons[0].bounds.Top, 0f);
-                this.bottomleft = Shared.cameraGalaxy.Viewport.Unproject(position, this.projection, this.viewMatrix, Matrix.Identity);
+                this.bottomleft = Shared.cameraGalaxy.Viewport.Unproject(position, this.projection, view, Matrix.Identity);
                 Vector3 position2 = new Vector3((float)MainUI.researchMenu.button.bounds.Right, (float)this.fieldButtons[0].bounds.Top, 0f);
-                this.bottomright = Shared.cameraGalaxy.Viewport.Unproject(position2, this.projection, this.viewMatrix, Matrix.Identity);
+                this.bottomright = Shared.cameraGalaxy.Viewport.Unproject(position2, this.projection, view, Matrix.Identity);
                 Vector3 position3 = new Vector3(0f, (float)(MainUI.line.bounds.Bottom + this.fieldButtons[0].bounds.Height * 2), 0f);
-                this.topleft = Shared.cameraGalaxy.Viewport.Unproject(position3, this.projection, this.viewMatrix, Matrix.Identity);
+                this.topleft = Shared.cameraGalaxy.Viewport.Unproject(position3, this.projection, view, Matrix.Identity);
                 // Only five sixths of the projected width is used as the horizontal spacing unit.
                 this.xdifference = Math.Abs(this.bottomright.X - this.bottomleft.X) * 5f / 6f;
                 this.ydifference = Math.Abs(this.bottomleft.Y - this.topleft.Y);

@@ -1,0 +1,79 @@
+using System.Linq;
+using System.Reflection;
+using Predestination;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Game")]
+    public class DiplomacyTests
+    {
+        readonly GameFixture game;
+        public DiplomacyTests(GameFixture game) { this.game = game; }
+
+        [Fact]
+        public void TheAIAnswersAProposalFromItsFavourAndAnAcceptedDealIsApplied()
+        {
+            game.Run(() =>
+            {
+                GalaxyTests.Create("2468", Galaxy.GalaxySize.Tiny);
+                int me = Level.myRace, ai = 1;
+                Race mine = Level.races[me], theirs = Level.races[ai];
+                mine.metRaces[ai] = theirs.metRaces[me] = true;
+                DiplomacyScreen screen = DiplomacyScreen.instance;
+                screen.Activate(me, ai, null);
+                MethodInfo propose = typeof(DiplomacyScreenBottomWindow).GetMethod("ProposeDeal", BindingFlags.NonPublic | BindingFlags.Instance);
+                int money = mine.spaceMoney;
+
+                // A demand with nothing in return: never taken at favour 0, mostly taken by a friend.
+                screen.deal.demandSpaceMoney = 300;
+                theirs.favour[me] = 100;
+                Assert.True(screen.deal.SimulateDealChances(theirs.leader.personality) > 0.5f);
+                theirs.favour[me] = 0;
+                Assert.Equal(0f, screen.deal.SimulateDealChances(theirs.leader.personality));
+                propose.Invoke(screen.bottomWindow, null);
+                Assert.Equal("That offer is an insult.", screen.bottomWindow.responseMessage);
+                Assert.Equal(money, mine.spaceMoney);
+                Assert.Equal(2, theirs.contactCounter[me]);
+                Assert.Contains(mine.memoryEvents, m => m.typeOfEvent == Diplomacy.MemoryEvent.MemoryEventType.Extortion);
+
+                // A gift is always taken, and the money changes hands.
+                screen.deal.offerSpaceMoney = 200;
+                propose.Invoke(screen.bottomWindow, null);
+                Assert.Equal("A fair deal. We accept.", screen.bottomWindow.responseMessage);
+                Assert.Equal(money - 200, mine.spaceMoney);
+                Assert.Equal(0, screen.deal.offerSpaceMoney);
+            });
+        }
+
+        [Fact]
+        public void ATabledResolutionComesToTheVoteAndPassingItAppliesIt()
+        {
+            game.Run(() =>
+            {
+                GalaxyTests.Create("2468", Galaxy.GalaxySize.Tiny);
+                int me = Level.myRace;
+                Level.council.JoinCouncil(me);
+                Assert.Equal(new[] { 0, 1 }, Level.council.members);
+                GalacticCouncil.CouncilResolution accord = Level.council.GetViableResolutions(me).Single(r => r.name == "Shared Science Accord");
+                Level.council.TableResolution(accord, me);
+                Assert.Equal(19, Level.council.memberPoints[0]);
+                // The turn itself, as the end-turn thread runs it: a popup left by another test would hold the thread back.
+                for (int i = 0; i < 10; i++)
+                {
+                    Level.EndTurn();
+                    Shared.EndTurnThreadCleanupAndUI();
+                }
+
+                // The vote opens the diplomacy screen with the council's event.
+                Assert.Null(Level.council.resolutionTabled);
+                Assert.Same(accord, DiplomacyScreen.instance.devent.councilVote);
+                float research = Level.races[me].researchFactorTotal;
+                Level.council.PassResolution(DiplomacyScreen.instance.devent.councilVote);
+                Assert.Contains(accord, Level.council.resolutionsAccepted);
+                Assert.DoesNotContain(Level.council.GetViableResolutions(me), r => r.name == accord.name);
+                Assert.Equal(research + 0.1f, Level.races[me].researchFactorTotal, 3);
+            });
+        }
+    }
+}

@@ -1,0 +1,168 @@
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Predestination;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Game")]
+    public class ShipTests
+    {
+        readonly GameFixture game;
+        public ShipTests(GameFixture game) { this.game = game; }
+
+        /// <summary>Ends a turn as the End Turn button does, once the queued popups are closed (they hold it back).</summary>
+        static void EndTurn()
+        {
+            MainUI.popupQueue.Clear();
+            Shared.EndTurnThread();
+            Shared.endTurnThread.Join();
+            Shared.EndTurnThreadCleanupAndUI();
+        }
+
+        static Race Start(string seed = "4242")
+        {
+            GalaxyTests.Create(seed, Galaxy.GalaxySize.Tiny);
+            Race me = Level.races[Level.myRace];
+            me.currentResearchProject = me.researchFields.SelectMany(f => f.eras).SelectMany(e => e.blocks).SelectMany(b => b.technologies).First(t => t != null && t.name == "Laser Beam");
+            return me;
+        }
+
+        static Planet Home() => Level.galaxy.stars.SelectMany(s => s.planets).Single(p => p.Homeworld && p.owner == Level.myRace);
+
+        /// <summary>Places a starbase joined to the home city by road, as the planet AI does.</summary>
+        static Shipyard BuildStarbase(Race me, Planet home)
+        {
+            Infrastructure starbase = Infrastructure.GenerateStarbaseFromShip(me.FindShipDesign("Starbase"));
+            for (int sq = 0; sq < home.numGridsx * home.numGridsy; sq++)
+            {
+                var path = home.CalculateRoadPath(0, new Infrastructure(starbase.building, sq, Level.myRace, home.numGridsx, home.numGridsy));
+                if (path == null || path.Count == 0) continue;
+                Infrastructure placed = home.AddInfrastructure(starbase, sq, Level.myRace, true);
+                if (placed == null) continue;
+                foreach (int road in path) home.AddRoad(me.roadTypes[0].type, road, home.infrastructure.IndexOf(placed));
+                home.UpdateStats(true);
+                home.parentStar.FindShipyard();
+                return home.parentStar.shipyardReference[Level.myRace];
+            }
+            return null;
+        }
+
+        [Fact]
+        public void ShipyardSavesANewDesignThatIsBuildableAndWrittenToTheSaveSlot()
+        {
+            game.Run(() =>
+            {
+                Race me = Start();
+                ShipYardScreen yard = ShipYardScreen.instance;
+                yard.designWindow.SelectedTab = 0;
+                Shared.OpenShipyard(new Shipyard(0, 0, Level.myRace, -1), null);
+                yard.designWindow.SelectedShip = yard.designWindow.Ships.FindIndex(s => s.name == "Science Vessel");
+                yard.SwitchMode(ShipYardScreen.ShipYardScreenMode.EditShip, true);
+                int metal = yard.editingShip.metalCost;
+                ModularShipPart engine = yard.partWindow.cosmeticPartLists[yard.partWindow.cosmeticPartListTitles.IndexOf("Engines")][0];
+                yard.PickUpPartFromList(engine);
+                Assert.True(yard.editingShip.AttachPart(0, 1, Vector3.Zero, Vector3.Zero, yard.pickedUpPart, ModularShipPart.MirrorAxis.None, ModularShipPart.MirrorAxis.None, Level.myRace));
+                Assert.Equal(2, yard.editingShip.numEngines);
+                yard.SaveCurrentShipAsNewFile("Fast Surveyor");
+
+                Ship saved = me.FindShipDesign("Fast Surveyor");
+                Assert.True(saved.shipDesign.buildable && saved.shipDesign.editable);
+                Assert.Equal(metal, saved.shipDesign.metalCost);
+                Assert.True(yard.designWindow.Buildable[yard.designWindow.SelectedShip]);
+
+                me.SaveShipDesignList(7);
+                Assert.True(File.Exists(Path.Combine(GameOptions.GetAppDataDirectory(), "Saves", "Save7", "Ships", me.name, "Fast Surveyor.ship")));
+                me.LoadShipDesignList(7);
+                Assert.Single(me.shipDesigns, s => s.name == "Fast Surveyor");
+                Assert.Single(me.shipDesigns, s => s.name == "Science Vessel");
+                yard.ExitScreen();
+            });
+            game.Frames(2);
+        }
+
+        [Fact]
+        public void DesignCostAndValidityFollowItsParts()
+        {
+            game.Run(() =>
+            {
+                Race me = Start();
+                ModularShip cruiser = me.crashedShipDesignWar.shipDesign.Clone(Level.myRace);
+                // Cruiser hull 40 + two lasers 10 + mass driver 10 + shield 10 + armour 15.
+                Assert.Equal(95, cruiser.metalCost);
+                Assert.Equal(80, cruiser.moneyCost);
+                Assert.Equal(30, cruiser.powerUsage);
+                Assert.Equal(60, cruiser.powerUsageMax);
+                Assert.Equal(2, cruiser.numEnginesRequired);
+                Assert.Equal(cruiser.numEnginesRequired, cruiser.numEngines);
+
+                ModularShipPart engine = cruiser.hulls[0].GetPartList(-1).First(p => p.type == ModularShipPart.ShipPartType.Engine);
+                cruiser.PickUpPartByID(0, engine.partID);
+                cruiser.UpdateStats(Level.myRace);
+                Assert.True(cruiser.numEngines < cruiser.numEnginesRequired);
+
+                ModularShip starbase = me.FindShipDesign("Starbase").shipDesign;
+                Assert.Equal(5000, starbase.metalCost);
+                Assert.Equal(120, starbase.moneyCost);
+            });
+        }
+
+        [Fact]
+        public void BuildQueueLaunchesTheShipOnceItsMetalIsPaid()
+        {
+            game.Run(() =>
+            {
+                // A seed gives another galaxy in each process; some homeworld cities stand in the sea, with no road out.
+                Race me = null;
+                Shipyard yard = null;
+                for (int seed = 4242; yard == null; seed++) yard = BuildStarbase(me = Start(seed.ToString()), Home());
+                Planet home = Home();
+                Assert.True(home.hasStarbase);
+                yard.AddShip(me.crashedShipDesignWar);
+                Assert.Single(yard.buildQueue);
+
+                EndTurn();
+                Assert.Single(yard.buildQueue);
+                Assert.Equal(yard.buildRate, yard.buildQueueMetal[0]);
+                EndTurn();
+                Assert.Empty(yard.buildQueue);
+                Fleet built = Level.fleets.Single(f => f.ships.Any(s => s.name == "War Cruiser"));
+                Assert.Equal(home.parentStar.starNumber, built.startStar);
+                Assert.False(built.moving);
+            });
+        }
+
+        [Fact]
+        public void FleetSentFromTheSystemWindowArrivesAfterDistanceOverSpeedTurns()
+        {
+            game.Run(() =>
+            {
+                Race me = Start();
+                Star home = Home().parentStar;
+                Star dest = Level.galaxy.stars.Where(s => s != home && s.planets.Count > 0).OrderBy(s => Vector3.Distance(s.StarPosition, home.StarPosition)).ElementAt(2);
+                SystemWindow window = GalaxyScreen.instance.systemWindow;
+                window.SetStar(home.starNumber);
+                Ship ship = Level.fleets.Single(f => f.owner == Level.myRace).ships.Single();
+                window.selectedShips[0] = true;
+                window.newFakeFleet.AddShip(ship);
+                window.newFakeFleet.SetTestDestination(dest.starNumber, false);
+                window.ConfirmFakeFleet(dest.starNumber);
+                int turns = (int)Math.Ceiling(Vector3.Distance(home.StarPosition, dest.StarPosition) / me.ftlSpeedTotal);
+                Assert.True(turns > 1);
+
+                for (int t = 1; t < turns; t++)
+                {
+                    EndTurn();
+                    Assert.True(Level.fleets.Single(f => f.ships.Contains(ship)).moving);
+                }
+                EndTurn();
+                Fleet fleet = Level.fleets.Single(f => f.ships.Contains(ship));
+                Assert.False(fleet.moving);
+                Assert.Equal(dest.starNumber, fleet.startStar);
+                Assert.True(dest.visited[Level.myRace]);
+            });
+        }
+    }
+}
