@@ -31,6 +31,8 @@ namespace Predestination
             // Half the world width (300 * 32768) in x and a quarter of it in z.
             int home = GetSquare(new Vector3((300f * 16384), 0, (150f * 16384)));
             AddTerraform("terraform.png", home, race.environmentsCanPlaceColonyIn[0], 5.5f);
+            // The hex map is regenerated with the terraform, so the city and its roads stand on it.
+            PlanetGenerator.SetPlanet(this, null, null);
 
             List<int> col = Shared.RecursiveHexList(home, numGridsx, numGridsy, 1, true);
             List<int> range2 = Shared.RecursiveHexList(home, numGridsx, numGridsy, 2, true);

@@ -132,8 +132,9 @@ namespace Predestination
         }
 
         /// <summary>
-        /// One modString line each: kind, centre (u, v in 0-1), radius in hexes, the unstamped
-        /// height at the centre and, for terraforming, the new type.
+        /// One modString line each: kind, centre (u, v in 0-1), radius in hexes, the height the
+        /// earlier lines leave at the centre (a city keeps the ground it was placed on) and, for
+        /// terraforming, the new type.
         /// </summary>
         static List<(string kind, float u, float v, float r, float h, Planet.EnvironmentType env)> Mods(Planet p)
         {
@@ -151,7 +152,8 @@ namespace Predestination
                 Vector3 c = terraform ? p.mapHex[int.Parse(s[2])].center
                     : new Vector3(int.Parse(s[2]) * WorldX, 0, int.Parse(s[3]) * WorldZ) / 2048f;
                 float u = c.X / WorldX, v = c.Z / WorldZ, r = terraform ? float.Parse(s[3]) : s[0] == "crater" ? 1f : 1.5f;
-                mods.Add((s[0], u, v, r, Height(p, u, v), env));
+                Sample(p, mods, u, v, false, out float h, out _, out _, out _);
+                mods.Add((s[0], u, v, r, h, env));
             }
             return mods;
         }

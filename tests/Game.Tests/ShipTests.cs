@@ -22,9 +22,9 @@ namespace Game.Tests
             Shared.EndTurnThreadCleanupAndUI();
         }
 
-        static Race Start(string seed = "4242")
+        static Race Start()
         {
-            GalaxyTests.Create(seed, Galaxy.GalaxySize.Tiny);
+            GalaxyTests.Create("4242", Galaxy.GalaxySize.Tiny);
             Race me = Level.races[Level.myRace];
             me.currentResearchProject = me.researchFields.SelectMany(f => f.eras).SelectMany(e => e.blocks).SelectMany(b => b.technologies).First(t => t != null && t.name == "Laser Beam");
             return me;
@@ -114,10 +114,8 @@ namespace Game.Tests
         {
             game.Run(() =>
             {
-                // A seed gives another galaxy in each process; some homeworld cities stand in the sea, with no road out.
-                Race me = null;
-                Shipyard yard = null;
-                for (int seed = 4242; yard == null; seed++) yard = BuildStarbase(me = Start(seed.ToString()), Home());
+                Race me = Start();
+                Shipyard yard = BuildStarbase(me, Home());
                 Planet home = Home();
                 Assert.True(home.hasStarbase);
                 yard.AddShip(me.crashedShipDesignWar);
