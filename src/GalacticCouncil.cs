@@ -997,6 +997,7 @@ namespace Predestination
 
 			PlanetScreen.instance.globalWindow.Refresh ();
 			PlanetScreen.instance.colonyWindow.Refresh ();
+			((CouncilPanel)MainUI.diplomacyMenu.panels[1]).UpdatePossibleProposals ();
 		}
 
         /// <summary>
