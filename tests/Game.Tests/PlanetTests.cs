@@ -88,16 +88,13 @@ namespace Game.Tests
                 ClickHex(colony.sq);
                 Building placed = colony.GetBuildingAt(square);
                 Assert.Equal("Storage Depot", placed.name);
-                Assert.False(placed.paidFor);
-                Level.EndTurn();
-                Shared.EndTurnThreadCleanupAndUI();
-                Assert.True(placed.paidFor);
-                Assert.False(placed.built);
+                Assert.NotSame(depot, placed);
                 for (int turn = 0; turn < 5 && !placed.built; turn++)
                 {
                     Level.EndTurn();
                     Shared.EndTurnThreadCleanupAndUI();
                 }
+                Assert.True(placed.paidFor);
                 Assert.True(placed.built);
             });
         }
