@@ -103,6 +103,10 @@ namespace Game.Tests
                 cruiser.UpdateStats(Level.myRace);
                 Assert.True(cruiser.numEngines < cruiser.numEnginesRequired);
 
+                // The simple editor has no Cosmetic tab: its visual design must bring the engine and crew quarters.
+                ModularShip frigate = Race.racePreMadeShipDesigns[me.name].Single(d => d.shipClass == Ship.ShipClass.Frigate).Clone(Level.myRace);
+                Assert.True(frigate.numEngines == frigate.numEnginesRequired && frigate.numCrewQuarters == frigate.numCrewQuartersRequired);
+
                 ModularShip starbase = me.FindShipDesign("Starbase").shipDesign;
                 Assert.Equal(5000, starbase.metalCost);
                 Assert.Equal(120, starbase.moneyCost);
