@@ -13,23 +13,6 @@ namespace Game.Tests
         readonly GameFixture game;
         public ShipTests(GameFixture game) { this.game = game; }
 
-        /// <summary>Ends a turn as the End Turn button does, once the queued popups are closed (they hold it back).</summary>
-        static void EndTurn()
-        {
-            MainUI.popupQueue.Clear();
-            Shared.EndTurnThread();
-            Shared.endTurnThread.Join();
-            Shared.EndTurnThreadCleanupAndUI();
-        }
-
-        static Race Start()
-        {
-            GalaxyTests.Create("4242", Galaxy.GalaxySize.Tiny);
-            Race me = Level.races[Level.myRace];
-            me.currentResearchProject = me.researchFields.SelectMany(f => f.eras).SelectMany(e => e.blocks).SelectMany(b => b.technologies).First(t => t != null && t.name == "Laser Beam");
-            return me;
-        }
-
         static Planet Home() => Level.galaxy.stars.SelectMany(s => s.planets).Single(p => p.Homeworld && p.owner == Level.myRace);
 
         /// <summary>Places a starbase joined to the home city by road, as the planet AI does.</summary>
@@ -55,7 +38,7 @@ namespace Game.Tests
         {
             game.Run(() =>
             {
-                Race me = Start();
+                Race me = TurnTests.Start("Laser Beam", "4242");
                 ShipYardScreen yard = ShipYardScreen.instance;
                 yard.designWindow.SelectedTab = 0;
                 Shared.OpenShipyard(new Shipyard(0, 0, Level.myRace, -1), null);
@@ -88,7 +71,7 @@ namespace Game.Tests
         {
             game.Run(() =>
             {
-                Race me = Start();
+                Race me = TurnTests.Start("Laser Beam", "4242");
                 ModularShip cruiser = me.crashedShipDesignWar.shipDesign.Clone(Level.myRace);
                 // Cruiser hull 40 + two lasers 10 + mass driver 10 + shield 10 + armour 15.
                 Assert.Equal(95, cruiser.metalCost);
@@ -118,17 +101,17 @@ namespace Game.Tests
         {
             game.Run(() =>
             {
-                Race me = Start();
+                Race me = TurnTests.Start("Laser Beam", "4242");
                 Shipyard yard = BuildStarbase(me, Home());
                 Planet home = Home();
                 Assert.True(home.hasStarbase);
                 yard.AddShip(me.crashedShipDesignWar);
                 Assert.Single(yard.buildQueue);
 
-                EndTurn();
+                TurnTests.EndTurn();
                 Assert.Single(yard.buildQueue);
                 Assert.Equal(yard.buildRate, yard.buildQueueMetal[0]);
-                EndTurn();
+                TurnTests.EndTurn();
                 Assert.Empty(yard.buildQueue);
                 Fleet built = Level.fleets.Single(f => f.ships.Any(s => s.name == "War Cruiser"));
                 Assert.Equal(home.parentStar.starNumber, built.startStar);
@@ -141,7 +124,7 @@ namespace Game.Tests
         {
             game.Run(() =>
             {
-                Race me = Start();
+                Race me = TurnTests.Start("Laser Beam", "4242");
                 Star home = Home().parentStar;
                 Star dest = Level.galaxy.stars.Where(s => s != home && s.planets.Count > 0).OrderBy(s => Vector3.Distance(s.StarPosition, home.StarPosition)).ElementAt(2);
                 SystemWindow window = GalaxyScreen.instance.systemWindow;
@@ -156,10 +139,10 @@ namespace Game.Tests
 
                 for (int t = 1; t < turns; t++)
                 {
-                    EndTurn();
+                    TurnTests.EndTurn();
                     Assert.True(Level.fleets.Single(f => f.ships.Contains(ship)).moving);
                 }
-                EndTurn();
+                TurnTests.EndTurn();
                 Fleet fleet = Level.fleets.Single(f => f.ships.Contains(ship));
                 Assert.False(fleet.moving);
                 Assert.Equal(dest.starNumber, fleet.startStar);

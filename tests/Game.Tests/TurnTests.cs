@@ -10,20 +10,21 @@ namespace Game.Tests
         readonly GameFixture game;
         public TurnTests(GameFixture game) { this.game = game; }
 
-        /// <summary>A tiny galaxy with its opening popups dismissed and a research project chosen.</summary>
-        static Race Start(string techName)
+        /// <summary>A tiny galaxy with a research project chosen.</summary>
+        internal static Race Start(string techName, string seed = "2468")
         {
-            GalaxyTests.Create("2468", Galaxy.GalaxySize.Tiny);
-            MainUI.popupQueue.Clear();
+            GalaxyTests.Create(seed, Galaxy.GalaxySize.Tiny);
             Race me = Level.races[Level.myRace];
             me.currentResearchProject = me.researchFields.SelectMany(f => f.eras).SelectMany(e => e.blocks)
                 .SelectMany(b => b.technologies).First(t => t != null && t.name == techName);
             return me;
         }
 
-        /// <summary>Ends a turn as the End Turn button does: the turn thread, then the cleanup on this thread.</summary>
-        static void EndTurn()
+        /// <summary>Ends a turn as the End Turn button does, once the queued popups are closed (they hold it back):
+        /// the turn thread, then the cleanup on this thread.</summary>
+        internal static void EndTurn()
         {
+            MainUI.popupQueue.Clear();
             Shared.EndTurnThread();
             Assert.True(Shared.endingTurn);
             Shared.endTurnThread.Join();
