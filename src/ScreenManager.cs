@@ -431,7 +431,9 @@ namespace Predestination
 
 
                         Shared.Device.SetRenderTarget(renderTargetBlurHorizontal);
-                        Shared.Device.Clear(ClearOptions.Target | ClearOptions.DepthBuffer | ClearOptions.Stencil, Color.Transparent, 0, 0);
+                        // Depth 1 as everywhere else: DesktopGL hands a changed clear depth to glClearDepth wrongly, after which
+                        // every depth clear came out near 0 and no depth-tested 3D draw passed. This target holds only sprites.
+                        Shared.Device.Clear(ClearOptions.Target | ClearOptions.DepthBuffer | ClearOptions.Stencil, Color.Transparent, 1.0f, 0);
                         blurEffect.CurrentTechnique = blurEffect.Techniques[0];
                         SpriteBatchXNA.Begin(GraphicsStates.State.DrawAdditive, SpriteSortMode.Immediate, blurEffect);
                         SpriteBatchXNA.Draw(renderTargetBlurVertical, Vector2.Zero, Color.White);

@@ -85,6 +85,12 @@ FX = [('Shaders/BuildingModels Shaders/Ships Shaders/TestShips', 'Technique1', M
       ('Shaders/sphereTransform', 'Technique1', 'worldViewProj:m* camPos:v3 scale:f alpha:f activated:b offset:v4 posinworld:b'),
       ('Shaders/skybox', 'Technique1', 'World:m* View:m* Projection:m* EyePosition:v3 Rotate:m surfaceTexture:tc'),
       ('Shaders/postprocessblur', 'Horizontal Vertical', 'Texture:t pixelSize:v2 brightness:f saturation:f contrast:f blurStrength:f')]
+# The ship designer's pick effects, read back by ShipYardScreen: red part ID, green mirror, blue hull ID
+# (Colour); the model-space position as position*0.0375+0.5; the model-space normal as normal*0.5+0.5.
+PICK = {'Shaders/ShipPartData': 'vec4(Colour.xyz,1.0)',
+        'Shaders/ShipPartXYZ': 'vec4((vs_v0*modificationMatrix).xyz/scaler.xyz*0.0375+0.5,1.0)',
+        'Shaders/ShipPartNormal': 'vec4((vec4(vs_v2.xyz,0.0)*modificationMatrix).xyz*0.5+0.5,1.0)',
+        'Shaders/ShipPartScaleError': 'vec4(abs(scaler.xyz-1.0),1.0)'}
 KIND = {'f': (0, 3, 1, 1), 'i': (0, 2, 1, 1), 'b': (0, 1, 1, 1), 'v2': (1, 3, 1, 2), 'v3': (1, 3, 1, 3), 'v4': (1, 3, 1, 4),
         'm': (2, 3, 4, 4), 't': (3, 7, 0, 0), 'tc': (3, 9, 0, 0)}
 
@@ -105,25 +111,35 @@ def shader(vs, code, sampler=None, cbuffers=b'', attrs=()):
         s7(a) + bytes([u, 0]) + b'\0\0' for a, u in attrs)
 
 
-def effect(techs, spec):
+def effect(techs, spec, out=None):  # out: a pick effect's colour, worked out per vertex from the uniforms it names
     spec = spec.split()
     chain = [i for i, p in enumerate(spec) if '*' in p]
     ps = [p.replace('*', '').split(':') for p in spec]
+    extra = [i for i, p in enumerate(ps) if out and re.search(r'\b%s\b' % p[0], out)]
     tex = [i for i, p in enumerate(ps) if p[1] == 't'][:1]
     n = len(chain)
-    body = I(1) + s7('vs_uniforms_vec4') + struct.pack('<h', 64 * n) + I(n) + b''.join(
-        I(i) + struct.pack('<H', 64 * k) for k, i in enumerate(chain)) if n else I(0)
-    col = 'texture2D(ps_s0,vTexCoord0.xy)' if tex else 'vec4(0.1,0.12,0.2,1.0)'
+    at = [4 * k for k in range(n + 1)]
+    for i in extra:
+        at.append(at[-1] + (4 if ps[i][1] == 'm' else 1))
+    body = I(1) + s7('vs_uniforms_vec4') + struct.pack('<h', 16 * at[-1]) + I(len(at) - 1) + b''.join(
+        I(i) + struct.pack('<H', 16 * at[k]) for k, i in enumerate(chain + extra)) if n else I(0)
+    col = 'vPick' if out else 'texture2D(ps_s0,vTexCoord0.xy)' if tex else 'vec4(0.1,0.12,0.2,1.0)'
     fs = ('uniform sampler2D ps_s0;\n' if tex else '') + 'varying vec4 vTexCoord0;\n' + (
+        'varying vec4 vPick;\n' if out else '') + (
         'void main(){gl_FragColor=%s;}' % col if n else 'varying vec4 vFrontColor;\nvoid main(){gl_FragColor=%s*vFrontColor;}' % col)
     sh = [shader(0, fs, tex[0] if tex else None)]
     if n:  # position * each marked matrix, stored transposed as four vec4 rows per matrix
         u = lambda k: ','.join('dot(p,vs_uniforms_vec4[%d])' % (4 * k + j) for j in range(4))
+        reg = {ps[i][0]: 'mat4(%s)' % ','.join('vs_uniforms_vec4[%d]' % (r + j) for j in range(4)) if ps[i][1] == 'm'
+               else 'vs_uniforms_vec4[%d]' % r for i, r in zip(extra, at[n:])}
+        pick = ('attribute vec4 vs_v2;\nvarying vec4 vPick;\n', 'vPick=%s;\n' % re.sub(
+            r'\w+', lambda m: reg.get(m.group(), m.group()), out)) if out else ('', '')
         vs = ('uniform vec4 vs_uniforms_vec4[%d];\nuniform vec4 posFixup;\nattribute vec4 vs_v0;\nattribute vec4 vs_v1;\n'
-              'varying vec4 vTexCoord0;\nvoid main(){\nvec4 p=vs_v0;\n' % (4 * n) + ''.join('p=vec4(%s);\n' % u(k) for k in range(n))
+              % at[-1] + pick[0] + 'varying vec4 vTexCoord0;\nvoid main(){\nvec4 p=vs_v0;\n' + pick[1]
+              + ''.join('p=vec4(%s);\n' % u(k) for k in range(n))
               + 'gl_Position=p;\nvTexCoord0=vs_v1;\ngl_Position.y=gl_Position.y*posFixup.y;\n'
               'gl_Position.xy+=posFixup.zw*gl_Position.ww;\ngl_Position.z=gl_Position.z*2.0-gl_Position.w;\n}')
-        sh.append(shader(1, vs, None, b'\0', [('vs_v0', 0), ('vs_v1', 2)]))
+        sh.append(shader(1, vs, None, b'\0', [('vs_v0', 0), ('vs_v1', 2)] + [('vs_v2', 3)] * bool(out)))
     body += I(len(sh)) + b''.join(sh) + I(len(ps)) + b''.join(
         param(p[0], *(lambda k: (k[0], int(k[1])) if len(k) > 1 else (k[0],))(p[1].split('.'))) for p in ps)
     body += I(len(techs)) + b''.join(s7(t) + I(0) + I(1) + s7('P0') + I(0) + I(1 if n else -1) + I(0) + b'\0\0\0' for t in techs)
@@ -204,6 +220,6 @@ FX.append(('Shaders/holographicEffect Shaders/victoryHolographicEffect', ' '.joi
 FX.append((' '.join('Races/%s/Ships' % r for r in races), 'Technique1', MODEL))
 for names, techs, spec in FX:
     for n in names.split():
-        put(n + '.xnb', effect(techs.split(), spec))
+        put(n + '.xnb', effect(techs.split(), spec, PICK.get(n)))
 put('Backgrounds/Combined/default.xnb', xnb('TextureCubeReader', I(0) + I(4) + I(1) + (I(64) + b'\x10\x10\x20\xff' * 16) * 6))
 print({e: list(made.values()).count(e) for e in set(made.values())})

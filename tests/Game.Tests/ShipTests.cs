@@ -149,5 +149,29 @@ namespace Game.Tests
                 Assert.True(dest.visited[Level.myRace]);
             });
         }
+
+        [Fact]
+        public void ATradeRouteCarriesMetalToAnotherColonyEachTurnOnceCargoPodsAreResearched()
+        {
+            game.Run(() =>
+            {
+                Race me = TurnTests.Start("Cargo Pods", "4242");
+                Planet home = Home();
+                Assert.False(me.enableMetalCargoPod);
+                for (int t = 0; t < 20 && !me.enableMetalCargoPod; t++) TurnTests.EndTurn();
+                Assert.True(me.enableMetalCargoPod);
+                Planet colony = Level.galaxy.stars.SelectMany(s => s.planets).First(p => p.exists && p.owner < 0 && me.environmentsCanPlaceColonyInReal.Contains(p.environmentType)
+                    && p.CanTradeWith(Level.myRace, home.parentStar.starNumber, home.planetNumber) == Planet.CanTradeResponse.NotOwnRace);
+                colony.GeneratePlanet(null, null);
+                colony.ColonisePlanet(Level.myRace);
+                Assert.Equal(Planet.CanTradeResponse.CanTrade, colony.CanTradeWith(Level.myRace, home.parentStar.starNumber, home.planetNumber));
+                // As the system window's export click adds it and the trade route window's plus sets its amount.
+                Level.tradeRoutes.Add(new TradeRoute(Level.myRace) { starOrigin = home.parentStar.starNumber, planetOrigin = home.planetNumber,
+                    starDestination = colony.parentStar.starNumber, planetDestination = colony.planetNumber, type = TradeRoute.TradeRouteType.Metal, amount = 20 });
+                TurnTests.EndTurn();
+                Assert.Equal(20, colony.metalImported);
+                Assert.Equal(20, home.metalExported);
+            });
+        }
     }
 }
