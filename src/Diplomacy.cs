@@ -2571,10 +2571,10 @@ namespace Predestination
 				int favourableStochastic = (int)(0.34f * valueToReceiver);
 				int unfavourableStochastic = (int)(0.34f * valueToInitiator);
 
-				// Random.Next throws if the lower bound exceeds the upper bound. Both ranges stay
-				// valid only while the values and favour are not negative.
-				int tempValueBasedMyRandom1 = nonStochastic.Next(-favourableStochastic, favourableBonus);
-				int tempValueBasedMyRandom2 = nonStochastic.Next(-unfavourableBonus, unfavourableStochastic);
+				// Random.Next throws if the lower bound exceeds the upper bound, which negative values
+				// or favour (e.g. a weak war threat) give, so an upper bound below the lower one is raised to it.
+				int tempValueBasedMyRandom1 = nonStochastic.Next(-favourableStochastic, Math.Max(-favourableStochastic, favourableBonus));
+				int tempValueBasedMyRandom2 = nonStochastic.Next(-unfavourableBonus, Math.Max(-unfavourableBonus, unfavourableStochastic));
 
 				int valueReceiverCOnsi = valueToReceiver + tempValueBasedMyRandom1;
 				int valueInitiatorCOnsi = valueToInitiator + tempValueBasedMyRandom2;

@@ -75,5 +75,27 @@ namespace Game.Tests
                 Assert.Equal(research + 0.1f, Level.races[me].researchFactorTotal, 3);
             });
         }
+
+        [Fact]
+        public void AWarThreatFromTheWeakerSideIsWeighedAndItsRefusalQueuesWar()
+        {
+            game.Run(() =>
+            {
+                GalaxyTests.Create("2468", Galaxy.GalaxySize.Tiny);
+                int me = Level.myRace, ai = 1;
+                Level.races[me].metRaces[ai] = Level.races[ai].metRaces[me] = true;
+                Level.races[ai].favour[me] = 0;
+                GalaxyAI.militaryTotalScore = Level.races.Select(r => r.number == ai ? 5000 : 500).ToList();
+                DiplomacyScreen screen = DiplomacyScreen.instance;
+                screen.Activate(me, ai, null);
+                Diplomacy.Deal deal = screen.deal;
+                deal.demandCoercions.Add(new Diplomacy.Threat(Diplomacy.Threat.ThreatType.ThreatDeclareWar, me, ai, -1, null));
+
+                // A threat from a race a tenth as strong is worth less than nothing to the receiver.
+                typeof(DiplomacyScreenBottomWindow).GetMethod("ProposeDeal", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(screen.bottomWindow, null);
+                Assert.True(deal.valueToReceiver < 0);
+                Assert.Contains(Level.diplomacyQueue, e => e.declareWar && e.raceOrigin == me && e.raceTarget == ai);
+            });
+        }
     }
 }
