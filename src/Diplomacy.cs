@@ -1610,7 +1610,7 @@ namespace Predestination
 			// by zero and gives infinity, which overflows the int cast.
 			float valueMultiplier = (float)money / (float)race.spaceMoney;
 			float valueMultiplierOffer = (float)money / (float)raceOffering.spaceMoney;
-			float best = Math.Min(valueMultiplierOffer, valueMultiplier);
+			float best = Math.Max(valueMultiplierOffer, valueMultiplier);
 
 			value = (int)(100 * best);
 			return value;

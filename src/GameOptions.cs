@@ -325,7 +325,7 @@ namespace Predestination
                 // leaves Initialize.
                 try
                 {
-                    applicationDataDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                    applicationDataDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create);
                     applicationDataDirectory = Path.Combine(applicationDataDirectory, "Predestination");
                     if (!Directory.Exists(applicationDataDirectory))
                     {

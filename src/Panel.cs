@@ -202,11 +202,13 @@ namespace Predestination
             /// <param name="scrolldif"></param>
             internal void Scroll(int scrolldif)
             {
+                // The option may have been changed elsewhere (e.g. the main menu's own panel) since
+                // this slider last read it, so the step starts from its current value.
+                setting = (float)typeof(GameOptions).GetField(gameOption).GetValue(null);
                 float oldSetting = setting;
 
                 // Each scroll step moves one tick and is then clamped to 0 to 1. A scrolldif of 0
-                // changes nothing and only places the notch again and writes the value back, which
-                // Move and Update depend on.
+                // only places the notch again at the current value, which Move and Update depend on.
                 if (scrolldif > 0)
                     setting += 1f / (float)sliderTicks;
                 else if (scrolldif < 0)

@@ -40,7 +40,7 @@ namespace Game.Tests
                 // A gift is always taken, and the money changes hands.
                 screen.deal.offerSpaceMoney = 200;
                 propose.Invoke(screen.bottomWindow, null);
-                Assert.Equal("A fair deal. We accept.", screen.bottomWindow.responseMessage);
+                Assert.Equal("Gladly! The Sauros are good partners.", screen.bottomWindow.responseMessage);
                 Assert.Equal(money - 200, mine.spaceMoney);
                 Assert.Equal(0, screen.deal.offerSpaceMoney);
             });
@@ -95,6 +95,36 @@ namespace Game.Tests
                 typeof(DiplomacyScreenBottomWindow).GetMethod("ProposeDeal", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(screen.bottomWindow, null);
                 Assert.True(deal.valueToReceiver < 0);
                 Assert.Contains(Level.diplomacyQueue, e => e.declareWar && e.raceOrigin == me && e.raceTarget == ai);
+            });
+        }
+
+        [Fact]
+        public void MoneyIsWeighedAgainstThePoorerSidesTreasury()
+        {
+            game.Run(() =>
+            {
+                GalaxyTests.Create("2468", Galaxy.GalaxySize.Tiny);
+                int me = Level.myRace, ai = 1;
+                Race mine = Level.races[me], theirs = Level.races[ai];
+                mine.metRaces[ai] = theirs.metRaces[me] = true;
+                mine.spaceMoney = 1000;
+                theirs.spaceMoney = 25000;
+                theirs.favour[me] = 50;
+                Assert.Equal(90, Diplomacy.ValueMoney(900, mine, theirs));
+                DiplomacyScreen screen = DiplomacyScreen.instance;
+                screen.Activate(me, ai, null);
+
+                // 900 BC asked of the poorer player for nothing is mostly refused...
+                screen.deal.demandSpaceMoney = 900;
+                Assert.True(screen.deal.SimulateDealChances(theirs.leader.personality) < 0.5f);
+
+                // ...while money offered for a technology of like worth can be taken.
+                Technology technology = theirs.researchFields.SelectMany(f => f.eras).SelectMany(e => e.blocks).SelectMany(b => b.technologies)
+                    .Where(t => t != null).OrderBy(t => Diplomacy.ValueTechnology(t, mine, theirs)).First();
+                screen.deal.demandSpaceMoney = 0;
+                screen.deal.offerSpaceMoney = (int)Diplomacy.ValueTechnology(technology, mine, theirs) * 10;
+                screen.deal.demandTechnologies.Add(technology);
+                Assert.True(screen.deal.SimulateDealChances(theirs.leader.personality) > 0.5f);
             });
         }
     }

@@ -45,5 +45,30 @@ namespace Game.Tests
                 }
             });
         }
+
+        [Fact]
+        public void OpeningTheMenuKeepsASliderOptionChangedSinceItWasBuilt()
+        {
+            game.Run(() =>
+            {
+                float size = GameOptions.galaxyScreenStarNameSizeFactor;
+                MenuDropdown menu = MainUI.menuMenu;
+                try
+                {
+                    // As the main menu's own Options panel sets it after MainUI was built.
+                    GameOptions.galaxyScreenStarNameSizeFactor = size == 1f ? 0.5f : 1f;
+                    float changed = GameOptions.galaxyScreenStarNameSizeFactor;
+                    menu.HandleInput(menu.button.bounds.Center.X, menu.button.bounds.Center.Y, true, 0, false, true);
+                    Assert.True(menu.openingMenu);
+                    Assert.Equal(changed, GameOptions.galaxyScreenStarNameSizeFactor);
+                }
+                finally
+                {
+                    menu.openingMenu = false;
+                    GameOptions.galaxyScreenStarNameSizeFactor = size;
+                    GameOptions.SaveSettingsToFile();
+                }
+            });
+        }
     }
 }
