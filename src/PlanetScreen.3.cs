@@ -162,7 +162,6 @@ public partial class PlanetScreen : GameScreen
         MainUI.HandleInput(this, ref gameTime, ref x, ref y, ref xdif, ref ydif, ref scrolldif, ref click, ref clickRelease, ref rightClick, ref rightClickRelease, ref leftmousedown, ref rightmousedown, ref doubleClick);
         if (Shared.executingEndTurnMethod || Shared.paused || MainUI.menusDisabled || planet == null)
             return;
-        resourceWindow.HandleInput(click, clickRelease, rightClick, rightmousedown, leftmousedown, x, y, xdif, ydif);
         if (globalWindow.activated)
             globalWindow.HandleInput(click, clickRelease, rightClick, rightmousedown, leftmousedown, x, y, xdif, ydif, scrolldif);
         if (colonyWindow.activated)
@@ -171,6 +170,9 @@ public partial class PlanetScreen : GameScreen
             hostileWindow.HandleInput(click, clickRelease, rightClick, rightmousedown, leftmousedown, x, y, xdif, ydif, scrolldif);
         if (infrastructureStatWindow.activated)
             infrastructureStatWindow.HandleInput(click, clickRelease, rightClick, rightmousedown, leftmousedown, x, y, xdif, ydif, scrolldif);
+        // Last, as its press marks the rectangle the side windows share, which would block their
+        // own checks of Shared.interactedWithMenu (the Stats tab's city icons).
+        resourceWindow.HandleInput(click, clickRelease, rightClick, rightmousedown, leftmousedown, x, y, xdif, ydif);
         if (click && !zoomedout && zoomOutButton.Contains(x, y))
         {
             ZoomOut();

@@ -53,13 +53,19 @@ namespace Game.Tests
             p.PostUpdate();
             Shared.frame += GameOptions.planetScreenClosestMapFrequency;
             Vector3 screen = PlanetScreen.Warp(centre);
+            Click((int)screen.X, (int)screen.Y);
+            Assert.Equal(sq, p.closestHexToMouse);
+        }
+
+        /// <summary>A left click at a screen point through the planet screen's input.</summary>
+        static void Click(int x, int y)
+        {
             GameTime time = new GameTime();
             // ScreenManager clears this every frame before the screens take their input.
             Shared.interactedWithMenu = false;
-            int x = (int)screen.X, y = (int)screen.Y, xdif = 0, ydif = 0, scroll = 0;
+            int xdif = 0, ydif = 0, scroll = 0;
             bool click = true, release = false, right = false, rightRelease = false, down = false, rightDown = false, dbl = false;
-            p.HandleInput(ref time, ref x, ref y, ref xdif, ref ydif, ref scroll, ref click, ref release, ref right, ref rightRelease, ref down, ref rightDown, ref dbl);
-            Assert.Equal(sq, p.closestHexToMouse);
+            PlanetScreen.instance.HandleInput(ref time, ref x, ref y, ref xdif, ref ydif, ref scroll, ref click, ref release, ref right, ref rightRelease, ref down, ref rightDown, ref dbl);
         }
 
         static PlanetScreen PickBuilding(Colony colony, int square)
@@ -96,6 +102,33 @@ namespace Game.Tests
                 }
                 Assert.True(placed.paidFor);
                 Assert.True(placed.built);
+            });
+        }
+
+        [Fact]
+        public void TheStatsTabsCityIconZoomsIntoItsCityWithTheColonyWindowOpen()
+        {
+            game.Run(() =>
+            {
+                Create();
+                Open(Level.galaxy.stars[Me.homeSystem].planets[Me.homePlanet]);
+            });
+            game.Frames(30);
+            game.Run(() => Click(PlanetScreen.instance.globalWindow.statsTab.bounds.Center.X, PlanetScreen.instance.globalWindow.statsTab.bounds.Center.Y));
+            // The Stats tab lays out its city icons as it draws.
+            game.Frames(1);
+            game.Run(() =>
+            {
+                PlanetScreen p = PlanetScreen.instance;
+                Assert.True(p.globalWindow.statsTab.activated);
+                Assert.False(p.colonyWindow.activated);
+                // Away from the city's blueprint button in the icon's top-right corner
+                Rectangle icon = p.globalWindow.cityShortcutIcon[0].bounds;
+                Click(icon.Left + icon.Width / 4, icon.Bottom - icon.Height / 4);
+                Assert.True(p.zoomingin);
+                Assert.True(p.colonyWindow.activated);
+                Assert.True(p.colonyWindow.buildingListTab.activated);
+                Assert.False(p.placingBuilding);
             });
         }
 
