@@ -55,6 +55,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ARevenantAttackFleetHasShipsForASmallAndALargeStrength()
+        {
+            game.Run(() =>
+            {
+                GalaxyTests.Create("4242", Galaxy.GalaxySize.Tiny, Galaxy.RevenantAttackType.Average);
+                Fleet small = ShipDesignCreator.CreateRevenantFleet(1, false);
+                Fleet large = ShipDesignCreator.CreateRevenantFleet(5000, false);
+                Assert.NotEmpty(small.ships);
+                Assert.True(large.ships.Count > small.ships.Count);
+                Assert.All(large.ships, s => Assert.Equal(Level.revenants.number, s.owner));
+                Assert.Contains(large.ships, s => s.shipClass == Ship.ShipClass.Cruiser);
+            });
+        }
+
+        [Fact]
         public void AutoResolveWrecksTheWeakerFleetAndExitingTakesTheLossOutOfTheGalaxy()
         {
             game.Run(() =>

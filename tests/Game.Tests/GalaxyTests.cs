@@ -10,10 +10,10 @@ namespace Game.Tests
         readonly GameFixture game;
         public GalaxyTests(GameFixture game) { this.game = game; }
 
-        internal static void Create(string seed, Galaxy.GalaxySize size)
+        internal static void Create(string seed, Galaxy.GalaxySize size, Galaxy.RevenantAttackType attacks = Galaxy.RevenantAttackType.Off)
         {
             Level.Create(seed, Galaxy.GalaxyAge.Average, size, Galaxy.GalaxyType.StellarNursery, false, false, 2,
-                new Race("Sauros", 0, 3, false), 0, false, Level.EmpireAge.PreWarp, 0, Galaxy.RevenantAttackType.Off,
+                new Race("Sauros", 0, 3, false), 0, false, Level.EmpireAge.PreWarp, 0, attacks,
                 PlanetAI.PlanetAIDifficulty.Easy, 0, Race.CrashedShipType.Science);
         }
 
