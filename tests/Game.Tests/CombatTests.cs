@@ -66,6 +66,13 @@ namespace Game.Tests
                 Assert.True(large.ships.Count > small.ships.Count);
                 Assert.All(large.ships, s => Assert.Equal(Level.revenants.number, s.owner));
                 Assert.Contains(large.ships, s => s.shipClass == Ship.ShipClass.Cruiser);
+
+                // As a raid arriving at a star fights what it finds there; its fighter drones hit through their warhead.
+                Fleet mine = Level.fleets.Single(f => f.owner == Level.myRace);
+                large.startStar = mine.startStar;
+                Level.fleets.Add(large);
+                Shared.AutoResolveFleetCombat(mine.ships, large.ships, null, mine.startStar);
+                Assert.NotEqual(Ship.ShipState.Alive, mine.ships[0].state);
             });
         }
 
