@@ -55,6 +55,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ARevenantAttackFleetHasShipsForASmallAndALargeStrength()
+        {
+            game.Run(() =>
+            {
+                GalaxyTests.Create("4242", Galaxy.GalaxySize.Tiny, Galaxy.RevenantAttackType.Average);
+                Fleet small = ShipDesignCreator.CreateRevenantFleet(1, false);
+                Fleet large = ShipDesignCreator.CreateRevenantFleet(5000, false);
+                Assert.NotEmpty(small.ships);
+                Assert.True(large.ships.Count > small.ships.Count);
+                Assert.All(large.ships, s => Assert.Equal(Level.revenants.number, s.owner));
+                Assert.Contains(large.ships, s => s.shipClass == Ship.ShipClass.Cruiser);
+
+                // As a raid arriving at a star fights what it finds there; its fighter drones hit through their warhead.
+                Fleet mine = Level.fleets.Single(f => f.owner == Level.myRace);
+                large.startStar = mine.startStar;
+                Level.fleets.Add(large);
+                Shared.AutoResolveFleetCombat(mine.ships, large.ships, null, mine.startStar);
+                Assert.NotEqual(Ship.ShipState.Alive, mine.ships[0].state);
+            });
+        }
+
+        [Fact]
         public void AutoResolveWrecksTheWeakerFleetAndExitingTakesTheLossOutOfTheGalaxy()
         {
             game.Run(() =>
