@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Threading;
 using Predestination;
 using Xunit;
 
@@ -33,6 +35,25 @@ namespace Game.Tests
 
                 Create("12345-54321", Galaxy.GalaxySize.Tiny);
                 Assert.Equal(stars, Level.galaxy.stars.Select(s => s.name + s.planets.Count).ToList());
+            });
+        }
+
+        /// <summary>Ends Level.Create's redraws of race names when the pool runs dry and they never finish.</summary>
+        class Expired : Random { public override int Next(int min, int max) => throw new TimeoutException("Level.Create did not finish"); }
+
+        [Fact]
+        public void LevelCreateWithFiveEnemyRacesGivesEveryRaceAHome()
+        {
+            game.Run(() =>
+            {
+                using (new Timer(_ => { if (Shared.generationPhase == "Loading Races") Level.random = new Expired(); }, null, 120000, Timeout.Infinite))
+                    Level.Create("5", Galaxy.GalaxyAge.Average, Galaxy.GalaxySize.Tiny, Galaxy.GalaxyType.StellarNursery, false, false, 6,
+                        new Race("Sauros", 0, 7, false), 0, false, Level.EmpireAge.PreWarp, 0, Galaxy.RevenantAttackType.Off,
+                        PlanetAI.PlanetAIDifficulty.Easy, 0, Race.CrashedShipType.Science);
+                Assert.Equal(6, Level.races.Count(r => !r.revenant));
+                Assert.Equal(6, Level.races.Select(r => r.name).Distinct().Count(n => n != "Revenants"));
+                foreach (Race r in Level.races.Where(r => !r.revenant))
+                    Assert.True(Level.galaxy.stars[r.homeSystem].planets[r.homePlanet] is Planet home && home.Homeworld && home.owner == r.number, r.name);
             });
         }
 
