@@ -91,6 +91,25 @@ PICK = {'Shaders/ShipPartData': 'vec4(Colour.xyz,1.0)',
         'Shaders/ShipPartXYZ': 'vec4((vs_v0*modificationMatrix).xyz/scaler.xyz*0.0375+0.5,1.0)',
         'Shaders/ShipPartNormal': 'vec4((vec4(vs_v2.xyz,0.0)*modificationMatrix).xyz*0.5+0.5,1.0)',
         'Shaders/ShipPartScaleError': 'vec4(abs(scaler.xyz-1.0),1.0)'}
+# Effects that draw more than one flat colour: the vertex shader's code (parameters by name, a matrix's
+# stored vec4 i, its column i, as name[i]; it sets p, the varyings vCol and vTex), its attributes (name,
+# vertex element usage) and each technique's pixel colour ('' for the rest; ps_s0 samples the first texture).
+# Billboards: the six corners of a quad share the star's position; each is moved by (corner - 0.5)
+# times the vertex size and scale along the camera's right and up axes, then projected.
+BILL = ('vec4 p=vs_v0*xWorld+vec4(positionOffset.xyz,0.0);\n'
+        'p.xyz+=((vs_v3.x-0.5)*xView[0].xyz+(0.5-vs_v3.y)*xView[1].xyz)*vs_v2.x*scale.x;\n'
+        'p=p*xView*xProjection;\nvCol=vs_v1*tint*vec4(1.0,1.0,1.0,alpha.x);\nvTex=vs_v3;\n',
+        [('vs_v0', 0), ('vs_v1', 1), ('vs_v2', 10), ('vs_v3', 2)], {'': 'texture2D(ps_s0,vTex.xy)*vCol'})
+# Terrain: the flat patch under the camera, spread over the view, coloured from the height map by
+# map position (the world is 9830400 by 4915200); water, fog and scanner add nothing.
+TERR = ('vec4 p=vec4(vs_v0.x*65536.0,vs_v0.y,vs_v0.z*65536.0,1.0);\n'
+        'vTex=vec4((camPos.xz+p.xz*scale.x)/vec2(9830400.0,4915200.0),0.0,0.0);\np=p*worldViewProj;\n',
+        [('vs_v0', 0)], {'': 'vec4(0.0)', 'Terrain': 'vec4(vec3(0.2,0.25,0.2)+0.6*texture2D(ps_s0,vTex.xy).rgb,1.0)'})
+# The planet's hex plane and a colony's plane (placed at offset when posinworld): vertex colour times alpha.
+PLANE = ('vec4 p=vec4(vs_v0.xyz+offset.xyz*posinworld.x,1.0)*worldViewProj;\nvCol=vs_v1*vec4(1.0,1.0,1.0,alpha.x);\n',
+         [('vs_v0', 0), ('vs_v1', 1)], {'': 'vCol'})
+DRAW = dict([(n, BILL) for n in 'Shaders/optimisedgalaxybillboard Shaders/optimisedfleetbillboard Shaders/galaxybillboard'.split()]
+            + [('Shaders/HDTerrain', TERR), ('Shaders/sphereTransform', PLANE)])
 KIND = {'f': (0, 3, 1, 1), 'i': (0, 2, 1, 1), 'b': (0, 1, 1, 1), 'v2': (1, 3, 1, 2), 'v3': (1, 3, 1, 3), 'v4': (1, 3, 1, 4),
         'm': (2, 3, 4, 4), 't': (3, 7, 0, 0), 'tc': (3, 9, 0, 0)}
 
@@ -111,12 +130,38 @@ def shader(vs, code, sampler=None, cbuffers=b'', attrs=()):
         s7(a) + bytes([u, 0]) + b'\0\0' for a, u in attrs)
 
 
-def effect(techs, spec, out=None):  # out: a pick effect's colour, worked out per vertex from the uniforms it names
+FIX = ('gl_Position.y=gl_Position.y*posFixup.y;\ngl_Position.xy+=posFixup.zw*gl_Position.ww;\n'
+       'gl_Position.z=gl_Position.z*2.0-gl_Position.w;\n}')  # MonoGame's flip and depth range
+
+
+def drawn(ps, tex, techs, code, attrs, cols):  # a DRAW entry's shaders and each technique's shader indices
+    used = [i for i, p in enumerate(ps) if p[1][0] != 't' and re.search(r'(?<![.\w])%s\b' % p[0], code)]
+    at = [0]
+    for i in used:
+        at.append(at[-1] + (4 if ps[i][1] == 'm' else 1))
+    reg = {ps[i][0]: (r, ps[i][1]) for i, r in zip(used, at)}
+    v = lambda r: 'vs_uniforms_vec4[%d]' % r
+    sub = lambda m: m.group() if m.group(1) not in reg else v(reg[m.group(1)][0] + int(m.group(2))) if m.group(2) else (
+        'mat4(%s)' % ','.join(v(reg[m.group(1)][0] + j) for j in range(4)) if reg[m.group(1)][1] == 'm' else v(reg[m.group(1)][0]))
+    cb = I(1) + s7('vs_uniforms_vec4') + struct.pack('<h', 16 * at[-1]) + I(len(used)) + b''.join(
+        I(i) + struct.pack('<H', 16 * a) for i, a in zip(used, at))
+    var = 'varying vec4 vCol;\nvarying vec4 vTex;\n'
+    vs = ('uniform vec4 vs_uniforms_vec4[%d];\nuniform vec4 posFixup;\n' % at[-1] + ''.join('attribute vec4 %s;\n' % a for a, u in attrs)
+          + var + 'void main(){\nvCol=vec4(1.0);\n' + re.sub(r'(?<![.\w])(\w+)(?:\[(\d)\])?', sub, code) + 'gl_Position=p;\n' + FIX)
+    pix = list(dict.fromkeys(cols.values()))
+    sh = [shader(0, ('uniform sampler2D ps_s0;\n' if 'ps_s0' in c else '') + var + 'void main(){gl_FragColor=%s;}' % c,
+                 tex[0] if 'ps_s0' in c else None) for c in pix]
+    return cb, sh + [shader(1, vs, None, b'\0', attrs)], [(len(pix), pix.index(cols.get(t, cols['']))) for t in techs]
+
+
+def effect(techs, spec, out=None):  # out: a pick effect's colour, worked out per vertex from the uniforms it names, or a DRAW entry
     spec = spec.split()
     chain = [i for i, p in enumerate(spec) if '*' in p]
     ps = [p.replace('*', '').split(':') for p in spec]
-    extra = [i for i, p in enumerate(ps) if out and re.search(r'\b%s\b' % p[0], out)]
     tex = [i for i, p in enumerate(ps) if p[1] == 't'][:1]
+    if isinstance(out, tuple):
+        return wrap(techs, ps, *drawn(ps, tex, techs, *out))
+    extra = [i for i, p in enumerate(ps) if out and re.search(r'\b%s\b' % p[0], out)]
     n = len(chain)
     at = [4 * k for k in range(n + 1)]
     for i in extra:
@@ -137,12 +182,15 @@ def effect(techs, spec, out=None):  # out: a pick effect's colour, worked out pe
         vs = ('uniform vec4 vs_uniforms_vec4[%d];\nuniform vec4 posFixup;\nattribute vec4 vs_v0;\nattribute vec4 vs_v1;\n'
               % at[-1] + pick[0] + 'varying vec4 vTexCoord0;\nvoid main(){\nvec4 p=vs_v0;\n' + pick[1]
               + ''.join('p=vec4(%s);\n' % u(k) for k in range(n))
-              + 'gl_Position=p;\nvTexCoord0=vs_v1;\ngl_Position.y=gl_Position.y*posFixup.y;\n'
-              'gl_Position.xy+=posFixup.zw*gl_Position.ww;\ngl_Position.z=gl_Position.z*2.0-gl_Position.w;\n}')
+              + 'gl_Position=p;\nvTexCoord0=vs_v1;\n' + FIX)
         sh.append(shader(1, vs, None, b'\0', [('vs_v0', 0), ('vs_v1', 2)] + [('vs_v2', 3)] * bool(out)))
+    return wrap(techs, ps, body, sh, [(1 if n else -1, 0)] * len(techs))
+
+
+def wrap(techs, ps, body, sh, passes):  # cbuffers, shaders, parameters, one pass per technique (vertex, pixel shader)
     body += I(len(sh)) + b''.join(sh) + I(len(ps)) + b''.join(
         param(p[0], *(lambda k: (k[0], int(k[1])) if len(k) > 1 else (k[0],))(p[1].split('.'))) for p in ps)
-    body += I(len(techs)) + b''.join(s7(t) + I(0) + I(1) + s7('P0') + I(0) + I(1 if n else -1) + I(0) + b'\0\0\0' for t in techs)
+    body += I(len(techs)) + b''.join(s7(t) + I(0) + I(1) + s7('P0') + I(0) + I(v) + I(f) + b'\0\0\0' for t, (v, f) in zip(techs, passes))
     mgfx = b'MGFX\12\0' + I(zlib.crc32(body) - (1 << 31)) + body + b'MGFX'  # version 10, OpenGL, key, ..., tail
     return xnb('EffectReader', I(len(mgfx)) + mgfx)
 
@@ -220,6 +268,6 @@ FX.append(('Shaders/holographicEffect Shaders/victoryHolographicEffect', ' '.joi
 FX.append((' '.join('Races/%s/Ships' % r for r in races), 'Technique1', MODEL))
 for names, techs, spec in FX:
     for n in names.split():
-        put(n + '.xnb', effect(techs.split(), spec, PICK.get(n)))
+        put(n + '.xnb', effect(techs.split(), spec, PICK.get(n, DRAW.get(n))))
 put('Backgrounds/Combined/default.xnb', xnb('TextureCubeReader', I(0) + I(4) + I(1) + (I(64) + b'\x10\x10\x20\xff' * 16) * 6))
 print({e: list(made.values()).count(e) for e in set(made.values())})
