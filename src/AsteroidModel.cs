@@ -315,9 +315,8 @@ namespace Predestination
             {
                 foreach (ModelMeshPart meshPart in mesh.MeshParts)
                 {
-                    // World is set on the shared effect inside the loop, so only the value from
-                    // the last mesh is in place when drawing starts. Meshes whose bone transforms
-                    // differ all draw with that last transform.
+                    // World is set on the shared effect inside the loop. The draw loop below sets
+                    // it again for each mesh, so each mesh draws with its own bone transform.
                     theEffect.Parameters["World"].SetValue(
                         absoluteBoneTransforms[mesh.ParentBone.Index] * wMatrix);
                     meshPart.Effect = theEffect;
@@ -327,6 +326,8 @@ namespace Predestination
             //Draw the model. A model can have multiple meshes, so loop.
             foreach (ModelMesh mesh in model.Meshes)
             {
+                theEffect.Parameters["World"].SetValue(
+                    absoluteBoneTransforms[mesh.ParentBone.Index] * wMatrix);
                 // mesh.Draw runs once for each effect on the mesh, so a mesh with several parts is
                 // drawn that many times.
                 foreach (Effect effect in mesh.Effects)
