@@ -589,7 +589,7 @@ namespace Predestination
                 }
                 else
                 {
-                    AddLargeBuildings(listOfBuildings, buildingLookup.farm, buildingLookup.shield, null, null, validHexes);
+                    AddLargeBuildings(listOfBuildings, buildingLookup.farm, null, null, null, validHexes);
 
                 }
             }
