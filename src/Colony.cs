@@ -201,8 +201,8 @@ namespace Predestination
 			buildingHexes = new BuildingHex[COLONY_HEX_GRID_WIDTH * COLONY_HEX_GRID_HEIGHT];
 
 			List<int> unlockAbleLocations = Shared.RecursiveHexList(COLONY_HEX_GRID_CENTER, COLONY_HEX_GRID_WIDTH, COLONY_HEX_GRID_HEIGHT, 3);
-			// The valid radius comes from the local player's race, not from this colony's owner.
-			List<int> validLocations = Shared.RecursiveHexList(COLONY_HEX_GRID_CENTER, COLONY_HEX_GRID_WIDTH, COLONY_HEX_GRID_HEIGHT, Level.races[Level.myRace].colonyGridSize);
+			// The valid radius comes from this colony's owning race.
+			List<int> validLocations = Shared.RecursiveHexList(COLONY_HEX_GRID_CENTER, COLONY_HEX_GRID_WIDTH, COLONY_HEX_GRID_HEIGHT, Level.races[owner].colonyGridSize);
 			List<int> invisibleLocations = Shared.RecursiveHexList(COLONY_HEX_GRID_CENTER, COLONY_HEX_GRID_WIDTH, COLONY_HEX_GRID_HEIGHT, 0);
 
 			for (int i = 0; i < COLONY_HEX_GRID_WIDTH * COLONY_HEX_GRID_HEIGHT; i++)
