@@ -152,7 +152,10 @@ namespace Predestination
             {
 				// Cleared before StartCombat so the galaxy screen stops waiting on this dialog
 				// once a decision pair is resolved.
-				GalaxyScreen.instance.resolvingCombat = false;
+				if (friendlyDecision != CombatDecision.AttackPlanet || planetToAttack != -99)
+				{
+					GalaxyScreen.instance.resolvingCombat = false;
+				}
 
                 if (friendlyDecision == CombatDecision.Defend)
                 {
@@ -414,6 +417,18 @@ namespace Predestination
                 retreatButton = new ColouredUIElement("blank", "Buttons\\retreat", "Buttons\\retreatClicked", bounds.Left + 240 + 420, bounds.Bottom - 100);
                 friendlyDecision = CombatDecision.None;
                 goBackButton.activated = false;
+
+                elements.Remove(planet1Button);
+                elements.Remove(planet2Button);
+                elements.Remove(planet3Button);
+                elements.Remove(planet4Button);
+                elements.Remove(planet5Button);
+                elements.Remove(planet6Button);
+
+                elements.Add(attackButton);
+                elements.Add(defendButton);
+                elements.Add(interceptButton);
+                elements.Add(retreatButton);
             }
             else if (attackButton.activated == true)
             {
@@ -508,12 +523,12 @@ namespace Predestination
 
                 Shared.DrawText(10, "Chance of Victory " + (int)(winChance * 100) + "%", new Vector2(bounds.Center.X - Shared.MeasureString(10, "Chance of Victory " + (int)(winChance * 100) + "%").X / 2, bounds.Bottom - 25), white);
                 
-                // Planets 0 to 5 are read directly, so the enemy fleet's start star must have at
+                // Planets 0 to 5 are read directly, so the friendly fleet's start star must have at
                 // least six entries in its planet list. A planet is shown bright only if it exists
                 // and is enemy-owned, and greyed otherwise.
                 if (friendlyDecision == CombatDecision.AttackPlanet && planetToAttack == -99)
                 {
-                    if (Level.galaxy.stars[enemyFleet.startStar].planets[0].exists && Level.galaxy.stars[enemyFleet.startStar].planets[0].owner == enemyFleet.owner)
+                    if (Level.galaxy.stars[friendlyFleet.startStar].planets[0].exists && Level.galaxy.stars[friendlyFleet.startStar].planets[0].owner == enemyFleet.owner)
                     {
                         SpriteBatchXNA.Draw(planet1Button.whiteImage, planet1Button.bounds, white);
                     }
@@ -522,7 +537,7 @@ namespace Predestination
                         SpriteBatchXNA.Draw(planet1Button.whiteImage, planet1Button.bounds, vpsShadow);
                     }
 
-                    if (Level.galaxy.stars[enemyFleet.startStar].planets[1].exists && Level.galaxy.stars[enemyFleet.startStar].planets[1].owner == enemyFleet.owner)
+                    if (Level.galaxy.stars[friendlyFleet.startStar].planets[1].exists && Level.galaxy.stars[friendlyFleet.startStar].planets[1].owner == enemyFleet.owner)
                     {
                         SpriteBatchXNA.Draw(planet2Button.whiteImage, planet2Button.bounds, white);
                     }
@@ -531,7 +546,7 @@ namespace Predestination
                         SpriteBatchXNA.Draw(planet2Button.whiteImage, planet2Button.bounds, vpsShadow);
                     }
 
-                    if (Level.galaxy.stars[enemyFleet.startStar].planets[2].exists && Level.galaxy.stars[enemyFleet.startStar].planets[2].owner == enemyFleet.owner)
+                    if (Level.galaxy.stars[friendlyFleet.startStar].planets[2].exists && Level.galaxy.stars[friendlyFleet.startStar].planets[2].owner == enemyFleet.owner)
                     {
                         SpriteBatchXNA.Draw(planet3Button.whiteImage, planet3Button.bounds, white);
                     }
@@ -540,7 +555,7 @@ namespace Predestination
                         SpriteBatchXNA.Draw(planet3Button.whiteImage, planet3Button.bounds, vpsShadow);
                     }
 
-                    if (Level.galaxy.stars[enemyFleet.startStar].planets[3].exists && Level.galaxy.stars[enemyFleet.startStar].planets[3].owner == enemyFleet.owner)
+                    if (Level.galaxy.stars[friendlyFleet.startStar].planets[3].exists && Level.galaxy.stars[friendlyFleet.startStar].planets[3].owner == enemyFleet.owner)
                     {
                         SpriteBatchXNA.Draw(planet4Button.whiteImage, planet4Button.bounds, white);
                     }
@@ -549,7 +564,7 @@ namespace Predestination
                         SpriteBatchXNA.Draw(planet4Button.whiteImage, planet4Button.bounds, vpsShadow);
                     }
 
-                    if (Level.galaxy.stars[enemyFleet.startStar].planets[4].exists && Level.galaxy.stars[enemyFleet.startStar].planets[4].owner == enemyFleet.owner)
+                    if (Level.galaxy.stars[friendlyFleet.startStar].planets[4].exists && Level.galaxy.stars[friendlyFleet.startStar].planets[4].owner == enemyFleet.owner)
                     {
                         SpriteBatchXNA.Draw(planet5Button.whiteImage, planet5Button.bounds, white);
                     }
@@ -558,7 +573,7 @@ namespace Predestination
                         SpriteBatchXNA.Draw(planet5Button.whiteImage, planet5Button.bounds, vpsShadow);
                     }
 
-                    if (Level.galaxy.stars[enemyFleet.startStar].planets[5].exists && Level.galaxy.stars[enemyFleet.startStar].planets[5].owner == enemyFleet.owner)
+                    if (Level.galaxy.stars[friendlyFleet.startStar].planets[5].exists && Level.galaxy.stars[friendlyFleet.startStar].planets[5].owner == enemyFleet.owner)
                     {
                         SpriteBatchXNA.Draw(planet6Button.whiteImage, planet6Button.bounds, white);
                     }
