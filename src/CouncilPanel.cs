@@ -326,7 +326,7 @@ namespace Predestination
             header.AddText(12, true, "Propose a New Resolution", col, col, true);
             header.Draw(col, col, 0);
 
-            modulePanelMask.bounds = new Rectangle(currentFlagBounds.X, header.bounds.Bottom + border, bounds.Width - currentFlagBounds.Left, GameOptions.screenHeight - header.bounds.Bottom);
+            modulePanelMask.bounds = new Rectangle(currentFlagBounds.X, header.bounds.Bottom + border, bounds.Right - currentFlagBounds.Left, GameOptions.screenHeight - header.bounds.Bottom);
             SpriteBatchXNA.End();
             //StencilMask
             Shared.Device.Clear(ClearOptions.Stencil, Color.Black, 0, 0);
