@@ -691,9 +691,9 @@ namespace Predestination
                     ypos = (GameOptions.screenHeight * y) - height / 2;
                     colour = new Color((float)xpos / GameOptions.screenWidth, (float)ypos / GameOptions.screenHeight, (float)width / GameOptions.screenWidth, (float)height / GameOptions.screenHeight);
                     Texture2D texture2 = Level.races[enemy].images.diplomat;
-                    // This branch reads leader.representative without the null check made above.
-                    if (Level.races[enemy].leader.representative == "Scientist") texture2 = Level.races[enemy].images.scientist;
-                    if (Level.races[enemy].leader.representative == "Soldier") texture2 = Level.races[enemy].images.soldier;
+                    // With no leader, the diplomat image is kept.
+                    if (Level.races[enemy].leader != null && Level.races[enemy].leader.representative == "Scientist") texture2 = Level.races[enemy].images.scientist;
+                    if (Level.races[enemy].leader != null && Level.races[enemy].leader.representative == "Soldier") texture2 = Level.races[enemy].images.soldier;
                     SpriteBatchXNA.Draw(texture2, new Rectangle((int)xpos, (int)ypos, (int)width, (int)height), colour);
                 }
             }
@@ -734,7 +734,7 @@ namespace Predestination
             {
                 if (Level.races[enemy].revenant == false)
                 {
-                    if (!(devent != null && devent.firstContactCondition == Diplomacy.Event.FirstContactCondition.Eliminated))
+                    if (!(devent != null && devent.firstContactCondition == Diplomacy.Event.FirstContactCondition.Eliminated) && Level.races[enemy].leader != null)
                     {
                         string title = Level.races[enemy].leader.title + " " + Level.races[enemy].leader.name + "\nof the " + Level.races[enemy].demonym + " " + Race.Leader.governmentNames[Level.races[enemy].leader.governmentType];
                         Shared.DrawText(16, true, title, new Vector2(GameOptions.screenWidth / 2, (int)(80 * Shared.uiScale)), Color.White, Shared.CentreAxis.bothAxes);
