@@ -1346,10 +1346,10 @@ namespace Predestination
                     }
                     else
                     {
-                        // The AI refuses outright if there is no counter-offer to build on, two
-                        // counter-offers have already been rejected, or the deal includes threats.
+                        // The AI refuses outright if two counter-offers have already been
+                        // rejected, or the deal includes threats.
                         // Otherwise it tries to make a counter-offer.
-                        if ((DiplomacyScreen.instance.aiCounterOfferInEffect == false || DiplomacyScreen.instance.rejectedCounterOffers >= 2) || DiplomacyScreen.instance.deal.demandCoercions.Count > 0)
+                        if ((DiplomacyScreen.instance.rejectedCounterOffers >= 2) || DiplomacyScreen.instance.deal.demandCoercions.Count > 0)
                         {
                             if (DiplomacyScreen.instance.deal.demandCoercions.Count > 0)
                             {
@@ -1673,7 +1673,7 @@ namespace Predestination
                         DrawSelectedOptions(hostileWindow);
                     }
 
-                    // With a null deal this line still goes on to read the deal's values below.
+                    // A null deal greys out both buttons.
                     if (DiplomacyScreen.instance.deal == null || (DiplomacyScreen.instance.deal.valueToInitiator == 0 && DiplomacyScreen.instance.deal.valueToReceiver == 0))
                     {
                         proposeDealButton.grayedOut = true;
@@ -1685,7 +1685,7 @@ namespace Predestination
                         rejectDealButton.grayedOut = false;
                     }
 
-                    if (DiplomacyScreen.instance.deal.valueToReceiver > 0 && DiplomacyScreen.instance.deal.valueToInitiator == 0)
+                    if (DiplomacyScreen.instance.deal != null && DiplomacyScreen.instance.deal.valueToReceiver > 0 && DiplomacyScreen.instance.deal.valueToInitiator == 0)
                     {
                         if ((DiplomacyScreen.instance.deal.itemsInOffer - DiplomacyScreen.instance.deal.threatsinoffer) <= 0)
                         {
@@ -1696,7 +1696,7 @@ namespace Predestination
                             proposeDealButton.text = "Offer Gift";
                         }
                     }
-                    else if (DiplomacyScreen.instance.deal.valueToReceiver == 0 && DiplomacyScreen.instance.deal.valueToInitiator > 0)
+                    else if (DiplomacyScreen.instance.deal != null && DiplomacyScreen.instance.deal.valueToReceiver == 0 && DiplomacyScreen.instance.deal.valueToInitiator > 0)
                     {
                         proposeDealButton.text = "Issue Demands";
                     }

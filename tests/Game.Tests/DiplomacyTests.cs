@@ -32,6 +32,14 @@ namespace Game.Tests
                 theirs.favour[me] = 0;
                 Assert.Equal(0f, screen.deal.SimulateDealChances(theirs.leader.personality));
                 propose.Invoke(screen.bottomWindow, null);
+                Assert.Equal("We would rather offer this instead.", screen.bottomWindow.responseMessage);
+                // Once two counter-offers have been turned down, the AI refuses outright.
+                screen.ResetOffer();
+                screen.rejectedCounterOffers = 2;
+                screen.deal.demandSpaceMoney = 300;
+                theirs.favour[me] = 0;
+                Assert.Equal(0f, screen.deal.SimulateDealChances(theirs.leader.personality));
+                propose.Invoke(screen.bottomWindow, null);
                 Assert.Equal("That offer is an insult.", screen.bottomWindow.responseMessage);
                 Assert.Equal(money, mine.spaceMoney);
                 Assert.Equal(2, theirs.contactCounter[me]);
