@@ -284,6 +284,15 @@ namespace Predestination
                             offeredThreats.Add(deal.demandCoercions[i]);
                         }
                     }
+
+                    for (int j = 0; j < availableCoercions.Count; j++)
+                    {
+                        if (ThreatComparison(availableCoercions[j], deal.demandCoercions[i]) == true)
+                        {
+                            availableCoercions[j] = deal.demandCoercions[i];
+                            offeredThreats.Add(deal.demandCoercions[i]);
+                        }
+                    }
                 }
             }
 
