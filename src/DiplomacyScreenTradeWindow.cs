@@ -467,15 +467,15 @@ namespace Predestination
                     }
                     bool rightMouse = MouseHandler.IsButtonPressed(MouseButton.LEFT);
                     // On the plus side, the value snaps to a multiple of 100 and is then capped at
-                    // spaceMoneyAvailable. The cap is applied last, so the result can be a value
-                    // that is not a multiple of 100, or a negative value when the amount available
-                    // is below zero.
+                    // spaceMoneyAvailable. The cap is applied after the snap, so the result can be
+                    // a value that is not a multiple of 100. It never drops below zero.
                     if (timeSinceLastClick > clickDelay || rightMouse)
                     {
                         this.lastTimeRight = Shared.time.TotalGameTime.TotalMilliseconds;
                         this.spaceMoneyOffered += amountToAdd;
                         this.spaceMoneyOffered = (this.spaceMoneyOffered / amountToAdd) * amountToAdd;
                         this.spaceMoneyOffered = Math.Min(spaceMoneyOffered, spaceMoneyAvailable);
+                        this.spaceMoneyOffered = Math.Max(spaceMoneyOffered, 0);
                         moneychanged = true;
                     }
                     this.pressedTimeRight += timeSinceLastClick;
