@@ -91,6 +91,7 @@ namespace Predestination
             distanceLeftToGo = 0;
 
             missiles = new List<Missile>(launchedMissiles);
+            ships = new List<Ship>();
 
             missile = true;
 
@@ -970,6 +971,7 @@ namespace Predestination
                 newFleet.destinationStarLoc = destinationStarLoc;
                 newFleet.currentLoc = currentLoc;
                 newFleet.distanceLeftToGo = distanceLeftToGo;
+                newFleet.distanceFullToGo = distanceFullToGo;
 
                 for (int z = 0; z < shipsToSplit.Count; z++)
                 {
@@ -1001,6 +1003,7 @@ namespace Predestination
                 newFleet.destinationStarLoc = destinationStarLoc;
                 newFleet.currentLoc = currentLoc;
                 newFleet.distanceLeftToGo = distanceLeftToGo;
+                newFleet.distanceFullToGo = distanceFullToGo;
 
                 ships.Remove(shipToSplit);
 
@@ -1117,12 +1120,12 @@ namespace Predestination
                 {
                     if (destinationStar >= 0 && destinationStar < Level.galaxy.stars.Count)
                     {
-                        if (Level.galaxy.stars[startStar].Owner(owner) && Level.galaxy.stars[destinationStar].Owner(owner) && moving == false)
+                        if (Level.galaxy.stars[startStar].Owner(owner) && Level.galaxy.stars[destinationStar].Owner(owner))
                         {
                             // A star gate between two owned stars sets speed to the whole gap plus
-                            // one, so the jump takes a single turn. It applies only while the
-                            // fleet is not moving, because SetDestination reads speed before it
-                            // sets moving.
+                            // one, so the jump takes a single turn. It also applies while the
+                            // fleet is moving, because SetDestination sets moving before it
+                            // reads speed.
                             speed = Vector3.Distance(Level.galaxy.stars[startStar].StarPosition, Level.galaxy.stars[destinationStar].StarPosition) + 1;
                         }
                     }
