@@ -570,7 +570,7 @@ namespace Predestination
                     spawned.weapons = new List<Weapon>();
                     // Only the first weapon of the carried ship is copied.
                     spawned.weapons.Add(deployable.ship.weapons[0].Clone());
-                    spawned.Move(0);
+                    spawned.Move(deployable.centerSquare);
                     spawned.ai = false;
                     spawned.notAShip = true;
 
