@@ -935,8 +935,8 @@ namespace Predestination
                 int goToAsBestCan = -1;
 
                 // Otherwise the missile moves to the hex in speed range that is closest to the
-                // target's centre, then ends its turn. This path reads shipTarget, so a missile
-                // that only has a hex target depends on the target being reachable.
+                // target's centre, or to its target hex when it has no target ship, then ends
+                // its turn.
                 List<int> squaresWithinMoveRange = Shared.RecursiveHexList(ship.centreSquare, numGridsx, numGridsy, ship.speed,
                     Weapon.WeaponArc.Circle, 0, false);
 
@@ -946,7 +946,7 @@ namespace Predestination
                 for (int i = 0; i < squaresWithinMoveRange.Count; i++)
                 {
                     //get the distance to the hex
-                    float newDistance = Vector3.Distance(centres[squaresWithinMoveRange[i]].Position, centres[ship.shipTarget.centreSquare].Position);
+                    float newDistance = Vector3.Distance(centres[squaresWithinMoveRange[i]].Position, centres[ship.shipTarget != null ? ship.shipTarget.centreSquare : goTo].Position);
                     if (newDistance < distance)
                     {
                         distance = newDistance;
