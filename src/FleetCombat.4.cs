@@ -414,7 +414,7 @@ namespace Predestination
                             {
                                 if (target.missile)
                                 {
-                                    if (!Level.races[target.owner].enableMissileNeuralCircuits)
+                                    if (Level.races[target.owner].enableMissileNeuralCircuits)
                                     {
                                         MainUI.damageNumbers.Add(new DamageNumber(instance.centres[target.centreSquare].Position, "ECM Countered", DamageNumber.DamageType.MessageWhite, Shared.cameraFleet));
                                     }
