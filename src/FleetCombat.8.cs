@@ -158,9 +158,9 @@ namespace Predestination
             }
 
             // Move on by rotating backward
-            CheckMap(pos, (facing + 5 + 6) % 6, movesLeft - ship.rotationCost, movesused + 1, maxturnsleft - ship.rotationCost, path, ship, targetHex);
+            CheckMap(pos, (facing + 5 + 6) % 6, movesLeft - ship.rotationCost, movesused + ship.rotationCost, maxturnsleft - ship.rotationCost, path, ship, targetHex);
             // Move on by rotating forward
-            CheckMap(pos, (facing + 1 + 6) % 6, movesLeft - ship.rotationCost, movesused + 1, maxturnsleft - ship.rotationCost, path, ship, targetHex);
+            CheckMap(pos, (facing + 1 + 6) % 6, movesLeft - ship.rotationCost, movesused + ship.rotationCost, maxturnsleft - ship.rotationCost, path, ship, targetHex);
         }
 
         /// <summary>
@@ -530,7 +530,7 @@ namespace Predestination
                               hex,
                               numGridsx,
                               numGridsy,
-                              weapon.range + extraRange, weapon.arc, (activeShip.facing - j + weapon.facing + 12) % 6);
+                              weapon.range + extraRange, weapon.arc, (activeShip.facing + j + weapon.facing + 12) % 6);
                             foreach (Ship enemyship in ships)
                             {
                                 if (enemyship == null || enemyship.owner == Level.myRace)
