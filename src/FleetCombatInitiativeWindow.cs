@@ -97,7 +97,7 @@ namespace Predestination
             if (click && modulePanelMask.bounds.Contains(x, y))
             {
                 // Scan the ship
-                for (int i = 0; i < scanButtons.Count; i++)
+                for (int i = 0; i < shipsInOrder.Count; i++)
                 {
                     if (scanButtons[i].Contains(x, y))
                     {
@@ -107,7 +107,7 @@ namespace Predestination
                 }
 
                 // Center the camera on the ship
-                for (int i = 0; i < centerButtons.Count; i++)
+                for (int i = 0; i < shipsInOrder.Count; i++)
                 {
                     if (centerButtons[i].Contains(x, y))
                     {
@@ -363,7 +363,7 @@ namespace Predestination
         /// <summary>
         /// Close, CloseSilently and CloseInstantly clear the same state. Only Close plays the click
         /// sound, and none of them use animFrames. The button lists are left as they are; the
-        /// emptied shipsInOrder means a click on a leftover button would index past its end.
+        /// emptied shipsInOrder means HandleInput checks none of the leftover buttons.
         /// </summary>
         public void Close(int animFrames)
         {
