@@ -33,9 +33,9 @@ namespace Predestination
             ships = shipsList;
             BuildShipList(FleetCombat.instance.currentShipTurn);
             BuildScrollbar();
-            // The buttons are built from the panel's current Top, so they get the same push as the
-            // panel had. This keeps them aligned when the panel was moved before they existed.
-            int yDif = GameOptions.screenHeight - modulePanel.bounds.Y;
+            // The buttons are built from the panel's current Top, so they already sit on the panel
+            // and need no extra push, even when the panel was moved before they existed.
+            int yDif = 0;
             for (int i=0; i<moduleButtons.Count; i++)
             {
                 moduleButtons[i].MoveBy(0, yDif);
@@ -77,8 +77,8 @@ namespace Predestination
             this.scrollbar = new ColouredUIElement("FleetCombat\\scrollbar", modulePanel.bounds.Right, modulePanel.bounds.Top, scrollup.bounds.Width, modulePanel.bounds.Height);
             this.scrollnotch = new ColouredUIElement("FleetCombat\\scrollnotch", modulePanel.bounds.Right, modulePanel.bounds.Top + scrollup.bounds.Height, scrollup.bounds.Width, modulePanel.bounds.Height - scrollup.bounds.Height - scrolldown.bounds.Height);
             // The panel is first built at the given position, then pushed down so its top sits on
-            // the screen's bottom edge. Activate and YOverride later move the buttons by the same
-            // kind of difference.
+            // the screen's bottom edge. YOverride later moves the buttons by the same kind of
+            // difference.
             int yDif = GameOptions.screenHeight-modulePanel.bounds.Y;
             modulePanel.MoveBy(0, yDif);
             modulePanelMask.MoveBy(0, yDif);
@@ -471,6 +471,7 @@ namespace Predestination
             }
             if (activateModule){
                 FleetCombat.instance.State.weaponBeingHighlighted = null;
+                activatedWeaponButton = -99;
                 activatedModuleButton = trueP;
             }
             if (activateModule)
