@@ -342,7 +342,6 @@ namespace Predestination
                 {
                     animateToScroll = moduleWindowScrollDownMax;
                 }
-                else
                 {
                     if (animateToScroll != moduleListScrollOffset)
                     {
@@ -558,14 +557,13 @@ namespace Predestination
         }
 
         /// <summary>
-        /// Closes the open drop-down by passing the button index to ActivateDropDown. That method
-        /// expects an initiative index, so the two only match when every ship has a button in
-        /// order.
+        /// Closes the open drop-down by passing the button index to ActivateDropDownByImageNumber,
+        /// which turns it into the initiative index that ActivateDropDown expects.
         /// </summary>
         public void DeactivateAllModuleAndWeaponButtons()
         {
             if (activatedWeaponButton != -99)
-                ActivateDropDown(activatedWeaponButton);
+                ActivateDropDownByImageNumber(activatedWeaponButton);
         }
 
         public void Draw(Color color,int currentShipTurn, bool justStencillableParts)
