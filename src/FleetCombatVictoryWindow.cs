@@ -236,7 +236,7 @@ namespace Predestination
         /// <summary>
         /// Opens the window for auto-resolved combat, where no FleetCombat instance holds the
         /// battle, so the end state comes in as arguments. inFleetCombat is false here. Unlike the
-        /// other overload, this one skips rift scanner disks and the animation reset.
+        /// other overload, this one skips rift scanner disks.
         /// </summary>
         public void Open(Fleet defender, Fleet attacker, int wrecks, int technologies, int datadisks, int bonusRP, int bonusMoneyBags, int bonusXP, VictoryCondition victoryType, TemporalRift rift, Planet planet, List<Ship> allships) // AUTORESOLVE
         {
@@ -280,7 +280,22 @@ namespace Predestination
             scrollbar.BuildScrollbar(true, Scrollbar.ScrollbarType.NoChange);
 
             // Start doing stuff
+            background.bounds = (Rectangle)background.originalBounds;
+            background.percentageOfInitial = 0;
+            background.activated = false;
             background.StartAnimating();
+
+            victoryImage.bounds = (Rectangle)victoryImage.originalBounds;
+            victoryImage.percentageOfInitial = 0;
+            victoryImage.activated = false;
+
+            defeatImage.bounds = (Rectangle)defeatImage.originalBounds;
+            defeatImage.percentageOfInitial = 0;
+            defeatImage.activated = false;
+
+            doubleKOImage.bounds = (Rectangle)doubleKOImage.originalBounds;
+            doubleKOImage.percentageOfInitial = 0;
+            doubleKOImage.activated = false;
 
             if (victoryType == VictoryCondition.Victory)
             {
