@@ -212,8 +212,8 @@ namespace Predestination
                                 }
                             }
                         }
-                        // A toggled-on module is switched off first. It is then activated again if
-                        // its cooldown is zero and it has an active effect.
+                        // A toggled-on module is switched off. Otherwise it is activated if its
+                        // cooldown is zero and it has an active effect.
                         for (int i = 0; i < moduleButtons.Count; i++)
                         {
                             if (moduleButtons[i].Contains(x, y))
@@ -227,7 +227,7 @@ namespace Predestination
 
                                 // Modules with no active effects are passive and cannot be
                                 // activated. A module still on cooldown is ignored.
-                                if (module.cooldownLeft == 0 && module.activeEffect.Count > 0)
+                                else if (module.cooldownLeft == 0 && module.activeEffect.Count > 0)
                                 {
                                     module.Activate(ship);
                                 }
@@ -239,10 +239,20 @@ namespace Predestination
 
 
 			// This runs every input call, not only on a click. A highlight is kept only while it
-			// matches a regular weapon button whose weapon can still fire. Otherwise it is
+			// matches a weapon or special move button whose weapon can still fire. Otherwise it is
 			// cleared, for example once the weapon runs out of ammo or a different ship's weapon
 			// was highlighted.
 			bool allClear = false;
+
+			for (int i = 0; i < specialButtons.Count; i++)
+			{
+				Weapon special = (Weapon)specialButtons[i].tag;
+
+				if (FleetCombat.instance.State.weaponBeingHighlighted != null && special == FleetCombat.instance.State.weaponBeingHighlighted && special.CanFire())
+				{
+					allClear = true;
+				}
+			}
 
 			for (int i = 0; i < weaponButtons.Count; i++)
 			{
