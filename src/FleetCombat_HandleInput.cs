@@ -98,10 +98,10 @@ namespace Predestination
                             selfDestruct.hitsOwnHex = true;
 
                             FleetCombatState newState = new FleetCombatState(FleetCombatState.FleetCombatStateInternal.PreparingToFire);
-                                newState.shipAttacking = activeShip;
+                                newState.shipAttacking = ships[i];
                                 
                                 newState.weaponBeingFired = selfDestruct;
-                                newState.hexBeingAttacked = activeShip.centreSquare;
+                                newState.hexBeingAttacked = ships[i].centreSquare;
                                 newState.endTurnAfterFire = true;
                                 // The blast is queued ahead of the current state and ends the turn
                                 // after it fires.
