@@ -10,7 +10,7 @@ namespace Predestination
         {
             // Disposed without try/finally, so if FromStream throws, the file handle stays open
             // until finalisation.
-            var stream = new FileStream(filepath, FileMode.Open);
+            var stream = new FileStream(filepath, FileMode.Open, FileAccess.Read);
             var texture = Texture2D.FromStream(Shared.Device, stream);
             stream.Dispose();
             return texture;
