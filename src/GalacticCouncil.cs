@@ -536,10 +536,8 @@ namespace Predestination
                 if (techMet == false)
                     continue;
 
-                // This test compares the leader with the local player's race, not with the
-                // requesting race. So while the player leads, no race is offered VoteLeader, and
-                // an AI that already leads can still propose it.
-                if (possibleResolutions[i].type == CouncilResolution.ResolutionType.VoteLeader && leader == Level.myRace)
+                // The current leader is not offered VoteLeader.
+                if (possibleResolutions[i].type == CouncilResolution.ResolutionType.VoteLeader && leader == raceRequestingResolutions)
                     continue;
 
                 // A ban is offered only if at least one race in the galaxy, member or not, has a
@@ -1238,10 +1236,9 @@ namespace Predestination
 
                 Level.races[raceID].kickedOutOfCouncil = true;
 
-                if (members.Count > 0)
+                if (members.Count > 0 && leader == raceID)
                 {
-                    // After any removal, the first remaining member becomes leader, even if the
-                    // removed race was not the leader.
+                    // When the leader is removed, the first remaining member becomes leader.
                     leader = members[0];
                     voteLeaderChanged = true;
                 }
