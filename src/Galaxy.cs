@@ -483,8 +483,8 @@ namespace Predestination
             float ancientRuinsModifier = 0f;
             int uraniumModifier = 0;
             int starType = 0;
-            // The destroy flags are only ever set to true, so once a block sets one it stays set
-            // for every later block.
+            // The destroy flags are cleared at each end, so a flag applies only to the block that
+            // sets it.
             bool destroyPlanet1 = false;
             bool destroyPlanet2 = false;
             bool destroyPlanet3 = false;
@@ -525,6 +525,12 @@ namespace Predestination
                     StarMaxPlanets.Add(starType, maxPlanets);
                     StarMinPlanets.Add(starType, minPlanets);
                     StarPlanetChance.Add(starType, planetChance);
+                    destroyPlanet1 = false;
+                    destroyPlanet2 = false;
+                    destroyPlanet3 = false;
+                    destroyPlanet4 = false;
+                    destroyPlanet5 = false;
+                    destroyPlanet6 = false;
                 }
 
                 if (key == "startype")
@@ -1291,9 +1297,9 @@ namespace Predestination
             if (remainingStars > 0)
             {
                 int failures = 0;
+                minDistBetweenStars = (int)(25f * spacing);
                 for (int n = 0; n < remainingStars; n++)
                 {
-                    minDistBetweenStars = (int)(25f * spacing);
                     // The shared generator is passed explicitly, so filler placement stays on the
                     // same seeded sequence.
                     bool placed = GenerateStarNearLocation(existingPositions, rand, GenerateNewStarAge(), (int)(minDistBetweenStars * minDistFactor), (int)(minDistBetweenStars * maxDistFactor), mapIs2D);
@@ -1740,11 +1746,15 @@ namespace Predestination
             // The last race in Level.races adds no candidates.
             for (int r = 0; r < Level.races.Count-1; r++)
             {
+                if (Level.races[r].nohomeworld || Level.races[r].homeSystem < 0)
+                {
+                    continue;
+                }
                 List<int> validPotentialSystems = new List<int>();
                 for (int i = 0; i < stars.Count; i++)
                 {
-                    // homeSystem is used as a star index here, so every race looped over must have
-                    // one.
+                    // homeSystem is used as a star index here, so races without one are skipped
+                    // above.
                     if (i != Level.races[r].homeSystem)
                     {
                         float dist = Vector3.Distance(stars[i].StarPosition, stars[Level.races[r].homeSystem].StarPosition);
@@ -1755,14 +1765,26 @@ namespace Predestination
                     }
                 }
 
-                potentialSystems.Add(validPotentialSystems[rand.Next(0, validPotentialSystems.Count)]);
-                validPotentialSystems.Remove(potentialSystems[potentialSystems.Count - 1]);
-                potentialSystems.Add(validPotentialSystems[rand.Next(0, validPotentialSystems.Count)]);
-                validPotentialSystems.Remove(potentialSystems[potentialSystems.Count - 1]);
-                potentialSystems.Add(validPotentialSystems[rand.Next(0, validPotentialSystems.Count)]);
-                validPotentialSystems.Remove(potentialSystems[potentialSystems.Count - 1]);
-                potentialSystems.Add(validPotentialSystems[rand.Next(0, validPotentialSystems.Count)]);
-                validPotentialSystems.Remove(potentialSystems[potentialSystems.Count - 1]);
+                if (validPotentialSystems.Count > 0)
+                {
+                    potentialSystems.Add(validPotentialSystems[rand.Next(0, validPotentialSystems.Count)]);
+                    validPotentialSystems.Remove(potentialSystems[potentialSystems.Count - 1]);
+                }
+                if (validPotentialSystems.Count > 0)
+                {
+                    potentialSystems.Add(validPotentialSystems[rand.Next(0, validPotentialSystems.Count)]);
+                    validPotentialSystems.Remove(potentialSystems[potentialSystems.Count - 1]);
+                }
+                if (validPotentialSystems.Count > 0)
+                {
+                    potentialSystems.Add(validPotentialSystems[rand.Next(0, validPotentialSystems.Count)]);
+                    validPotentialSystems.Remove(potentialSystems[potentialSystems.Count - 1]);
+                }
+                if (validPotentialSystems.Count > 0)
+                {
+                    potentialSystems.Add(validPotentialSystems[rand.Next(0, validPotentialSystems.Count)]);
+                    validPotentialSystems.Remove(potentialSystems[potentialSystems.Count - 1]);
+                }
             }
 
             List<int> finalStart = new List<int>();
