@@ -111,6 +111,7 @@ namespace Predestination
             shipsOwned = new List<List<Ship>>();
             starsOwned = new List<List<int>>();
             planetDefenseScore = new List<List<int>>();
+            planetsShouldSendSpyTo = new List<List<Planet>>();
 
             races = Level.races;
             for (int i = 0; i < races.Count - 1; i++)
@@ -139,6 +140,7 @@ namespace Predestination
                 shipsOwned.Add(new List<Ship>());
                 starsOwned.Add(new List<int>());
                 planetDefenseScore.Add(new List<int>());
+                planetsShouldSendSpyTo.Add(new List<Planet>());
             }
         }
 
@@ -157,7 +159,7 @@ namespace Predestination
 
             // Cooldowns count down once per call and never drop below 0. A race is granted
             // research help again only when its value reaches 0.
-            for (int i = 0; i < AICheatCooldown.Count; i++)
+            for (int i = 0; AICheatCooldown != null && i < AICheatCooldown.Count; i++)
             {
                 AICheatCooldown[i]--;
                 if (AICheatCooldown[i] <= 0)
@@ -841,7 +843,7 @@ namespace Predestination
 
                 for (int j = 0; j < planetsControlled[i].Count; j++)
                 {
-                    if (planetsControlled[i][j].spiesInstalled == null || planetsControlled[i][j].spiesInstalled[racenum].Count == 0)
+                    if (planetsControlled[i][j].spiesInstalled == null || planetsControlled[i][j].spiesInstalled[racenum] == null || planetsControlled[i][j].spiesInstalled[racenum].Count == 0)
                         continue;
 
                     Spying.Spy s = planetsControlled[i][j].spiesInstalled[racenum][0];
@@ -2831,7 +2833,8 @@ namespace Predestination
                 // This averages over the planets that have a defence entry. It runs only when the
                 // per-race lists exist, so before the first EvaluateAllRaces the defence score
                 // stays 0.
-                defenseScore /= planetDefenseScore[i].Count;
+                if (planetDefenseScore[i].Count > 0)
+                    defenseScore /= planetDefenseScore[i].Count;
             }
 
             militaryAveragePlanetScore[i] = (int)defenseScore;
