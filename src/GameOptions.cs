@@ -834,6 +834,14 @@ namespace Predestination
                         {
 
                         }
+                        catch (OverflowException)
+                        {
+
+                        }
+                        catch (IndexOutOfRangeException)
+                        {
+
+                        }
                     }
                 }
             }
