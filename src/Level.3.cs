@@ -545,7 +545,7 @@ namespace Predestination
 				{
 					if (galaxy.stars[i].planets[j].takeTurnThread != null)
 					{
-						if (galaxy.stars[i].planets[j].takeTurnThread.ThreadState == System.Threading.ThreadState.Running)
+						if (galaxy.stars[i].planets[j].takeTurnThread.IsAlive)
 						{
 							galaxy.stars[i].planets[j].takeTurnThread.Join();
 						}
