@@ -259,6 +259,7 @@ namespace Predestination
                             // An explicit planet number can point at the homeworld or at a planet
                             // already used; it is not removed from openplanets in that case.
                             planet = races[ra].homeSystemCreateNumber[p1];
+                            size = s.planets[planet].sizeClass;
                         }
                         if (races[ra].homeSystemCreateSize[p1] >= 0)
                         {
@@ -270,6 +271,7 @@ namespace Predestination
                         if (envToCreate == Planet.EnvironmentType.INVALID)
                         {
                             s.planets[planet].exists = false;
+                            openplanets.Remove(planet);
                         }
                         else
                         {
