@@ -426,7 +426,7 @@ namespace Predestination
                                         {
                                             for (int p = 0; p < galaxy.stars[s].planets.Count; p++)
                                             {
-                                                if (closestStar != f)
+                                                if (s != whichStar)
                                                 {
                                                     if (galaxy.stars[s].planets[p].exists && galaxy.stars[s].planets[p].owner == stuckFleets[f].owner)
                                                     {
@@ -917,13 +917,11 @@ namespace Predestination
                                             float distance = Vector3.Distance(pos1, pos2);
                                             if (distance < closestDistance)
                                             {
-                                                closestDistance = distance;
-                                                // Every owned foreign planet can lower
-                                                // closestDistance, including planets of races
-                                                // already met. Only a race not yet met can become
-                                                // closestRace, though.
+                                                // Only planets of races not yet met can lower
+                                                // closestDistance or become closestRace.
                                                 if (!races[i].metRaces[galaxy.stars[s].planets[p].owner])
                                                 {
+                                                    closestDistance = distance;
                                                     closestRace = galaxy.stars[s].planets[p].owner;
                                                 }
                                             }
