@@ -326,9 +326,8 @@ namespace Predestination
 
         /// <summary>
         /// Recomputes per-turn money, blockades, trade routes and star stats. A negative
-        /// raceOverride means all races; otherwise only that race's money is zeroed. Even so,
-        /// UpdateSpaceMoneyPerTurn below runs for every race, so with an override the other races
-        /// accumulate onto their old totals.
+        /// raceOverride means all races; otherwise only that race's money is zeroed, and
+        /// UpdateSpaceMoneyPerTurn below runs only for the races that were zeroed.
         /// </summary>
         public static void UpdateStats(int raceOverride)
         {
@@ -384,7 +383,10 @@ namespace Predestination
             {
                 // This must run after the stars' UpdateSpaceMoneyPerTurn, since it subtracts
                 // upkeep from the income the stars added.
-                UpdateSpaceMoneyPerTurn(i);
+                if (raceOverride == i || raceOverride < 0)
+                {
+                    UpdateSpaceMoneyPerTurn(i);
+                }
             }
         }
 
@@ -426,6 +428,7 @@ namespace Predestination
             List<Star> blockadedSystems = new List<Star>();
             List<int> blockadedRaces = new List<int>();
             List<int> blockadeRacesCount = new List<int>();
+            List<bool> blockadedMine = new List<bool>();
 
 
             for (int i = 0; i < tradeRoutes.Count; i++)
@@ -470,10 +473,12 @@ namespace Predestination
                             // route seen in that system.
                             blockadeRacesCount.Add(1);
                             blockadedRaces.Add(planetO.blockadedRace);
+                            blockadedMine.Add(tradeRoutes[i].owner == myRace);
                         }
                         else
                         {
                             blockadeRacesCount[blockadedSystems.IndexOf(starO)]++;
+                            blockadedMine[blockadedSystems.IndexOf(starO)] |= tradeRoutes[i].owner == myRace;
                         }
                     }
                     if (planetD.blockaded)
@@ -483,10 +488,12 @@ namespace Predestination
                             blockadedSystems.Add(starD);
                             blockadeRacesCount.Add(1);
                             blockadedRaces.Add(planetD.blockadedRace);
+                            blockadedMine.Add(tradeRoutes[i].owner == myRace);
                         }
                         else
                         {
                             blockadeRacesCount[blockadedSystems.IndexOf(starD)]++;
+                            blockadedMine[blockadedSystems.IndexOf(starD)] |= tradeRoutes[i].owner == myRace;
                         }
                     }
                 }
@@ -503,10 +510,9 @@ namespace Predestination
             {
                 for (int i = 0; i < blockadedSystems.Count; i++)
                 {
-                    // This indexes newlyBlockadedRoutes with the system index. There can be more
-                    // routes than systems, since two routes into one system add one system entry,
-                    // so route i is not necessarily the route that put system i here.
-                    if (newlyBlockadedRoutes[i].owner == myRace)
+                    // blockadedMine is parallel to blockadedSystems and is true when any newly
+                    // blockaded route in that system belongs to the player.
+                    if (blockadedMine[i])
                     {
                         string raceName = races[blockadedRaces[i]].properName;
                         MainUI.taskBar.AddBlockadeWarning(blockadedSystems[i], raceName, false);
@@ -834,7 +840,7 @@ namespace Predestination
                 }
                 if (raceName == "Revenants")
                 {
-                    replacementPath = "Renegades";
+                    raceName = "Renegades";
                 }
                 string defaultPath = System.IO.Path.Combine(Shared.Content.RootDirectory,"Races/" + raceName + "/DefaultShipDesigns/");
 
