@@ -113,7 +113,7 @@ namespace Predestination
                 }
                 catch (Exception e)
                 {
-                    if (i == GameOptions.loadNumberOfRetries && MainUI.menuMenu.panels[1].headings[slotNumber].textColor == Color.White)
+                    if (i == GameOptions.loadNumberOfRetries - 1 && MainUI.menuMenu.panels[1].headings[slotNumber].textColor == Color.White)
                     {
                         throw e;
                     }
@@ -284,7 +284,7 @@ namespace Predestination
                 }
                 catch (IOException)
                 {
-                    if (saveattempts == GameOptions.saveNumberOfRetries) {
+                    if (saveattempts == GameOptions.saveNumberOfRetries - 1) {
                         throw;
                     } else
                     {
@@ -316,7 +316,7 @@ namespace Predestination
                 }
                 catch (IOException)
                 {
-                    if (loop == GameOptions.saveNumberOfRetries)
+                    if (loop == GameOptions.saveNumberOfRetries - 1)
                     {
                         throw;
                     }
