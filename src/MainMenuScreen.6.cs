@@ -708,7 +708,7 @@ namespace Predestination
             int x = panelTop.bounds.X + ten / 4;
             int y = panelTop.bounds.Bottom + ten / 4;
 
-            // The offset is added to y here and added again when the row rectangle is built below.
+            // The offset is added to y here, once, and every row is placed from y.
             y += scrollbarOffset;
 
             // The width leaves 16 scaled pixels on the right for the scrollbar.
@@ -719,7 +719,7 @@ namespace Predestination
             {
                 SingleplayerMission mission = missionChallenge[i];
 
-                panelRectangle.bounds = new Rectangle(x, y + scrollbarOffset, width, height);
+                panelRectangle.bounds = new Rectangle(x, y, width, height);
 
                 panelRectangle.Draw(white, white, 0);
                 // Locked missions never highlight or set the hover index. The highlight redraws
