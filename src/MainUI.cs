@@ -2265,8 +2265,8 @@ namespace Predestination
             MainUI.uiTopBarBlackFactor = 0f;
             int.TryParse(array[0], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out x);
             float.TryParse(array[1], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out MainUI.uiTopBarBlackFactor);
-            MainUI.moneyIcon = new ColouredUIElement("\\Money Hex Icon", 0, 0);
-            Microsoft.Xna.Framework.Rectangle value = new Microsoft.Xna.Framework.Rectangle(0, 0, GameOptions.screenWidth - MainUI.moneyIcon.bounds.Width * 2, (int)((float)MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
+            ColouredUIElement colouredUIElement = new ColouredUIElement("\\Money Hex Icon", 0, 0);
+            Microsoft.Xna.Framework.Rectangle value = new Microsoft.Xna.Framework.Rectangle(0, 0, GameOptions.screenWidth - colouredUIElement.bounds.Width * 2, (int)((float)MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
             MainUI.line.bounds = value;
             int num = (int)((float)MainUI.diplomacyMenu.button.whiteImage.Width * Predestination.Shared.uiScale);
             int num2 = (int)((float)(MainUI.diplomacyMenu.button.whiteImage.Width + x) * Predestination.Shared.uiScale);
