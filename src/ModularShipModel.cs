@@ -440,15 +440,15 @@ namespace Predestination
                 foreach (ModelMeshPart part in mesh.MeshParts)
                 {
 
-                    // World is set once per mesh part, but the parameter is shared, so only the
-                    // value set last is in force when meshes are drawn. This is exact only for
-                    // models with a single bone transform.
+                    // World is set once per mesh part here, and set again for each mesh just
+                    // before it is drawn, since the parameter is shared by all meshes.
                     shipEffect.Parameters["World"].SetValue( transforms[mesh.ParentBone.Index] * wMatrix);
                     part.Effect = shipEffect;
                 }
             }
             foreach (ModelMesh mesh in model.Meshes)
             {
+                shipEffect.Parameters["World"].SetValue(transforms[mesh.ParentBone.Index] * wMatrix);
                 // mesh.Draw is called once for each effect the mesh has, so a mesh with several
                 // parts is drawn several times over.
                 foreach (Effect effect in mesh.Effects)
@@ -534,6 +534,7 @@ namespace Predestination
 
             foreach (var mesh in shipPartModel.Meshes)
             {
+                replacementShader.Parameters["World"].SetValue(transforms[mesh.ParentBone.Index] * worldMatrix);
                 foreach (var effect in mesh.Effects)
                 {
                     mesh.Draw();
