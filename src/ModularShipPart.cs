@@ -857,6 +857,7 @@ public class ModularShipPart
         part.powerUsage = powerUsage;
         part.name = name;
         part.multiHull = multiHull;
+        part.verticalHull = verticalHull;
         part.modelFileName = modelFileName;
         part.module = module;
         part.weapon = weapon;
