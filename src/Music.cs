@@ -184,10 +184,10 @@ namespace Predestination
         }
         public static void SetGlobalVolume(float globalVolume)
         {
-            if (GameOptions.musicVolume <= 0) return;
+            if (GameOptions.musicVolume < 0) return;
 
-            // Nothing is done until the player's volume actually changes.
-            if (globalVolume == oldglobalVolume) return;
+            // Nothing is done until the player's volume changes or a paused track waits to resume.
+            if (globalVolume == oldglobalVolume && (globalVolume <= 0F || !pool.Values.Any(i => i.State == SoundState.Paused))) return;
 
             if (globalVolume <= 0F)
             {
@@ -210,10 +210,11 @@ namespace Predestination
                     {
                         instanceVolume = instanceVolume / musicVolumeTweak[soundName];
                         instanceVolume = instanceVolume / oldglobalVolume;
-                        // Every paused or playing track is set to the new global value as its
-                        // volume, so earlier fades and ducking are overwritten.
-                        SetVolume(soundName, globalVolume, false, 1F);
+                        // Every paused or playing track keeps its relative level under the new
+                        // global value, so earlier fades and ducking are preserved.
+                        instance.Volume = Math.Min(1F, instanceVolume * musicVolumeTweak[soundName] * globalVolume);
                     }
+                    if (instance.State == SoundState.Paused) instance.Resume();
                 }
                 oldglobalVolume = globalVolume;
             }
@@ -321,9 +322,9 @@ namespace Predestination
         internal static void Process()
         {
             if (!initialised) return;
+            SetGlobalVolume(GameOptions.musicVolume);
             if (GameOptions.musicVolume <= 0F) return;
 
-            SetGlobalVolume(GameOptions.musicVolume);
             // Keeps the stored value in step even when SetGlobalVolume returned early.
             oldglobalVolume = GameOptions.musicVolume;
 
