@@ -943,7 +943,7 @@ namespace Predestination
 
 
 
-                if (nebulaType == 5 || nebulaType == 6 || nebulaType == 7 || nebulaType == 11 || nebulaType == 12)
+                else if (nebulaType == 5 || nebulaType == 6 || nebulaType == 7 || nebulaType == 11 || nebulaType == 12)
                 {
                     do
                     {
