@@ -620,15 +620,17 @@ namespace Predestination
         }
 
         /// <summary>
-        /// Unlike the constructor, the centre square is not added here, so after a move
-        /// squaresCovered holds only what RecursiveHexList returns. The existing vertex buffers are
+        /// As in the constructor, the centre square goes first, followed by what RecursiveHexList
+        /// returns. The existing vertex buffers are
         /// kept, so the particles are not moved to the new centre.
         /// </summary>
         internal void Move(int p, int numGridsx, int numGridsy, Vector3 vector3)
         {
             centre = vector3;
             centreSquare = p;
-            squaresCovered = Shared.RecursiveHexList(centreSquare, numGridsx, numGridsy, size);
+            squaresCovered = new List<int>();
+            squaresCovered.Add(centreSquare);
+            squaresCovered.AddRange(Shared.RecursiveHexList(centreSquare, numGridsx, numGridsy, size));
         }
 
         public void Draw(int frame, int i)
