@@ -170,7 +170,7 @@ namespace Predestination
 				}
 				if (text2 == "Revenants")
 				{
-					text3 = "Renegades";
+					text2 = "Renegades";
 				}
 				List<string> list3 = new List<string>();
 				string text4 = Path.Combine(Shared.Content.RootDirectory, "Races/" + text2 + "/DefaultShipDesigns/");
