@@ -199,7 +199,7 @@ namespace Predestination
 
 
             // generate string....
-            int killedcons = cban - conspost, killedbans = cban - cbanpost - killedcons, killedbuild = build - buildpost, killedenergy = energ - energpost;
+            int killedcons = cons - conspost, killedbans = cban - cbanpost - killedcons, killedbuild = build - buildpost, killedenergy = energ - energpost;
 
             // does planet still exist?
             bool killedplanet = (colonies.Count == 0), taken = (colonies.Count > 0 && owner == attackerOwner);
