@@ -486,9 +486,9 @@ namespace Predestination
                 {
                     this.permanentBonusMorale = 10;
                 }
-                // A claim by any race other than 0 is recorded as violated. This includes the
-                // colonising race's own claim, because raceOrigin is not compared with race.
-                if (this.parentStar.starClaim > 0)
+                // A claim by any other race is recorded as violated. The colonising race's own
+                // claim is not.
+                if (this.parentStar.starClaim >= 0 && this.parentStar.starClaim != race)
                 {
                     Diplomacy.Event claimEvent = new Diplomacy.Event();
                     claimEvent.raceTarget = race;
