@@ -315,9 +315,12 @@ namespace Predestination
             int landCount = terranCount + desertCount + iceCount;
             // The three shares are fractions of that land count and sum to 1. Example: 30 Terran,
             // 10 Desert and 10 Ice give 0.6, 0.2 and 0.2.
-            this.percentageTerran = (float)terranCount / (float)landCount;
-            this.percentageDesert = (float)desertCount / (float)landCount;
-            this.percentageIce = (float)iceCount / (float)landCount;
+            if (landCount > 0)
+            {
+                this.percentageTerran = (float)terranCount / (float)landCount;
+                this.percentageDesert = (float)desertCount / (float)landCount;
+                this.percentageIce = (float)iceCount / (float)landCount;
+            }
             if (fullmapscan)
             {
                 this.RefreshMapEmpty();
@@ -1148,6 +1151,13 @@ namespace Predestination
             planet.energyExported = newenergyExported;
             planet.energyImported = newenergyImported;
             planet.foodExported = newfoodExported;
+            if (planet.aiGovernor != null && !planet.blockaded &&
+                (planet.environmentType == Planet.EnvironmentType.Barren ||
+                planet.environmentType == Planet.EnvironmentType.Molten ||
+                planet.environmentType == Planet.EnvironmentType.Toxic))
+            {
+                newfoodImported += populationStored + 100;
+            }
             planet.foodImported = newfoodImported;
             planet.metalExported = newmetalExported;
             planet.metalImported = newmetalImported;
@@ -1201,8 +1211,9 @@ namespace Predestination
         }
 
         /// <summary>
-        /// Sums colony energy output, the leader's percentage bonus and per-turn energy from
-        /// modules. It returns 0 for an unowned planet or a planet with no colonies.
+        /// Sums colony energy output, which already holds the leader's percentage bonus, and
+        /// per-turn energy from modules. It returns 0 for an unowned planet or a planet with no
+        /// colonies.
         /// </summary>
         private static int CalculateEnergyProduction(Planet planet, List<Module> modulesAffectingPlanet)
         {
@@ -1219,12 +1230,6 @@ namespace Predestination
             {
                 energy += j.energyProduced;
             }
-            float bonusMultiplier;
-            bonusMultiplier = 1;
-            if (planet.leader != null)
-            {
-                bonusMultiplier += ((float)planet.leader.FetchStat(PlanetLeader.PlanetLeaderStatType.energyBonusPercentage) / 100f);
-            }
             for (int k = 0; k < modulesAffectingPlanet.Count; k++)
             {
                 for (int i = 0; i < modulesAffectingPlanet[k].passiveEffect.Count; i++)
@@ -1235,7 +1240,6 @@ namespace Predestination
                     }
                 }
             }
-            energy = (int)((float)energy * (1f + bonusMultiplier / 100f));
             return energy;
         }
 
