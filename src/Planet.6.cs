@@ -400,11 +400,11 @@ namespace Predestination
                 {
                     if (r == oldOwner)
                     {
-                        Level.races[favoriteEmpirePlanet.owner].DiplomaticPenalty(Diplomacy.MemoryEvent.MemoryEventType.MistreatCitizens, -20, oldOwner, 100);
+                        Level.races[r].DiplomaticPenalty(Diplomacy.MemoryEvent.MemoryEventType.MistreatCitizens, -20, oldOwner, 100);
                     }
                     else
                     {
-                        Level.races[favoriteEmpirePlanet.owner].DiplomaticPenalty(Diplomacy.MemoryEvent.MemoryEventType.MistreatCitizens, -10, oldOwner, 100);
+                        Level.races[r].DiplomaticPenalty(Diplomacy.MemoryEvent.MemoryEventType.MistreatCitizens, -10, oldOwner, 100);
                     }
                 }
             }
