@@ -287,6 +287,7 @@ namespace Predestination
 
 
 							int undamaged = 0;
+							int rolledDamage = damage;
 							// Example: block 10, average cost 2, energy 15, roll 30. Damage drops
 							// to 20, costs 40 energy, energy goes to -25, so 12 points (25/2) pass
 							// through and energy is clamped to 0.
@@ -334,6 +335,7 @@ namespace Predestination
 								// reaches the buildings.
 								undamaged = damage;
 							}
+							damage = rolledDamage;
 
 
 				
