@@ -38,7 +38,10 @@ namespace Predestination
                     PlanetScreen.instance.AddExplosion(this.infrastructure[j].sq, Shared.random.Next(30, 60), 1, Nebula.NebulaType.PlanetInfrastructureExplosion, this, false, Planet.EnvironmentType.INVALID);
                 }
             }
-            PlanetScreen.instance.terrain.neverDrawn = true;
+            if (PlanetScreen.instance != null)
+            {
+                PlanetScreen.instance.terrain.neverDrawn = true;
+            }
             // Always removes index 0, because DestroyColony shrinks the list; the loop ends only
             // once the list is empty.
             while (this.colonies.Count > 0)
@@ -91,7 +94,7 @@ namespace Predestination
                 // Off screen, the environment changes at once and generated is cleared, so the
                 // planet is built again from the new type.
                 this.environmentType = resultingType;
-                PlanetScreen.instance.planet.generated = false;
+                this.generated = false;
             }
         }
 
@@ -824,6 +827,7 @@ namespace Predestination
                 this.oldFoodWarning = this.foodWarning;
                 this.oldMetalWarning = this.metalWarning;
                 this.oldPopulationWarning = this.populationWarning;
+                this.oldLoyaltyWarning = this.loyaltyWarning;
             }
         }
 
