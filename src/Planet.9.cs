@@ -771,10 +771,10 @@ namespace Predestination {
 			foreach (PlanetScout scout in scoutDrones) {
 				for (int s = 0; s < scout.surveyMissionSquare.Count; s++) {
 					if (scout.surveyMissionManual[s]) {
-						// Manual missions mark the whole area using the planet owner's scoutArea,
+						// Manual missions mark the whole area using the scout race's scoutArea,
 						// while other missions mark only the target hex. Either way the marks go
 						// to the scout's own race.
-						List<int> area = Shared.RecursiveHexList(scout.surveyMissionSquare[s], numGridsx, numGridsy, Level.races[owner].scoutArea);
+						List<int> area = Shared.RecursiveHexList(scout.surveyMissionSquare[s], numGridsx, numGridsy, Level.races[scout.owner].scoutArea);
 						for (int a = 0; a < area.Count; a++) {
 							map[area[a]].isScoutSent[scout.owner] = true;
 						}
