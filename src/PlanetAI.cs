@@ -609,7 +609,7 @@ namespace Predestination
 							}
 						}
 					}
-					if (building != null) {
+					if (building != null && foodInfIndex >= 0) {
 						for (int i = 0; i < planet.infrastructure [foodInfIndex].depositsConnected.Count; i++) {
 							planet.deposits [planet.infrastructure [foodInfIndex].depositsConnected [i]].Destroy ();
 						}
@@ -647,7 +647,7 @@ namespace Predestination
 							}
 						}
 					}
-					if (alreadyMade == false && building != null) {
+					if (alreadyMade == false && building != null && foodInfIndex >= 0) {
 						for (int i = 0; i < planet.infrastructure [foodInfIndex].depositsConnected.Count; i++) {
 							planet.deposits [planet.infrastructure [foodInfIndex].depositsConnected [i]].Destroy ();
 						}
@@ -677,7 +677,7 @@ namespace Predestination
 					}
 					// A terraformer is skipped when the planet already started in the race's first
 					// colony environment.
-					if (alreadyTerraformed == false && terraformer != null && planet.environmentTypeOriginal != Level.races [planet.originalOwner].environmentsCanPlaceColonyIn [0]) {
+					if (alreadyTerraformed == false && terraformer != null && foodInfIndex >= 0 && planet.environmentTypeOriginal != Level.races [planet.originalOwner].environmentsCanPlaceColonyIn [0]) {
 						for (int i = 0; i < planet.infrastructure [foodInfIndex].depositsConnected.Count; i++) {
 							planet.deposits [planet.infrastructure [foodInfIndex].depositsConnected [i]].Destroy ();
 						}
