@@ -531,6 +531,7 @@ namespace Predestination
             if (Level.races[planet.originalOwner].archetype == Race.Archetype.Robotic)
             {
                 taxRate = 0.0f;
+                taxPerTurn = (int)taxRate + bonusFlat;
 
                 //Base tax rate gets added if planet is the robo homeworld
                 if (planet.Homeworld && planet.originalOwner == planet.owner) { taxPerTurn += Level.races[planet.owner].baseTaxRate; }
