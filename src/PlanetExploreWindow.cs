@@ -592,8 +592,8 @@ namespace Predestination
                 bool flag15 = flag2 && flag8 && flag7 && this.planets[i].owner != Level.myRace && !flag12 && flag13;
                 // The colony button needs a reachable system, an available colony ship, no
                 // existing colonies and no colony ship already sent. It also requires the planet's
-                // environment to be absent from environmentsCanPlaceColonyInReal.
-                bool flag16 = flag2 && flag9 && !flag7 && !flag10 && !flag11;
+                // environment to be listed in environmentsCanPlaceColonyInReal.
+                bool flag16 = flag2 && flag9 && !flag7 && flag10 && !flag11;
                 this.planetSurvey[i].grayedOut = !flag14;
                 this.planetSpy[i].grayedOut = !flag15;
                 this.planetColony[i].grayedOut = !flag16;
@@ -747,38 +747,35 @@ namespace Predestination
                 {
                     for (int num6 = 0; num6 < list.Count; num6++)
                     {
-                        if (num6 > 0)
+                        int num7 = 0;
+                        int num8 = 0;
+                        if (!list8[num6].grayedOut)
                         {
-                            int num7 = 0;
-                            int num8 = 0;
-                            if (list8[num6 - 1] != null)
-                            {
-                                num7++;
-                            }
-                            if (list10[num6 - 1] != null)
-                            {
-                                num7++;
-                            }
-                            if (list12[num6 - 1] != null)
-                            {
-                                num7++;
-                            }
-                            if (list8[num6] != null)
-                            {
-                                num8++;
-                            }
-                            if (list10[num6] != null)
-                            {
-                                num8++;
-                            }
-                            if (list12[num6] != null)
-                            {
-                                num8++;
-                            }
-                            if (num7 < num8)
-                            {
-                                num = num6 + 1;
-                            }
+                            num7++;
+                        }
+                        if (!list10[num6].grayedOut)
+                        {
+                            num7++;
+                        }
+                        if (!list12[num6].grayedOut)
+                        {
+                            num7++;
+                        }
+                        if (!this.planetSurvey[i].grayedOut)
+                        {
+                            num8++;
+                        }
+                        if (!this.planetSpy[i].grayedOut)
+                        {
+                            num8++;
+                        }
+                        if (!this.planetColony[i].grayedOut)
+                        {
+                            num8++;
+                        }
+                        if (num7 > num8)
+                        {
+                            num = num6 + 1;
                         }
                     }
                 }
