@@ -65,14 +65,28 @@ namespace Predestination
                         {
 
                             // Removing at the same index from all six lists keeps the rest of the
-                            // queue lined up. Later trips still keep the start location they were
-                            // queued with.
+                            // queue lined up. The trip that moves into this index then starts
+                            // where the removed trip started.
+                            Vector3 prevLoc = surveyMissionStartLocation[i];
+                            int prevSquare = surveyMissionStartLocationSquare[i];
                             surveyMissions.RemoveAt(i);
                             surveyMissionDistance.RemoveAt(i);
                             surveyMissionSquare.RemoveAt(i);
                             surveyMissionStartLocation.RemoveAt(i);
                             surveyMissionManual.RemoveAt(i);
                             surveyMissionStartLocationSquare.RemoveAt(i);
+                            if (i < surveyMissions.Count)
+                            {
+                                surveyMissionStartLocationSquare[i] = prevSquare;
+                                Vector3 wrap = new Vector3(9830.4F * 1000f, 0, 0);
+                                Vector3 startLoc = prevLoc;
+                                if (Vector3.Distance(prevLoc - wrap, surveyMissions[i]) < Vector3.Distance(startLoc, surveyMissions[i]))
+                                    startLoc = prevLoc - wrap;
+                                if (Vector3.Distance(prevLoc + wrap, surveyMissions[i]) < Vector3.Distance(startLoc, surveyMissions[i]))
+                                    startLoc = prevLoc + wrap;
+                                surveyMissionStartLocation[i] = startLoc;
+                                surveyMissionDistance[i] = Vector3.Distance(startLoc, surveyMissions[i]);
+                            }
                             highlightedScoutMission = -1;
                             return true;
                         }
@@ -109,8 +123,9 @@ namespace Predestination
             Vector3 currLoc = colonyLocation;
 
             // To put a trip in at position 1, the queue is copied out, cleared and then rebuilt
-            // through the append path. That way every start location and distance is worked out
-            // again from the new order. It relies on the queue already holding at least one trip,
+            // through the append path. That way every later start location and distance is worked
+            // out again from the new order, while the first trip keeps its own. It relies on the
+            // queue already holding at least one trip,
             // because index 0 is read directly.
             if(front)
             {
@@ -130,6 +145,9 @@ namespace Predestination
                 // The old first trip is re-added first so it stays at the head. The new trip goes
                 // after it, and then the remaining trips follow in their old order.
                 SendScoutMission(planet, misslist[0], sqlist[0], manlist[0]);
+                surveyMissionDistance[0] = distlist[0];
+                surveyMissionStartLocation[0] = startloclist[0];
+                surveyMissionStartLocationSquare[0] = startlocsqlist[0];
                 SendScoutMission(planet, destination, destinationsquare, manual);
                 for(int i = 1; i < misslist.Count; i++)
                 {
