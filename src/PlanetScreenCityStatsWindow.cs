@@ -81,21 +81,21 @@ namespace Predestination
                 colonyNumber = this.colonyNum;
             bool colonyRefreshed = (colonyNumber != this.colonyNum);
 
-            planet = planetToActivate;
-            if (planet == null)
+            if (planetToActivate == null)
                 return;
-            if (!planet.exists)
+            if (!planetToActivate.exists)
                 return;
-            if (planet.owner != Level.myRace)
+            if (planetToActivate.owner != Level.myRace)
                 return;
-            if (planet.colonies == null)
+            if (planetToActivate.colonies == null)
                 return;
             // A colony index equal to or past the end of the list leaves the previous planet
             // assigned but the old colony and colonyNum in place; activated is not set.
-            if (planet.colonies.Count <= colonyNumber)
+            if (planetToActivate.colonies.Count <= colonyNumber)
                 return;
-            if (planet.colonies[colonyNumber] == null)
+            if (planetToActivate.colonies[colonyNumber] == null)
                 return;
+            planet = planetToActivate;
             colony = planet.colonies[colonyNumber];
             this.colonyNum = colonyNumber;
 
