@@ -672,8 +672,8 @@ namespace Predestination
 
             int x = modulePanelMask.bounds.X + spacing * 4;
             // Scrolling moves the whole list up by moduleListScrollOffset; header and icon moves
-            // subtract it again.
-            int y = modulePanelMask.bounds.Y - scrollbar.moduleListScrollOffset + spacing * 2;
+            // subtract it.
+            int y = modulePanelMask.bounds.Y + spacing * 2;
 
             int centreX = x + territoryHeader.bounds.Width / 2;
 
