@@ -607,8 +607,8 @@ namespace Predestination
                 }
             }
             spyActiveIcon = new List<ColouredUIElement>();
-            // Planets with owner 0 or below get no active spy slots at all.
-            if (planet.owner <= 0)
+            // Unowned planets (negative owner) get no active spy slots at all.
+            if (planet.owner < 0)
             {
                 return;
             }
