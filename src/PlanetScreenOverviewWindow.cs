@@ -778,8 +778,7 @@ namespace Predestination
 					scrollbarBuilding.moduleListScrollOffset = 0;
 				}
 			}
-			// A grayed-out Services tab, where none of its services have been researched, cannot
-			// be opened.
+			// A grayed-out Services tab cannot be opened.
 			if (servicesTab.Contains(x, y) && click && !servicesTab.grayedOut)
 			{
 				statsTab.activated = false;
@@ -1385,9 +1384,9 @@ namespace Predestination
 				infrastructureTab.Draw(alphaNoTrans, 0);
 				xStart += statsTab.bounds.Width;
 				servicesTab.bounds = new Rectangle(xStart, line.bounds.Top - servicesTab.bounds.Height, servicesTab.bounds.Width, servicesTab.bounds.Height);
-				// This check leaves out seismic excavation and the temporal satellite. A race with
-				// only those gets no Services tab, even though the services list can draw them.
-				servicesTab.grayedOut = (!Level.races[planet.owner].enableManualScouts && !Level.races[planet.owner].enableTerraformingSatellites && !Level.races[planet.owner].enableSoilEnrichment && !Level.races[planet.owner].enableOilDrilling);
+				// Leaders and trade routes are always listed on the Services tab, so it stays
+				// available for every race.
+				servicesTab.grayedOut = false;
 				servicesTab.Draw(alphaNoTrans, 0);
 
 				//window frame
@@ -2178,7 +2177,7 @@ namespace Predestination
 					y += yOffset / 4;
 					for (int i = 0; i < planet.scoutDrones.Count; i++)
 					{
-						DrawScoutIcon(alpha, wid, yOffset, ref xStart, ref y, i);
+						DrawScoutIcon(alpha, xOffset, yOffset, ref xStart, ref y, i);
 						// The gray state is set after the icon is drawn, so each icon is drawn
 						// with the value left from the previous icon or frame.
 						scoutIcon.grayedOut = (planet.energyStored < Level.races[Level.myRace].scoutEnergyCost || Level.races[Level.myRace].spaceMoney < Level.races[Level.myRace].scoutMoneyCost);
