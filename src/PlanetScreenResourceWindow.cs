@@ -192,6 +192,9 @@ namespace Predestination
             loyaltyWarningOutside.forceableMouseOver = true;
 
             //Once only set up*****************
+            graphActivatedType = ResourceTypeW.None;
+            graphActivatedTypePrevious = ResourceTypeW.None;
+            graphAlphaIncreasing = false;
             axes = new ColouredUIElement("", "PlanetScreen\\Graph Background", "", 0, 0);
             overlay = new ColouredUIElement("", "PlanetScreen\\Graph Overlay", "", 0, 0);
             overlayBlack = new ColouredUIElement("", "PlanetScreen\\Graph Overlay Black", "", 0, 0);
