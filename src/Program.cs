@@ -73,8 +73,8 @@ namespace Predestination
             // only one ID ends up in the message.
             foreach (ManagementObject managObj in managCollection)
             {
-                // Value.ToString() throws when the property is null, and nothing catches it here.
-                processorId = managObj.Properties["processorID"].Value.ToString();                
+                // Convert.ToString gives an empty string when the property is null.
+                processorId = Convert.ToString(managObj.Properties["processorID"].Value);
                 break;
             }
 
