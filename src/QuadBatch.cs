@@ -69,6 +69,7 @@ namespace Predestination
             if(Vertices.Length<4)
                 return;
             quadEffect.World=World;
+            quadEffect.Alpha=Alpha;
             quadEffect.View=View;
             quadEffect.Projection=Projection;
             quadEffect.Texture=texture;
@@ -145,6 +146,10 @@ namespace Predestination
                 Vertices[2+i*4].TextureCoordinate=UV;
                 Vertices[3+i*4].Position=UpperRight[i];
                 Vertices[3+i*4].TextureCoordinate=Uv;
+                Vertices[i*4].Color=Colour[i];
+                Vertices[1+i*4].Color=Colour[i];
+                Vertices[2+i*4].Color=Colour[i];
+                Vertices[3+i*4].Color=Colour[i];
                 // Two triangles per quad, 0-1-2 and 2-1-3, sharing the 1-2 diagonal.
                 Indexes[0+i*6]=0+i*4;
                 Indexes[1+i*6]=1+i*4;
