@@ -607,7 +607,7 @@ namespace Predestination
             }
             if (folderName == "Revenants")
             {
-                useModelsOverride = "Renegades";
+                folderName = "Renegades";
             }
             if (Level.singleplayerMission != null && Level.singleplayerMission.realMission)
             {
