@@ -38,9 +38,9 @@ namespace Predestination
 												if(sameTechnology == true) {
 													// The copy is added with sameTech set to true, so it
 													// does not search for copies of its own. The flag
-													// then stops the outer loop after the first match.
+													// then stops the outer loop after the first copy added.
 													AddTechnology(t, canRefreshShipDesigns, setRPToCost, true);
-													sameTechResearched = true;
+													sameTechResearched = technology.Contains(t);
 												}
 											}
 										}
@@ -134,7 +134,7 @@ namespace Predestination
 					}
 				}
 				
-				if(tech.buildings.Count > 0 || tech.infrastructure != null || tech.effects.Count > 0) {
+				if((tech.buildings != null && tech.buildings.Count > 0) || tech.infrastructure != null || tech.effects.Count > 0) {
 					if(Level.galaxy.generated == true) {
 						// Planet stats are recomputed here only while a turn is ending, and only
 						// for planets this race owns that have a governor.
