@@ -408,6 +408,7 @@ namespace Predestination
 
             // Damage
             this.groundCannonWeaponDamageTotal = 1;
+            this.droneWeaponDamageTotal = this.droneWeaponDamage;
             this.beamWeaponDamageTotal = this.beamWeaponDamage;
             for (int i = 0; i < strategicResources.Count; i++)
             {
