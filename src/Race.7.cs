@@ -526,7 +526,6 @@ namespace Predestination
 			{
 				roll = 0;
 			}
-			roll = 0;
 			if (roll < chance)
 			{
 				List<Technology> candidates = new List<Technology>();
