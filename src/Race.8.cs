@@ -514,7 +514,7 @@ namespace Predestination
 
                                 if (technology.infrastructure != null)
                                 {
-                                    if (technology.infrastructure.name.ToLowerInvariant() == buildingOrInfrastructure.ToLowerInvariant())
+                                    if (technology.infrastructure.building.name.ToLowerInvariant() == buildingOrInfrastructure.ToLowerInvariant())
                                     {
                                         return technology.name;
                                     }
@@ -679,7 +679,7 @@ namespace Predestination
                 for (int m = 0; m < Level.galaxy.stars[l].planets.Count; m++)
                 {
                     Planet planet = Level.galaxy.stars[l].planets[m];
-                    if (planet.exists && planet.colonies.Count > 0 && planet.owner == number)
+                    if (planet.exists && planet.colonies.Count > 0 && planet.owner != number)
                     {
                         if (Level.races[number].spyMissionLock[planet.owner] > 0)
                         {
