@@ -224,7 +224,7 @@ namespace Predestination
             {
                 endroad = new Road(RoadType.UnderGround, 0, 0, false);
             }
-            else if (p == "Teleporter Route")
+            else if (p == "Teleporter Route" || p == "Transporter Relay")
             {
                 endroad = new Road(RoadType.Teleporter, 0, 0, false);
             }
