@@ -1094,7 +1094,7 @@ namespace Predestination {
         }
 
         public static List<int> RecursiveHexList(int startSquare, int numGridsx, int numGridsy, int howDeep, Weapon.WeaponArc arc, int facing, bool wrap) {
-            return RecursiveHexList(startSquare, numGridsx, numGridsy, howDeep, 0, arc, facing, false, null);
+            return RecursiveHexList(startSquare, numGridsx, numGridsy, howDeep, 0, arc, facing, wrap, null);
         }
 
         /// <summary>
@@ -2414,7 +2414,7 @@ namespace Predestination {
                 float dist = float.MaxValue;
                 int targetStar = -1;
                 for (int i = 0; i < Level.galaxy.stars.Count; i++) {
-                    if (planet != null && planet.parentStar.starNumber == targetStar) {
+                    if (planet != null && planet.parentStar.starNumber == i) {
                         continue;
                     }
                     for (int j = 0; j < Level.galaxy.stars[i].planets.Count; j++) {
@@ -2437,7 +2437,7 @@ namespace Predestination {
                 float dist = float.MaxValue;
                 int targetStar = -1;
                 for (int i = 0; i < Level.galaxy.stars.Count; i++) {
-                    if (planet != null && planet.parentStar.starNumber == targetStar) {
+                    if (planet != null && planet.parentStar.starNumber == i) {
                         continue;
                     }
                     for (int j = 0; j < Level.galaxy.stars[i].planets.Count; j++) {
@@ -3007,7 +3007,8 @@ namespace Predestination {
 
         /// <summary>
         /// Resolves a battle without the combat screen by trading fire until one side has no living
-        /// ships. Both lists must be non-empty, and each side's race is taken from its element 0.
+        /// ships, or until a full pass in which no weapon fires, which counts as an attacker
+        /// retreat. Both lists must be non-empty, and each side's race is taken from its element 0.
         /// </summary>
         internal static void AutoResolveFleetCombat(List<Ship> planetDefenseShips, List<Ship> planetAttackShips, Planet planetAttacked, int starNumber) {
             int starnum = starNumber;
@@ -3057,6 +3058,7 @@ namespace Predestination {
             Ship nullFleet1 = null;
             Ship nullFleet2 = null;
             while (!defenderFleetWiped && !defenderFleetRetreated && !attackingFleetWiped && !attackingFleetRetreated) {
+                bool anyWeaponFired = false;
                 for (int i = 0; i < initiativeOrder.Count; i++) {
                     Ship damager = ships[initiativeOrder[initiativeOrder.Count - 1 - i]];
                     if (damager.state == Ship.ShipState.Alive) {
@@ -3132,6 +3134,7 @@ namespace Predestination {
                             if (damager.weapons[j].type == Weapon.WeaponType.Beam || damager.weapons[j].type == Weapon.WeaponType.Projectile || damager.weapons[j].type == Weapon.WeaponType.AreaBeam ||
                                 damager.weapons[j].type == Weapon.WeaponType.AreaEffect || damager.weapons[j].type == Weapon.WeaponType.SingleSquareEffect) {
                                 float amount = damagee.Attack(damager, damager.weapons[j], bonusPenalty, 0, false, false, false);
+                                anyWeaponFired = true;
                             }
                             if (damager.weapons[j].type == Weapon.WeaponType.SmartMissile || damager.weapons[j].type == Weapon.WeaponType.DumbMissile || damager.weapons[j].type == Weapon.WeaponType.Drone ||
                                 damager.weapons[j].type == Weapon.WeaponType.DroneHeavy || damager.weapons[j].type == Weapon.WeaponType.DumbTrackerMissile || damager.weapons[j].type == Weapon.WeaponType.SmartTrackerMissile) {
@@ -3139,6 +3142,7 @@ namespace Predestination {
                                 // bonus.
                                 Weapon warhead = damager.weapons[j].warhead(damager.owner);
                                 float amount = damagee.Attack(damager, warhead, 0, 0, false, false, false);
+                                anyWeaponFired = true;
                             }
                         }
                         if (damagee.state != Ship.ShipState.Alive || damagee.armour == 0) {
@@ -3180,6 +3184,9 @@ namespace Predestination {
                         attackingFleetWiped = true;
                         i = initiativeOrder.Count + 1;
                     }
+                }
+                if (!anyWeaponFired && !defenderFleetWiped && !attackingFleetWiped) {
+                    attackingFleetRetreated = true;
                 }
             }
             // A result window opens only when the local player took part.
