@@ -762,7 +762,7 @@ namespace Predestination
                             }
                             if (modules[x].passiveEffect[j] == Module.PassiveEffect.Displacement)
                             {
-                                missChance = Math.Min(modules[x].effectStrengthPassive[j], missChance);
+                                missChance = Math.Max(modules[x].effectStrengthPassive[j], missChance);
                             }
                             if (modules[x].passiveEffect[j] == Module.PassiveEffect.BeamCrit)
                             {
@@ -1327,7 +1327,7 @@ namespace Predestination
                 amountOfStructuresAdjacentToAttacker = attacker.size;
 
                 //Penalise the use of weapons banned by the council.
-                if (inRealFleetCombat)
+                if (inRealFleetCombat && !falseAttack)
                 {
                     int bb = 0;
                     while (bb < attacker.squares.Count)
