@@ -1290,13 +1290,12 @@ namespace Predestination
                             if (cost >= 1000)
                             {
                                 // Abbreviated to thousands with two truncated decimals. 12345
-                                // becomes "12.34k", but 1005 becomes "1.0k" because the remainder
-                                // is not zero-padded.
-                                savedCost = ((int)((float)cost / 1000f)) + "." + ((cost - ((int)((float)cost / 1000f)) * 1000)/10) + "k";
+                                // becomes "12.34k" and 1005 becomes "1.00k".
+                                savedCost = ((int)((float)cost / 1000f)) + "." + ((cost - ((int)((float)cost / 1000f)) * 1000)/10).ToString("00") + "k";
                             }
                             if (costMetal >= 1000)
                             {
-                                savedMetal = ((int)((float)costMetal / 1000f)) + "." + ((costMetal - ((int)((float)costMetal / 1000f)) * 1000) / 10) + "k";
+                                savedMetal = ((int)((float)costMetal / 1000f)) + "." + ((costMetal - ((int)((float)costMetal / 1000f)) * 1000) / 10).ToString("00") + "k";
                             }
 
                             int iconWidth = (int)(24 * Shared.uiScale);
