@@ -231,8 +231,8 @@ namespace Predestination
             else
             {
                 isOpening = false;
-                // Only NONE is ever stored in the shown code. Any other value would make an active
-                // panel start closing.
+                // CloseInstantly stores CLOSE and clears isActive, so it stays closed. Any other
+                // value would make an active panel start closing.
                 if (result == DialogResult.NONE)
                 {
                     Shared.paused = pauseGame;
@@ -1036,6 +1036,10 @@ namespace Predestination
                     Level.races[ship.owner].shipCaptains = new List<ShipCaptain>();
                 }
                 captains = Level.races[ship.owner].shipCaptains;
+                if (assignments.Count != captains.Count)
+                {
+                    OpenCaptainSelector();
+                }
 
                 for (int i = 0; i < captains.Count; i++)
                 {
@@ -1408,6 +1412,9 @@ namespace Predestination
         {
             isOpening = false;
             isClosing = false;
+            isActive = false;
+            shouldDraw = false;
+            result = DialogResult.CLOSE;
             Shared.interactedWithMenu = true;
             Shared.paused = false;
             background.activated = false;
