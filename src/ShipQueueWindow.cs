@@ -731,11 +731,11 @@ namespace Predestination
 				// rounded up. For example, 1250 is shown as "1.25k".
 				if (totalcost >= 1000)
 				{
-					strCostinBC = "" + (int)(totalcost / 1000.0f) + "." + (int)(Math.Ceiling((totalcost - ((int)(totalcost / 1000.0f) * 1000)) / 10.0f)) + "k";
+					strCostinBC = "" + ((int)Math.Ceiling(totalcost / 10.0) / 100) + "." + ((int)Math.Ceiling(totalcost / 10.0) % 100).ToString("00") + "k";
 		}
 				if (totalcostMetal >= 1000)
 				{
-					strCostinMetal = "" + (int)(totalcostMetal / 1000.0f) + "." + (int)(Math.Ceiling((totalcostMetal - ((int)(totalcostMetal / 1000.0f) * 1000)) / 10.0f)) + "k";
+					strCostinMetal = "" + ((int)Math.Ceiling(totalcostMetal / 10.0) / 100) + "." + ((int)Math.Ceiling(totalcostMetal / 10.0) % 100).ToString("00") + "k";
 		}
 				int s2 = (int)(24 * Shared.uiScale);
 				int outer2 = (int)(24 * Shared.uiScale);
