@@ -424,6 +424,7 @@ namespace Predestination
                 if (fleet.owner == Level.myRace)
                     shipButton.grayedOut = false;
                 ColouredUIElement.ResetScrollbar();
+                int drawn = 0;
                 SpriteBatchXNA.Begin(GraphicsStates.State.StencilUseAlphaBlend, SpriteSortMode.Immediate);
                 for (int i = 0; i < fleet.ships.Count; i++)
                 {
@@ -438,10 +439,10 @@ namespace Predestination
                         shipButton.Draw(modC, modC);
                         if (shipButton.Contains(MouseHandler.x, MouseHandler.y))
                             shipOvered = i;
-                        // The row ends when the ship index lands in the last column. Examples:
-                        // with four per row, indices 3, 7 and 11 wrap. The count uses the ship
-                        // index, not how many ships were drawn.
-                        if (i % buttonsWide == buttonsWide - 1)
+                        // The row ends when the drawn count lands in the last column. Examples:
+                        // with four per row, the 4th, 8th and 12th drawn buttons wrap. The count
+                        // uses how many ships were drawn, not the ship index.
+                        if (drawn++ % buttonsWide == buttonsWide - 1)
                         {
                             // Moving back three button steps returns to the first column because
                             // four buttons make a row, so three steps separate the first and last
@@ -461,6 +462,7 @@ namespace Predestination
                 // offsets.
                 SpriteBatchXNA.Begin(GraphicsStates.State.StencilUseAlphaBlend, SpriteSortMode.Immediate);
                 Shared.lensFlarelightpos = new Vector3(-3, 0, 0);
+                drawn = 0;
                 offsetx = resetOffsetx;
                 offsety = resetOffsety;
                 // This loop must step through the grid exactly as the button loop does, or the
@@ -473,7 +475,7 @@ namespace Predestination
                             new Vector3(30f + 60f * Shared.bounce, 0, 0),
                             0.02f, adjustedFadealpha, i);
 
-                        if (i % buttonsWide == buttonsWide - 1)
+                        if (drawn++ % buttonsWide == buttonsWide - 1)
                         {
                             offsetx -= toShipx * 3;
                             offsety += toShipy;
@@ -486,6 +488,7 @@ namespace Predestination
 
                 // The names are drawn in a third pass over the same grid, so the text lies on top
                 // of the models.
+                drawn = 0;
                 SpriteBatchXNA.Begin(GraphicsStates.State.StencilUseAlphaBlend, SpriteSortMode.Immediate);
                 offsetx = resetOffsetx;
                 offsety = resetOffsety;
@@ -504,7 +507,7 @@ namespace Predestination
                         else
                             Shared.DrawTextInBox(10, true, shipText, shipButton2, buttonWhite, Shared.CentreAxis.bothAxes, true);
 
-                        if (i % buttonsWide == buttonsWide - 1)
+                        if (drawn++ % buttonsWide == buttonsWide - 1)
                         {
                             offsetx -= toShipx * 3;
                             offsety += toShipy;
