@@ -1459,7 +1459,7 @@ namespace Predestination
                         {
                             Vector3 dir = (to - from) * answ.Value;
 
-                            Vector3 resultPoint = to + dir;
+                            Vector3 resultPoint = from + dir;
 
                             this.previewDrawPosition = resultPoint;
                             this.previewDrawRotation = Quaternion.Identity;
@@ -2534,10 +2534,10 @@ namespace Predestination
                 Vector3 pointPosForward = mpos.Translation + mpos.Forward;
                 float distanceToLeft = Shared.GetDistanceOfNearestPointToLine(mpos.Translation, pointPosLeft, intersectPoint);
                 float distanceToForward = Shared.GetDistanceOfNearestPointToLine(mpos.Translation, pointPosForward, intersectPoint);
-                // The cursor angle on the dial plane is measured from distances to two in-plane
-                // axes. Atan2 of two distances covers only 0 to 90 degrees, and the +90 matches
-                // the dial texture's zero.
-                double deg2 = Math.Atan2(distanceToLeft, distanceToForward);
+                // The cursor angle on the dial plane is measured from its components along two
+                // in-plane axes. Atan2 of the signed components covers the full circle, and the
+                // +90 matches the dial texture's zero.
+                double deg2 = Math.Atan2(Vector3.Dot(pointPos, mpos.Forward), Vector3.Dot(pointPos, mpos.Left));
                 float degrees2 = MathHelper.ToDegrees((float)deg2) + 90; //add 90. This is just the way the circle is made.
                 
                 if (degrees2 < 0)
@@ -2637,7 +2637,7 @@ namespace Predestination
                 Vector3 pointPosForward = mpos.Translation + mpos.Forward;
                 float distanceToLeft = Shared.GetDistanceOfNearestPointToLine(mpos.Translation, pointPosLeft, intersectPoint);
                 float distanceToForward = Shared.GetDistanceOfNearestPointToLine(mpos.Translation, pointPosForward, intersectPoint);
-                double deg2 = Math.Atan2(distanceToLeft, distanceToForward);
+                double deg2 = Math.Atan2(Vector3.Dot(pointPos, mpos.Forward), Vector3.Dot(pointPos, mpos.Left));
                 float degrees2 = MathHelper.ToDegrees((float)deg2) + 90; //add 90. This is just the way the circle is made.
 
                 if (degrees2 < 0)
@@ -2735,7 +2735,7 @@ namespace Predestination
                 Vector3 pointPosForward = mpos.Translation + mpos.Forward;
                 float distanceToLeft = Shared.GetDistanceOfNearestPointToLine(mpos.Translation, pointPosLeft, intersectPoint);
                 float distanceToForward = Shared.GetDistanceOfNearestPointToLine(mpos.Translation, pointPosForward, intersectPoint);
-                double deg2 = Math.Atan2(distanceToLeft, distanceToForward);
+                double deg2 = Math.Atan2(Vector3.Dot(pointPos, mpos.Forward), Vector3.Dot(pointPos, mpos.Left));
                 float degrees2 = MathHelper.ToDegrees((float)deg2) + 90; //add 90. This is just the way the circle is made.
 
                 if (degrees2 < 0)
