@@ -835,6 +835,11 @@ namespace Predestination
 
                 object variable = GetVariable();
 
+                if (variable == null)
+                {
+                    return false;
+                }
+
                 // The comparisons are inclusive. "GT 5" passes at 5, and "LT 0.5" passes at 0.5.
                 if (variable.GetType() == typeof(int))
                 {
@@ -1919,10 +1924,11 @@ namespace Predestination
                 {
                     foreach (Planet.EnvironmentType value in Enum.GetValues(typeof(Planet.EnvironmentType)))
                     {
-                        if (value.ToString().ToLowerInvariant() == split2[1].ToLowerInvariant())
+                        if (value.ToString().ToLowerInvariant() != split2[1].ToLowerInvariant())
                         {
-                            raceSetup.coloniseAll.Add(value);
+                            continue;
                         }
+                        raceSetup.coloniseAll.Add(value);
                         
                         int colouniseAllRange = 0;
                         Int32.TryParse(split2[2], NumberStyles.Any, NumberFormatInfo.InvariantInfo, out colouniseAllRange);
@@ -1965,7 +1971,7 @@ namespace Predestination
 
                     int coloniseAllAvoid = 0;
 
-                    Int32.TryParse(split2[2], NumberStyles.Any, NumberFormatInfo.InvariantInfo, out coloniseAllAvoid);
+                    Int32.TryParse(split2[3], NumberStyles.Any, NumberFormatInfo.InvariantInfo, out coloniseAllAvoid);
                     raceSetup.coloniseHalfAvoidHomeworld.Add(coloniseAllAvoid);
                 }
 
@@ -2368,6 +2374,7 @@ namespace Predestination
                         }
                         newMission.stages.Add(stage);
                         stage = new Stage(newMission);
+                        objective = null;
                         stageCreation = false;
                         objectiveCreation = false;
 
