@@ -319,8 +319,8 @@ namespace Predestination
             // to 62.5% of the way.
             Vector2 distance = direction * length;
 
-            Vector2 actualStart = (start + distance * progress);
-            Vector2 actualEnd = (end - distance * (1 - progress));
+            Vector2 actualStart = (start + (direction - distance) * progress);
+            Vector2 actualEnd = (actualStart + distance);
 
             DrawLineWithGraphic(actualStart, actualEnd, color, width, texture);
         }
