@@ -273,10 +273,10 @@ namespace Predestination
                     }
                     else
                     {
-                        // A successful InciteCivilUnrest returns here with no effect and no
-                        // message. ExecuteInciteCivilUnrest is not called from this method.
+                        // A successful InciteCivilUnrest applies its effect and returns here.
                         if (type == SpyMission.MissionType.InciteCivilUnrest)
                         {
+                            ExecuteInciteCivilUnrest(planet, spy);
                             return;
                         }
                         if (type == SpyMission.MissionType.Terrorism)
