@@ -2047,7 +2047,8 @@ namespace Predestination
             // enrichment step.
             if (planets[planetindex].foodRoll < organicRating)
             {
-                for (int num = 0; num < organicRating - planets[planetindex].foodRoll; num++)
+                var shortfall = organicRating - planets[planetindex].foodRoll;
+                for (int num = 0; num < shortfall; num++)
                 {
                     planets[planetindex].ExecuteEnrichSoil(true);
                 }
@@ -2058,7 +2059,8 @@ namespace Predestination
         {
             if (planets[planetindex].mineralRoll < minminerals)
             {
-                for (int num = 0; num < minminerals - planets[planetindex].mineralRoll; num++)
+                var shortfall = minminerals - planets[planetindex].mineralRoll;
+                for (int num = 0; num < shortfall; num++)
                 {
                     planets[planetindex].ExecuteSeismicExcavation(true);
                 }
