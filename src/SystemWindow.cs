@@ -988,16 +988,16 @@ namespace Predestination {
                         // deselected; otherwise every ship is selected and added to the pending
                         // fleet.
                         if (selectAllShipsButton.activated) {
+                            if (selectedShips[i]) {
+                                newFakeFleet.RemoveShip(shipsByRace[Level.myRace][i]);
+                            }
                             selectedShips[i] = false;
                         }
                         else {
-                            selectedShips[i] = true;
-                            if (selectedShips[i]) {
+                            if (!selectedShips[i]) {
                                 newFakeFleet.AddShip(shipsByRace[Level.myRace][i]);
                             }
-                            else {
-                                newFakeFleet.RemoveShip(shipsByRace[Level.myRace][i]);
-                            }
+                            selectedShips[i] = true;
                         }
                     }
                     selectAllShipsButton.activated = !selectAllShipsButton.activated;
