@@ -410,11 +410,12 @@ namespace Predestination
             if (type == RiftType.AddAncientRuins)
             {
                 // Two ruin deposits are placed. The reveal below indexes races by planet owner, so
-                // the owner must be 0 or greater here.
+                // it runs only when the planet has an owner.
                 nearPlanet.placeDeposit(Deposit.DepositType.AncientRuins);
                 nearPlanet.placeDeposit(Deposit.DepositType.AncientRuins);
 
-                Level.races[nearPlanet.owner].RevealDepositsInExploredAreas(Deposit.DepositType.AncientRuins);
+                if (nearPlanet.owner >= 0)
+                    Level.races[nearPlanet.owner].RevealDepositsInExploredAreas(Deposit.DepositType.AncientRuins);
             }
             if (type == RiftType.Asteroids)
             {
@@ -562,11 +563,11 @@ namespace Predestination
                 shipsToEncounter = GenerateFreeFleet(ownerNum, 1, false);
                 // This gives 2 to 5 extra copies, so the wreck field holds 3 to 6 hulks.
                 int numShips = Shared.random.Next(2, 6);
-                for (int i = 0; i < numShips; i++)
+                for (int i = 0; shipsToEncounter != null && i < numShips; i++)
                 {
                     shipsToEncounter.ships.Add(shipsToEncounter.ships[0].Clone());
                 }
-                for (int i = 0; i < shipsToEncounter.ships.Count; i++)
+                for (int i = 0; shipsToEncounter != null && i < shipsToEncounter.ships.Count; i++)
                 {
                     shipsToEncounter.ships[i].state = Ship.ShipState.Wreck;
                 }
@@ -586,11 +587,11 @@ namespace Predestination
                 // This is the same as Salvage, except the copied design has its weapons promoted.
                 shipsToEncounter = GenerateFreeFleet(ownerNum, 1, true);
                 int numShips = Shared.random.Next(2, 6);
-                for (int i = 0; i < numShips; i++)
+                for (int i = 0; shipsToEncounter != null && i < numShips; i++)
                 {
                     shipsToEncounter.ships.Add(shipsToEncounter.ships[0].Clone());
                 }
-                for (int i = 0; i < shipsToEncounter.ships.Count; i++)
+                for (int i = 0; shipsToEncounter != null && i < shipsToEncounter.ships.Count; i++)
                 {
                     shipsToEncounter.ships[i].state = Ship.ShipState.Wreck;
                 }
@@ -719,7 +720,7 @@ namespace Predestination
                     // The friendly or enemy fleet stays on the map. Its location was set above.
                     Level.fleets.Add(shipsToEncounter);
                 }
-                if (this.type == RiftType.EnemyShips)
+                if (this.type == RiftType.EnemyShips && shipsToEncounter != null)
                 {
                     Level.fleets.Add(shipsToEncounter);
                 }
@@ -1250,6 +1251,7 @@ namespace Predestination
                         string projectName = Level.races[Level.myRace].currentResearchProject.name;
                         // Integer halving, so for example 25 points gives 12.
                         int researchLost = Level.races[Level.myRace].currentResearchProject.researchPoints / 2;
+                        Level.races[Level.myRace].currentResearchProject.researchPoints -= researchLost;
 
                         string title = "Temporal Rift: Computer Virus";
                         string text = "A Temporal Rift opens and a data transmission is detected from the other side. The transmission contained a virus which has infected your computer systems, wiping out " + researchLost + " research points worth of progress toward the " + projectName + " technology.";
