@@ -159,13 +159,14 @@ namespace Predestination
                 }
             }
 
+            tradeRoutes.Sort();
             imports = new bool[tradeRoutes.Count];
             for (int i = 0; i < tradeRoutes.Count; i++)
             {
                 bool isImport = false;
                 // A route counts as an import when its origin is not this planet, or, in system
                 // mode, not this star.
-                if (planetnumber >= 0 && tradeRoutes[i].planetOrigin != planetnumber)
+                if (planetnumber >= 0 && (tradeRoutes[i].planetOrigin != planetnumber || tradeRoutes[i].starOrigin != starsystemnumber))
                 {
                     isImport = true;
                 } else if (planetnumber < 0 && tradeRoutes[i].starOrigin != starsystemnumber)
@@ -175,7 +176,6 @@ namespace Predestination
 
                 imports[i] = isImport;
             }
-            tradeRoutes.Sort();
 
             pressedTimeLeft = new List<double>();
             pressedTimeRight = new List<double>();
@@ -631,7 +631,7 @@ namespace Predestination
                             y += tradeWidth / 8;
                             // Once a route has been deleted this frame, no further clicks are
                             // handled in this draw call.
-                            if (!disableclick)
+                            if (!disableclick && boundarea.Contains(MouseHandler.x, MouseHandler.y))
                             {
                                 if (deleteButton.Contains(MouseHandler.x, MouseHandler.y) && MouseHandler.IsButtonPressed(MouseButton.LEFT))
                                 {
@@ -641,6 +641,16 @@ namespace Predestination
                                     Level.tradeRoutes.Remove(route);
                                     Level.UpdateAllTradeRoutes();
                                     disableclick = true;
+                                    List<bool> remainingImports = new List<bool>(imports);
+                                    remainingImports.RemoveAt(i);
+                                    imports = remainingImports.ToArray();
+                                    pressedTimeLeft.RemoveAt(i);
+                                    pressedTimeRight.RemoveAt(i);
+                                    lastTimeLeft.RemoveAt(i);
+                                    lastTimeRight.RemoveAt(i);
+                                    y -= tradeWidth + tradeWidth / 8;
+                                    i--;
+                                    continue;
                                 }
                                 // maxVal is the number of names in the route type enum, which the
                                 // wrapping type steps below depend on.
