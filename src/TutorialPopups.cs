@@ -404,9 +404,9 @@ namespace Predestination
                     for (int i = 0; i < triggers.Length; i++)
                     {
                         // Terms are combined strictly left to right with no precedence, and once
-                        // the running result is false every later term is skipped, including "|"
-                        // terms. So "a||b" with a false is false even when b is true.
-                        if (i == 0 | objectSet)
+                        // the running result is false every later "&" term is skipped; "|" terms
+                        // are still evaluated. So "a||b" with a false is true when b is true.
+                        if (i == 0 || objectSet || triggers[i].StartsWith("|"))
                         {
                             string[] methodVar = new string[1];
                             methodVar[0] = triggers[i];
@@ -673,13 +673,17 @@ namespace Predestination
                     }
 
                     Rectangle screenRect = new Rectangle(0, 0, GameOptions.screenWidth, GameOptions.screenHeight);
-                    // An anchor off screen falls back to the screen centre; the arrow direction
-                    // then becomes a zero vector, and normalising it gives NaN.
+                    // An anchor off screen falls back to the screen centre; a zero arrow direction
+                    // is replaced by a straight down direction before normalising.
                     if (!screenRect.Contains((int)closestPoint.X, (int)closestPoint.Y))
                     {
                         closestPoint = new Vector2(GameOptions.screenWidth / 2, GameOptions.screenHeight / 2);
                     }
                     arrowDir = new Vector2(closestPoint.X - screenCent.X, closestPoint.Y - screenCent.Y);
+                    if (arrowDir == Vector2.Zero)
+                    {
+                        arrowDir = Vector2.UnitY;
+                    }
                     arrowDir.Normalize();
                     // The step length is half the arrow sprite's larger side, so the window moves
                     // in arrow-sized steps and the arrow fits in the gap left between window and
