@@ -45,6 +45,7 @@ namespace Predestination
 
 
         bool gotrid;
+        private bool firstNarrationPlayed;
 
         //text
         int textChirp = 0;
@@ -245,8 +246,8 @@ namespace Predestination
             text = text.Replace("%numraces%", racesnumber);
             text = text.Replace("%turns%", Level.turn.ToString());
             // The revenant-capture placeholders are only filled when some race has colonised the
-            // revenant planet. This block dereferences that race's leader, so that race must have
-            // one.
+            // revenant planet. The leader placeholders are only filled when that race has a
+            // leader.
             if (Level.galaxy.revenantPlanetColonisedBy >= 0)
             {
                 Race revenantColonisedRace = Level.races[Level.galaxy.revenantPlanetColonisedBy];
@@ -254,9 +255,12 @@ namespace Predestination
                 text = text.Replace("%revenantcaptureracepropername%", revenantColonisedRace.properName);
                 text = text.Replace("%revenantcaptureracedemonym%", revenantColonisedRace.demonym);
                 text = text.Replace("%revenantcaptureracedemonymplural%", revenantColonisedRace.demonymplural);
-                text = text.Replace("%revenantcaptureleader%", revenantColonisedRace.leader.name);
-                text = text.Replace("%revenantcapturegovernment%", revenantColonisedRace.leader.governmentType.ToString());
-                text = text.Replace("%revenantcaptureempire%", revenantColonisedRace.properName + " " + Race.Leader.governmentNames[revenantColonisedRace.leader.governmentType]);
+                if (revenantColonisedRace.leader != null)
+                {
+                    text = text.Replace("%revenantcaptureleader%", revenantColonisedRace.leader.name);
+                    text = text.Replace("%revenantcapturegovernment%", revenantColonisedRace.leader.governmentType.ToString());
+                    text = text.Replace("%revenantcaptureempire%", revenantColonisedRace.properName + " " + Race.Leader.governmentNames[revenantColonisedRace.leader.governmentType]);
+                }
 
             }
             // From here each entry is one script line of the form key=value or key=value=modifier.
@@ -574,6 +578,11 @@ namespace Predestination
                     textChirpTotal = textChirpRate * (slideshowText[whichImage].Length - slideshowTextStartPosition[whichImage]);
                     if (voiceover != null)
                     {
+                        if (!firstNarrationPlayed && whichImage == 0 && slideshowNarration[whichImage].ToLowerInvariant() != "[none]")
+                        {
+                            voiceover.Play(slideshowNarration[whichImage], 1f);
+                        }
+                        firstNarrationPlayed = true;
                         if (slideshowNarrationContinuous[whichImage].ToLowerInvariant() != "[none]")
                         {
                             textChirpTotal = voiceover.poolDuration[slideshowNarrationContinuous[whichImage]] * slideshowDurationModifier[whichImage];
