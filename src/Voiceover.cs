@@ -217,7 +217,6 @@ namespace Predestination
 			}
 		}
 		public void SetVolume(string soundName, float volume, bool stopatZero) { 
-			stopatZero = true;
 			if (GameOptions.voiceVolume <= 0)
 				return;
 			if (volume < 0)
