@@ -70,5 +70,26 @@ namespace Game.Tests
                 Assert.True(MainUI.taskBar.buttons.Count > icons);
             });
         }
+
+        [Fact]
+        public void RiftsOpeningAtEndTurnRunTheirEvents()
+        {
+            game.Run(() =>
+            {
+                Race me = Start("Laser Beam");
+                Technology laser = me.currentResearchProject;
+                laser.researchPoints = laser.researchPointCost / 2;
+                foreach (TemporalRift.RiftType type in new[] { TemporalRift.RiftType.ResearchVirus, TemporalRift.RiftType.Salvage })
+                    GalaxyScreen.instance.AddTemporalRift(me.homeSystem, me.homePlanet, type, false).numberofTurnsUntilOpen = 1;
+                int before = laser.researchPoints;
+
+                // A virus wipes half the project's progress, as its popup says; a salvage field
+                // opens even when no other race can build a ship for it.
+                EndTurn();
+
+                int points = before + me.calculatedResearchPerTurn;
+                Assert.Equal(points - points / 2, laser.researchPoints);
+            });
+        }
     }
 }
