@@ -91,5 +91,18 @@ namespace Game.Tests
                 Assert.Equal(points - points / 2, laser.researchPoints);
             });
         }
+
+        [Fact]
+        public void TheRacesDroneDamageIsRecomputedFromItsTraitEachUpdate()
+        {
+            game.Run(() =>
+            {
+                Race me = Start("Laser Beam");
+                me.droneWeaponDamage = 1.2f;
+                me.Update();
+                me.Update();
+                Assert.Equal(1.2f, me.droneWeaponDamageTotal, 3);
+            });
+        }
     }
 }
