@@ -49,6 +49,11 @@ namespace Game.Tests
                 Assert.True(home.foodProduced > home.foodUsed);
                 Assert.True(home.populationStored > population);
                 Assert.Equal(me.calculatedResearchPerTurn, me.currentResearchProject.researchPoints);
+
+                // Refreshing one race's stats, as closing a diplomacy screen does, leaves the others' income alone.
+                var others = Level.races.Where(r => r != me).Select(r => r.spaceMoneyPerTurn).ToList();
+                Level.UpdateStats(Level.myRace);
+                Assert.Equal(others, Level.races.Where(r => r != me).Select(r => r.spaceMoneyPerTurn));
             });
         }
 
