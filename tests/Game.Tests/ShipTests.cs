@@ -151,6 +151,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AShipInfoPanelClosedInstantlyStaysClosed()
+        {
+            ShipDetailInfoWindow info = null;
+            game.Run(() =>
+            {
+                TurnTests.Start("Laser Beam", "4242");
+                info = GalaxyScreen.instance.shipInfoWindow;
+                info.Open(Level.fleets.First(f => f.owner == Level.myRace).ships[0], new Rectangle(0, 0, 400, 800));
+            });
+            for (int i = 0; i < 300 && !game.Run(() => info.IsActive()); i++) game.Frames(1);
+            // As loading a game closes the system window and its ship panel.
+            game.Run(() =>
+            {
+                Assert.True(info.IsActive());
+                info.CloseInstantly();
+            });
+            game.Frames(2);
+            game.Run(() => Assert.False(info.IsActive() || info.ShouldDraw()));
+        }
+
+        [Fact]
         public void ATradeRouteCarriesMetalToAnotherColonyEachTurnOnceCargoPodsAreResearched()
         {
             game.Run(() =>
