@@ -188,6 +188,43 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APlanetDestroyedWhileAnotherIsShownIsRebuiltAndTheShownOneIsNot()
+        {
+            game.Run(() =>
+            {
+                Create();
+                Planet home = Level.galaxy.stars[Me.homeSystem].planets[Me.homePlanet];
+                Open(home);
+                Planet target = Level.galaxy.stars.SelectMany(s => s.planets).First(pl => pl.exists && pl.owner < 0 && pl != home);
+                // Its surface was built when it was last shown.
+                target.generated = true;
+                target.DestroyPlanet(0, Level.myRace, "PLANET DESTROYED!", Planet.EnvironmentType.AsteroidField);
+                Assert.Equal(Planet.EnvironmentType.AsteroidField, target.environmentType);
+                Assert.False(target.generated);
+                Assert.True(home.generated);
+            });
+        }
+
+        [Fact]
+        public void AScoutTripAfterADeletedOneStartsWhereTheDeletedOneDid()
+        {
+            game.Run(() =>
+            {
+                Create();
+                Planet home = Level.galaxy.stars[Me.homeSystem].planets[Me.homePlanet];
+                PlanetScout scout = new PlanetScout(home.colonies[0].loc, home.colonies[0].sq, Level.myRace);
+                home.scoutDrones.Add(scout);
+                foreach (int sq in new[] { 10, 200, 400 })
+                    home.SendScoutMission(home.mapHex[sq].center, scout, true);
+                home.DeleteScoutMission(200, true);
+                Assert.Equal(new[] { 10, 400 }, scout.surveyMissionSquare);
+                Assert.Equal(10, scout.surveyMissionStartLocationSquare[1]);
+                Assert.Equal(home.mapHex[10].center.Z, scout.surveyMissionStartLocation[1].Z, 0.5);
+                Assert.Equal(Vector3.Distance(scout.surveyMissionStartLocation[1], home.mapHex[400].center), scout.surveyMissionDistance[1], 0.5);
+            });
+        }
+
+        [Fact]
         public void ABombDroppedOnAnotherRacesCityDamagesItsBuildingsAndItsOwnerDeclaresWar()
         {
             Race enemy = null;
