@@ -27,6 +27,9 @@ namespace Game.Tests
                     GameOptions.SaveSettingsToFile();
                     string ini = File.ReadAllText(Path.Combine(GameOptions.GetAppDataDirectory(), "Predestination.ini"));
                     Assert.Contains("musicVolume = 0.35\r\n", ini);
+                    // Hand-edited lines, an integer out of range and a known name with no value,
+                    // are skipped and the lines after them still read.
+                    File.WriteAllText(Path.Combine(GameOptions.GetAppDataDirectory(), "Predestination.ini"), "screenWidth = 99999999999\r\nuiColour\r\n" + ini);
 
                     GameOptions.gameplayAutoEndTurn = autoEndTurn;
                     GameOptions.musicVolume = 1f;
