@@ -103,5 +103,24 @@ namespace Game.Tests
                 Assert.Contains(Level.diplomacyQueue, e => e.declareWar && e.raceOrigin == enemy && e.raceTarget == Level.myRace);
             });
         }
+
+        [Fact]
+        public void AutoResolveEndsWhenNeitherFleetCanDoDamage()
+        {
+            game.Run(() =>
+            {
+                GalaxyTests.Create("4242", Galaxy.GalaxySize.Tiny);
+                List<int> others = Enumerable.Range(0, Level.races.Count).Where(r => r != Level.myRace).ToList();
+                string designs = System.IO.Path.Combine(Shared.Content.RootDirectory, "Races/Renegades/DefaultShipDesigns/");
+                Ship scout = new Ship(ModularShip.Load(designs + "Science Vessel.ship", Level.races[others[0]].name), others[0]);
+                Ship colonist = new Ship(ModularShip.Load(designs + "Colony Ship.ship", Level.races[others[1]].name), others[1]);
+
+                // Two unarmed ships of races other than the player's meet; the end-turn thread resolves such fights.
+                var fight = System.Threading.Tasks.Task.Run(() => Shared.AutoResolveFleetCombat(new List<Ship> { colonist }, new List<Ship> { scout }, null, 0));
+                Assert.True(fight.Wait(System.TimeSpan.FromSeconds(30)), "The battle never ended");
+                Assert.Equal(Ship.ShipState.Alive, scout.state);
+                Assert.Equal(Ship.ShipState.Alive, colonist.state);
+            });
+        }
     }
 }
