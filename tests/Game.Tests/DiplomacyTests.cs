@@ -118,6 +118,7 @@ namespace Game.Tests
                 mine.spaceMoney = 1000;
                 theirs.spaceMoney = 25000;
                 theirs.favour[me] = 50;
+                mine.leader.personality = theirs.leader.personality = PlanetAI.PlanetAIPersonality.Balanced;
                 Assert.Equal(90, Diplomacy.ValueMoney(900, mine, theirs));
                 DiplomacyScreen screen = DiplomacyScreen.instance;
                 screen.Activate(me, ai, null);
