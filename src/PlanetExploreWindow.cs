@@ -170,7 +170,7 @@ namespace Predestination
             // the lists index-aligned.
             for (int k = 0; k < this.planets.Count; k++)
             {
-                List<ColouredUIElement> list = new List<ColouredUIElement>();
+                List<ColouredUIElement> oreIcons = new List<ColouredUIElement>();
                 // The mineral column always has six slots. The first mineralRoll slots get plain
                 // ore, and any slots past the roll stay null. For example, a roll of 4 gives ore,
                 // ore, ore, ore, null, null.
@@ -178,14 +178,14 @@ namespace Predestination
                 {
                     if (l < this.planets[k].mineralRoll)
                     {
-                        list.Add(new ColouredUIElement("", "mineralicon", "", 0, 0)
+                        oreIcons.Add(new ColouredUIElement("", "mineralicon", "", 0, 0)
                         {
                             tag = new Deposit(Deposit.DepositType.Ore, -1, null, null)
                         });
                     }
                     else
                     {
-                        list.Add(null);
+                        oreIcons.Add(null);
                     }
                 }
                 // On a toxic world the leading ore slots are overwritten in two passes. For a roll
@@ -196,14 +196,14 @@ namespace Predestination
                 {
                     for (int m = 0; m < this.planets[k].mineralRoll / 2; m++)
                     {
-                        list[m] = new ColouredUIElement("", "gasmethaneicon", "", 0, 0)
+                        oreIcons[m] = new ColouredUIElement("", "gasmethaneicon", "", 0, 0)
                         {
                             tag = new Deposit(Deposit.DepositType.GasMethane, -1, null, null)
                         };
                     }
                     for (int n = 0; n < this.planets[k].mineralRoll / 4; n++)
                     {
-                        list[n] = new ColouredUIElement("", "gasammoniaicon", "", 0, 0)
+                        oreIcons[n] = new ColouredUIElement("", "gasammoniaicon", "", 0, 0)
                         {
                             tag = new Deposit(Deposit.DepositType.GasAmmonia, -1, null, null)
                         };
@@ -215,7 +215,7 @@ namespace Predestination
                 {
                     for (int i2 = 0; i2 < this.planets[k].mineralRoll - this.planets[k].mineralRoll / 4; i2++)
                     {
-                        list[i2] = new ColouredUIElement("", "coralicon", "", 0, 0)
+                        oreIcons[i2] = new ColouredUIElement("", "coralicon", "", 0, 0)
                         {
                             tag = new Deposit(Deposit.DepositType.CoralMetal, -1, null, null)
                         };
@@ -227,46 +227,46 @@ namespace Predestination
                 {
                     for (int i3 = 0; i3 < this.planets[k].mineralRoll / 2; i3++)
                     {
-                        list[i3] = new ColouredUIElement("", "coralicon", "", 0, 0)
+                        oreIcons[i3] = new ColouredUIElement("", "coralicon", "", 0, 0)
                         {
                             tag = new Deposit(Deposit.DepositType.CoralMetal, -1, null, null)
                         };
                     }
                 }
-                // list always has six entries here, so the Count check always passes. Gold
+                // oreIcons always has six entries here, so the Count check always passes. Gold
                 // therefore replaces slot 0 even when that slot was null, because the roll was 0.
-                if (this.planets[k].gold > 0 && list.Count > 0)
+                if (this.planets[k].gold > 0 && oreIcons.Count > 0)
                 {
-                    list[0] = new ColouredUIElement("", "golddepositsicon", "", 0, 0)
+                    oreIcons[0] = new ColouredUIElement("", "golddepositsicon", "", 0, 0)
                     {
                         tag = new Deposit(Deposit.DepositType.GoldDeposits, -1, null, null)
                     };
                 }
                 // Crystals run after gold and write the same slot 0. A planet with both shows only
                 // crystals.
-                if (this.planets[k].crystals > 0 && list.Count > 0)
+                if (this.planets[k].crystals > 0 && oreIcons.Count > 0)
                 {
-                    list[0] = new ColouredUIElement("", "crystalsicon", "", 0, 0)
+                    oreIcons[0] = new ColouredUIElement("", "crystalsicon", "", 0, 0)
                     {
                         tag = new Deposit(Deposit.DepositType.Crystals, -1, null, null)
                     };
                 }
-                this.planetOre.Add(list);
+                this.planetOre.Add(oreIcons);
                 // The food column follows the same six-slot rule, with foodRoll in place of
                 // mineralRoll.
-                List<ColouredUIElement> list2 = new List<ColouredUIElement>();
+                List<ColouredUIElement> foodIcons = new List<ColouredUIElement>();
                 for (int i4 = 0; i4 < 6; i4++)
                 {
                     if (i4 < this.planets[k].foodRoll)
                     {
-                        list2.Add(new ColouredUIElement("", "foodicon", "", 0, 0)
+                        foodIcons.Add(new ColouredUIElement("", "foodicon", "", 0, 0)
                         {
                             tag = new Deposit(Deposit.DepositType.Food, -1, null, null)
                         });
                     }
                     else
                     {
-                        list2.Add(null);
+                        foodIcons.Add(null);
                     }
                 }
                 // Each environment overwrites the leading food slots with its own organic type.
@@ -277,7 +277,7 @@ namespace Predestination
                 {
                     for (int i5 = 0; i5 < this.planets[k].foodRoll / 2; i5++)
                     {
-                        list2[i5] = new ColouredUIElement("", "fishicon", "", 0, 0)
+                        foodIcons[i5] = new ColouredUIElement("", "fishicon", "", 0, 0)
                         {
                             tag = new Deposit(Deposit.DepositType.Fish, -1, null, null)
                         };
@@ -287,7 +287,7 @@ namespace Predestination
                 {
                     for (int i6 = 0; i6 < this.planets[k].foodRoll / 4; i6++)
                     {
-                        list2[i6] = new ColouredUIElement("", "fishicon", "", 0, 0)
+                        foodIcons[i6] = new ColouredUIElement("", "fishicon", "", 0, 0)
                         {
                             tag = new Deposit(Deposit.DepositType.Fish, -1, null, null)
                         };
@@ -297,7 +297,7 @@ namespace Predestination
                 {
                     for (int i7 = 0; i7 < this.planets[k].foodRoll / 4; i7++)
                     {
-                        list2[i7] = new ColouredUIElement("", "landanimalsicon", "", 0, 0)
+                        foodIcons[i7] = new ColouredUIElement("", "landanimalsicon", "", 0, 0)
                         {
                             tag = new Deposit(Deposit.DepositType.LandAnimals, -1, null, null)
                         };
@@ -307,7 +307,7 @@ namespace Predestination
                 {
                     for (int i8 = 0; i8 < this.planets[k].foodRoll / 2; i8++)
                     {
-                        list2[i8] = new ColouredUIElement("", "cactusicon", "", 0, 0)
+                        foodIcons[i8] = new ColouredUIElement("", "cactusicon", "", 0, 0)
                         {
                             tag = new Deposit(Deposit.DepositType.Cactus, -1, null, null)
                         };
@@ -317,7 +317,7 @@ namespace Predestination
                 {
                     for (int i9 = 0; i9 < this.planets[k].foodRoll / 4; i9++)
                     {
-                        list2[i9] = new ColouredUIElement("", "cactusicon", "", 0, 0)
+                        foodIcons[i9] = new ColouredUIElement("", "cactusicon", "", 0, 0)
                         {
                             tag = new Deposit(Deposit.DepositType.Cactus, -1, null, null)
                         };
@@ -327,13 +327,13 @@ namespace Predestination
                 {
                     for (int i10 = 0; i10 < this.planets[k].foodRoll / 4; i10++)
                     {
-                        list2[i10] = new ColouredUIElement("", "cactusicon", "", 0, 0)
+                        foodIcons[i10] = new ColouredUIElement("", "cactusicon", "", 0, 0)
                         {
                             tag = new Deposit(Deposit.DepositType.Cactus, -1, null, null)
                         };
                     }
                 }
-                this.planetFood.Add(list2);
+                this.planetFood.Add(foodIcons);
                 // A null placeholder is added first, then replaced at Count - 1 when a special
                 // applies. This keeps planetSpecial aligned with planets whether or not the planet
                 // has a special.
@@ -403,82 +403,82 @@ namespace Predestination
                     }
                 }
                 // The technology column also has six slots, all null to start with.
-                List<ColouredUIElement> list3 = new List<ColouredUIElement>();
+                List<ColouredUIElement> ruinIcons = new List<ColouredUIElement>();
                 for (int i11 = 0; i11 < 6; i11++)
                 {
-                    list3.Add(null);
+                    ruinIcons.Add(null);
                 }
                 // Planets whose deposits have been generated show each ruin and wreck deposit
                 // individually. Deposits still hidden from the player's race use the unknown icon,
                 // but keep their real type in the tag.
                 if (this.planets[k].generated)
                 {
-                    int num = 0;
+                    int slot = 0;
                     for (int i12 = 0; i12 < this.planets[k].deposits.Count; i12++)
                     {
                         if (this.planets[k].deposits[i12].type == Deposit.DepositType.AncientRuins)
                         {
-                            ColouredUIElement colouredUIElement = new ColouredUIElement("", "ancientruinsicon", "", 0, 0);
+                            ColouredUIElement icon = new ColouredUIElement("", "ancientruinsicon", "", 0, 0);
                             if (this.planets[k].deposits[i12].hidden[Level.myRace])
                             {
-                                colouredUIElement = new ColouredUIElement("", "unknowndepositicon", "", 0, 0);
+                                icon = new ColouredUIElement("", "unknowndepositicon", "", 0, 0);
                             }
-                            colouredUIElement.tag = new Deposit(Deposit.DepositType.AncientRuins, -1, null, null);
+                            icon.tag = new Deposit(Deposit.DepositType.AncientRuins, -1, null, null);
                             // The slot index wraps at six. A seventh matching deposit overwrites
                             // slot 0, an eighth overwrites slot 1, and so on.
-                            list3[num % 6] = colouredUIElement;
-                            num++;
+                            ruinIcons[slot % 6] = icon;
+                            slot++;
                             continue;
                         }
                         if (this.planets[k].deposits[i12].type == Deposit.DepositType.CrashedShip)
                         {
-                            ColouredUIElement colouredUIElement2 = new ColouredUIElement("", "crashedshipicon", "", 0, 0);
+                            ColouredUIElement icon = new ColouredUIElement("", "crashedshipicon", "", 0, 0);
                             if (this.planets[k].deposits[i12].hidden[Level.myRace])
                             {
-                                colouredUIElement2 = new ColouredUIElement("", "unknowndepositicon", "", 0, 0);
+                                icon = new ColouredUIElement("", "unknowndepositicon", "", 0, 0);
                             }
-                            colouredUIElement2.tag = new Deposit(Deposit.DepositType.CrashedShip, -1, null, null);
-                            list3[num % 6] = colouredUIElement2;
-                            num++;
+                            icon.tag = new Deposit(Deposit.DepositType.CrashedShip, -1, null, null);
+                            ruinIcons[slot % 6] = icon;
+                            slot++;
                             continue;
                         }
                         // Excavated ruins and ships stay in the column but are drawn greyed out.
                         // They are counted with the same slot counter as unexcavated ones.
                         if (this.planets[k].deposits[i12].type == Deposit.DepositType.ExcavatedRuins)
                         {
-                            ColouredUIElement colouredUIElement3 = new ColouredUIElement("", "ancientruinsicon", "", 0, 0);
+                            ColouredUIElement icon = new ColouredUIElement("", "ancientruinsicon", "", 0, 0);
                             if (this.planets[k].deposits[i12].hidden[Level.myRace])
                             {
-                                colouredUIElement3 = new ColouredUIElement("", "unknowndepositicon", "", 0, 0);
+                                icon = new ColouredUIElement("", "unknowndepositicon", "", 0, 0);
                             }
-                            colouredUIElement3.tag = new Deposit(Deposit.DepositType.ExcavatedRuins, -1, null, null);
-                            colouredUIElement3.grayedOut = true;
-                            list3[num % 6] = colouredUIElement3;
-                            num++;
+                            icon.tag = new Deposit(Deposit.DepositType.ExcavatedRuins, -1, null, null);
+                            icon.grayedOut = true;
+                            ruinIcons[slot % 6] = icon;
+                            slot++;
                         }
                         else if (this.planets[k].deposits[i12].type == Deposit.DepositType.ExcavatedRuins2)
                         {
-                            ColouredUIElement colouredUIElement4 = new ColouredUIElement("", "ancientruinsicon", "", 0, 0);
+                            ColouredUIElement icon = new ColouredUIElement("", "ancientruinsicon", "", 0, 0);
                             if (this.planets[k].deposits[i12].hidden[Level.myRace])
                             {
-                                colouredUIElement4 = new ColouredUIElement("", "unknowndepositicon", "", 0, 0);
+                                icon = new ColouredUIElement("", "unknowndepositicon", "", 0, 0);
                             }
-                            colouredUIElement4.tag = new Deposit(Deposit.DepositType.ExcavatedRuins2, -1, null, null);
-                            colouredUIElement4.grayedOut = true;
-                            list3[num % 6] = colouredUIElement4;
-                            num++;
+                            icon.tag = new Deposit(Deposit.DepositType.ExcavatedRuins2, -1, null, null);
+                            icon.grayedOut = true;
+                            ruinIcons[slot % 6] = icon;
+                            slot++;
                         }
                         else if (this.planets[k].deposits[i12].type == Deposit.DepositType.ExcavatedShip)
                         {
-                            ColouredUIElement colouredUIElement5 = new ColouredUIElement("", "crashedshipicon", "", 0, 0);
+                            ColouredUIElement icon = new ColouredUIElement("", "crashedshipicon", "", 0, 0);
                             if (this.planets[k].deposits[i12].hidden[Level.myRace])
                             {
-                                colouredUIElement5 = new ColouredUIElement("", "unknowndepositicon", "", 0, 0);
+                                icon = new ColouredUIElement("", "unknowndepositicon", "", 0, 0);
                             }
-                            colouredUIElement5.tag = new Deposit(Deposit.DepositType.ExcavatedShip, -1, null, null);
-                            colouredUIElement5.grayedOut = true;
-                            list3[num % 6] = colouredUIElement5;
-                            num++;
+                            icon.tag = new Deposit(Deposit.DepositType.ExcavatedShip, -1, null, null);
+                            icon.grayedOut = true;
+                            ruinIcons[slot % 6] = icon;
+                            slot++;
                         }
                     }
                 }
@@ -487,60 +487,54 @@ namespace Predestination
                     // Before generation, only the ruins and crashedship counts are known. Each
                     // counted item is shown as an unknown deposit, with ruins placed first and
                     // then wrecks, sharing the same wrapping slot counter.
-                    int num2 = 0;
+                    int slot = 0;
                     for (int i13 = 0; i13 < this.planets[k].ruins; i13++)
                     {
-                        ColouredUIElement colouredUIElement6 = new ColouredUIElement("", "unknowndepositicon", "", 0, 0);
-                        colouredUIElement6.tag = new Deposit(Deposit.DepositType.AncientRuins, -1, null, null);
-                        list3[num2 % 6] = colouredUIElement6;
-                        num2++;
+                        ColouredUIElement icon = new ColouredUIElement("", "unknowndepositicon", "", 0, 0);
+                        icon.tag = new Deposit(Deposit.DepositType.AncientRuins, -1, null, null);
+                        ruinIcons[slot % 6] = icon;
+                        slot++;
                     }
                     for (int i14 = 0; i14 < this.planets[k].crashedship; i14++)
                     {
-                        ColouredUIElement colouredUIElement7 = new ColouredUIElement("", "unknowndepositicon", "", 0, 0);
-                        colouredUIElement7.tag = new Deposit(Deposit.DepositType.CrashedShip, -1, null, null);
-                        list3[num2 % 6] = colouredUIElement7;
-                        num2++;
+                        ColouredUIElement icon = new ColouredUIElement("", "unknowndepositicon", "", 0, 0);
+                        icon.tag = new Deposit(Deposit.DepositType.CrashedShip, -1, null, null);
+                        ruinIcons[slot % 6] = icon;
+                        slot++;
                     }
                 }
-                this.planetRuins.Add(list3);
+                this.planetRuins.Add(ruinIcons);
                 // The planet image comes from the tooltip's icon table, indexed by the current
                 // environment type rather than the original one.
-                ColouredUIElement colouredUIElement8 = new ColouredUIElement(MainUI.tooltips.tooltip.planetIcons[(int)this.planets[k].environmentType], new Rectangle(0, 0, 0, 0));
-                bool flag = false;
+                ColouredUIElement planetImage = new ColouredUIElement(MainUI.tooltips.tooltip.planetIcons[(int)this.planets[k].environmentType], new Rectangle(0, 0, 0, 0));
+                bool fleetAtStar = false;
                 // Looks for any fleet of the player's race that has stopped at this planet's star.
                 // Fleets that are still moving do not count.
                 for (int i15 = 0; i15 < Level.fleets.Count; i15++)
                 {
                     if (Level.fleets[i15].owner == Level.myRace && !Level.fleets[i15].moving && Level.fleets[i15].startStar == this.planets[k].parentStar.starNumber)
                     {
-                        flag = true;
+                        fleetAtStar = true;
                     }
                 }
                 // The image is greyed when the player neither owns the planet, has spies on it,
                 // nor has a stopped fleet in the system. Draw clears grayedOut every frame, so
                 // this value only lasts until the first draw.
-                if (this.planets[k].owner != Level.myRace && this.planets[k].spiesInstalled[Level.myRace].Count <= 0 && !flag)
+                if (this.planets[k].owner != Level.myRace && this.planets[k].spiesInstalled[Level.myRace].Count <= 0 && !fleetAtStar)
                 {
-                    colouredUIElement8.grayedOut = true;
+                    planetImage.grayedOut = true;
                 }
-                colouredUIElement8.tag = this.planets[k];
-                this.planetImages.Add(colouredUIElement8);
-                ColouredUIElement colouredUIElement9 = new ColouredUIElement("RadialMenus\\Planet Scan Button", 0, 0);
-                this.planetSurvey.Add(colouredUIElement9);
-                ColouredUIElement colouredUIElement10 = new ColouredUIElement("RadialMenus\\Planet Spy Button", 0, 0);
-                this.planetSpy.Add(colouredUIElement10);
-                ColouredUIElement colouredUIElement11 = new ColouredUIElement("RadialMenus\\Planet Colonise Button", 0, 0);
-                this.planetColony.Add(colouredUIElement11);
+                planetImage.tag = this.planets[k];
+                this.planetImages.Add(planetImage);
+                this.planetSurvey.Add(new ColouredUIElement("RadialMenus\\Planet Scan Button", 0, 0));
+                this.planetSpy.Add(new ColouredUIElement("RadialMenus\\Planet Spy Button", 0, 0));
+                this.planetColony.Add(new ColouredUIElement("RadialMenus\\Planet Colonise Button", 0, 0));
                 // The ships-in-system and claim icons start with the blueprint image.
                 // UpdatePlanetDispatchIcons later swaps the claim icon's image for the claiming
                 // race's hex.
-                ColouredUIElement colouredUIElement12 = new ColouredUIElement("RadialMenus\\Blueprint Button", 0, 0);
-                this.planetShipsInSystem.Add(colouredUIElement12);
-                ColouredUIElement colouredUIElement13 = new ColouredUIElement("RadialMenus\\Blueprint Button", 0, 0);
-                this.planetClaimIcon.Add(colouredUIElement13);
-                ColouredUIElement colouredUIElement14 = new ColouredUIElement("RadialMenus\\Planet Scan Button", 0, 0);
-                this.planetSurveyShipInOrbit.Add(colouredUIElement14);
+                this.planetShipsInSystem.Add(new ColouredUIElement("RadialMenus\\Blueprint Button", 0, 0));
+                this.planetClaimIcon.Add(new ColouredUIElement("RadialMenus\\Blueprint Button", 0, 0));
+                this.planetSurveyShipInOrbit.Add(new ColouredUIElement("RadialMenus\\Planet Scan Button", 0, 0));
             }
             // The offset is saved before rebuilding and restored just before BuildScrollbar. This
             // keeps a routine refresh from jumping the list back to the top.
@@ -568,39 +562,39 @@ namespace Predestination
         {
             for (int i = 0; i < this.planets.Count; i++)
             {
-                bool flag = Star.CheckForShipsInOrbit(this.planets[i].parentStar.starNumber, Level.myRace);
-                bool flag2 = GalaxyScreen.instance.CanSendShipTo3DCoordinates(this.planets[i].parentStar.StarPosition, Level.myRace);
-                bool flag3 = Star.CheckForSurveyShipsAvailable(this.planets[i].parentStar.starNumber, Level.myRace);
-                bool flag4 = this.planets[i].surveyShipInOrbit != null;
-                bool flag5 = this.planets[i].explorationPercentage[Level.myRace] >= 1f;
-                bool flag6 = Star.SurveyShipAlreadySentToPlanet(this.planets[i].parentStar.starNumber, this.planets[i].planetNumber, Level.myRace);
-                bool flag7 = this.planets[i].colonies.Count > 0;
+                bool shipsInOrbit = Star.CheckForShipsInOrbit(this.planets[i].parentStar.starNumber, Level.myRace);
+                bool reachable = GalaxyScreen.instance.CanSendShipTo3DCoordinates(this.planets[i].parentStar.StarPosition, Level.myRace);
+                bool surveyShipAvailable = Star.CheckForSurveyShipsAvailable(this.planets[i].parentStar.starNumber, Level.myRace);
+                bool surveyShipInOrbit = this.planets[i].surveyShipInOrbit != null;
+                bool fullyExplored = this.planets[i].explorationPercentage[Level.myRace] >= 1f;
+                bool surveyShipSent = Star.SurveyShipAlreadySentToPlanet(this.planets[i].parentStar.starNumber, this.planets[i].planetNumber, Level.myRace);
+                bool hasColonies = this.planets[i].colonies.Count > 0;
                 // A null spiesInstalled counts as still under the spy limit.
-                bool flag8 = this.planets[i].spiesInstalled == null || this.planets[i].spiesInstalled[Level.myRace].Count < Level.races[Level.myRace].spyLimit;
-                bool flag9 = Star.CheckForColonyShipsAvailable(this.planets[i].parentStar.starNumber, Level.myRace);
-                bool flag10 = Level.races[Level.myRace].environmentsCanPlaceColonyInReal.Contains(this.planets[i].environmentType);
-                bool flag11 = Star.ColonyShipAlreadySentToPlanet(this.planets[i].parentStar.starNumber, this.planets[i].planetNumber, Level.myRace);
-                bool flag12 = Star.SpyPodsAlreadySentToPlanet(this.planets[i].parentStar.starNumber, this.planets[i].planetNumber, Level.myRace);
-                bool flag13 = Star.CheckForSpyShipsAvailable(this.planets[i].parentStar.starNumber, Level.myRace);
+                bool underSpyLimit = this.planets[i].spiesInstalled == null || this.planets[i].spiesInstalled[Level.myRace].Count < Level.races[Level.myRace].spyLimit;
+                bool colonyShipAvailable = Star.CheckForColonyShipsAvailable(this.planets[i].parentStar.starNumber, Level.myRace);
+                bool habitable = Level.races[Level.myRace].environmentsCanPlaceColonyInReal.Contains(this.planets[i].environmentType);
+                bool colonyShipSent = Star.ColonyShipAlreadySentToPlanet(this.planets[i].parentStar.starNumber, this.planets[i].planetNumber, Level.myRace);
+                bool spyPodsSent = Star.SpyPodsAlreadySentToPlanet(this.planets[i].parentStar.starNumber, this.planets[i].planetNumber, Level.myRace);
+                bool spyShipAvailable = Star.CheckForSpyShipsAvailable(this.planets[i].parentStar.starNumber, Level.myRace);
                 // Survey is offered only when the system can be reached, a survey ship is
                 // available, none is in orbit, none has already been sent, and the planet is not
                 // fully explored. Full exploration means explorationPercentage of at least 1.
-                bool flag14 = flag2 && flag3 && !flag4 && !flag5 && !flag6;
+                bool canSurvey = reachable && surveyShipAvailable && !surveyShipInOrbit && !fullyExplored && !surveyShipSent;
                 // Spying needs a reachable system, room under the race's spy limit, at least one
                 // colony on the planet, an owner other than the player, no spy pods already sent,
                 // and an available spy ship.
-                bool flag15 = flag2 && flag8 && flag7 && this.planets[i].owner != Level.myRace && !flag12 && flag13;
+                bool canSpy = reachable && underSpyLimit && hasColonies && this.planets[i].owner != Level.myRace && !spyPodsSent && spyShipAvailable;
                 // The colony button needs a reachable system, an available colony ship, no
                 // existing colonies and no colony ship already sent. It also requires the planet's
                 // environment to be listed in environmentsCanPlaceColonyInReal.
-                bool flag16 = flag2 && flag9 && !flag7 && flag10 && !flag11;
-                this.planetSurvey[i].grayedOut = !flag14;
-                this.planetSpy[i].grayedOut = !flag15;
-                this.planetColony[i].grayedOut = !flag16;
-                this.planetShipsInSystem[i].grayedOut = !flag;
+                bool canColonise = reachable && colonyShipAvailable && !hasColonies && habitable && !colonyShipSent;
+                this.planetSurvey[i].grayedOut = !canSurvey;
+                this.planetSpy[i].grayedOut = !canSpy;
+                this.planetColony[i].grayedOut = !canColonise;
+                this.planetShipsInSystem[i].grayedOut = !shipsInOrbit;
                 // The survey-underway icon shows both while a survey ship is on its way and while
                 // one is in orbit.
-                this.planetSurveyShipInOrbit[i].grayedOut = !(flag6 || flag4);
+                this.planetSurveyShipInOrbit[i].grayedOut = !(surveyShipSent || surveyShipInOrbit);
                 this.planetClaimIcon[i].grayedOut = true;
                 // A negative starClaim means the system is unclaimed. Any claim shows the claiming
                 // race's small hex image.
@@ -620,75 +614,75 @@ namespace Predestination
         /// </summary>
         private void ReOrderPlanetList(PlanetExploreWindow.PlanetExploreOrdering order)
         {
-            List<Planet> list = new List<Planet>();
-            List<ColouredUIElement> list2 = new List<ColouredUIElement>();
-            List<List<ColouredUIElement>> list3 = new List<List<ColouredUIElement>>();
-            List<List<ColouredUIElement>> list4 = new List<List<ColouredUIElement>>();
-            List<List<ColouredUIElement>> list5 = new List<List<ColouredUIElement>>();
-            List<ColouredUIElement> list6 = new List<ColouredUIElement>();
-            List<ColouredUIElement> list7 = new List<ColouredUIElement>();
-            List<ColouredUIElement> list8 = new List<ColouredUIElement>();
-            List<ColouredUIElement> list9 = new List<ColouredUIElement>();
-            List<ColouredUIElement> list10 = new List<ColouredUIElement>();
-            List<ColouredUIElement> list11 = new List<ColouredUIElement>();
-            List<ColouredUIElement> list12 = new List<ColouredUIElement>();
+            List<Planet> sortedPlanets = new List<Planet>();
+            List<ColouredUIElement> sortedImages = new List<ColouredUIElement>();
+            List<List<ColouredUIElement>> sortedOre = new List<List<ColouredUIElement>>();
+            List<List<ColouredUIElement>> sortedFood = new List<List<ColouredUIElement>>();
+            List<List<ColouredUIElement>> sortedRuins = new List<List<ColouredUIElement>>();
+            List<ColouredUIElement> sortedSpecial = new List<ColouredUIElement>();
+            List<ColouredUIElement> sortedShipsInSystem = new List<ColouredUIElement>();
+            List<ColouredUIElement> sortedSurvey = new List<ColouredUIElement>();
+            List<ColouredUIElement> sortedSurveyShipInOrbit = new List<ColouredUIElement>();
+            List<ColouredUIElement> sortedSpy = new List<ColouredUIElement>();
+            List<ColouredUIElement> sortedClaimIcon = new List<ColouredUIElement>();
+            List<ColouredUIElement> sortedColony = new List<ColouredUIElement>();
             for (int i = 0; i < this.planets.Count; i++)
             {
-                int num = 0;
+                int insertAt = 0;
                 if (order == Predestination.PlanetExploreWindow.PlanetExploreOrdering.Name)
                 {
-                    for (int j = 0; j < list.Count; j++)
+                    for (int j = 0; j < sortedPlanets.Count; j++)
                     {
                         // Ascending, case-insensitive name order. A name equal to an
                         // already-placed one goes after it.
-                        if (string.Compare(list[j].name.ToLowerInvariant(), this.planets[i].name.ToLowerInvariant()) <= 0)
+                        if (string.Compare(sortedPlanets[j].name.ToLowerInvariant(), this.planets[i].name.ToLowerInvariant()) <= 0)
                         {
-                            num = j + 1;
+                            insertAt = j + 1;
                         }
                     }
                 }
                 if (order == Predestination.PlanetExploreWindow.PlanetExploreOrdering.Owner)
                 {
-                    for (int k = 0; k < list.Count; k++)
+                    for (int k = 0; k < sortedPlanets.Count; k++)
                     {
                         // Descending owner index. The highest owner comes first and unowned
                         // planets (negative owner) come last. For example, owners 2, -1 and 0
                         // become 2, 0, -1.
-                        if (list[k].owner > this.planets[i].owner)
+                        if (sortedPlanets[k].owner > this.planets[i].owner)
                         {
-                            num = k + 1;
+                            insertAt = k + 1;
                         }
                     }
                 }
                 if (order == Predestination.PlanetExploreWindow.PlanetExploreOrdering.Minerals)
                 {
-                    for (int l = 0; l < list.Count; l++)
+                    for (int l = 0; l < sortedPlanets.Count; l++)
                     {
                         // Minerals, organics and size all sort descending, so the highest roll or
                         // size class comes first.
-                        if (list[l].mineralRoll > this.planets[i].mineralRoll)
+                        if (sortedPlanets[l].mineralRoll > this.planets[i].mineralRoll)
                         {
-                            num = l + 1;
+                            insertAt = l + 1;
                         }
                     }
                 }
                 if (order == Predestination.PlanetExploreWindow.PlanetExploreOrdering.Organics)
                 {
-                    for (int m = 0; m < list.Count; m++)
+                    for (int m = 0; m < sortedPlanets.Count; m++)
                     {
-                        if (list[m].foodRoll > this.planets[i].foodRoll)
+                        if (sortedPlanets[m].foodRoll > this.planets[i].foodRoll)
                         {
-                            num = m + 1;
+                            insertAt = m + 1;
                         }
                     }
                 }
                 if (order == Predestination.PlanetExploreWindow.PlanetExploreOrdering.Size)
                 {
-                    for (int n = 0; n < list.Count; n++)
+                    for (int n = 0; n < sortedPlanets.Count; n++)
                     {
-                        if (list[n].sizeClass > this.planets[i].sizeClass)
+                        if (sortedPlanets[n].sizeClass > this.planets[i].sizeClass)
                         {
-                            num = n + 1;
+                            insertAt = n + 1;
                         }
                     }
                 }
@@ -697,10 +691,10 @@ namespace Predestination
                 // crashedship.
                 if (order == Predestination.PlanetExploreWindow.PlanetExploreOrdering.Technology)
                 {
-                    for (int num2 = 0; num2 < list.Count; num2++)
+                    for (int j = 0; j < sortedPlanets.Count; j++)
                     {
-                        int num3 = 0;
-                        int num4 = 0;
+                        int ownTechCount = 0;
+                        int placedTechCount = 0;
                         // Only this planet's generated flag chooses the counting method, and both
                         // sides of the comparison are counted that way.
                         if (this.planets[i].generated)
@@ -709,104 +703,104 @@ namespace Predestination
                             {
                                 if (current.type == Deposit.DepositType.AncientRuins || current.type == Deposit.DepositType.CrashedShip || current.type == Deposit.DepositType.ExcavatedRuins || current.type == Deposit.DepositType.ExcavatedRuins2 || current.type == Deposit.DepositType.ExcavatedShip)
                                 {
-                                    num3++;
+                                    ownTechCount++;
                                 }
                             }
-                            foreach (Deposit current2 in list[num2].deposits)
+                            foreach (Deposit current2 in sortedPlanets[j].deposits)
                             {
                                 if (current2.type == Deposit.DepositType.AncientRuins || current2.type == Deposit.DepositType.CrashedShip || current2.type == Deposit.DepositType.ExcavatedRuins || current2.type == Deposit.DepositType.ExcavatedRuins2 || current2.type == Deposit.DepositType.ExcavatedShip)
                                 {
-                                    num4++;
+                                    placedTechCount++;
                                 }
                             }
                         }
                         else
                         {
-                            num3 = this.planets[i].crashedship + this.planets[i].ruins;
-                            num4 = list[num2].crashedship + list[num2].ruins;
+                            ownTechCount = this.planets[i].crashedship + this.planets[i].ruins;
+                            placedTechCount = sortedPlanets[j].crashedship + sortedPlanets[j].ruins;
                         }
-                        if (num3 < num4)
+                        if (ownTechCount < placedTechCount)
                         {
-                            num = num2 + 1;
+                            insertAt = j + 1;
                         }
                     }
                 }
                 if (order == Predestination.PlanetExploreWindow.PlanetExploreOrdering.Special)
                 {
-                    for (int num5 = 0; num5 < list.Count; num5++)
+                    for (int j = 0; j < sortedPlanets.Count; j++)
                     {
-                        // list6 is the special list being built in step with list. A planet goes
+                        // sortedSpecial is the special list being built in step with sortedPlanets. A planet goes
                         // after the last already-placed planet that has a special.
-                        if (list6[num5] != null)
+                        if (sortedSpecial[j] != null)
                         {
-                            num = num5 + 1;
+                            insertAt = j + 1;
                         }
                     }
                 }
                 if (order == Predestination.PlanetExploreWindow.PlanetExploreOrdering.Dispatch)
                 {
-                    for (int num6 = 0; num6 < list.Count; num6++)
+                    for (int j = 0; j < sortedPlanets.Count; j++)
                     {
-                        int num7 = 0;
-                        int num8 = 0;
-                        if (!list8[num6].grayedOut)
+                        int placedDispatchCount = 0;
+                        int ownDispatchCount = 0;
+                        if (!sortedSurvey[j].grayedOut)
                         {
-                            num7++;
+                            placedDispatchCount++;
                         }
-                        if (!list10[num6].grayedOut)
+                        if (!sortedSpy[j].grayedOut)
                         {
-                            num7++;
+                            placedDispatchCount++;
                         }
-                        if (!list12[num6].grayedOut)
+                        if (!sortedColony[j].grayedOut)
                         {
-                            num7++;
+                            placedDispatchCount++;
                         }
                         if (!this.planetSurvey[i].grayedOut)
                         {
-                            num8++;
+                            ownDispatchCount++;
                         }
                         if (!this.planetSpy[i].grayedOut)
                         {
-                            num8++;
+                            ownDispatchCount++;
                         }
                         if (!this.planetColony[i].grayedOut)
                         {
-                            num8++;
+                            ownDispatchCount++;
                         }
-                        if (num7 > num8)
+                        if (placedDispatchCount > ownDispatchCount)
                         {
-                            num = num6 + 1;
+                            insertAt = j + 1;
                         }
                     }
                 }
                 // All twelve lists get an insert at the same position, which keeps them aligned.
                 // Leaving out any one would make the icons show against the wrong planet.
-                list2.Insert(num, this.planetImages[i]);
-                list3.Insert(num, this.planetOre[i]);
-                list4.Insert(num, this.planetFood[i]);
-                list5.Insert(num, this.planetRuins[i]);
-                list6.Insert(num, this.planetSpecial[i]);
-                list10.Insert(num, this.planetSpy[i]);
-                list8.Insert(num, this.planetSurvey[i]);
-                list12.Insert(num, this.planetColony[i]);
-                list.Insert(num, this.planets[i]);
-                list7.Insert(num, this.planetShipsInSystem[i]);
-                list9.Insert(num, this.planetSurveyShipInOrbit[i]);
-                list11.Insert(num, this.planetClaimIcon[i]);
+                sortedImages.Insert(insertAt, this.planetImages[i]);
+                sortedOre.Insert(insertAt, this.planetOre[i]);
+                sortedFood.Insert(insertAt, this.planetFood[i]);
+                sortedRuins.Insert(insertAt, this.planetRuins[i]);
+                sortedSpecial.Insert(insertAt, this.planetSpecial[i]);
+                sortedSpy.Insert(insertAt, this.planetSpy[i]);
+                sortedSurvey.Insert(insertAt, this.planetSurvey[i]);
+                sortedColony.Insert(insertAt, this.planetColony[i]);
+                sortedPlanets.Insert(insertAt, this.planets[i]);
+                sortedShipsInSystem.Insert(insertAt, this.planetShipsInSystem[i]);
+                sortedSurveyShipInOrbit.Insert(insertAt, this.planetSurveyShipInOrbit[i]);
+                sortedClaimIcon.Insert(insertAt, this.planetClaimIcon[i]);
             }
             // The sorted copies replace the fields only after every planet has been placed.
-            this.planetImages = list2;
-            this.planetOre = list3;
-            this.planetFood = list4;
-            this.planetRuins = list5;
-            this.planetSpecial = list6;
-            this.planetSpy = list10;
-            this.planetSurvey = list8;
-            this.planetColony = list12;
-            this.planets = list;
-            this.planetShipsInSystem = list7;
-            this.planetSurveyShipInOrbit = list9;
-            this.planetClaimIcon = list11;
+            this.planetImages = sortedImages;
+            this.planetOre = sortedOre;
+            this.planetFood = sortedFood;
+            this.planetRuins = sortedRuins;
+            this.planetSpecial = sortedSpecial;
+            this.planetSpy = sortedSpy;
+            this.planetSurvey = sortedSurvey;
+            this.planetColony = sortedColony;
+            this.planets = sortedPlanets;
+            this.planetShipsInSystem = sortedShipsInSystem;
+            this.planetSurveyShipInOrbit = sortedSurveyShipInOrbit;
+            this.planetClaimIcon = sortedClaimIcon;
         }
 
         /// <summary>
@@ -831,11 +825,11 @@ namespace Predestination
         /// </summary>
         public int HandleInput(bool frommenu)
         {
-            bool flag = MouseHandler.IsButtonPressed(MouseButton.LEFT);
-            bool flag2 = MouseHandler.IsButtonHeld(MouseButton.LEFT);
+            bool leftPressed = MouseHandler.IsButtonPressed(MouseButton.LEFT);
+            bool leftHeld = MouseHandler.IsButtonHeld(MouseButton.LEFT);
             bool released = MouseHandler.IsButtonReleased(MouseButton.LEFT);
-            bool flag3 = MouseHandler.IsButtonPressed(MouseButton.RIGHT);
-            bool flag4 = MouseHandler.IsButtonHeld(MouseButton.RIGHT);
+            bool rightPressed = MouseHandler.IsButtonPressed(MouseButton.RIGHT);
+            bool rightHeld = MouseHandler.IsButtonHeld(MouseButton.RIGHT);
             int mouseX = MouseHandler.GetMouseX();
             int mouseXDelta = MouseHandler.GetMouseXDelta();
             int mouseY = MouseHandler.GetMouseY();
@@ -847,7 +841,7 @@ namespace Predestination
             }
             // Any hover over the window marks the menu as interacted with, so the click does not
             // go on to the galaxy view.
-            if (this.bounds.Contains(mouseX, mouseY) && (flag || flag2 || flag3 || flag4))
+            if (this.bounds.Contains(mouseX, mouseY) && (leftPressed || leftHeld || rightPressed || rightHeld))
             {
                 Shared.interactedWithMenu = true;
             }
@@ -855,51 +849,51 @@ namespace Predestination
             {
                 Shared.interactedWithMenu = true;
             }
-            bool flag5 = false;
-            if (this.nameTab.Contains(mouseX, mouseY) && flag)
+            bool tabClicked = false;
+            if (this.nameTab.Contains(mouseX, mouseY) && leftPressed)
             {
                 this.order = Predestination.PlanetExploreWindow.PlanetExploreOrdering.Name;
-                flag5 = true;
+                tabClicked = true;
             }
-            if (this.ownerTab.Contains(mouseX, mouseY) && flag)
+            if (this.ownerTab.Contains(mouseX, mouseY) && leftPressed)
             {
                 this.order = Predestination.PlanetExploreWindow.PlanetExploreOrdering.Owner;
-                flag5 = true;
+                tabClicked = true;
             }
-            if (this.sizeTab.Contains(mouseX, mouseY) && flag)
+            if (this.sizeTab.Contains(mouseX, mouseY) && leftPressed)
             {
                 this.order = Predestination.PlanetExploreWindow.PlanetExploreOrdering.Size;
-                flag5 = true;
+                tabClicked = true;
             }
-            if (this.mineralsTab.Contains(mouseX, mouseY) && flag)
+            if (this.mineralsTab.Contains(mouseX, mouseY) && leftPressed)
             {
                 this.order = Predestination.PlanetExploreWindow.PlanetExploreOrdering.Minerals;
-                flag5 = true;
+                tabClicked = true;
             }
-            if (this.organicsTab.Contains(mouseX, mouseY) && flag)
+            if (this.organicsTab.Contains(mouseX, mouseY) && leftPressed)
             {
                 this.order = Predestination.PlanetExploreWindow.PlanetExploreOrdering.Organics;
-                flag5 = true;
+                tabClicked = true;
             }
-            if (this.technologyTab.Contains(mouseX, mouseY) && flag)
+            if (this.technologyTab.Contains(mouseX, mouseY) && leftPressed)
             {
                 this.order = Predestination.PlanetExploreWindow.PlanetExploreOrdering.Technology;
-                flag5 = true;
+                tabClicked = true;
             }
-            if (this.specialTab.Contains(mouseX, mouseY) && flag)
+            if (this.specialTab.Contains(mouseX, mouseY) && leftPressed)
             {
                 this.order = Predestination.PlanetExploreWindow.PlanetExploreOrdering.Special;
-                flag5 = true;
+                tabClicked = true;
             }
-            if (this.dispatchTab.Contains(mouseX, mouseY) && flag)
+            if (this.dispatchTab.Contains(mouseX, mouseY) && leftPressed)
             {
                 this.order = Predestination.PlanetExploreWindow.PlanetExploreOrdering.Dispatch;
-                flag5 = true;
+                tabClicked = true;
             }
             // A tab click re-sorts by Name and then by the chosen key, for the same tie-break as a
             // rebuild. It also resets the scroll to the top, since the old offset would point at a
             // different row.
-            if (flag5)
+            if (tabClicked)
             {
                 Sound.Play("button clicked");
                 Shared.interactedWithMenu = true;
@@ -915,22 +909,21 @@ namespace Predestination
                 return 0;
             }
             int elapsedGameTime = Shared.time.ElapsedGameTime.Milliseconds;
-            this.HandleTooltips(mouseX, mouseY, flag, elapsedGameTime);
+            this.HandleTooltips(mouseX, mouseY, leftPressed, elapsedGameTime);
             for (int i = 0; i < this.planets.Count; i++)
             {
                 // Opens the system window on this planet's star, but only while the galaxy screen
                 // is active.
-                if (this.planetShipsInSystem[i].Contains(mouseX, mouseY) && flag && GalaxyScreen.instance.IsActive)
+                if (this.planetShipsInSystem[i].Contains(mouseX, mouseY) && leftPressed && GalaxyScreen.instance.IsActive)
                 {
                     GalaxyScreen.instance.systemWindow.SetStar(this.planets[i].parentStar.starNumber);
                     Sound.Play("button clicked");
                 }
                 // Opening a planet is decided by Star.CanOpenPlanet, not by the image's grayed
                 // state.
-                if (this.planetImages[i].Contains(mouseX, mouseY) && flag)
+                if (this.planetImages[i].Contains(mouseX, mouseY) && leftPressed)
                 {
-                    bool flag6 = Star.CanOpenPlanet(this.planets[i], Level.myRace);
-                    if (flag6)
+                    if (Star.CanOpenPlanet(this.planets[i], Level.myRace))
                     {
                         Sound.Play("button clicked");
                         Shared.interactedWithMenu = true;
@@ -940,21 +933,21 @@ namespace Predestination
                 }
                 // Each dispatch refreshes every row's buttons at once, so the same ship cannot be
                 // sent twice from the list.
-                if (this.planetSurvey[i].Contains(mouseX, mouseY) && flag && !this.planetSurvey[i].grayedOut)
+                if (this.planetSurvey[i].Contains(mouseX, mouseY) && leftPressed && !this.planetSurvey[i].grayedOut)
                 {
                     Sound.Play("button clicked");
                     Shared.interactedWithMenu = true;
                     GalaxyScreen.instance.SendSurveyShipToPlanet(this.planets[i].parentStar.starNumber, this.planets[i].planetNumber, Level.myRace);
                     this.UpdatePlanetDispatchIcons();
                 }
-                if (this.planetSpy[i].Contains(mouseX, mouseY) && flag && !this.planetSpy[i].grayedOut)
+                if (this.planetSpy[i].Contains(mouseX, mouseY) && leftPressed && !this.planetSpy[i].grayedOut)
                 {
                     Sound.Play("button clicked");
                     Shared.interactedWithMenu = true;
                     GalaxyScreen.instance.SendSpyToPlanet(this.planets[i].parentStar.starNumber, this.planets[i].planetNumber, Level.myRace);
                     this.UpdatePlanetDispatchIcons();
                 }
-                if (this.planetColony[i].Contains(mouseX, mouseY) && flag && !this.planetColony[i].grayedOut)
+                if (this.planetColony[i].Contains(mouseX, mouseY) && leftPressed && !this.planetColony[i].grayedOut)
                 {
                     Sound.Play("button clicked");
                     Shared.interactedWithMenu = true;
@@ -962,7 +955,7 @@ namespace Predestination
                     this.UpdatePlanetDispatchIcons();
                 }
             }
-            return base.HandleInput(flag, released, flag3, flag4, flag2, mouseX, mouseY, mouseXDelta, mouseYDelta);
+            return base.HandleInput(leftPressed, released, rightPressed, rightHeld, leftHeld, mouseX, mouseY, mouseXDelta, mouseYDelta);
         }
 
         /// <summary>
@@ -972,7 +965,7 @@ namespace Predestination
         /// </summary>
         private void HandleTooltips(int x, int y, bool click, int elapsed)
         {
-            bool flag = false;
+            bool openTooltip = false;
             // The countdown only runs while tooltipOver still holds last frame's element. The
             // tooltip opens on the frame the timer crosses zero.
             if (this.tooltipOver != null && this.tooltipTimer > 0)
@@ -980,18 +973,18 @@ namespace Predestination
                 this.tooltipTimer -= elapsed;
                 if (this.tooltipTimer <= 0)
                 {
-                    flag = true;
+                    openTooltip = true;
                 }
             }
             // Keeps last frame's hovered element so a change of target can be detected below.
-            ColouredUIElement colouredUIElement = this.tooltipOver;
+            ColouredUIElement previousOver = this.tooltipOver;
             this.tooltipOver = null;
             for (int i = 0; i < this.planetImages.Count; i++)
             {
                 if (this.planetImages[i].Contains(x, y))
                 {
                     this.tooltipOver = this.planetImages[i];
-                    if (flag)
+                    if (openTooltip)
                     {
                         MainUI.tooltips.ForceTooltipOpen(x, y, TooltipWindow.TooltipType.GalaxyTooltipPlanet, "", "", "", this.planetImages[i].tag, this.planetImages[i].bounds, false);
                     }
@@ -1002,7 +995,7 @@ namespace Predestination
                 if (this.planetSpecial[j] != null && this.planetSpecial[j].Contains(x, y))
                 {
                     this.tooltipOver = this.planetSpecial[j];
-                    if (flag)
+                    if (openTooltip)
                     {
                         MainUI.tooltips.ForceTooltipOpen(x, y, TooltipWindow.TooltipType.PlanetTooltipDeposit, "", "", "", this.planetSpecial[j].tag, this.planetSpecial[j].bounds, true);
                     }
@@ -1013,7 +1006,7 @@ namespace Predestination
                 if (this.planetSurvey[k] != null && this.planetSurvey[k].Contains(x, y))
                 {
                     this.tooltipOver = this.planetSurvey[k];
-                    if (flag)
+                    if (openTooltip)
                     {
                         MainUI.tooltips.ForceTooltipOpen(x, y, TooltipWindow.TooltipType.TextIcon, "Survey Planet", "Send the nearest Survey Ship to scan this planet from orbit.", "", this.planetSurvey[k].whiteImage, this.planetSurvey[k].bounds, true);
                     }
@@ -1024,7 +1017,7 @@ namespace Predestination
                 if (this.planetShipsInSystem[l] != null && this.planetShipsInSystem[l].Contains(x, y))
                 {
                     this.tooltipOver = this.planetShipsInSystem[l];
-                    if (flag)
+                    if (openTooltip)
                     {
                         MainUI.tooltips.ForceTooltipOpen(x, y, TooltipWindow.TooltipType.TextIcon, "Ships in System", "You have ships in this system and can view this planet in the Planet Screen.", "", this.planetShipsInSystem[l].whiteImage, this.planetShipsInSystem[l].bounds, true);
                     }
@@ -1035,7 +1028,7 @@ namespace Predestination
                 if (this.planetSurveyShipInOrbit[i2] != null && this.planetSurveyShipInOrbit[i2].Contains(x, y))
                 {
                     this.tooltipOver = this.planetSurveyShipInOrbit[i2];
-                    if (flag)
+                    if (openTooltip)
                     {
                         MainUI.tooltips.ForceTooltipOpen(x, y, TooltipWindow.TooltipType.TextIcon, "Survey Underway", "An orbital survey of this planet is currently underway.", "", this.planetSurveyShipInOrbit[i2].whiteImage, this.planetSurveyShipInOrbit[i2].bounds, true);
                     }
@@ -1051,7 +1044,7 @@ namespace Predestination
                     if (this.planets[i3].parentStar.starClaim >= 0)
                     {
                         string properName = Level.races[this.planets[i3].parentStar.starClaim].properName;
-                        if (flag)
+                        if (openTooltip)
                         {
                             MainUI.tooltips.ForceTooltipOpen(x, y, TooltipWindow.TooltipType.TextIcon, "System Claimed", "This planet is in a star system claimed by " + properName + ".", "", this.planetClaimIcon[i3].whiteImage, this.planetClaimIcon[i3].bounds, true);
                         }
@@ -1063,7 +1056,7 @@ namespace Predestination
                 if (this.planetSpy[i4] != null && this.planetSpy[i4].Contains(x, y))
                 {
                     this.tooltipOver = this.planetSpy[i4];
-                    if (flag)
+                    if (openTooltip)
                     {
                         MainUI.tooltips.ForceTooltipOpen(x, y, TooltipWindow.TooltipType.TextIcon, "Infiltrate Planet", "Send the nearest ship with a Spy Module to install a spy on the planet.", "", this.planetSpy[i4].whiteImage, this.planetSpy[i4].bounds, true);
                     }
@@ -1074,7 +1067,7 @@ namespace Predestination
                 if (this.planetColony[i5] != null && this.planetColony[i5].Contains(x, y))
                 {
                     this.tooltipOver = this.planetColony[i5];
-                    if (flag)
+                    if (openTooltip)
                     {
                         MainUI.tooltips.ForceTooltipOpen(x, y, TooltipWindow.TooltipType.TextIcon, "Colonise Planet", "Send the nearest Colony Ship to colonise this planet.", "", this.planetColony[i5].whiteImage, this.planetColony[i5].bounds, true);
                     }
@@ -1089,7 +1082,7 @@ namespace Predestination
                         if (this.planetOre[i6][i7] != null && this.planetOre[i6][i7].Contains(x, y))
                         {
                             this.tooltipOver = this.planetOre[i6][i7];
-                            if (flag)
+                            if (openTooltip)
                             {
                                 MainUI.tooltips.ForceTooltipOpen(x, y, TooltipWindow.TooltipType.PlanetTooltipDeposit, "", "", "", this.planetOre[i6][i7].tag, this.planetOre[i6][i7].bounds, true);
                             }
@@ -1106,7 +1099,7 @@ namespace Predestination
                         if (this.planetFood[i8][i9] != null && this.planetFood[i8][i9].Contains(x, y))
                         {
                             this.tooltipOver = this.planetFood[i8][i9];
-                            if (flag)
+                            if (openTooltip)
                             {
                                 MainUI.tooltips.ForceTooltipOpen(x, y, TooltipWindow.TooltipType.PlanetTooltipDeposit, "", "", "", this.planetFood[i8][i9].tag, this.planetFood[i8][i9].bounds, true);
                             }
@@ -1123,7 +1116,7 @@ namespace Predestination
                         if (this.planetRuins[i10][i11] != null && this.planetRuins[i10][i11].Contains(x, y))
                         {
                             this.tooltipOver = this.planetRuins[i10][i11];
-                            if (flag)
+                            if (openTooltip)
                             {
                                 MainUI.tooltips.ForceTooltipOpen(x, y, TooltipWindow.TooltipType.PlanetTooltipDeposit, "", "", "", this.planetRuins[i10][i11].tag, this.planetRuins[i10][i11].bounds, true);
                             }
@@ -1137,7 +1130,7 @@ namespace Predestination
             }
             // Hovering nothing, or moving to a different element, closes any open tooltip and
             // restarts the full delay.
-            if (this.tooltipOver == null || this.tooltipOver != colouredUIElement)
+            if (this.tooltipOver == null || this.tooltipOver != previousOver)
             {
                 if (MainUI.tooltips.opened)
                 {
@@ -1171,15 +1164,14 @@ namespace Predestination
                 base.Draw(white, uiColour);
                 return;
             }
-            float num = alphap;
-            Color white2 = new Color(white.ToVector4() * new Vector4(1f, 1f, 1f, num));
-            Color uiColour2 = new Color(uiColour.ToVector4() * new Vector4(1f, 1f, 1f, num));
-            Color white3 = new Color(0.7f, 0.7f, 0.7f, 0.7f * num);
+            Color white2 = new Color(white.ToVector4() * new Vector4(1f, 1f, 1f, alphap));
+            Color uiColour2 = new Color(uiColour.ToVector4() * new Vector4(1f, 1f, 1f, alphap));
+            Color white3 = new Color(0.7f, 0.7f, 0.7f, 0.7f * alphap);
             // The UI colour is replaced by the alpha-scaled white, so the panel is drawn untinted.
             uiColour2 = white2;
             base.Draw(white2, uiColour2);
-            // num2 is the base layout unit, 10 scaled pixels. Most row sizes are multiples of it.
-            int num2 = (int)(10f * Shared.uiScale);
+            // unit is the base layout unit, 10 scaled pixels. Most row sizes are multiples of it.
+            int unit = (int)(10f * Shared.uiScale);
             // The mask bounds are recomputed every frame so the list follows the colonies menu as
             // it moves or animates.
             this.modulePanelMask.bounds = new Rectangle(MainUI.coloniesMenu.panels[0].bounds.X, MainUI.coloniesMenu.panels[0].bounds.Y + this.header.bounds.Height, this.dispatchTab.bounds.Width * 8, MainUI.coloniesMenu.panels[0].bounds.Height - this.header.bounds.Height);
@@ -1239,7 +1231,7 @@ namespace Predestination
             this.sizeTab.Draw(white2, white2, 0);
             this.specialTab.Draw(white2, white2, 0);
             this.technologyTab.Draw(white2, white2, 0);
-            int num3 = (int)(Shared.uiScale * 38f);
+            int iconSize = (int)(Shared.uiScale * 38f);
             // The list is built lazily on the first draw when no refresh has been called.
             if (this.planets == null)
             {
@@ -1249,7 +1241,7 @@ namespace Predestination
             {
                 int x = this.modulePanelMask.bounds.X;
                 // Rows start two units below the mask top and move up by the scroll offset.
-                int num4 = this.modulePanelMask.bounds.Y + num2 * 2 - this.scrollbar.moduleListScrollOffset;
+                int rowY = this.modulePanelMask.bounds.Y + unit * 2 - this.scrollbar.moduleListScrollOffset;
                 ColouredUIElement.ResetScrollbar();
                 for (int i = 0; i < this.planets.Count; i++)
                 {
@@ -1258,57 +1250,57 @@ namespace Predestination
                     // The image's grayed state from the rebuild is cleared here, so every row's
                     // planet is drawn at full brightness.
                     this.planetImages[i].grayedOut = false;
-                    this.planetImages[i].bounds = new Rectangle(x + num2 - num2 / 2, num4 - num2 / 2, num2 * 10 + num2 / 1, num2 * 10 + num2 / 1);
+                    this.planetImages[i].bounds = new Rectangle(x + unit - unit / 2, rowY - unit / 2, unit * 10 + unit / 1, unit * 10 + unit / 1);
                     Rectangle bounds = this.planetImages[i].bounds;
-                    Color color2 = new Color(new Vector4(SunRenderer.GetPlanetColour(this.planets[i].parentStar, this.planets[i].planetNumber), 1f * num));
+                    Color color2 = new Color(new Vector4(SunRenderer.GetPlanetColour(this.planets[i].parentStar, this.planets[i].planetNumber), 1f * alphap));
                     if (this.planets[i].owner >= 0)
                     {
-                        color2 = new Color(new Vector4(SunRenderer.GetPlanetColour(this.planets[i].parentStar, this.planets[i].planetNumber), (0.25f + 0.5f * Shared.pulse) * num));
+                        color2 = new Color(new Vector4(SunRenderer.GetPlanetColour(this.planets[i].parentStar, this.planets[i].planetNumber), (0.25f + 0.5f * Shared.pulse) * alphap));
                     }
-                    int num5 = num2;
+                    int haloSize = unit;
                     // The halo grows from one unit to two only when hovering a planet that can be
                     // opened from here. That means ships in the system, a survey under way, or a
                     // planet the player owns.
                     if (bounds.Contains(MouseHandler.x, MouseHandler.y) && (!this.planetShipsInSystem[i].grayedOut || !this.planetSurveyShipInOrbit[i].grayedOut || this.planets[i].owner == Level.myRace))
                     {
-                        num5 = num2 * 2;
+                        haloSize = unit * 2;
                     }
                     // Two fuzzy layers make the halo. The outer one is tinted with the star's
                     // planet colour and pulses for owned planets. The inner black one is half the
                     // size.
-                    bounds = new Rectangle(x + num2 - num5 / 2, num4 - num5 / 2, num2 * 10 + num5, num2 * 10 + num5);
+                    bounds = new Rectangle(x + unit - haloSize / 2, rowY - haloSize / 2, unit * 10 + haloSize, unit * 10 + haloSize);
                     SpriteBatchXNA.Draw(this.planetIconFuzzy, bounds, color2);
-                    color2 = new Color(0f, 0f, 0f, num);
-                    bounds = new Rectangle(x + num2 - num5 / 4, num4 - num5 / 4, num2 * 10 + num5 / 2, num2 * 10 + num5 / 2);
+                    color2 = new Color(0f, 0f, 0f, alphap);
+                    bounds = new Rectangle(x + unit - haloSize / 4, rowY - haloSize / 4, unit * 10 + haloSize / 2, unit * 10 + haloSize / 2);
                     SpriteBatchXNA.Draw(this.planetIconFuzzy, bounds, color2);
-                    color2 = new Color(0.3f, 0.3f, 0.3f, num);
-                    this.planetImages[i].bounds = new Rectangle(x + num2, num4, num2 * 10, num2 * 10);
+                    color2 = new Color(0.3f, 0.3f, 0.3f, alphap);
+                    this.planetImages[i].bounds = new Rectangle(x + unit, rowY, unit * 10, unit * 10);
                     this.planetImages[i].Draw(color2, color2, 0);
                     // The scan fill is drawn from the bottom up. At 0.4 on a 100-pixel image the
                     // bottom 40 pixels are shown, offset 60 from the top. The source rectangle
                     // uses the same proportion so the texture is cropped, not squashed.
-                    float num6 = this.planets[i].explorationPercentage[Level.myRace];
-                    int height = (int)(num6 * (float)this.planetImages[i].bounds.Height);
-                    int y = (int)((1f - num6) * (float)this.planetImages[i].bounds.Height);
+                    float explored = this.planets[i].explorationPercentage[Level.myRace];
+                    int height = (int)(explored * (float)this.planetImages[i].bounds.Height);
+                    int y = (int)((1f - explored) * (float)this.planetImages[i].bounds.Height);
                     Rectangle destinationRectangle = new Rectangle(this.planetImages[i].bounds.Left, this.planetImages[i].bounds.Y + y, this.planetImages[i].bounds.Width, height);
-                    int height2 = (int)(num6 * (float)this.planetImages[i].whiteImage.Height);
-                    int y2 = (int)((1f - num6) * (float)this.planetImages[i].whiteImage.Height);
+                    int height2 = (int)(explored * (float)this.planetImages[i].whiteImage.Height);
+                    int y2 = (int)((1f - explored) * (float)this.planetImages[i].whiteImage.Height);
                     Rectangle value = new Rectangle(0, y2, this.planetImages[i].whiteImage.Width, height2);
                     SpriteBatchXNA.Draw(this.planetImages[i].whiteImage, destinationRectangle, new Rectangle?(value), white2);
                     // While a scan is partly done, a scan line and the rounded percentage are
                     // shown, for example 0.456 shows as 46%. At exactly 0 a question mark is
                     // shown, and a finished scan shows neither.
-                    if (num6 > 0f && num6 < 1f)
+                    if (explored > 0f && explored < 1f)
                     {
-                        SpriteBatchXNA.DrawLineWithGraphic(new Vector2((float)(destinationRectangle.X - num2), (float)destinationRectangle.Y), new Vector2((float)(destinationRectangle.Right + num2), (float)destinationRectangle.Y), new Color(1f, 1f, 1f, 1f), 2, this.softLine);
-                        SpriteBatchXNA.DrawLineWithGraphic(new Vector2((float)(destinationRectangle.X - num2), (float)destinationRectangle.Y), new Vector2((float)(destinationRectangle.Right + num2), (float)destinationRectangle.Y), new Color(1f, 1f, 1f, 1f), 2, this.softLine);
-                        Shared.DrawTextInBox(11f, true, string.Concat((int)Math.Round((double)(num6 * 100f))) + "%", this.planetImages[i].bounds, Color.White, Shared.CentreAxis.bothAxes, true);
+                        SpriteBatchXNA.DrawLineWithGraphic(new Vector2((float)(destinationRectangle.X - unit), (float)destinationRectangle.Y), new Vector2((float)(destinationRectangle.Right + unit), (float)destinationRectangle.Y), new Color(1f, 1f, 1f, 1f), 2, this.softLine);
+                        SpriteBatchXNA.DrawLineWithGraphic(new Vector2((float)(destinationRectangle.X - unit), (float)destinationRectangle.Y), new Vector2((float)(destinationRectangle.Right + unit), (float)destinationRectangle.Y), new Color(1f, 1f, 1f, 1f), 2, this.softLine);
+                        Shared.DrawTextInBox(11f, true, string.Concat((int)Math.Round((double)(explored * 100f))) + "%", this.planetImages[i].bounds, Color.White, Shared.CentreAxis.bothAxes, true);
                     }
-                    else if (num6 == 0f)
+                    else if (explored == 0f)
                     {
-                        Shared.DrawTextInBox(24f, true, "?", this.planetImages[i].bounds, new Color(1f, 1f, 1f, num), Shared.CentreAxis.bothAxes, true);
+                        Shared.DrawTextInBox(24f, true, "?", this.planetImages[i].bounds, new Color(1f, 1f, 1f, alphap), Shared.CentreAxis.bothAxes, true);
                     }
-                    Shared.DrawTextInBox(10f, true, this.planets[i].name, new Rectangle(this.planetImages[i].bounds.X, this.planetImages[i].bounds.Center.Y + num2, this.planetImages[i].bounds.Width, this.planetImages[i].bounds.Height / 2), white2, Shared.CentreAxis.bothAxes, true);
+                    Shared.DrawTextInBox(10f, true, this.planets[i].name, new Rectangle(this.planetImages[i].bounds.X, this.planetImages[i].bounds.Center.Y + unit, this.planetImages[i].bounds.Width, this.planetImages[i].bounds.Height / 2), white2, Shared.CentreAxis.bothAxes, true);
                     // The three small status icons sit on the image's right edge at top, middle
                     // and bottom. Each is drawn only when its icon is not greyed.
                     if (!this.planetShipsInSystem[i].grayedOut)
@@ -1316,23 +1308,23 @@ namespace Predestination
                         int width2 = (int)((float)this.planetShipsInSystem[i].whiteImage.Width * 0.5f * Shared.uiScale);
                         int height3 = (int)((float)this.planetShipsInSystem[i].whiteImage.Height * 0.5f * Shared.uiScale);
                         this.planetShipsInSystem[i].bounds = new Rectangle(this.planetImages[i].bounds.Right, this.planetImages[i].bounds.Top + height3 / 4, width2, height3);
-                        this.planetShipsInSystem[i].Draw(num, 0);
+                        this.planetShipsInSystem[i].Draw(alphap, 0);
                     }
                     if (!this.planetSurveyShipInOrbit[i].grayedOut)
                     {
                         int width3 = (int)((float)this.planetSurveyShipInOrbit[i].whiteImage.Width * 0.5f * Shared.uiScale);
                         int height4 = (int)((float)this.planetSurveyShipInOrbit[i].whiteImage.Height * 0.5f * Shared.uiScale);
                         this.planetSurveyShipInOrbit[i].bounds = new Rectangle(this.planetImages[i].bounds.Right, this.planetImages[i].bounds.Center.Y, width3, height4);
-                        this.planetSurveyShipInOrbit[i].Draw(num, 0);
+                        this.planetSurveyShipInOrbit[i].Draw(alphap, 0);
                     }
                     if (!this.planetClaimIcon[i].grayedOut)
                     {
                         int width4 = (int)((float)this.planetClaimIcon[i].whiteImage.Width * 0.5f * Shared.uiScale);
                         int height5 = (int)((float)this.planetClaimIcon[i].whiteImage.Height * 0.5f * Shared.uiScale);
                         this.planetClaimIcon[i].bounds = new Rectangle(this.planetImages[i].bounds.Right, this.planetImages[i].bounds.Bottom - height5 - height5 / 4, width4, height5);
-                        this.planetClaimIcon[i].Draw(num, 0);
+                        this.planetClaimIcon[i].Draw(alphap, 0);
                     }
-                    Rectangle bounds2 = new Rectangle(this.ownerTab.bounds.X, num4, this.ownerTab.bounds.Width, this.planetImages[i].bounds.Height);
+                    Rectangle bounds2 = new Rectangle(this.ownerTab.bounds.X, rowY, this.ownerTab.bounds.Width, this.planetImages[i].bounds.Height);
                     if (this.planets[i].owner < 0)
                     {
                         Shared.DrawTextInBox(14f, true, "NONE", bounds2, white3, Shared.CentreAxis.bothAxes, true);
@@ -1342,11 +1334,11 @@ namespace Predestination
                         // The owner hex keeps its texture aspect ratio at twice the deposit icon
                         // size. It is tinted halfway toward the race colour only while the cursor
                         // is over it.
-                        float num7 = (float)Race.raceImages[Level.races[this.planets[i].owner].name].diplomacyHex.Width / (float)Race.raceImages[Level.races[this.planets[i].owner].name].diplomacyHex.Height;
-                        int num8 = num3 * 2;
-                        int width5 = (int)((float)num8 * num7);
-                        Color color3 = new Color((Level.races[this.planets[i].owner].colour.ToVector4() * 0.5f + new Vector4(0.5f, 0.5f, 0.5f, 0.5f)) * new Vector4(1f, 1f, 1f, num));
-                        Rectangle rectangle = new Rectangle(bounds2.Center.X - width5 / 2, bounds2.Center.Y - num8 / 2, width5, num8);
+                        float hexAspect = (float)Race.raceImages[Level.races[this.planets[i].owner].name].diplomacyHex.Width / (float)Race.raceImages[Level.races[this.planets[i].owner].name].diplomacyHex.Height;
+                        int hexHeight = iconSize * 2;
+                        int width5 = (int)((float)hexHeight * hexAspect);
+                        Color color3 = new Color((Level.races[this.planets[i].owner].colour.ToVector4() * 0.5f + new Vector4(0.5f, 0.5f, 0.5f, 0.5f)) * new Vector4(1f, 1f, 1f, alphap));
+                        Rectangle rectangle = new Rectangle(bounds2.Center.X - width5 / 2, bounds2.Center.Y - hexHeight / 2, width5, hexHeight);
                         if (!rectangle.Contains(MouseHandler.x, MouseHandler.y))
                         {
                             color3 = white2;
@@ -1383,12 +1375,12 @@ namespace Predestination
                     {
                         text = "Stupid";
                     }
-                    Shared.DrawTextInBox(14f, true, text ?? "", new Rectangle(this.sizeTab.bounds.X, num4, this.sizeTab.bounds.Width, this.planetImages[i].bounds.Height), white2, Shared.CentreAxis.bothAxes, true);
+                    Shared.DrawTextInBox(14f, true, text ?? "", new Rectangle(this.sizeTab.bounds.X, rowY, this.sizeTab.bounds.Width, this.planetImages[i].bounds.Height), white2, Shared.CentreAxis.bothAxes, true);
                     for (int j = 0; j < this.planetOre[i].Count; j++)
                     {
-                        // Six slots laid out three across and two down, each num3 square with a
+                        // Six slots laid out three across and two down, each iconSize square with a
                         // quarter-unit gap. Slot j sits in column j % 3 and row j / 3.
-                        Rectangle rectangle2 = new Rectangle(this.mineralsTab.bounds.X + num2 / 2 + j % 3 * (num3 + num2 / 4), num4 + num2 + j / 3 * (num3 + num2 / 4), num3, num3);
+                        Rectangle rectangle2 = new Rectangle(this.mineralsTab.bounds.X + unit / 2 + j % 3 * (iconSize + unit / 4), rowY + unit + j / 3 * (iconSize + unit / 4), iconSize, iconSize);
                         if (this.planetOre[i][j] == null)
                         {
                             this.tinyButton.bounds = rectangle2;
@@ -1406,7 +1398,7 @@ namespace Predestination
                     }
                     for (int k = 0; k < this.planetFood[i].Count; k++)
                     {
-                        Rectangle rectangle3 = new Rectangle(this.organicsTab.bounds.X + num2 / 2 + k % 3 * (num3 + num2 / 4), num4 + num2 + k / 3 * (num3 + num2 / 4), num3, num3);
+                        Rectangle rectangle3 = new Rectangle(this.organicsTab.bounds.X + unit / 2 + k % 3 * (iconSize + unit / 4), rowY + unit + k / 3 * (iconSize + unit / 4), iconSize, iconSize);
                         if (this.planetFood[i][k] == null)
                         {
                             this.tinyButton.bounds = rectangle3;
@@ -1424,7 +1416,7 @@ namespace Predestination
                     }
                     for (int l = 0; l < this.planetRuins[i].Count; l++)
                     {
-                        Rectangle rectangle4 = new Rectangle(this.technologyTab.bounds.X + num2 / 2 + l % 3 * (num3 + num2 / 4), num4 + num2 + l / 3 * (num3 + num2 / 4), num3, num3);
+                        Rectangle rectangle4 = new Rectangle(this.technologyTab.bounds.X + unit / 2 + l % 3 * (iconSize + unit / 4), rowY + unit + l / 3 * (iconSize + unit / 4), iconSize, iconSize);
                         if (this.planetRuins[i][l] == null)
                         {
                             this.tinyButton.bounds = rectangle4;
@@ -1440,18 +1432,18 @@ namespace Predestination
                             this.planetRuins[i][l].Draw(white2, white2, 0);
                         }
                     }
-                    Rectangle bounds3 = new Rectangle(this.specialTab.bounds.X, num4, this.specialTab.bounds.Width, this.planetImages[i].bounds.Height);
+                    Rectangle bounds3 = new Rectangle(this.specialTab.bounds.X, rowY, this.specialTab.bounds.Width, this.planetImages[i].bounds.Height);
                     if (this.planetSpecial[i] != null)
                     {
-                        int num9 = num3 * 2;
-                        this.planetSpecial[i].bounds = new Rectangle(bounds3.Center.X - num9 / 2, bounds3.Center.Y - num9 / 2, num9, num9);
+                        int specialSize = iconSize * 2;
+                        this.planetSpecial[i].bounds = new Rectangle(bounds3.Center.X - specialSize / 2, bounds3.Center.Y - specialSize / 2, specialSize, specialSize);
                         this.planetSpecial[i].Draw(white2, white2, 0);
                     }
                     else if (this.planets[i].owner < 0)
                     {
                         Shared.DrawTextInBox(14f, true, "NONE", bounds3, white3, Shared.CentreAxis.bothAxes, true);
                     }
-                    Rectangle bounds4 = new Rectangle(this.dispatchTab.bounds.X, num4, this.dispatchTab.bounds.Width, this.planetImages[i].bounds.Height);
+                    Rectangle bounds4 = new Rectangle(this.dispatchTab.bounds.X, rowY, this.dispatchTab.bounds.Width, this.planetImages[i].bounds.Height);
                     // Survey and spy sit side by side around the column centre, and the colony
                     // button is centred above them. Positions come from each button's current
                     // bounds, so their sizes are kept.
@@ -1462,11 +1454,11 @@ namespace Predestination
                     this.planetSurvey[i].Draw(white2, white2, 0);
                     this.planetColony[i].Draw(white2, white2, 0);
                     // Each row is 120 scaled pixels tall.
-                    num4 += (int)(Shared.uiScale * 120f);
+                    rowY += (int)(Shared.uiScale * 120f);
                 }
                 SpriteBatchXNA.End();
                 SpriteBatchXNA.Begin(GraphicsStates.State.DrawAdditive, SpriteSortMode.Immediate);
-                Color white4 = new Color(Shared.blue.ToVector4() * new Vector4(1f, 1f, 1f, num));
+                Color white4 = new Color(Shared.blue.ToVector4() * new Vector4(1f, 1f, 1f, alphap));
                 // Only the active sort tab gets the additive blue highlight.
                 if (this.order == Predestination.PlanetExploreWindow.PlanetExploreOrdering.Dispatch)
                 {
