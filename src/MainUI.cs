@@ -115,10 +115,10 @@ namespace Predestination
             // UIDetails.txt holds comma-separated values. The first is extra horizontal spacing
             // between menu buttons, before scaling. The second is the opacity of the black strip
             // behind the top bar. The file must exist and contain at least one comma, or
-            // ReadAllText or the index into array throws.
+            // ReadAllText or the index into details throws.
             string path = "Content/UIimages/" + GameOptions.UIName + "/UIDetails.txt";
             string text = System.IO.File.ReadAllText(path);
-            string[] array = text.Split(new char[]
+            string[] details = text.Split(new char[]
             {
                 ','
             });
@@ -126,8 +126,8 @@ namespace Predestination
             MainUI.uiTopBarBlackFactor = 0f;
             // TryParse leaves x at 0 and the black factor at 0 when a field is malformed, so a bad
             // value gives no extra spacing and an invisible strip rather than an exception.
-            int.TryParse(array[0], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out x);
-            float.TryParse(array[1], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out MainUI.uiTopBarBlackFactor);
+            int.TryParse(details[0], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out x);
+            float.TryParse(details[1], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out MainUI.uiTopBarBlackFactor);
             MainUI.galaxyButton = new ColouredUIElement("galaxyButton", 0, 0);
             MainUI.lineEdge = new ColouredUIElement("\\Menus\\LineEdge", 0, 0, 0, 0);
             MainUI.line = new ColouredUIElement("\\Menus\\Line", 0, 0, 0, 0);
@@ -136,26 +136,24 @@ namespace Predestination
             MainUI.diplomacyMenu = new MenuDropdown("Diplomacy", 18, (int)((float)MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
             MainUI.fleetMenu = new MenuDropdown("Fleet", 18, (int)((float)MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
             MainUI.researchMenu = new MenuDropdown("Research", 18, (int)((float)MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
-            int num = (int)((float)MainUI.diplomacyMenu.button.whiteImage.Width * Predestination.Shared.uiScale);
             // Step between menu buttons, meaning button width plus the configured spacing, all
             // scaled. For example, a 150 px button with 10 spacing at uiScale 1.2 gives a step of
             // 192 px, and the fourth button starts at 768.
-            int num2 = (int)((float)(MainUI.diplomacyMenu.button.whiteImage.Width + x) * Predestination.Shared.uiScale);
-            int num3 = (int)((float)MainUI.diplomacyMenu.button.whiteImage.Height * Predestination.Shared.uiScale);
+            int buttonStep = (int)((float)(MainUI.diplomacyMenu.button.whiteImage.Width + x) * Predestination.Shared.uiScale);
             MainUI.moneyIcon = new ColouredUIElement("\\Money Hex Icon", 0, 0);
             // All menu buttons share the Menu button's size. They are laid out left to right at
-            // multiples of num2, starting at x 0.
+            // multiples of buttonStep, starting at x 0.
             Microsoft.Xna.Framework.Rectangle value = new Microsoft.Xna.Framework.Rectangle(0, 0, (int)((float)MainUI.menuMenu.button.whiteImage.Width * Predestination.Shared.uiScale), (int)((float)MainUI.menuMenu.button.whiteImage.Height * Predestination.Shared.uiScale));
             Microsoft.Xna.Framework.Rectangle bounds = new Microsoft.Xna.Framework.Rectangle(value.X, value.Y, value.Width, value.Height);
-            bounds.Offset(num2, 0);
+            bounds.Offset(buttonStep, 0);
             Microsoft.Xna.Framework.Rectangle bounds2 = new Microsoft.Xna.Framework.Rectangle(value.X, value.Y, value.Width, value.Height);
-            bounds2.Offset(num2 * 2, 0);
+            bounds2.Offset(buttonStep * 2, 0);
             Microsoft.Xna.Framework.Rectangle bounds3 = new Microsoft.Xna.Framework.Rectangle(value.X, value.Y, value.Width, value.Height);
-            bounds3.Offset(num2 * 3, 0);
+            bounds3.Offset(buttonStep * 3, 0);
             Microsoft.Xna.Framework.Rectangle bounds4 = new Microsoft.Xna.Framework.Rectangle(value.X, value.Y, value.Width, value.Height);
-            bounds4.Offset(num2 * 4, 0);
+            bounds4.Offset(buttonStep * 4, 0);
             Microsoft.Xna.Framework.Rectangle value2 = new Microsoft.Xna.Framework.Rectangle(value.X, value.Y, (int)((float)MainUI.lineEdge.whiteImage.Width * Predestination.Shared.uiScale), (int)((float)MainUI.lineEdge.whiteImage.Height * Predestination.Shared.uiScale));
-            value2.Offset(num2 * 4, 0);
+            value2.Offset(buttonStep * 4, 0);
             // The top line runs the full screen width minus two money-icon widths, leaving room on
             // the right for the hex resource icons.
             Microsoft.Xna.Framework.Rectangle value3 = new Microsoft.Xna.Framework.Rectangle(0, 0, GameOptions.screenWidth - MainUI.moneyIcon.bounds.Width * 2, (int)((float)MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
@@ -257,66 +255,66 @@ namespace Predestination
             Panel panel = new Panel(MainUI.menuMenu.bounds);
             // Left margin is a tenth of the panel width. For example, a 500 px panel puts content
             // 50 px in from the left.
-            int num = panel.bounds.Width / 10;
+            int margin = panel.bounds.Width / 10;
             int y = 0;
             // This checkbox is never added to a panel. It serves only as a size template, and its
             // height spaces every option row below.
-            Panel.CheckBox checkBox = new Panel.CheckBox(panel.bounds.Left + num, panel.bounds.Top + num * 2, "uiBlur", false);
+            Panel.CheckBox checkBox = new Panel.CheckBox(panel.bounds.Left + margin, panel.bounds.Top + margin * 2, "uiBlur", false);
             y = checkBox.checkbox.bounds.Height * 2;
             int distBetweenCheckBoxGroups = (int)(Predestination.Shared.uiScale * 10f);
             // Each option row advances y by one checkbox height plus a scaled 10 px gap. A full
             // extra checkbox height (y += height * 2) starts a new visual group.
-            MainUI.AddOptionCheckbox(panel, num, y, checkBox, "gameplayAutoEndTurn", "Auto End Turn", "The End Turn button becomes a toggle button. Turns occur automatically until a notification appears.", null, false);
+            MainUI.AddOptionCheckbox(panel, margin, y, checkBox, "gameplayAutoEndTurn", "Auto End Turn", "The End Turn button becomes a toggle button. Turns occur automatically until a notification appears.", null, false);
             y += checkBox.checkbox.bounds.Height + distBetweenCheckBoxGroups;
-            MainUI.AddOptionCheckbox(panel, num, y, checkBox, "gameplayAutoSave", "Enable Autosave", "The game will be saved to the Autosave slot every 40 turns.", null, false);
+            MainUI.AddOptionCheckbox(panel, margin, y, checkBox, "gameplayAutoSave", "Enable Autosave", "The game will be saved to the Autosave slot every 40 turns.", null, false);
             y += checkBox.checkbox.bounds.Height + distBetweenCheckBoxGroups;
-            MainUI.AddOptionCheckbox(panel, num, y, checkBox, "planetScreenAdvancedRoadsEnabled", "Advanced Roads", "Build roads individually hex-by-hex instead of letting the AI automatically build roads for you.", null, false);
+            MainUI.AddOptionCheckbox(panel, margin, y, checkBox, "planetScreenAdvancedRoadsEnabled", "Advanced Roads", "Build roads individually hex-by-hex instead of letting the AI automatically build roads for you.", null, false);
             y += checkBox.checkbox.bounds.Height * 2;
-            MainUI.AddOptionCheckbox(panel, num, y, checkBox, "gameplaySendOnlyExcessColonists", "Send Excess Population", "When a trade route is sending population to another planet, only send excess population that isn't needed to run the planet's infrastructure.", "Send Only Excess Population", false);
+            MainUI.AddOptionCheckbox(panel, margin, y, checkBox, "gameplaySendOnlyExcessColonists", "Send Excess Population", "When a trade route is sending population to another planet, only send excess population that isn't needed to run the planet's infrastructure.", "Send Only Excess Population", false);
             y += checkBox.checkbox.bounds.Height + distBetweenCheckBoxGroups;
-            MainUI.AddOptionCheckbox(panel, num, y, checkBox, "gameplayAutoWormholes", "Use Wormholes", "When moving a fleet, if there is a shorter route to the destination via a wormhole, the fleet will automatically use it.", "Automatically use Wormholes", false);
+            MainUI.AddOptionCheckbox(panel, margin, y, checkBox, "gameplayAutoWormholes", "Use Wormholes", "When moving a fleet, if there is a shorter route to the destination via a wormhole, the fleet will automatically use it.", "Automatically use Wormholes", false);
             y += checkBox.checkbox.bounds.Height;
             y += (int)(100f * Predestination.Shared.uiScale);
             // A tab-style label button sits above each slider. y advances by the label height,
             // then by the slider height plus 10 scaled px, so label and slider never overlap.
-            ColouredUIElement colouredUIElement = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", num, y);
+            ColouredUIElement colouredUIElement = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", margin, y);
             colouredUIElement.mouseoverOnActivated = true;
             panel.AddButton(colouredUIElement, "Music Volume", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
             panel.buttons[panel.buttons.Count - 1].AddText(12f, true, "Music Volume", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
             y += colouredUIElement.bounds.Height;
-            MainUI.AddOptionSlider(panel, num, y, "musicVolume", 20, "Music Volume", "Set the volume of the music using this slider.");
+            MainUI.AddOptionSlider(panel, margin, y, "musicVolume", 20, "Music Volume", "Set the volume of the music using this slider.");
             y += panel.sliders[panel.sliders.Count - 1].sliderBackground.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
-            ColouredUIElement colouredUIElement2 = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", num, y);
+            ColouredUIElement colouredUIElement2 = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", margin, y);
             colouredUIElement2.mouseoverOnActivated = true;
             panel.AddButton(colouredUIElement2, "Sound Volume", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
             panel.buttons[panel.buttons.Count - 1].AddText(12f, true, "Sound Volume", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
             y += colouredUIElement2.bounds.Height;
-            MainUI.AddOptionSlider(panel, num, y, "soundVolume", 20, "Sound Volume", "Set the volume of the sound effects using this slider.");
+            MainUI.AddOptionSlider(panel, margin, y, "soundVolume", 20, "Sound Volume", "Set the volume of the sound effects using this slider.");
             y += panel.sliders[panel.sliders.Count - 1].sliderBackground.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
-            ColouredUIElement colouredUIElement3 = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", num, y);
+            ColouredUIElement colouredUIElement3 = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", margin, y);
             colouredUIElement3.mouseoverOnActivated = true;
             panel.AddButton(colouredUIElement3, "Voiceover Volume", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
             panel.buttons[panel.buttons.Count - 1].AddText(12f, true, "Voice Volume", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
             y += colouredUIElement3.bounds.Height;
-            MainUI.AddOptionSlider(panel, num, y, "voiceVolume", 20, "Voice Volume", "Set the volume of all voiceovers using this slider.");
+            MainUI.AddOptionSlider(panel, margin, y, "voiceVolume", 20, "Voice Volume", "Set the volume of all voiceovers using this slider.");
             y += panel.sliders[panel.sliders.Count - 1].sliderBackground.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
             y += (int)(100f * Predestination.Shared.uiScale);
             // All four action buttons reuse the Quit image. Their action string, such as "Quick
             // Load" or "Exit to Main Menu", is what MenuAction matches on, so the text here must
             // stay in step with the StartsWith checks there.
-            ColouredUIElement colouredUIElement4 = new ColouredUIElement("\\Menus\\Menu\\Quit", num, y);
+            ColouredUIElement colouredUIElement4 = new ColouredUIElement("\\Menus\\Menu\\Quit", margin, y);
             panel.AddButton(colouredUIElement4, "Quick Load", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             panel.buttons[panel.buttons.Count - 1].AddText(12f, true, "Quick Load ", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             y += colouredUIElement4.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
-            colouredUIElement4 = new ColouredUIElement("\\Menus\\Menu\\Quit", num, y);
+            colouredUIElement4 = new ColouredUIElement("\\Menus\\Menu\\Quit", margin, y);
             panel.AddButton(colouredUIElement4, "Report Bugs", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             panel.buttons[panel.buttons.Count - 1].AddText(12f, true, "Report Bugs", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             y += colouredUIElement4.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
-            colouredUIElement4 = new ColouredUIElement("\\Menus\\Menu\\Quit", num, y);
+            colouredUIElement4 = new ColouredUIElement("\\Menus\\Menu\\Quit", margin, y);
             panel.AddButton(colouredUIElement4, "Give Feedback", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             panel.buttons[panel.buttons.Count - 1].AddText(12f, true, "Give Feedback", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             y += colouredUIElement4.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
-            colouredUIElement4 = new ColouredUIElement("\\Menus\\Menu\\Quit", num, y);
+            colouredUIElement4 = new ColouredUIElement("\\Menus\\Menu\\Quit", margin, y);
             panel.AddButton(colouredUIElement4, "Exit to Main Menu", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             panel.buttons[panel.buttons.Count - 1].AddText(12f, true, "Exit to Main Menu", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             y += colouredUIElement4.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
@@ -325,39 +323,39 @@ namespace Predestination
             // Graphics tab. It restarts y from the template checkbox height and reuses the same
             // margin rule.
             Panel panel2 = new Panel(MainUI.menuMenu.bounds);
-            num = panel2.bounds.Width / 10;
+            margin = panel2.bounds.Width / 10;
             y = checkBox.checkbox.bounds.Height * 2;
-            MainUI.AddOptionCheckbox(panel2, num, y, checkBox, "galaxyScreenShowSensorSpheres", "Show Sensor Range", "Display a coloured sphere around each star showing the limits of your sensor range.", "Show Sensor Range", false);
+            MainUI.AddOptionCheckbox(panel2, margin, y, checkBox, "galaxyScreenShowSensorSpheres", "Show Sensor Range", "Display a coloured sphere around each star showing the limits of your sensor range.", "Show Sensor Range", false);
             y += checkBox.checkbox.bounds.Height + distBetweenCheckBoxGroups;
-            MainUI.AddOptionCheckbox(panel2, num, y, checkBox, "galaxyScreenShowStarChartPlane", "Show Galaxy Plane", "Display the galaxy plane to give a visual point of reference for judging star depth.", null, false);
+            MainUI.AddOptionCheckbox(panel2, margin, y, checkBox, "galaxyScreenShowStarChartPlane", "Show Galaxy Plane", "Display the galaxy plane to give a visual point of reference for judging star depth.", null, false);
             y += checkBox.checkbox.bounds.Height + distBetweenCheckBoxGroups;
-            MainUI.AddOptionCheckbox(panel2, num, y, checkBox, "galaxyScreenShowTradeRoutes", "Show Trade Routes", "Display all inter-system trade routes as lines on the galaxy map.", null, false);
+            MainUI.AddOptionCheckbox(panel2, margin, y, checkBox, "galaxyScreenShowTradeRoutes", "Show Trade Routes", "Display all inter-system trade routes as lines on the galaxy map.", null, false);
             y += checkBox.checkbox.bounds.Height * 2;
             // The option name carries a RESETADAPTOR suffix. It is passed to the checkbox
             // unchanged as the GameOptions key.
-            MainUI.AddOptionCheckbox(panel2, num, y, checkBox, "graphicsBorderlessRESETADAPTOR", "Borderless Window", "Toggle borderless or bordered window.", null, false);
+            MainUI.AddOptionCheckbox(panel2, margin, y, checkBox, "graphicsBorderlessRESETADAPTOR", "Borderless Window", "Toggle borderless or bordered window.", null, false);
             y += checkBox.checkbox.bounds.Height * 2;
             y += (int)(100f * Predestination.Shared.uiScale);
-            ColouredUIElement colouredUIElement5 = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", num, y);
+            ColouredUIElement colouredUIElement5 = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", margin, y);
             colouredUIElement5.mouseoverOnActivated = true;
             panel2.AddButton(colouredUIElement5, "Star Lines", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
             panel2.buttons[panel2.buttons.Count - 1].AddText(12f, true, "Star Lines", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
             y += colouredUIElement5.bounds.Height;
-            MainUI.AddOptionSlider(panel2, num, y, "galaxyScreenStarHeightLineAlpha", 20, "Star Lines", "Change the brightness of lines between stars and the galactic plane.");
+            MainUI.AddOptionSlider(panel2, margin, y, "galaxyScreenStarHeightLineAlpha", 20, "Star Lines", "Change the brightness of lines between stars and the galactic plane.");
             y += panel2.sliders[panel2.sliders.Count - 1].sliderBackground.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
-            ColouredUIElement colouredUIElement6 = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", num, y);
+            ColouredUIElement colouredUIElement6 = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", margin, y);
             colouredUIElement6.mouseoverOnActivated = true;
             panel2.AddButton(colouredUIElement6, "Star Name Fade", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
             panel2.buttons[panel2.buttons.Count - 1].AddText(12f, true, "Star Name Fade", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
             y += colouredUIElement6.bounds.Height;
-            MainUI.AddOptionSlider(panel2, num, y, "galaxyScreenStarNameFadeFactor", 20, "Star Name Fade", "Change the distance at which uncolonised star names fade out");
+            MainUI.AddOptionSlider(panel2, margin, y, "galaxyScreenStarNameFadeFactor", 20, "Star Name Fade", "Change the distance at which uncolonised star names fade out");
             y += panel2.sliders[panel2.sliders.Count - 1].sliderBackground.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
-            ColouredUIElement colouredUIElement7 = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", num, y);
+            ColouredUIElement colouredUIElement7 = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", margin, y);
             colouredUIElement7.mouseoverOnActivated = true;
             panel2.AddButton(colouredUIElement7, "Star Name Size", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
             panel2.buttons[panel2.buttons.Count - 1].AddText(12f, true, "Star Name Size", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
             y += colouredUIElement7.bounds.Height;
-            MainUI.AddOptionSlider(panel2, num, y, "galaxyScreenStarNameSizeFactor", 20, "Star Name Size", "Change the size of the star names on the galaxy map");
+            MainUI.AddOptionSlider(panel2, margin, y, "galaxyScreenStarNameSizeFactor", 20, "Star Name Size", "Change the size of the star names on the galaxy map");
             y += panel2.sliders[panel2.sliders.Count - 1].sliderBackground.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
             y += (int)(100f * Predestination.Shared.uiScale);
             MainUI.menuMenu.AddPanel(panel2, 1);
@@ -365,65 +363,65 @@ namespace Predestination
             // delete buttons. SaveUpdate and the delete loop below rely on this exact order:
             // buttons 0 to 8 are slots 1 to 9, and headings 0 to 8 match them.
             MainUI.savePanel = new Panel(MainUI.menuMenu.bounds);
-            int num2 = 0;
-            // num3 is the top margin and num4 both the left margin and the vertical gap between
+            int slot = 0;
+            // topMargin is the top margin and slotGap both the left margin and the vertical gap between
             // slots. For example, at uiScale 1 with 60 px slots, slot k (counting from 0) has its
             // top at panel top + 15 + k * 68.
-            int num3 = (int)(Predestination.Shared.uiScale * 15f);
-            int num4 = (int)(Predestination.Shared.uiScale * 8f);
-            ColouredUIElement colouredUIElement8 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + num4, MainUI.savePanel.bounds.Top + num3);
+            int topMargin = (int)(Predestination.Shared.uiScale * 15f);
+            int slotGap = (int)(Predestination.Shared.uiScale * 8f);
+            ColouredUIElement colouredUIElement8 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin);
             MainUI.savePanel.AddButton(colouredUIElement8, "Save Game In Slot 1", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            num2++;
+            slot++;
             // The heading is the version tag drawn near the bottom-right corner of the slot button
             // just added. SaveUpdate overwrites its text and colour.
             MainUI.savePanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement9 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + num4, MainUI.savePanel.bounds.Top + num3 + num2 * (colouredUIElement8.bounds.Height + num4));
+            ColouredUIElement colouredUIElement9 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (colouredUIElement8.bounds.Height + slotGap));
             MainUI.savePanel.AddButton(colouredUIElement9, "Save Game In Slot 2", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            num2++;
+            slot++;
             MainUI.savePanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement10 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + num4, MainUI.savePanel.bounds.Top + num3 + num2 * (colouredUIElement8.bounds.Height + num4));
+            ColouredUIElement colouredUIElement10 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (colouredUIElement8.bounds.Height + slotGap));
             MainUI.savePanel.AddButton(colouredUIElement10, "Save Game In Slot 3", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            num2++;
+            slot++;
             MainUI.savePanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement11 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + num4, MainUI.savePanel.bounds.Top + num3 + num2 * (colouredUIElement8.bounds.Height + num4));
+            ColouredUIElement colouredUIElement11 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (colouredUIElement8.bounds.Height + slotGap));
             MainUI.savePanel.AddButton(colouredUIElement11, "Save Game In Slot 4", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            num2++;
+            slot++;
             MainUI.savePanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement12 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + num4, MainUI.savePanel.bounds.Top + num3 + num2 * (colouredUIElement8.bounds.Height + num4));
+            ColouredUIElement colouredUIElement12 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (colouredUIElement8.bounds.Height + slotGap));
             MainUI.savePanel.AddButton(colouredUIElement12, "Save Game In Slot 5", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            num2++;
+            slot++;
             MainUI.savePanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement13 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + num4, MainUI.savePanel.bounds.Top + num3 + num2 * (colouredUIElement8.bounds.Height + num4));
+            ColouredUIElement colouredUIElement13 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (colouredUIElement8.bounds.Height + slotGap));
             MainUI.savePanel.AddButton(colouredUIElement13, "Save Game In Slot 6", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            num2++;
+            slot++;
             MainUI.savePanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement14 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + num4, MainUI.savePanel.bounds.Top + num3 + num2 * (colouredUIElement8.bounds.Height + num4));
+            ColouredUIElement colouredUIElement14 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (colouredUIElement8.bounds.Height + slotGap));
             MainUI.savePanel.AddButton(colouredUIElement14, "Save Game In Slot 7", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            num2++;
+            slot++;
             MainUI.savePanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement15 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + num4, MainUI.savePanel.bounds.Top + num3 + num2 * (colouredUIElement8.bounds.Height + num4));
+            ColouredUIElement colouredUIElement15 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (colouredUIElement8.bounds.Height + slotGap));
             MainUI.savePanel.AddButton(colouredUIElement15, "Save Game In Slot 8", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             // Slot 8 starts with empty text, unlike the others. SaveUpdate replaces the text of
             // every slot anyway.
             MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].AddText(12f, true, "", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            num2++;
+            slot++;
             MainUI.savePanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
             // The ninth slot is the autosave. It is pushed down by one extra top margin to
             // separate it visually from the manual slots.
-            ColouredUIElement colouredUIElement16 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + num4, MainUI.savePanel.bounds.Top + num3 * 2 + num2 * (colouredUIElement8.bounds.Height + num4));
+            ColouredUIElement colouredUIElement16 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin * 2 + slot * (colouredUIElement8.bounds.Height + slotGap));
             // The action name "Nothing" matches no branch in MenuAction, so clicking the autosave
             // slot on the save tab does nothing. grayedOut also marks it as unavailable.
             MainUI.savePanel.AddButton(colouredUIElement16, "Nothing", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             colouredUIElement16.grayedOut = true;
             MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            num2++;
+            slot++;
             // Save Game is tab 2. The heading for slot 9 is added after the panel is attached, but
             // still before the delete buttons, so headings[8] stays slot 9's heading.
             MainUI.menuMenu.AddPanel(MainUI.savePanel, 2);
@@ -450,53 +448,53 @@ namespace Predestination
             // Load tab. It has the same layout as the save tab, but slot 9 has a real load action,
             // and empty slots are greyed out later by SaveUpdate.
             MainUI.loadPanel = new Panel(MainUI.menuMenu.bounds);
-            num2 = 0;
-            ColouredUIElement colouredUIElement18 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + num4, MainUI.loadPanel.bounds.Top + num3);
-            num2 = 0;
+            slot = 0;
+            ColouredUIElement colouredUIElement18 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin);
+            slot = 0;
             MainUI.loadPanel.AddButton(colouredUIElement18, "Load Game In Slot 1", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            num2++;
+            slot++;
             MainUI.loadPanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement19 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + num4, MainUI.loadPanel.bounds.Top + num3 + num2 * (colouredUIElement18.bounds.Height + num4));
+            ColouredUIElement colouredUIElement19 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (colouredUIElement18.bounds.Height + slotGap));
             MainUI.loadPanel.AddButton(colouredUIElement19, "Load Game In Slot 2", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            num2++;
+            slot++;
             MainUI.loadPanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement20 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + num4, MainUI.loadPanel.bounds.Top + num3 + num2 * (colouredUIElement18.bounds.Height + num4));
+            ColouredUIElement colouredUIElement20 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (colouredUIElement18.bounds.Height + slotGap));
             MainUI.loadPanel.AddButton(colouredUIElement20, "Load Game In Slot 3", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            num2++;
+            slot++;
             MainUI.loadPanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement21 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + num4, MainUI.loadPanel.bounds.Top + num3 + num2 * (colouredUIElement18.bounds.Height + num4));
+            ColouredUIElement colouredUIElement21 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (colouredUIElement18.bounds.Height + slotGap));
             MainUI.loadPanel.AddButton(colouredUIElement21, "Load Game In Slot 4", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            num2++;
+            slot++;
             MainUI.loadPanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement22 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + num4, MainUI.loadPanel.bounds.Top + num3 + num2 * (colouredUIElement18.bounds.Height + num4));
+            ColouredUIElement colouredUIElement22 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (colouredUIElement18.bounds.Height + slotGap));
             MainUI.loadPanel.AddButton(colouredUIElement22, "Load Game In Slot 5", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            num2++;
+            slot++;
             MainUI.loadPanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement23 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + num4, MainUI.loadPanel.bounds.Top + num3 + num2 * (colouredUIElement18.bounds.Height + num4));
+            ColouredUIElement colouredUIElement23 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (colouredUIElement18.bounds.Height + slotGap));
             MainUI.loadPanel.AddButton(colouredUIElement23, "Load Game In Slot 6", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            num2++;
+            slot++;
             MainUI.loadPanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement24 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + num4, MainUI.loadPanel.bounds.Top + num3 + num2 * (colouredUIElement18.bounds.Height + num4));
+            ColouredUIElement colouredUIElement24 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (colouredUIElement18.bounds.Height + slotGap));
             MainUI.loadPanel.AddButton(colouredUIElement24, "Load Game In Slot 7", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            num2++;
+            slot++;
             MainUI.loadPanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement25 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + num4, MainUI.loadPanel.bounds.Top + num3 + num2 * (colouredUIElement18.bounds.Height + num4));
+            ColouredUIElement colouredUIElement25 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (colouredUIElement18.bounds.Height + slotGap));
             MainUI.loadPanel.AddButton(colouredUIElement25, "Load Game In Slot 8", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            num2++;
+            slot++;
             MainUI.loadPanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
             // The autosave slot again gets the extra top margin.
-            ColouredUIElement colouredUIElement26 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + num4, MainUI.loadPanel.bounds.Top + num3 * 2 + num2 * (colouredUIElement18.bounds.Height + num4));
+            ColouredUIElement colouredUIElement26 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin * 2 + slot * (colouredUIElement18.bounds.Height + slotGap));
             MainUI.loadPanel.AddButton(colouredUIElement26, "Load Game In Slot 9", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            num2++;
+            slot++;
             // Load Game is tab 3.
             MainUI.menuMenu.AddPanel(MainUI.loadPanel, 3);
             MainUI.tooltips.Register(colouredUIElement26, "Load Last Autosave", "Return to the last autosave point. The game automatically saves into this slot every 40 turns.");
@@ -838,7 +836,7 @@ namespace Predestination
             {
                 return;
             }
-            bool flag = false;
+            bool anyPickable = false;
             // The outer loop stops one short of the last research field, so technologies in that
             // field are never counted here.
             for (int i = 0; i < Level.races[Level.myRace].researchFields.Count - 1; i++)
@@ -855,13 +853,13 @@ namespace Predestination
                             // tech-path-locked entry.
                             if (technology != null && !technology.locked && technology.researchPoints < technology.researchPointCost && !technology.synergy && !technology.improvement && !technology.cantselectmanually && !technology.lockedByTechPath)
                             {
-                                flag = true;
+                                anyPickable = true;
                             }
                         }
                     }
                 }
             }
-            if (!flag)
+            if (!anyPickable)
             {
                 MainUI.endTurnBlocked = false;
             }
@@ -891,12 +889,12 @@ namespace Predestination
                 {
                     // The spy penalty is -10, or -25 when the target already has a spy mission
                     // lock against the origin race.
-                    int num = -10;
+                    int spyPenalty = -10;
                     if (Level.races[Level.diplomacyQueue[0].raceTarget].spyMissionLock[Level.diplomacyQueue[0].raceOrigin] > 0)
                     {
-                        num = -25;
+                        spyPenalty = -25;
                     }
-                    Level.races[Level.diplomacyQueue[0].raceTarget].DiplomaticPenalty(Diplomacy.MemoryEvent.MemoryEventType.SpyCaught, num, Level.diplomacyQueue[0].raceOrigin, 100);
+                    Level.races[Level.diplomacyQueue[0].raceTarget].DiplomaticPenalty(Diplomacy.MemoryEvent.MemoryEventType.SpyCaught, spyPenalty, Level.diplomacyQueue[0].raceOrigin, 100);
                     // The reaction depends on the origin's favour toward the target, falling
                     // through in bands. Below 10 it breaks all treaties and declares war. From 10
                     // to 25 it breaks all treaties. From 25 to 50 there is a 50% chance of
@@ -919,14 +917,14 @@ namespace Predestination
                         if (Predestination.Shared.random.NextDouble() < 0.5)
                         {
                             Diplomacy.Event e3 = Level.diplomacyQueue[0];
-                            System.Collections.Generic.List<Diplomacy.Treaty> list = Level.WorkOutTreatiesBetweenTwoRaces(e3.raceTarget, e3.raceOrigin);
+                            System.Collections.Generic.List<Diplomacy.Treaty> treaties = Level.WorkOutTreatiesBetweenTwoRaces(e3.raceTarget, e3.raceOrigin);
                             // The list is replaced with either a single random treaty or nothing.
                             // The no-treaty case leaves an empty list, which the break loop below
                             // skips.
                             Level.diplomacyQueue[0].breakTreaties = new System.Collections.Generic.List<Diplomacy.Treaty>();
-                            if (list.Count > 0)
+                            if (treaties.Count > 0)
                             {
-                                Level.diplomacyQueue[0].breakTreaties.Add(list[Predestination.Shared.random.Next(0, list.Count)]);
+                                Level.diplomacyQueue[0].breakTreaties.Add(treaties[Predestination.Shared.random.Next(0, treaties.Count)]);
                             }
                         }
                     }
@@ -943,36 +941,36 @@ namespace Predestination
                         favourMod = -20;
                     }
                     Level.races[Level.diplomacyQueue[0].raceTarget].DiplomaticPenalty(Diplomacy.MemoryEvent.MemoryEventType.StarClaimViolated, favourMod, Level.diplomacyQueue[0].raceOrigin, 200);
-                    int num2 = 10;
-                    int num3 = 15;
-                    int num4 = 20;
+                    int warBelow = 10;
+                    int breakAllBelow = 15;
+                    int breakOneBelow = 20;
                     if (Level.races[Level.diplomacyQueue[0].raceOrigin].warlord)
                     {
-                        num2 = 15;
-                        num3 = 30;
-                        num4 = 40;
+                        warBelow = 15;
+                        breakAllBelow = 30;
+                        breakOneBelow = 40;
                     }
-                    if (Level.races[Level.diplomacyQueue[0].raceOrigin].favour[Level.diplomacyQueue[0].raceTarget] < (float)num2)
+                    if (Level.races[Level.diplomacyQueue[0].raceOrigin].favour[Level.diplomacyQueue[0].raceTarget] < (float)warBelow)
                     {
                         Diplomacy.Event e4 = Level.diplomacyQueue[0];
                         System.Collections.Generic.List<Diplomacy.Treaty> breakTreaties3 = Level.WorkOutTreatiesBetweenTwoRaces(e4.raceTarget, e4.raceOrigin);
                         Level.diplomacyQueue[0].breakTreaties = breakTreaties3;
                         Level.diplomacyQueue[0].declareWar = true;
                     }
-                    else if (Level.races[Level.diplomacyQueue[0].raceOrigin].favour[Level.diplomacyQueue[0].raceTarget] < (float)num3)
+                    else if (Level.races[Level.diplomacyQueue[0].raceOrigin].favour[Level.diplomacyQueue[0].raceTarget] < (float)breakAllBelow)
                     {
                         Diplomacy.Event e5 = Level.diplomacyQueue[0];
                         System.Collections.Generic.List<Diplomacy.Treaty> breakTreaties4 = Level.WorkOutTreatiesBetweenTwoRaces(e5.raceTarget, e5.raceOrigin);
                         Level.diplomacyQueue[0].breakTreaties = breakTreaties4;
                     }
-                    else if (Level.races[Level.diplomacyQueue[0].raceOrigin].favour[Level.diplomacyQueue[0].raceTarget] < (float)num4 && Predestination.Shared.random.NextDouble() < 0.5)
+                    else if (Level.races[Level.diplomacyQueue[0].raceOrigin].favour[Level.diplomacyQueue[0].raceTarget] < (float)breakOneBelow && Predestination.Shared.random.NextDouble() < 0.5)
                     {
                         Diplomacy.Event e6 = Level.diplomacyQueue[0];
-                        System.Collections.Generic.List<Diplomacy.Treaty> list2 = Level.WorkOutTreatiesBetweenTwoRaces(e6.raceTarget, e6.raceOrigin);
+                        System.Collections.Generic.List<Diplomacy.Treaty> treaties = Level.WorkOutTreatiesBetweenTwoRaces(e6.raceTarget, e6.raceOrigin);
                         Level.diplomacyQueue[0].breakTreaties = new System.Collections.Generic.List<Diplomacy.Treaty>();
-                        if (list2.Count > 0)
+                        if (treaties.Count > 0)
                         {
-                            Level.diplomacyQueue[0].breakTreaties.Add(list2[Predestination.Shared.random.Next(0, list2.Count)]);
+                            Level.diplomacyQueue[0].breakTreaties.Add(treaties[Predestination.Shared.random.Next(0, treaties.Count)]);
                         }
                     }
                 }
@@ -1000,10 +998,10 @@ namespace Predestination
                     {
                         Level.races[raceOrigin].strategicResources[k].sharedWith.Remove(raceTarget);
                     }
-                    System.Collections.Generic.List<Diplomacy.Treaty> list3 = Level.WorkOutTreatiesBetweenTwoRaces(raceOrigin, raceTarget);
-                    for (int l = 0; l < list3.Count; l++)
+                    System.Collections.Generic.List<Diplomacy.Treaty> treaties = Level.WorkOutTreatiesBetweenTwoRaces(raceOrigin, raceTarget);
+                    for (int l = 0; l < treaties.Count; l++)
                     {
-                        Diplomacy.BreakTreaty(list3[l], -1, -1);
+                        Diplomacy.BreakTreaty(treaties[l], -1, -1);
                     }
                     Level.races[raceTarget].cutOffContact[raceOrigin] += 10;
                     Level.races[raceOrigin].cutOffContact[raceTarget] += 10;
@@ -1044,13 +1042,13 @@ namespace Predestination
                 {
                     Race race2 = Level.races[Level.diplomacyQueue[0].deal.raceOfReceiver];
                     Race race3 = Level.races[Level.diplomacyQueue[0].deal.raceOfInitiator];
-                    float num5 = Level.diplomacyQueue[0].deal.SimulateDealChances(race2.leader.personality);
+                    float acceptChance = Level.diplomacyQueue[0].deal.SimulateDealChances(race2.leader.personality);
                     // This flag is set before executing or rejecting. It is never cleared here.
                     DiplomacyScreen.instance.aiCounterOfferInEffect = true;
-                    double num6 = Predestination.Shared.random.NextDouble();
+                    double roll = Predestination.Shared.random.NextDouble();
                     // For example, a chance of 0.3 is accepted when the roll is 0.3 or less, so
                     // roughly three times in ten.
-                    if (num6 <= (double)num5)
+                    if (roll <= (double)acceptChance)
                     {
                         Level.diplomacyQueue[0].deal.ExecuteDeal();
                     }
@@ -1079,10 +1077,10 @@ namespace Predestination
             {
                 Level.races[race].strategicResources[j].sharedWith.Remove(otherRace);
             }
-            System.Collections.Generic.List<Diplomacy.Treaty> list = Level.WorkOutTreatiesBetweenTwoRaces(race, otherRace);
-            for (int k = 0; k < list.Count; k++)
+            System.Collections.Generic.List<Diplomacy.Treaty> treaties = Level.WorkOutTreatiesBetweenTwoRaces(race, otherRace);
+            for (int k = 0; k < treaties.Count; k++)
             {
-                Diplomacy.BreakTreaty(list[k], -1, -1);
+                Diplomacy.BreakTreaty(treaties[k], -1, -1);
             }
             for (int l = 0; l < Level.galaxy.stars.Count; l++)
             {
@@ -1103,9 +1101,9 @@ namespace Predestination
                     // The fleet owner and each ship owner are both reassigned, so ship-level
                     // ownership checks agree with the fleet.
                     Level.fleets[n].owner = otherRace;
-                    for (int num = 0; num < Level.fleets[n].ships.Count; num++)
+                    for (int s = 0; s < Level.fleets[n].ships.Count; s++)
                     {
-                        Level.fleets[n].ships[num].owner = otherRace;
+                        Level.fleets[n].ships[s].owner = otherRace;
                     }
                 }
             }
@@ -1374,16 +1372,16 @@ namespace Predestination
             {
                 // Defenders count as present unless the only one is the planet itself. In that
                 // case the popup describes bombardment rather than an engagement.
-                bool flag = MainUI.popupQueue[0].planetAttackedDefenders.Count > 0;
+                bool hasDefenders = MainUI.popupQueue[0].planetAttackedDefenders.Count > 0;
                 if (MainUI.popupQueue[0].planetAttackedDefenders.Count == 1 && MainUI.popupQueue[0].planetAttackedDefenders[0].isPlanet)
                 {
-                    flag = false;
+                    hasDefenders = false;
                 }
                 // The wording depends on whether the attacked planet belongs to someone else,
                 // meaning the player is attacking, or to the player.
                 if (MainUI.popupQueue[0].planetAttackedOwner != Level.myRace)
                 {
-                    if (!flag)
+                    if (!hasDefenders)
                     {
                         MainUI.dialogPopup.AddPlanetAttacked(MainUI.popupQueue[0].planetAttacked, "%planet% bombed by %enemy%!", "%enemy% forces have entered orbit of %planet% and the enemy has nothing to defend with. You have begun orbital bombardment of the surface. \n \n " + MainUI.popupQueue[0].planetAttackedBombDamage, MainUI.popupQueue[0].planetAttackedAttackers, MainUI.popupQueue[0].planetAttackedDefenders, MainUI.popupQueue[0].planetAttackedRaceOfAttacker);
                     }
@@ -1392,7 +1390,7 @@ namespace Predestination
                         MainUI.dialogPopup.AddPlanetAttacked(MainUI.popupQueue[0].planetAttacked, "%planet% attacked by %enemy%!", "%enemy% forces are approaching %planet% with hostile intent. The enemy has %defense% to defend with, and you have %attack%. \n \n Do you want to engage the enemy in tactical fleet combat or auto-resolve the conflict?", MainUI.popupQueue[0].planetAttackedAttackers, MainUI.popupQueue[0].planetAttackedDefenders, MainUI.popupQueue[0].planetAttackedRaceOfAttacker);
                     }
                 }
-                else if (!flag)
+                else if (!hasDefenders)
                 {
                     MainUI.dialogPopup.AddPlanetAttacked(MainUI.popupQueue[0].planetAttacked, "%planet% bombed by %enemy%!", "%enemy% forces have entered orbit of %planet% and you have nothing to defend with. The enemy has begun orbital bombardment of the surface. \n \n " + MainUI.popupQueue[0].planetAttackedBombDamage, MainUI.popupQueue[0].planetAttackedAttackers, MainUI.popupQueue[0].planetAttackedDefenders, MainUI.popupQueue[0].planetAttackedRaceOfAttacker);
                 }
@@ -1597,69 +1595,69 @@ namespace Predestination
             {
                 // Clicks are withheld from every dropdown while any of them is mid-opening. This
                 // prevents a second menu opening in the same animation.
-                bool flag = MainUI.menuMenu.openingMenu || MainUI.researchMenu.openingMenu || MainUI.coloniesMenu.openingMenu || MainUI.diplomacyMenu.openingMenu || MainUI.fleetMenu.openingMenu;
-                string text = MainUI.menuMenu.HandleInput(x, y, click && !flag, scrolldif, doubleclick, leftmousedown);
+                bool anyMenuOpening = MainUI.menuMenu.openingMenu || MainUI.researchMenu.openingMenu || MainUI.coloniesMenu.openingMenu || MainUI.diplomacyMenu.openingMenu || MainUI.fleetMenu.openingMenu;
+                string action = MainUI.menuMenu.HandleInput(x, y, click && !anyMenuOpening, scrolldif, doubleclick, leftmousedown);
                 // "Open Menu" means this dropdown just opened, so the other four are closed to
                 // keep only one open at a time. Any other non-empty result is an action name for
                 // MenuAction.
-                if (text == "Open Menu")
+                if (action == "Open Menu")
                 {
                     MainUI.researchMenu.Close();
                     MainUI.coloniesMenu.Close();
                     MainUI.diplomacyMenu.Close();
                     MainUI.fleetMenu.Close();
                 }
-                else if (text.Length > 0)
+                else if (action.Length > 0)
                 {
-                    MainUI.MenuAction(text);
+                    MainUI.MenuAction(action);
                 }
-                text = MainUI.researchMenu.HandleInput(x, y, click && !flag, scrolldif, doubleclick, leftmousedown);
-                if (text == "Open Menu")
+                action = MainUI.researchMenu.HandleInput(x, y, click && !anyMenuOpening, scrolldif, doubleclick, leftmousedown);
+                if (action == "Open Menu")
                 {
                     MainUI.menuMenu.Close();
                     MainUI.coloniesMenu.Close();
                     MainUI.diplomacyMenu.Close();
                     MainUI.fleetMenu.Close();
                 }
-                else if (text.Length > 0)
+                else if (action.Length > 0)
                 {
-                    MainUI.MenuAction(text);
+                    MainUI.MenuAction(action);
                 }
-                text = MainUI.coloniesMenu.HandleInput(x, y, click && !flag, scrolldif, doubleclick, leftmousedown);
-                if (text == "Open Menu")
+                action = MainUI.coloniesMenu.HandleInput(x, y, click && !anyMenuOpening, scrolldif, doubleclick, leftmousedown);
+                if (action == "Open Menu")
                 {
                     MainUI.researchMenu.Close();
                     MainUI.menuMenu.Close();
                     MainUI.diplomacyMenu.Close();
                     MainUI.fleetMenu.Close();
                 }
-                else if (text.Length > 0)
+                else if (action.Length > 0)
                 {
-                    MainUI.MenuAction(text);
+                    MainUI.MenuAction(action);
                 }
-                text = MainUI.diplomacyMenu.HandleInput(x, y, click && !flag, scrolldif, doubleclick, leftmousedown);
-                if (text == "Open Menu")
+                action = MainUI.diplomacyMenu.HandleInput(x, y, click && !anyMenuOpening, scrolldif, doubleclick, leftmousedown);
+                if (action == "Open Menu")
                 {
                     MainUI.researchMenu.Close();
                     MainUI.coloniesMenu.Close();
                     MainUI.menuMenu.Close();
                     MainUI.fleetMenu.Close();
                 }
-                else if (text.Length > 0)
+                else if (action.Length > 0)
                 {
-                    MainUI.MenuAction(text);
+                    MainUI.MenuAction(action);
                 }
-                text = MainUI.fleetMenu.HandleInput(x, y, click && !flag, scrolldif, doubleclick, leftmousedown);
-                if (text == "Open Menu")
+                action = MainUI.fleetMenu.HandleInput(x, y, click && !anyMenuOpening, scrolldif, doubleclick, leftmousedown);
+                if (action == "Open Menu")
                 {
                     MainUI.researchMenu.Close();
                     MainUI.coloniesMenu.Close();
                     MainUI.diplomacyMenu.Close();
                     MainUI.menuMenu.Close();
                 }
-                else if (text.Length > 0)
+                else if (action.Length > 0)
                 {
-                    MainUI.MenuAction(text);
+                    MainUI.MenuAction(action);
                 }
                 // Clicking the research icon closes the other menus and starts opening research
                 // directly.
@@ -1767,14 +1765,14 @@ namespace Predestination
             }
             if (action.StartsWith("Load Game In Slot "))
             {
-                int num = action.IndexOf("Load Game In Slot ");
+                int prefixAt = action.IndexOf("Load Game In Slot ");
                 // "Load Game In Slot " is 18 characters, so "Load Game In Slot 9" parses as 9.
                 // Loading only happens when the SaveN directory exists, so empty slots do nothing.
-                int num2 = int.Parse(action.Substring(num + 18, action.Length - (num + 18)));
-                string text = GameOptions.GetSaveDirectory() + "Save" + num2;
-                if (System.IO.Directory.Exists(text))
+                int slot = int.Parse(action.Substring(prefixAt + 18, action.Length - (prefixAt + 18)));
+                string savePath = GameOptions.GetSaveDirectory() + "Save" + slot;
+                if (System.IO.Directory.Exists(savePath))
                 {
-                    ScreenManager.FadeTopScreen("Load" + num2, "", "");
+                    ScreenManager.FadeTopScreen("Load" + slot, "", "");
                     return;
                 }
             }
@@ -1782,21 +1780,21 @@ namespace Predestination
             {
                 if (action.StartsWith("Save Game In Slot "))
                 {
-                    int num3 = action.IndexOf("Save Game In Slot ");
+                    int prefixAt = action.IndexOf("Save Game In Slot ");
                     // An empty slot asks for a name. An occupied slot asks for confirmation and
                     // pre-fills the current name. Both queue the same popup type with a different
                     // full flag.
-                    int num4 = int.Parse(action.Substring(num3 + 18, action.Length - (num3 + 18)));
-                    string path = GameOptions.GetSaveDirectory() + "Save" + num4;
+                    int slot = int.Parse(action.Substring(prefixAt + 18, action.Length - (prefixAt + 18)));
+                    string path = GameOptions.GetSaveDirectory() + "Save" + slot;
                     if (!System.IO.Directory.Exists(path))
                     {
                         MainUI.PopupInfo popupInfo = new MainUI.PopupInfo(MainUI.PopupInfo.PopupType.SaveGameOverwriteName);
-                        popupInfo.AddSaveGameOverwrite(num4, false);
+                        popupInfo.AddSaveGameOverwrite(slot, false);
                         MainUI.AddPopupToOpenedQueue(popupInfo);
                         return;
                     }
                     MainUI.PopupInfo popupInfo2 = new MainUI.PopupInfo(MainUI.PopupInfo.PopupType.SaveGameOverwriteName);
-                    popupInfo2.AddSaveGameOverwrite(num4, true);
+                    popupInfo2.AddSaveGameOverwrite(slot, true);
                     MainUI.AddPopupToOpenedQueue(popupInfo2);
                     return;
                 }
@@ -1804,15 +1802,15 @@ namespace Predestination
                 {
                     if (action.StartsWith("Delete Game In Slot "))
                     {
-                        int num5 = action.IndexOf("Delete Game In Slot ");
+                        int prefixAt = action.IndexOf("Delete Game In Slot ");
                         // "Delete Game In Slot " is 20 characters. A confirmation popup is queued
                         // only when the slot directory exists.
-                        int num6 = int.Parse(action.Substring(num5 + 20, action.Length - (num5 + 20)));
-                        string path2 = GameOptions.GetSaveDirectory() + "Save" + num6;
+                        int slot = int.Parse(action.Substring(prefixAt + 20, action.Length - (prefixAt + 20)));
+                        string path2 = GameOptions.GetSaveDirectory() + "Save" + slot;
                         if (System.IO.Directory.Exists(path2))
                         {
                             MainUI.PopupInfo popupInfo3 = new MainUI.PopupInfo(MainUI.PopupInfo.PopupType.SaveGameDelete);
-                            popupInfo3.AddSaveGameDelete(num6);
+                            popupInfo3.AddSaveGameDelete(slot);
                             MainUI.AddPopupToOpenedQueue(popupInfo3);
                             return;
                         }
@@ -1891,7 +1889,7 @@ namespace Predestination
             {
                 return;
             }
-            System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
+            System.Collections.Generic.List<string> saveNames = new System.Collections.Generic.List<string>();
             string str = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
             // Slots run from 1 to 9. Index i-1 into buttons and headings is the slot's button and
             // heading, and slot 9 is the autosave.
@@ -1915,20 +1913,20 @@ namespace Predestination
                     });
                     if (System.IO.File.Exists(path2))
                     {
-                        string text = System.IO.File.ReadAllText(path2);
+                        string version = System.IO.File.ReadAllText(path2);
                         MainUI.savePanel.headings[i - 1].heading = "V" + System.IO.File.ReadAllText(path2);
                         MainUI.loadPanel.headings[i - 1].heading = "V" + System.IO.File.ReadAllText(path2);
-                        int num = 0;
+                        int versionNumber = 0;
                         // The version is compared as an integer with the dots removed. For
-                        // example, "1.2.3" becomes 123. When parsing fails, num stays 0 and the
+                        // example, "1.2.3" becomes 123. When parsing fails, versionNumber stays 0 and the
                         // save counts as incompatible unless it matches exactly.
-                        int.TryParse(text.Replace(".", ""), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out num);
-                        if (text == str)
+                        int.TryParse(version.Replace(".", ""), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out versionNumber);
+                        if (version == str)
                         {
                             MainUI.savePanel.headings[i - 1].textColor = Microsoft.Xna.Framework.Color.White;
                             MainUI.loadPanel.headings[i - 1].textColor = Microsoft.Xna.Framework.Color.White;
                         }
-                        else if (num < Predestination.Shared.lastCompatibleSaveVersion)
+                        else if (versionNumber < Predestination.Shared.lastCompatibleSaveVersion)
                         {
                             MainUI.savePanel.headings[i - 1].textColor = Microsoft.Xna.Framework.Color.Red;
                             MainUI.loadPanel.headings[i - 1].textColor = Microsoft.Xna.Framework.Color.Red;
@@ -1956,38 +1954,38 @@ namespace Predestination
                         MainUI.savePanel.headings[i - 1].border = false;
                         MainUI.loadPanel.headings[i - 1].border = false;
                     }
-                    string text2 = System.IO.File.ReadAllText(path);
+                    string saveName = System.IO.File.ReadAllText(path);
                     // saveStrings always gets exactly one entry per slot, with an empty string for
                     // empty slots. The overwrite popup can then index it as slot-1.
-                    list.Add(text2);
+                    saveNames.Add(saveName);
                     if (i == 9)
                     {
                         // The autosave marker is appended only to the button text, not to the
                         // saved name stored in saveStrings.
-                        text2 += "(Autosave) \n ";
+                        saveName += "(Autosave) \n ";
                     }
                     MainUI.savePanel.buttons[i - 1].fontSize = 10f;
                     MainUI.loadPanel.buttons[i - 1].fontSize = 10f;
-                    MainUI.savePanel.buttons[i - 1].text = (text2 ?? "");
-                    MainUI.loadPanel.buttons[i - 1].text = (text2 ?? "");
+                    MainUI.savePanel.buttons[i - 1].text = (saveName ?? "");
+                    MainUI.loadPanel.buttons[i - 1].text = (saveName ?? "");
                     // Load buttons are greyed out for empty slots and enabled for filled ones.
                     // Save buttons stay clickable either way.
                     MainUI.loadPanel.buttons[i - 1].grayedOut = false;
                 }
                 else
                 {
-                    string text3 = "Empty \n ";
-                    list.Add("");
+                    string emptyLabel = "Empty \n ";
+                    saveNames.Add("");
                     if (i == 9)
                     {
-                        text3 += "(Autosave) \n \n ";
+                        emptyLabel += "(Autosave) \n \n ";
                     }
-                    MainUI.savePanel.buttons[i - 1].text = text3;
-                    MainUI.loadPanel.buttons[i - 1].text = text3;
+                    MainUI.savePanel.buttons[i - 1].text = emptyLabel;
+                    MainUI.loadPanel.buttons[i - 1].text = emptyLabel;
                     MainUI.loadPanel.buttons[i - 1].grayedOut = true;
                 }
             }
-            MainUI.saveStrings = list;
+            MainUI.saveStrings = saveNames;
         }
         /// <summary>
         /// Draws the top bar, resource icons, menus and end-turn controls. It also updates icon
@@ -2012,43 +2010,43 @@ namespace Predestination
             {
                 MainUI.uiElements[i].Draw(Microsoft.Xna.Framework.Color.White, buttonColour, 0);
             }
-            float num = Microsoft.Xna.Framework.Vector2.Distance(new Microsoft.Xna.Framework.Vector2((float)MainUI.moneyIcon.bounds.Center.X, (float)MainUI.moneyIcon.bounds.Center.Y), new Microsoft.Xna.Framework.Vector2((float)MouseHandler.x, (float)MouseHandler.y));
-            float num2 = Microsoft.Xna.Framework.Vector2.Distance(new Microsoft.Xna.Framework.Vector2((float)MainUI.populationIcon.bounds.Center.X, (float)MainUI.populationIcon.bounds.Center.Y), new Microsoft.Xna.Framework.Vector2((float)MouseHandler.x, (float)MouseHandler.y));
-            float num3 = Microsoft.Xna.Framework.Vector2.Distance(new Microsoft.Xna.Framework.Vector2((float)MainUI.researchIcon.bounds.Center.X, (float)MainUI.researchIcon.bounds.Center.Y), new Microsoft.Xna.Framework.Vector2((float)MouseHandler.x, (float)MouseHandler.y));
-            float num4 = Microsoft.Xna.Framework.Vector2.Distance(new Microsoft.Xna.Framework.Vector2((float)MainUI.commandIcon.bounds.Center.X, (float)MainUI.commandIcon.bounds.Center.Y), new Microsoft.Xna.Framework.Vector2((float)MouseHandler.x, (float)MouseHandler.y));
-            bool flag = MainUI.moneyIcon.Contains(MouseHandler.x, MouseHandler.y);
-            bool flag2 = MainUI.populationIcon.Contains(MouseHandler.x, MouseHandler.y);
-            bool flag3 = MainUI.researchIcon.Contains(MouseHandler.x, MouseHandler.y);
-            bool flag4 = MainUI.commandIcon.Contains(MouseHandler.x, MouseHandler.y);
+            float moneyDistance = Microsoft.Xna.Framework.Vector2.Distance(new Microsoft.Xna.Framework.Vector2((float)MainUI.moneyIcon.bounds.Center.X, (float)MainUI.moneyIcon.bounds.Center.Y), new Microsoft.Xna.Framework.Vector2((float)MouseHandler.x, (float)MouseHandler.y));
+            float populationDistance = Microsoft.Xna.Framework.Vector2.Distance(new Microsoft.Xna.Framework.Vector2((float)MainUI.populationIcon.bounds.Center.X, (float)MainUI.populationIcon.bounds.Center.Y), new Microsoft.Xna.Framework.Vector2((float)MouseHandler.x, (float)MouseHandler.y));
+            float researchDistance = Microsoft.Xna.Framework.Vector2.Distance(new Microsoft.Xna.Framework.Vector2((float)MainUI.researchIcon.bounds.Center.X, (float)MainUI.researchIcon.bounds.Center.Y), new Microsoft.Xna.Framework.Vector2((float)MouseHandler.x, (float)MouseHandler.y));
+            float commandDistance = Microsoft.Xna.Framework.Vector2.Distance(new Microsoft.Xna.Framework.Vector2((float)MainUI.commandIcon.bounds.Center.X, (float)MainUI.commandIcon.bounds.Center.Y), new Microsoft.Xna.Framework.Vector2((float)MouseHandler.x, (float)MouseHandler.y));
+            bool moneyHovered = MainUI.moneyIcon.Contains(MouseHandler.x, MouseHandler.y);
+            bool populationHovered = MainUI.populationIcon.Contains(MouseHandler.x, MouseHandler.y);
+            bool researchHovered = MainUI.researchIcon.Contains(MouseHandler.x, MouseHandler.y);
+            bool commandHovered = MainUI.commandIcon.Contains(MouseHandler.x, MouseHandler.y);
             // The icons' rectangles overlap, so when the mouse is over any of them only the icon
             // whose centre is strictly nearest is highlighted. An exact tie highlights none.
-            if (flag || flag2 || flag3 || flag4)
+            if (moneyHovered || populationHovered || researchHovered || commandHovered)
             {
-                flag = false;
-                flag2 = false;
-                flag3 = false;
-                flag4 = false;
-                if (num < num2 && num < num3 && num < num4)
+                moneyHovered = false;
+                populationHovered = false;
+                researchHovered = false;
+                commandHovered = false;
+                if (moneyDistance < populationDistance && moneyDistance < researchDistance && moneyDistance < commandDistance)
                 {
-                    flag = true;
+                    moneyHovered = true;
                 }
-                if (num2 < num && num2 < num3 && num2 < num4)
+                if (populationDistance < moneyDistance && populationDistance < researchDistance && populationDistance < commandDistance)
                 {
-                    flag2 = true;
+                    populationHovered = true;
                 }
-                if (num3 < num && num3 < num2 && num3 < num4)
+                if (researchDistance < moneyDistance && researchDistance < populationDistance && researchDistance < commandDistance)
                 {
-                    flag3 = true;
+                    researchHovered = true;
                 }
-                if (num4 < num && num4 < num2 && num4 < num3)
+                if (commandDistance < moneyDistance && commandDistance < populationDistance && commandDistance < researchDistance)
                 {
-                    flag4 = true;
+                    commandHovered = true;
                 }
             }
-            MainUI.moneyIcon.activated = flag;
-            MainUI.populationIcon.activated = flag2;
-            MainUI.researchIcon.activated = flag3;
-            MainUI.commandIcon.activated = flag4;
+            MainUI.moneyIcon.activated = moneyHovered;
+            MainUI.populationIcon.activated = populationHovered;
+            MainUI.researchIcon.activated = researchHovered;
+            MainUI.commandIcon.activated = commandHovered;
             MainUI.commandIcon.text = Level.races[Level.myRace].commandPointsUsed + " / " + Level.races[Level.myRace].commandPoints;
             if (Level.races[Level.myRace].commandPointsUsed > Level.races[Level.myRace].commandPoints)
             {
@@ -2060,18 +2058,18 @@ namespace Predestination
                 MainUI.commandIcon.textColour = Microsoft.Xna.Framework.Color.White;
                 MainUI.commandIcon.textMousedOverColour = Microsoft.Xna.Framework.Color.White;
             }
-            string text = "";
+            string incomeSign = "";
             // A "+" is added for zero or positive income. Negative values already carry their own
             // sign.
             if (Level.races[Level.myRace].spaceMoneyPerTurn >= 0)
             {
-                text = "+";
+                incomeSign = "+";
             }
             MainUI.moneyIcon.text = string.Concat(new object[]
             {
                 Level.races[Level.myRace].spaceMoney,
                 " BC \n ",
-                text,
+                incomeSign,
                 Level.races[Level.myRace].spaceMoneyPerTurn
             });
             Microsoft.Xna.Framework.Color color = new Microsoft.Xna.Framework.Color(1f, 0.4f, 0.4f, 1f);
@@ -2096,12 +2094,12 @@ namespace Predestination
             else
             {
                 int calculatedResearchPerTurn = Level.races[Level.myRace].calculatedResearchPerTurn;
-                int num5 = currentResearchProject.researchPointCost - currentResearchProject.researchPoints;
+                int pointsLeft = currentResearchProject.researchPointCost - currentResearchProject.researchPoints;
                 // Turns remaining is rounded up. For example, 250 points left at 60 per turn gives
                 // 4.17, shown as 5 turns. At zero or negative research per turn the label shows
                 // dashes instead of a number.
-                float num6 = (float)num5 / (float)calculatedResearchPerTurn;
-                int num7 = (int)System.Math.Ceiling((double)num6);
+                float exactTurns = (float)pointsLeft / (float)calculatedResearchPerTurn;
+                int turnsLeft = (int)System.Math.Ceiling((double)exactTurns);
                 // Halted research shows HALT. Hovering shows the per-turn rate instead of the turn
                 // count.
                 if (Level.races[Level.myRace].pauseResearch > 0)
@@ -2116,32 +2114,32 @@ namespace Predestination
                 {
                     MainUI.researchIcon.text = "---- \n turns";
                 }
-                else if (num7 <= 1)
+                else if (turnsLeft <= 1)
                 {
                     MainUI.researchIcon.text = "1 \n turn";
                 }
                 else
                 {
-                    MainUI.researchIcon.text = num7 + " \n turns";
+                    MainUI.researchIcon.text = turnsLeft + " \n turns";
                 }
             }
-            int num9 = (int)(Predestination.Shared.uiScale * 16f);
+            int lineGap = (int)(Predestination.Shared.uiScale * 16f);
             // The icon's own text is cleared before drawing, because the two money lines are drawn
-            // separately, spaced num9 apart around the icon centre.
+            // separately, spaced lineGap apart around the icon centre.
             MainUI.moneyIcon.text = "";
             MainUI.moneyIcon.Draw(0);
-            Predestination.Shared.DrawText(14f, true, string.Concat(Level.races[Level.myRace].spaceMoney), new Microsoft.Xna.Framework.Vector2((float)MainUI.moneyIcon.bounds.Center.X, (float)(MainUI.moneyIcon.bounds.Center.Y - num9 / 2)), Microsoft.Xna.Framework.Color.White, Predestination.Shared.CentreAxis.bothAxes, true);
-            Predestination.Shared.DrawText(14f, true, text + Level.races[Level.myRace].spaceMoneyPerTurn, new Microsoft.Xna.Framework.Vector2((float)MainUI.moneyIcon.bounds.Center.X, (float)(MainUI.moneyIcon.bounds.Center.Y + num9)), Microsoft.Xna.Framework.Color.White, Predestination.Shared.CentreAxis.bothAxes, true);
+            Predestination.Shared.DrawText(14f, true, string.Concat(Level.races[Level.myRace].spaceMoney), new Microsoft.Xna.Framework.Vector2((float)MainUI.moneyIcon.bounds.Center.X, (float)(MainUI.moneyIcon.bounds.Center.Y - lineGap / 2)), Microsoft.Xna.Framework.Color.White, Predestination.Shared.CentreAxis.bothAxes, true);
+            Predestination.Shared.DrawText(14f, true, incomeSign + Level.races[Level.myRace].spaceMoneyPerTurn, new Microsoft.Xna.Framework.Vector2((float)MainUI.moneyIcon.bounds.Center.X, (float)(MainUI.moneyIcon.bounds.Center.Y + lineGap)), Microsoft.Xna.Framework.Color.White, Predestination.Shared.CentreAxis.bothAxes, true);
             MainUI.populationIcon.Draw(0);
-            Predestination.Shared.DrawText(14f, true, "Year:", new Microsoft.Xna.Framework.Vector2((float)MainUI.populationIcon.bounds.Center.X, (float)(MainUI.populationIcon.bounds.Center.Y - num9 / 2)), Microsoft.Xna.Framework.Color.White, Predestination.Shared.CentreAxis.bothAxes, true);
+            Predestination.Shared.DrawText(14f, true, "Year:", new Microsoft.Xna.Framework.Vector2((float)MainUI.populationIcon.bounds.Center.X, (float)(MainUI.populationIcon.bounds.Center.Y - lineGap / 2)), Microsoft.Xna.Framework.Color.White, Predestination.Shared.CentreAxis.bothAxes, true);
             // Each turn is a tenth of a year from year 1000. For example, turn 47 shows 1004.7.
-            int num10 = 1000 + Level.turn / 10;
+            int year = 1000 + Level.turn / 10;
             Predestination.Shared.DrawText(14f, true, string.Concat(new object[]
             {
-                num10,
+                year,
                 ".",
                 Level.turn % 10
-            }), new Microsoft.Xna.Framework.Vector2((float)MainUI.populationIcon.bounds.Center.X, (float)(MainUI.populationIcon.bounds.Center.Y + num9)), Microsoft.Xna.Framework.Color.White, Predestination.Shared.CentreAxis.bothAxes, true);
+            }), new Microsoft.Xna.Framework.Vector2((float)MainUI.populationIcon.bounds.Center.X, (float)(MainUI.populationIcon.bounds.Center.Y + lineGap)), Microsoft.Xna.Framework.Color.White, Predestination.Shared.CentreAxis.bothAxes, true);
             MainUI.commandIcon.text = "";
             MainUI.commandIcon.Draw(0);
             Predestination.Shared.DrawText(14f, true, string.Concat(new object[]
@@ -2208,20 +2206,16 @@ namespace Predestination
             }
             else
             {
-                int calculatedResearchPerTurn = Level.races[Level.myRace].calculatedResearchPerTurn;
                 int researchPointCost = currentResearchProject.researchPointCost;
-                int num = researchPointCost - currentResearchProject.researchPoints;
-                float num2 = (float)num / (float)calculatedResearchPerTurn;
-                int num3 = (int)System.Math.Ceiling((double)num2);
                 // Progress fraction fills the icon from the bottom. For example, 30 of 120 points
                 // gives 0.25, so an 80 px icon is filled 20 px up, using the bottom quarter of the
                 // source image.
-                float num4 = (float)currentResearchProject.researchPoints / (float)researchPointCost;
+                float progress = (float)currentResearchProject.researchPoints / (float)researchPointCost;
                 if (currentResearchProject.researchPoints > 0)
                 {
-                    int num5 = (int)((float)MainUI.researchIcon.bounds.Height * num4);
-                    Microsoft.Xna.Framework.Rectangle destinationRectangle = new Microsoft.Xna.Framework.Rectangle(MainUI.researchIcon.bounds.X, MainUI.researchIcon.bounds.Bottom - num5, MainUI.researchIcon.bounds.Width, num5);
-                    Microsoft.Xna.Framework.Rectangle value = new Microsoft.Xna.Framework.Rectangle(0, (int)((float)MainUI.researchIcon.whiteImage.Height * (1f - num4)), MainUI.researchIcon.whiteImage.Width, (int)((float)MainUI.researchIcon.whiteImage.Height * num4));
+                    int fillHeight = (int)((float)MainUI.researchIcon.bounds.Height * progress);
+                    Microsoft.Xna.Framework.Rectangle destinationRectangle = new Microsoft.Xna.Framework.Rectangle(MainUI.researchIcon.bounds.X, MainUI.researchIcon.bounds.Bottom - fillHeight, MainUI.researchIcon.bounds.Width, fillHeight);
+                    Microsoft.Xna.Framework.Rectangle value = new Microsoft.Xna.Framework.Rectangle(0, (int)((float)MainUI.researchIcon.whiteImage.Height * (1f - progress)), MainUI.researchIcon.whiteImage.Width, (int)((float)MainUI.researchIcon.whiteImage.Height * progress));
                     // The same fill is drawn twice with additive blending, in pure blue and then
                     // in the shared blue, to brighten it.
                     SpriteBatchXNA.Draw(MainUI.researchIcon.whiteImage, destinationRectangle, value, new Microsoft.Xna.Framework.Color(0f, 0f, 1f, 1f));
@@ -2257,20 +2251,18 @@ namespace Predestination
         {
             string path = "Content/UIimages/" + GameOptions.UIName + "/UIDetails.txt";
             string text = System.IO.File.ReadAllText(path);
-            string[] array = text.Split(new char[]
+            string[] details = text.Split(new char[]
             {
                 ','
             });
             int x = 0;
             MainUI.uiTopBarBlackFactor = 0f;
-            int.TryParse(array[0], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out x);
-            float.TryParse(array[1], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out MainUI.uiTopBarBlackFactor);
+            int.TryParse(details[0], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out x);
+            float.TryParse(details[1], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out MainUI.uiTopBarBlackFactor);
             ColouredUIElement colouredUIElement = new ColouredUIElement("\\Money Hex Icon", 0, 0);
             Microsoft.Xna.Framework.Rectangle value = new Microsoft.Xna.Framework.Rectangle(0, 0, GameOptions.screenWidth - colouredUIElement.bounds.Width * 2, (int)((float)MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
             MainUI.line.bounds = value;
-            int num = (int)((float)MainUI.diplomacyMenu.button.whiteImage.Width * Predestination.Shared.uiScale);
-            int num2 = (int)((float)(MainUI.diplomacyMenu.button.whiteImage.Width + x) * Predestination.Shared.uiScale);
-            int num3 = (int)((float)MainUI.diplomacyMenu.button.whiteImage.Height * Predestination.Shared.uiScale);
+            int buttonStep = (int)((float)(MainUI.diplomacyMenu.button.whiteImage.Width + x) * Predestination.Shared.uiScale);
             MainUI.menuMenu.CalculateHeight(MainUI.line.bounds.Height);
             MainUI.coloniesMenu.CalculateHeight(MainUI.line.bounds.Height);
             MainUI.diplomacyMenu.CalculateHeight(MainUI.line.bounds.Height);
@@ -2278,15 +2270,15 @@ namespace Predestination
             MainUI.researchMenu.CalculateHeight(MainUI.line.bounds.Height);
             Microsoft.Xna.Framework.Rectangle value2 = new Microsoft.Xna.Framework.Rectangle(0, 0, (int)((float)MainUI.menuMenu.button.whiteImage.Width * Predestination.Shared.uiScale), (int)((float)MainUI.menuMenu.button.whiteImage.Height * Predestination.Shared.uiScale));
             Microsoft.Xna.Framework.Rectangle bounds = new Microsoft.Xna.Framework.Rectangle(value2.X, value2.Y, value2.Width, value2.Height);
-            bounds.Offset(num2, 0);
+            bounds.Offset(buttonStep, 0);
             Microsoft.Xna.Framework.Rectangle bounds2 = new Microsoft.Xna.Framework.Rectangle(value2.X, value2.Y, value2.Width, value2.Height);
-            bounds2.Offset(num2 * 2, 0);
+            bounds2.Offset(buttonStep * 2, 0);
             Microsoft.Xna.Framework.Rectangle bounds3 = new Microsoft.Xna.Framework.Rectangle(value2.X, value2.Y, value2.Width, value2.Height);
-            bounds3.Offset(num2 * 3, 0);
+            bounds3.Offset(buttonStep * 3, 0);
             Microsoft.Xna.Framework.Rectangle bounds4 = new Microsoft.Xna.Framework.Rectangle(value2.X, value2.Y, value2.Width, value2.Height);
-            bounds4.Offset(num2 * 4, 0);
+            bounds4.Offset(buttonStep * 4, 0);
             Microsoft.Xna.Framework.Rectangle value3 = new Microsoft.Xna.Framework.Rectangle(value2.X, value2.Y, (int)((float)MainUI.lineEdge.whiteImage.Width * Predestination.Shared.uiScale), (int)((float)MainUI.lineEdge.whiteImage.Height * Predestination.Shared.uiScale));
-            value3.Offset(num2 * 4, 0);
+            value3.Offset(buttonStep * 4, 0);
             MainUI.menuMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(value2.X, value2.Y, value2.Width, value2.Height);
             MainUI.menuMenu.button.bounds = value2;
             MainUI.coloniesMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(bounds2.X, bounds2.Y, bounds2.Width, bounds2.Height);
@@ -2639,19 +2631,19 @@ namespace Predestination
             /// </summary>
             internal void AddPowerCut(Planet planet)
             {
-                System.Collections.Generic.List<Building> list = new System.Collections.Generic.List<Building>();
+                System.Collections.Generic.List<Building> unpowered = new System.Collections.Generic.List<Building>();
                 for (int i = 0; i < planet.colonies.Count; i++)
                 {
-                    System.Collections.Generic.List<Building> list2 = planet.colonies[i].BuildingList(true, false);
-                    for (int j = 0; j < list2.Count; j++)
+                    System.Collections.Generic.List<Building> buildings = planet.colonies[i].BuildingList(true, false);
+                    for (int j = 0; j < buildings.Count; j++)
                     {
-                        if (!list2[j].powered && !list2[j].online)
+                        if (!buildings[j].powered && !buildings[j].online)
                         {
-                            list.Add(list2[j]);
+                            unpowered.Add(buildings[j]);
                         }
                     }
                 }
-                this.powercut = list.Count + "";
+                this.powercut = unpowered.Count + "";
                 this.openPlanet = planet;
             }
             internal void AddResourceWarning(Planet planet, string resourceWarningTitle, string resourceWarningBody)
