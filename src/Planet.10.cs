@@ -79,7 +79,7 @@ namespace Predestination
 		/// </summary>
 		internal List<int> GetRoadIndices(int index)
 		{
-			List<int> list = new List<int>();
+			List<int> chain = new List<int>();
 			Road road = this.roads[index];
 			while (road.linkedPrevRoadIndex >= 0)
 			{
@@ -88,13 +88,13 @@ namespace Predestination
 			}
 			// The head's own index goes first. The forward walk adds only linked indices, so the
 			// start road appears once, in its chain position.
-			list.Add(index);
+			chain.Add(index);
 			while (road.linkedNextRoadIndex >= 0)
 			{
-				list.Add(road.linkedNextRoadIndex);
+				chain.Add(road.linkedNextRoadIndex);
 				road = this.roads[road.linkedNextRoadIndex];
 			}
-			return list;
+			return chain;
 		}
 
 		/// <summary>
@@ -121,13 +121,13 @@ namespace Predestination
 				}
 				// The new city's territory is built with the placing race's territory size.
 				// Existing cities use the planet owner's size, so the two radii can differ.
-				List<int> list = Shared.RecursiveHexList(sq, this.numGridsx, this.numGridsy, Level.races[race].colonyTerritorySize, true);
+				List<int> newTerritory = Shared.RecursiveHexList(sq, this.numGridsx, this.numGridsy, Level.races[race].colonyTerritorySize, true);
 				for (int i = 0; i < this.colonies.Count; i++)
 				{
-					List<int> list2 = Shared.RecursiveHexList(this.colonies[i].sq, this.numGridsx, this.numGridsy, Level.races[this.owner].colonyTerritorySize);
-					foreach (int item in list2)
+					List<int> cityTerritory = Shared.RecursiveHexList(this.colonies[i].sq, this.numGridsx, this.numGridsy, Level.races[this.owner].colonyTerritorySize);
+					foreach (int item in cityTerritory)
 					{
-						if (list.Contains(item))
+						if (newTerritory.Contains(item))
 						{
 							this.canPlaceColony = false;
 							// Setting i past Count ends the outer loop after the current foreach
@@ -140,7 +140,7 @@ namespace Predestination
 				{
 					foreach (int item in this.infrastructure[i].territory)
 					{
-						if (list.Contains(item))
+						if (newTerritory.Contains(item))
 						{
 							this.canPlaceColony = false;
 							i = this.infrastructure.Count + 1;
@@ -151,7 +151,7 @@ namespace Predestination
 				// Deposit hexes have no territory of their own here.
 				for (int i = 0; i < this.deposits.Count; i++)
 				{
-					if (list.Contains(this.deposits[i].sq))
+					if (newTerritory.Contains(this.deposits[i].sq))
 					{
 						this.canPlaceColony = false;
 						i = this.deposits.Count + 1;
@@ -185,14 +185,14 @@ namespace Predestination
 		/// </summary>
 		internal List<Ship> GenerateDefenseFleet(bool includeShipInOrbit, int defenderRace)
 		{
-			List<Ship> list = new List<Ship>();
+			List<Ship> defenders = new List<Ship>();
 			if (this.owner < 0)
 			{
-				return list;
+				return defenders;
 			}
 			if (defenderRace < 0)
 			{
-				return list;
+				return defenders;
 			}
 			if (includeShipInOrbit)
 			{
@@ -204,12 +204,12 @@ namespace Predestination
 					{
 						if (Level.fleets[i].owner == defenderRace)
 						{
-							list.AddRange(Level.fleets[i].ships);
+							defenders.AddRange(Level.fleets[i].ships);
 						}
 					}
 				}
 			}
-			List<Building> list2 = new List<Building>();
+			List<Building> defenceBuildings = new List<Building>();
 			if (this.colonies != null)
 			{
 				for (int i = 0; i < this.colonies.Count; i++)
@@ -218,42 +218,42 @@ namespace Predestination
 					{
 						// Each built city building that carries ship designs becomes one cloned
 						// ship per design name. Names with no matching design are skipped.
-						List<Building> list3 = this.colonies[i].BuildingList(true, true);
-						for (int j = 0; j < list3.Count; j++)
+						List<Building> cityBuildings = this.colonies[i].BuildingList(true, true);
+						for (int j = 0; j < cityBuildings.Count; j++)
 						{
-							if (list3[j].shipInFleetCombat != null && list3[j].shipInFleetCombat.Count > 0 && list3[j].built)
+							if (cityBuildings[j].shipInFleetCombat != null && cityBuildings[j].shipInFleetCombat.Count > 0 && cityBuildings[j].built)
 							{
-								for (int k = 0; k < list3[j].shipInFleetCombat.Count; k++)
+								for (int k = 0; k < cityBuildings[j].shipInFleetCombat.Count; k++)
 								{
-									int num = this.colonies[i].owner;
+									int designOwner = this.colonies[i].owner;
 									// Buildings from a captured city look up designs under their
 									// original owner's race, so captured defences keep their old
 									// design.
-									if (list3[j].originalOwner >= 0)
+									if (cityBuildings[j].originalOwner >= 0)
 									{
-										num = list3[j].originalOwner;
+										designOwner = cityBuildings[j].originalOwner;
 									}
-									string name = list3[j].shipInFleetCombat[k];
-									Ship ship = Level.races[num].FindShipDesign(name);
+									string name = cityBuildings[j].shipInFleetCombat[k];
+									Ship ship = Level.races[designOwner].FindShipDesign(name);
 									if (!(ship == null))
 									{
 										Ship item = ship.Clone();
 										Level.races[ship.owner].LoadShipDesignList(-1);
 										item.buildings = new List<Building>();
-										item.buildings.Add(list3[j]);
-										item.shipDesign.shipName = list3[j].name;
+										item.buildings.Add(cityBuildings[j]);
+										item.shipDesign.shipName = cityBuildings[j].name;
 										item.UpdateStats();
 										// The clone is handed to the defender after its stats
 										// update, whatever race the design came from.
 										item.owner = defenderRace;
-										list.Add(item);
+										defenders.Add(item);
 									}
 								}
 							}
 						}
 						// Every building of a defending city is gathered, to arm the planet ship
 						// below.
-						list2.AddRange(list3);
+						defenceBuildings.AddRange(cityBuildings);
 					}
 				}
 			}
@@ -261,53 +261,53 @@ namespace Predestination
 			// The planet itself joins the fight only with stored energy and at least one other
 			// defender. With no ships in orbit and no ship-producing buildings, there is no planet
 			// ship.
-			if (this.energyStored > 0 && list.Count > 0)
+			if (this.energyStored > 0 && defenders.Count > 0)
 			{
-				Ship ship2 = Level.races[this.owner].planetShip.Clone();
-				ship2.shipClass = Ship.ShipClass.DoomStar;
-				ship2.speed = 0;
-				ship2.isPlanet = true;
-				bool flag = false;
-				float num2 = 0f;
-				float num3 = 0f;
-				int num4 = 0;
-				ship2.buildings = new List<Building>();
-				for (int l = 0; l < list2.Count; l++)
+				Ship planetShip = Level.races[this.owner].planetShip.Clone();
+				planetShip.shipClass = Ship.ShipClass.DoomStar;
+				planetShip.speed = 0;
+				planetShip.isPlanet = true;
+				bool hasWeapon = false;
+				float energyPerDamage = 0f;
+				float shieldBlock = 0f;
+				int shieldBuildings = 0;
+				planetShip.buildings = new List<Building>();
+				for (int l = 0; l < defenceBuildings.Count; l++)
 				{
-					if (list2[l].weaponInFleetCombat != null)
+					if (defenceBuildings[l].weaponInFleetCombat != null)
 					{
-						ship2.AddWeapon(Weapon.Fetch(list2[l].weaponInFleetCombat, Level.races[this.owner], Ship.ShipClass.Structure));
-						ship2.buildings.Add(list2[l]);
-						flag = true;
+						planetShip.AddWeapon(Weapon.Fetch(defenceBuildings[l].weaponInFleetCombat, Level.races[this.owner], Ship.ShipClass.Structure));
+						planetShip.buildings.Add(defenceBuildings[l]);
+						hasWeapon = true;
 					}
-					if (list2[l].shieldBlock > 0)
+					if (defenceBuildings[l].shieldBlock > 0)
 					{
 						// The strongest block and the highest energy-per-damage among shield
-						// buildings are used. Shield buildings are not summed, and num4 counts
+						// buildings are used. Shield buildings are not summed, and shieldBuildings counts
 						// them without being read.
-						num3 = Math.Max(num3, (float)list2[l].shieldBlock);
-						num2 = Math.Max(num2, (float)list2[l].shieldEnergyPerDamage);
-						num4++;
-						ship2.buildings.Add(list2[l]);
+						shieldBlock = Math.Max(shieldBlock, (float)defenceBuildings[l].shieldBlock);
+						energyPerDamage = Math.Max(energyPerDamage, (float)defenceBuildings[l].shieldEnergyPerDamage);
+						shieldBuildings++;
+						planetShip.buildings.Add(defenceBuildings[l]);
 					}
 				}
 
 				if (this.environmentType == Planet.EnvironmentType.Molten && Level.races[this.owner].enableGeoShieldShunt)
 				{
 					// Example: Molten with the geo shield shunt turns a best block of 15 into 30.
-					num3 *= 2f;
+					shieldBlock *= 2f;
 				}
 
 				if (this.leader != null)
 				{
 					// Example: a leader stat of 25 multiplies the energy cost per damage by 1.25.
-					num2 *= 1f + (float)this.leader.FetchStat(PlanetLeader.PlanetLeaderStatType.cityShieldEfficiency) / 100f;
+					energyPerDamage *= 1f + (float)this.leader.FetchStat(PlanetLeader.PlanetLeaderStatType.cityShieldEfficiency) / 100f;
 				}
 
 				// The shield pool is the planet's stored energy and does not regenerate. It covers
 				// all six arcs, so there is no blind side.
-				Shield shield = new Shield((float)this.energyStored, num3, 0);
-				shield.DamageMultiplier = num2;
+				Shield shield = new Shield((float)this.energyStored, shieldBlock, 0);
+				shield.DamageMultiplier = energyPerDamage;
 				shield.regenerates = false;
 				shield.AddArc(Shield.ShieldArc.ForwardCenter, Ship.ShipClass.DoomStar);
 				shield.AddArc(Shield.ShieldArc.ForwardLeft, Ship.ShipClass.DoomStar);
@@ -317,56 +317,56 @@ namespace Predestination
 				shield.AddArc(Shield.ShieldArc.RearRight, Ship.ShipClass.DoomStar);
 				// The planet ship is added only when some building gave it a weapon. Later setup
 				// still runs on it either way.
-				if (flag)
+				if (hasWeapon)
 				{
-					list.Add(ship2);
+					defenders.Add(planetShip);
 				}
-				ship2.shipDesign.shipName = this.name + " Defenses";
-				ship2.name = this.name + " Defenses";
-				ship2.owner = defenderRace;
-				ship2.UpdateModulesAndWeaponsAttached();
-				ship2.UpdateStats();
-				ship2.AddShield(shield, 0);
+				planetShip.shipDesign.shipName = this.name + " Defenses";
+				planetShip.name = this.name + " Defenses";
+				planetShip.owner = defenderRace;
+				planetShip.UpdateModulesAndWeaponsAttached();
+				planetShip.UpdateStats();
+				planetShip.AddShield(shield, 0);
 
-				ship2.AddModuleTemp(new Module(Module.ModuleType.Shield, new List<Module.ActivateEffect>(), new List<Module.PassiveEffect>(), new List<float>(), new List<float>(), "City Shields", "This planet's cities are defended by shields, reducing damage against surface targets.", 0));
+				planetShip.AddModuleTemp(new Module(Module.ModuleType.Shield, new List<Module.ActivateEffect>(), new List<Module.PassiveEffect>(), new List<float>(), new List<float>(), "City Shields", "This planet's cities are defended by shields, reducing damage against surface targets.", 0));
 
 
 				if (this.environmentType == Planet.EnvironmentType.Molten && Level.races[this.owner].enableGeoWeaponShunt)
 				{
-					for (int l = 0; l < ship2.weapons.Count; l++)
+					for (int l = 0; l < planetShip.weapons.Count; l++)
 					{
 						// The Molten weapon shunt makes planet weapons cost no shield energy per
 						// shot.
-						ship2.weapons[l].shieldCostPerShot = 0;
+						planetShip.weapons[l].shieldCostPerShot = 0;
 					}
 				}
-				for (int l = 0; l < ship2.weapons.Count; l++)
+				for (int l = 0; l < planetShip.weapons.Count; l++)
 				{
-					ship2.weapons[l].disabled = false;
+					planetShip.weapons[l].disabled = false;
 				}
 			}
 			// Fighters, probes, missiles and anything without weapons are dropped. i-- keeps the
 			// loop from skipping the element that shifts into the removed slot.
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < defenders.Count; i++)
 			{
-				if (list[i].shipClass == Ship.ShipClass.Fighter)
+				if (defenders[i].shipClass == Ship.ShipClass.Fighter)
 				{
-					list.RemoveAt(i--);
+					defenders.RemoveAt(i--);
 				}
-				else if (list[i].shipClass == Ship.ShipClass.Probe)
+				else if (defenders[i].shipClass == Ship.ShipClass.Probe)
 				{
-					list.RemoveAt(i--);
+					defenders.RemoveAt(i--);
 				}
-				else if (list[i].shipClass == Ship.ShipClass.Missile)
+				else if (defenders[i].shipClass == Ship.ShipClass.Missile)
 				{
-					list.RemoveAt(i--);
+					defenders.RemoveAt(i--);
 				}
-				else if (list[i].shipDesign.weaponsAttached.Count == 0 && list[i].shipDesign.weaponsAttachedExtra.Count == 0 && list[i].weapons.Count == 0)
+				else if (defenders[i].shipDesign.weaponsAttached.Count == 0 && defenders[i].shipDesign.weaponsAttachedExtra.Count == 0 && defenders[i].weapons.Count == 0)
 				{
-					list.RemoveAt(i--);
+					defenders.RemoveAt(i--);
 				}
 			}
-			return list;
+			return defenders;
 		}
 
 		/// <summary>
@@ -375,17 +375,16 @@ namespace Predestination
 		/// </summary>
 		internal void DropTroopOnPlanet(Weapon weapon, int sq, int attackingRace, Ship weaponParentShip, bool displayDamageNumbers, bool bypassDefenses, bool standardCrew)
 		{
-			bool flag = false;
+			bool onPlanetScreen = false;
 			if (PlanetScreen.instance != null && PlanetScreen.instance.IsActive && PlanetScreen.instance.planet != null && PlanetScreen.instance.planet == this)
 			{
-				flag = true;
+				onPlanetScreen = true;
 			}
 			// Landing on a planet whose owner has a galaxy AI and is at peace with the attacker
 			// makes that owner declare war. Revenants and the owner itself are exempt.
 			if (this.owner >= 0 && attackingRace != this.owner && attackingRace != Level.revenants.number)
 			{
-				bool flag2 = Level.RacesAtWar(attackingRace, this.owner);
-				if (!flag2)
+				if (!Level.RacesAtWar(attackingRace, this.owner))
 				{
 					if (Level.races[this.owner].galaxyAI != null)
 					{
@@ -397,7 +396,7 @@ namespace Predestination
 
 			// The contested state is captured before combat, so the UI refresh at the end can see
 			// whether it changed.
-			bool flag3 = this.contested;
+			bool wasContested = this.contested;
 			// An empty ammo weapon is only disabled, and nothing else happens. The mission
 			// evaluation below is skipped too.
 			if (weapon.hasAmmo && weapon.ammo <= 0)
@@ -410,13 +409,13 @@ namespace Predestination
 				{
 					if (this.colonies[i].sq == sq)
 					{
-						int num = 0;
+						int defendersKilled = 0;
 						int attackBlocked = 0;
-						int num2 =(int)weapon.damage;
-						int num3 = weapon.marines + weapon.teleportMarines;
+						int attackStrength =(int)weapon.damage;
+						int attackers = weapon.marines + weapon.teleportMarines;
 						int groundCombatDefense = this.colonies[i].groundCombatBonus;
 						int groundCombatTroops = this.colonies[i].groundCombatTroops;
-						if (flag)
+						if (onPlanetScreen)
 						{
 							if (weapon.marines > 0)
 							{
@@ -433,15 +432,15 @@ namespace Predestination
 						{
 							if (this.Homeworld)
 							{
-								num2 += 20;
+								attackStrength += 20;
 							}
 							else
 							{
-								num2 += 10;
+								attackStrength += 10;
 							}
 						}
 						Random random = Shared.random;
-						int num5 = 0;
+						int shieldBlocks = 0;
 						// Landing on one's own city adds exactly one troop, up to the maximum. At
 						// the maximum it returns early, before ammo, crew or the mission are
 						// touched.
@@ -449,7 +448,7 @@ namespace Predestination
 						{
 							if (this.colonies[i].groundCombatTroops >= this.colonies[i].maxGroundCombatTroops)
 							{
-								if (flag)
+								if (onPlanetScreen)
 								{
 									if (displayDamageNumbers)
 									{
@@ -459,7 +458,7 @@ namespace Predestination
 								return;
 							}
 							this.colonies[i].groundCombatTroops++;
-							if (flag)
+							if (onPlanetScreen)
 							{
 								if (displayDamageNumbers)
 								{
@@ -474,11 +473,11 @@ namespace Predestination
 								if (attackingRace != this.colonies[i].owner)
 								{
 									// A city shield stops one troop while stored energy exceeds
-									// ten times the shield's energy per damage. num5 marks the
+									// ten times the shield's energy per damage. shieldBlocks marks the
 									// block so the kill message is suppressed.
 									if (this.colonies[i].shield != null && this.energyStored > this.colonies[i].shield.shieldEnergyPerDamage * 10)
 									{
-										if (flag)
+										if (onPlanetScreen)
 										{
 											if (weapon.teleportMarines > 0)
 											{
@@ -498,20 +497,20 @@ namespace Predestination
 												}
 											}
 										}
-										num3--;
+										attackers--;
 										attackBlocked++;
-										num5++;
+										shieldBlocks++;
 									}
 									else if (weapon.teleportMarines == 0)
 									{
-										List<Building> list = this.colonies[i].BuildingList(false, false);
-										for (int j = 0; j < list.Count; j++)
+										List<Building> buildings = this.colonies[i].BuildingList(false, false);
+										for (int j = 0; j < buildings.Count; j++)
 										{
-											if (list[j].chanceOfDestroyBomb > 0f)
+											if (buildings[j].chanceOfDestroyBomb > 0f)
 											{
-												if (random.NextDouble() < (double)list[j].chanceOfDestroyBomb)
+												if (random.NextDouble() < (double)buildings[j].chanceOfDestroyBomb)
 												{
-													if (flag)
+													if (onPlanetScreen)
 													{
 														if (displayDamageNumbers)
 														{
@@ -519,7 +518,7 @@ namespace Predestination
 														}
 														PlanetScreen.instance.AddExplosion(this.colonies[i].sq, 0, 2, Nebula.NebulaType.PlanetMissTroopExplosion, this, false, Planet.EnvironmentType.INVALID);
 													}
-													num3--;
+													attackers--;
 													attackBlocked++;
 												}
 											}
@@ -530,25 +529,25 @@ namespace Predestination
 							// The fight goes round by round until one side runs out. Each side
 							// rolls within ±30 of its strength, and a tie kills no one and simply
 							// rolls again.
-							while (groundCombatTroops > 0 && num3 > 0)
+							while (groundCombatTroops > 0 && attackers > 0)
 							{
-								int num6 = random.Next(num2 - 30, num2 + 30);
-								int num7 = random.Next(groundCombatDefense - 30, groundCombatDefense + 30);
+								int attackRoll = random.Next(attackStrength - 30, attackStrength + 30);
+								int defenceRoll = random.Next(groundCombatDefense - 30, groundCombatDefense + 30);
 								// While any tutorial is pending, the rolls are fixed at 100 vs 50
 								// so the attacker always wins each round.
 								if (TutorialPopup.tutorials.Count > 0)
 								{
-									num6 = 100;
-									num7 = 50;
+									attackRoll = 100;
+									defenceRoll = 50;
 								}
-								if (num6 > num7)
+								if (attackRoll > defenceRoll)
 								{
-									num++;
+									defendersKilled++;
 									groundCombatTroops--;
 								}
-								else if (num7 > num6)
+								else if (defenceRoll > attackRoll)
 								{
-									num3--;
+									attackers--;
 									attackBlocked++;
 								}
 							}
@@ -577,17 +576,17 @@ namespace Predestination
 						// Defender losses are applied only after combat. The city falls when its
 						// garrison reaches zero and attackers remain, and the surviving attackers
 						// become the new garrison.
-						this.colonies[i].groundCombatTroops -= num;
-						if (this.colonies[i].groundCombatTroops <= 0 && num3 > 0)
+						this.colonies[i].groundCombatTroops -= defendersKilled;
+						if (this.colonies[i].groundCombatTroops <= 0 && attackers > 0)
 						{
 							int whichRace = - 1;
 							if (displayDamageNumbers)
 							{
-								whichRace = this.CaptureCity(attackingRace, i, num3, "City Captured!", "cheer");
+								whichRace = this.CaptureCity(attackingRace, i, attackers, "City Captured!", "cheer");
 							}
 							else
 							{
-								whichRace = this.CaptureCity(attackingRace, i, num3, "", "cheer");
+								whichRace = this.CaptureCity(attackingRace, i, attackers, "", "cheer");
 							}
 							// A capture that finishes the planet posts no city message here.
 							if (this.testForConqueredPlanet)
@@ -615,18 +614,18 @@ namespace Predestination
 						{
 							if (displayDamageNumbers)
 							{
-								if (num5 == 0)
+								if (shieldBlocks == 0)
 								{
-									if (flag)
+									if (onPlanetScreen)
 									{
-										if (num == 1)
+										if (defendersKilled == 1)
 										{
 											MainUI.damageNumbers.Add(new DamageNumber(this.colonies[i].loc, "1 Defending\nTroop Killed", DamageNumber.DamageType.MessageBlue, Shared.cameraPlanet));
 											Sound.Play("troopkill");
 										}
-										else if (num > 0)
+										else if (defendersKilled > 0)
 										{
-											MainUI.damageNumbers.Add(new DamageNumber(this.colonies[i].loc, num + " Defending\nTroops Killed", DamageNumber.DamageType.MessageBlue, Shared.cameraPlanet));
+											MainUI.damageNumbers.Add(new DamageNumber(this.colonies[i].loc, defendersKilled + " Defending\nTroops Killed", DamageNumber.DamageType.MessageBlue, Shared.cameraPlanet));
 											Sound.Play("troopkill");
 										}
 										else if (attackBlocked == 1)
@@ -645,7 +644,7 @@ namespace Predestination
 						}
 					}
 				}
-				this.RefreshPlanetUI(flag3);
+				this.RefreshPlanetUI(wasContested);
 				if (!Shared.executingEndTurnMethod)
 				{
 					if (Level.singleplayerMission.realMission) 
@@ -663,41 +662,39 @@ namespace Predestination
 		/// </summary>
 		private int CaptureCity(int attackingRace, int whichColony, int groundTroopsToInstall, string captureMessage, string audioFileCheer)
 		{
-			int num = whichColony;
-			int num2 = groundTroopsToInstall;
-			bool flag = false;
+			bool onPlanetScreen = false;
 			if (PlanetScreen.instance != null && PlanetScreen.instance.IsActive && PlanetScreen.instance.planet != null && PlanetScreen.instance.planet == this)
 			{
-				flag = true;
+				onPlanetScreen = true;
 			}
-			bool flag2 = captureMessage != null && captureMessage.Length > 0;
+			bool hasMessage = captureMessage != null && captureMessage.Length > 0;
 			// An empty sound name falls back to the cheer.
 			if (audioFileCheer == null || audioFileCheer.Length == 0)
 			{
 				audioFileCheer = "cheer";
 			}
 			this.contested = true;
-			int result = this.colonies[num].owner;
-			this.colonies[num].owner = attackingRace;
-			this.colonies[num].groundCombatTroops = groundTroopsToInstall;
-			if (flag)
+			int result = this.colonies[whichColony].owner;
+			this.colonies[whichColony].owner = attackingRace;
+			this.colonies[whichColony].groundCombatTroops = groundTroopsToInstall;
+			if (onPlanetScreen)
 			{
-				if (flag2)
+				if (hasMessage)
 				{
-					MainUI.damageNumbers.Add(new DamageNumber(this.colonies[num].loc, captureMessage ?? "", DamageNumber.DamageType.MessagePurple, Shared.cameraPlanet));
+					MainUI.damageNumbers.Add(new DamageNumber(this.colonies[whichColony].loc, captureMessage ?? "", DamageNumber.DamageType.MessagePurple, Shared.cameraPlanet));
 				}
 				Sound.Play(audioFileCheer);
 			}
-			this.colonies[num].BreakFromBlueprint();
-			bool flag3 = true;
+			this.colonies[whichColony].BreakFromBlueprint();
+			bool allCaptured = true;
 			for (int j = 0; j < this.colonies.Count; j++)
 			{
 				if (this.colonies[j].owner != attackingRace)
 				{
-					flag3 = false;
+					allCaptured = false;
 				}
 			}
-			if (flag3)
+			if (allCaptured)
 			{
 				this.testForConqueredPlanet = true;
 			}
@@ -711,12 +708,12 @@ namespace Predestination
 		internal void DropSpyOnPlanet(Module spyModule, int sq, int attackingRace, Ship attacker, bool displayDamageNumbers, bool bypassDefenses)
 		{
 			this.SpyReInitialisation();
-			bool flag = false;
+			bool onPlanetScreen = false;
 			if (PlanetScreen.instance != null && PlanetScreen.instance.IsActive && PlanetScreen.instance.planet != null && PlanetScreen.instance.planet == this)
 			{
-				flag = true;
+				onPlanetScreen = true;
 			}
-			bool flag2 = this.contested;
+			bool wasContested = this.contested;
 			// The condition means: run unless the module uses ammo and has none left.
 			if (!(spyModule.hasAmmo && !(spyModule.ammo > 0)))
 			{ 
@@ -724,7 +721,7 @@ namespace Predestination
 				{
 					if (this.colonies[i].sq == sq)
 					{
-						if (flag)
+						if (onPlanetScreen)
 						{
 							Sound.Play("missile launch");
 						}
@@ -739,7 +736,7 @@ namespace Predestination
 								// blocked spy still spends ammo.
 								if (this.colonies[i].shield != null && this.energyStored > this.colonies[i].shield.shieldEnergyPerDamage * 10)
 								{
-									if (flag)
+									if (onPlanetScreen)
 									{
 										
 										if (displayDamageNumbers)
@@ -755,7 +752,7 @@ namespace Predestination
 						if (attackBlocked == 0)
 						{
 							this.InstallSpyInColony(attackingRace, i);
-							if (flag)
+							if (onPlanetScreen)
 							{
 								if (displayDamageNumbers)
 								{
@@ -788,7 +785,7 @@ namespace Predestination
 
 				this.UpdateStats();
 
-				if (flag)
+				if (onPlanetScreen)
 				{
 					PlanetScreen.instance.hostileWindow.Activate(this);
 					PlanetScreen.instance.hostileWindow.bombingTab.activated = false;
@@ -837,16 +834,16 @@ namespace Predestination
 		/// </summary>
 		private void RefreshPlanetUI(bool precontested)
 		{
-			bool flag = false;
+			bool changed = false;
 			if (this.contested && !precontested && this.owner == Level.myRace) {
 
-				flag = true;
+				changed = true;
 
 			} else if (!this.contested && precontested)
 			{
-				flag = true;
+				changed = true;
 			}
-			if (flag)
+			if (changed)
 			{
 				if (PlanetScreen.instance.IsActive && PlanetScreen.instance.planet == this)
 				{
@@ -897,7 +894,7 @@ namespace Predestination
 					{
 						this.colonies[i].owner = attackingRace;
 					}
-					// On a trade, ownership moves before the bombing record, so num below holds
+					// On a trade, ownership moves before the bombing record, so previousOwner below holds
 					// the new owner rather than the old one.
 					this.owner = attackingRace;
 				}
@@ -907,9 +904,9 @@ namespace Predestination
 				{
 					Level.races[this.owner].lastRaceToBomb = attackingRace;
 				}
-				bool flag = this.contested;
+				bool wasContested = this.contested;
 				this.contested = false;
-				int num = this.owner;
+				int previousOwner = this.owner;
 				this.owner = attackingRace;
 				if (Level.races[attackingRace].galaxyAI == null)
 				{
@@ -927,7 +924,7 @@ namespace Predestination
 				// Hexes the previous owner had explored are marked explored for the new owner.
 				for (int i = 0; i < this.map.Length; i++)
 				{
-					if (this.map[i].isExplored[num])
+					if (this.map[i].isExplored[previousOwner])
 					{
 						this.CompleteScoutMission(i, null, this.owner);
 					}
@@ -942,7 +939,7 @@ namespace Predestination
 					{
 						if (!trade)
 						{
-							notes = "Your freedom fighters on the planet " + this.name + " have successfully fought off the " + Level.races[num].name + " occupying forces. The planet is ours again!";
+							notes = "Your freedom fighters on the planet " + this.name + " have successfully fought off the " + Level.races[previousOwner].name + " occupying forces. The planet is ours again!";
 							if (MainUI.taskBar != null)
 							{
 								MainUI.taskBar.AddConquerMessage(this, this.name + " Liberated!", notes, false);
@@ -997,7 +994,7 @@ namespace Predestination
 				}
 				else
 				{
-					if (num == Level.myRace)
+					if (previousOwner == Level.myRace)
 					{
 						if (!trade)
 						{
@@ -1035,10 +1032,10 @@ namespace Predestination
 
 				if (PlanetScreen.instance.IsActive && PlanetScreen.instance.planet == this)
 				{
-					this.RefreshPlanetUI(flag);
+					this.RefreshPlanetUI(wasContested);
 				}
 				this.parentStar.FindShipyard();
-				bool flag2 = false;
+				bool routesRemoved = false;
 				// Trade routes touching this planet are removed, with i-- after each removal, and
 				// the rest are rebuilt once.
 				for (int i = 0; i < Level.tradeRoutes.Count; i++)
@@ -1046,10 +1043,10 @@ namespace Predestination
 					if (Level.galaxy.stars[Level.tradeRoutes[i].starOrigin].planets[Level.tradeRoutes[i].planetOrigin] == this || Level.galaxy.stars[Level.tradeRoutes[i].starDestination].planets[Level.tradeRoutes[i].planetDestination] == this)
 					{
 						Level.tradeRoutes.RemoveAt(i--);
-						flag2 = true;
+						routesRemoved = true;
 					}
 				}
-				if (flag2)
+				if (routesRemoved)
 				{
 					Level.UpdateAllTradeRoutes();
 				}
@@ -1093,28 +1090,28 @@ namespace Predestination
 			}
 			// Range is 50, or 100 with cheaper routes. A wormhole between the two stars, or from
 			// this star's wormhole exit, counts as in range.
-			bool flag = Level.galaxy.stars[originStar].wormhole == this.parentStar.starNumber || this.parentStar.wormhole == originStar;
-			float num = Vector3.Distance(this.parentStar.StarPosition, Level.galaxy.stars[originStar].StarPosition);
-			float num2 = 50f;
+			bool wormholeLink = Level.galaxy.stars[originStar].wormhole == this.parentStar.starNumber || this.parentStar.wormhole == originStar;
+			float distance = Vector3.Distance(this.parentStar.StarPosition, Level.galaxy.stars[originStar].StarPosition);
+			float range = 50f;
 			if (Level.races[raceNum].enableCheaperTradeRoutes)
 			{
-				num2 = 100f;
+				range = 100f;
 			}
-			bool flag2 = false;
+			bool wormholeInRange = false;
 			if (this.parentStar.wormhole >= 0)
 			{
-				float num3 = Vector3.Distance(Level.galaxy.stars[this.parentStar.wormhole].StarPosition, Level.galaxy.stars[originStar].StarPosition);
-				float num4 = 50f;
+				float wormholeDistance = Vector3.Distance(Level.galaxy.stars[this.parentStar.wormhole].StarPosition, Level.galaxy.stars[originStar].StarPosition);
+				float wormholeRange = 50f;
 				if (Level.races[raceNum].enableCheaperTradeRoutes)
 				{
-					num4 = 100f;
+					wormholeRange = 100f;
 				}
-				if (num3 < num4)
+				if (wormholeDistance < wormholeRange)
 				{
-					flag2 = true;
+					wormholeInRange = true;
 				}
 			}
-			if (num > num2 && !flag && !flag2)
+			if (distance > range && !wormholeLink && !wormholeInRange)
 			{
 				return Planet.CanTradeResponse.OutOfRange;
 			}
@@ -1141,19 +1138,19 @@ namespace Predestination
 			text = text.Replace("††", "†");
 			text = text.Replace("††", "†");
 			text = text.Replace("††", "†");
-			string[] array = text.Split(new char[]
+			string[] lines = text.Split(new char[]
 			{
 				'†'
 			});
-			string text2 = "";
-			foreach (string text3 in array)
+			string kept = "";
+			foreach (string line in lines)
 			{
-				if (!text3.StartsWith("terraform"))
+				if (!line.StartsWith("terraform"))
 				{
-					text2 = text2 + text3 + "\n";
+					kept = kept + line + "\n";
 				}
 			}
-			this.modString = text2;
+			this.modString = kept;
 		}
 
 
@@ -1165,9 +1162,9 @@ namespace Predestination
 		{
 			Ship ship = new Ship(null, race);
 			ship.weapons = weapons;
-			List<Ship> list = new List<Ship>();
-			list.Add(ship);
-			return this.AutomaticBombing(list, displayResults, bypassDefences, specificCity);
+			List<Ship> ships = new List<Ship>();
+			ships.Add(ship);
+			return this.AutomaticBombing(ships, displayResults, bypassDefences, specificCity);
 		}
 	}
 }
