@@ -159,373 +159,373 @@ namespace Predestination
 			this.homeworldGoldPositive = (race.homePlanetGold > 0);
 			this.homeworldOrePositive = (race.homePlanetOre > 4);
 			this.homeworldUraniumPositive = (race.homePlanetUranium > 1);
-			// num, text, newValue and newValue2 are reused for every trait. Each block must set
-			// text before building its string, or the previous trait's sign would carry over.
-			int num = 0;
-			string text = "";
+			// amount, sign, newValue and newValue2 are reused for every trait. Each block must set
+			// sign before building its string, or the previous trait's sign would carry over.
+			int amount = 0;
+			string sign = "";
 			string newValue = "";
 			string newValue2 = "";
 			if (this.archetypeAquaticPositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
-			// num is still 0 here, so archetype tooltips always show "+0" or "0" for %amt%. Their
+			// amount is still 0 here, so archetype tooltips always show "+0" or "0" for %amt%. Their
 			// side label is the archetype name, registered further down.
-			newValue = (text + num.ToString() ?? "");
+			newValue = (sign + amount.ToString() ?? "");
 			this.archetypeAquaticTooltip = this.archetypeAquaticTooltip.Replace("%amt%", newValue);
 			if (this.archetypeHumanoidPositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
-			newValue = (text + num.ToString() ?? "");
+			newValue = (sign + amount.ToString() ?? "");
 			this.archetypeHumanoidTooltip = this.archetypeHumanoidTooltip.Replace("%amt%", newValue);
 			if (this.archetypeReptilianPositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
-			newValue = (text + num.ToString() ?? "");
+			newValue = (sign + amount.ToString() ?? "");
 			this.archetypeReptilianTooltip = this.archetypeReptilianTooltip.Replace("%amt%", newValue);
 			if (this.archetypeRoboticPositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
-			newValue = (text + num.ToString() ?? "");
+			newValue = (sign + amount.ToString() ?? "");
 			this.archetypeRoboticTooltip = this.archetypeRoboticTooltip.Replace("%amt%", newValue);
 			if (this.armourHPPositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
 			// A multiplier becomes a signed percent: 1.25 gives +25%, 0.8 gives -20%. A negative
 			// value already carries its own minus sign, so only positive values get a "+" prefix.
-			num = (int)Math.Round((double)((race.armourHP - 1f) * 100f));
+			amount = (int)Math.Round((double)((race.armourHP - 1f) * 100f));
 			// The amount string is built once for the tooltip's side label and again as the %amt%
 			// substitution in the body, so both show the same value.
-			string armourHPAmount = text + num.ToString() + "%";
-			newValue2 = (text + num.ToString() + "%");
+			string armourHPAmount = sign + amount.ToString() + "%";
+			newValue2 = (sign + amount.ToString() + "%");
 			this.armourHPTooltip = this.armourHPTooltip.Replace("%amt%", newValue2);
 			if (this.armourRegenPositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
 			// Unlike its neighbours, this value is not offset by 1 before scaling, so 0.5 shows as
 			// 50%.
-			num = (int)Math.Round((double)(race.armourRegen * 100f));
-			string armourRegenAmount = text + num.ToString() + "%";
-			newValue2 = (text + num.ToString() + "%");
+			amount = (int)Math.Round((double)(race.armourRegen * 100f));
+			string armourRegenAmount = sign + amount.ToString() + "%";
+			newValue2 = (sign + amount.ToString() + "%");
 			this.armourRegenTooltip = this.armourRegenTooltip.Replace("%amt%", newValue2);
 			if (this.shieldHPPositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
 			// This amount is registered without a "%" suffix, unlike the other multiplier-based
 			// traits.
-			num = (int)Math.Round((double)((race.shieldHP - 1f) * 100f));
-			string shieldHPAmount = text + num;
-			newValue = (text + num.ToString() ?? "");
+			amount = (int)Math.Round((double)((race.shieldHP - 1f) * 100f));
+			string shieldHPAmount = sign + amount;
+			newValue = (sign + amount.ToString() ?? "");
 			this.shieldHPTooltip = this.shieldHPTooltip.Replace("%amt%", newValue);
 			if (this.shieldRegenPositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
-			num = (int)Math.Round((double)((race.shieldRegen - 1f) * 100f));
-			string shieldRegenAmount = text + num.ToString() + "%";
-			newValue2 = (text + num.ToString() + "%");
+			amount = (int)Math.Round((double)((race.shieldRegen - 1f) * 100f));
+			string shieldRegenAmount = sign + amount.ToString() + "%";
+			newValue2 = (sign + amount.ToString() + "%");
 			this.shieldRegenTooltip = this.shieldRegenTooltip.Replace("%amt%", newValue2);
 			if (this.combatSpeedPositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
 			// The combat speed bonus is an integer count shown as-is, with no scaling and no
 			// percent sign.
-			num = race.combatSpeedBonus;
-			string combatSpeedAmount = text + num;
-			newValue = (text + num.ToString() ?? "");
+			amount = race.combatSpeedBonus;
+			string combatSpeedAmount = sign + amount;
+			newValue = (sign + amount.ToString() ?? "");
 			this.combatSpeedTooltip = this.combatSpeedTooltip.Replace("%amt%", newValue);
 			if (this.beamDamagePositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
-			num = (int)Math.Round((double)((race.beamWeaponDamage - 1f) * 100f));
-			string beamDamageAmount = text + num.ToString() + "%";
-			newValue2 = (text + num.ToString() + "%");
+			amount = (int)Math.Round((double)((race.beamWeaponDamage - 1f) * 100f));
+			string beamDamageAmount = sign + amount.ToString() + "%";
+			newValue2 = (sign + amount.ToString() + "%");
 			this.beamDamageTooltip = this.beamDamageTooltip.Replace("%amt%", newValue2);
 			if (this.projectileDamagePositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
-			num = (int)Math.Round((double)((race.projectileWeaponDamage - 1f) * 100f));
-			string projectileDamageAmount = text + num.ToString() + "%";
-			newValue2 = (text + num.ToString() + "%");
+			amount = (int)Math.Round((double)((race.projectileWeaponDamage - 1f) * 100f));
+			string projectileDamageAmount = sign + amount.ToString() + "%";
+			newValue2 = (sign + amount.ToString() + "%");
 			this.projectileDamageTooltip = this.projectileDamageTooltip.Replace("%amt%", newValue2);
 			if (this.droneDamagePositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
-			num = (int)Math.Round((double)((race.droneWeaponDamage - 1f) * 100f));
-			string droneDamageAmount = text + num.ToString() + "%";
-			newValue2 = (text + num.ToString() + "%");
+			amount = (int)Math.Round((double)((race.droneWeaponDamage - 1f) * 100f));
+			string droneDamageAmount = sign + amount.ToString() + "%";
+			newValue2 = (sign + amount.ToString() + "%");
 			this.droneDamageTooltip = this.droneDamageTooltip.Replace("%amt%", newValue2);
 			if (this.missileDamagePositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
-			num = (int)Math.Round((double)((race.missileWeaponDamage - 1f) * 100f));
-			string missileDamageAmount = text + num.ToString() + "%";
-			newValue2 = (text + num.ToString() + "%");
+			amount = (int)Math.Round((double)((race.missileWeaponDamage - 1f) * 100f));
+			string missileDamageAmount = sign + amount.ToString() + "%";
+			newValue2 = (sign + amount.ToString() + "%");
 			this.missileDamageTooltip = this.missileDamageTooltip.Replace("%amt%", newValue2);
 			if (this.scanRangePositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
 			// Math.Round uses banker's rounding by default, so a difference of 2.5 shows as 2, not
 			// 3.
-			num = (int)Math.Round((double)(race.scanRange - 5f));
-			string scanRangeAmount = text + num;
-			newValue = (text + num.ToString() ?? "");
+			amount = (int)Math.Round((double)(race.scanRange - 5f));
+			string scanRangeAmount = sign + amount;
+			newValue = (sign + amount.ToString() ?? "");
 			this.scanRangeTooltip = this.scanRangeTooltip.Replace("%amt%", newValue);
 			if (this.taxPositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
-			num = (int)Math.Round((double)((race.taxBonus - 1f) * 100f));
-			string taxAmount = text + num.ToString() + "%";
-			newValue2 = (text + num.ToString() + "%");
+			amount = (int)Math.Round((double)((race.taxBonus - 1f) * 100f));
+			string taxAmount = sign + amount.ToString() + "%";
+			newValue2 = (sign + amount.ToString() + "%");
 			this.taxTooltip = this.taxTooltip.Replace("%amt%", newValue2);
 			if (this.spyingPositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
 			// The cast truncates toward zero, so 1.9 shows as 1 and -1.9 shows as -1. The percent
 			// traits round instead.
-			num = ((int)(race.spyRollBonusRace));
-			string spyingAmount = text + num;
-			newValue = (text + num.ToString() ?? "");
+			amount = ((int)(race.spyRollBonusRace));
+			string spyingAmount = sign + amount;
+			newValue = (sign + amount.ToString() ?? "");
 			this.spyingTooltip = this.spyingTooltip.Replace("%amt%", newValue);
 			if (this.researchPositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
-			num = (int)Math.Round((double)((race.researchFactor - 1f) * 100f));
-			string researchAmount = text + num.ToString() + "%";
-			newValue2 = (text + num.ToString() + "%");
+			amount = (int)Math.Round((double)((race.researchFactor - 1f) * 100f));
+			string researchAmount = sign + amount.ToString() + "%";
+			newValue2 = (sign + amount.ToString() + "%");
 			this.researchTooltip = this.researchTooltip.Replace("%amt%", newValue2);
 			if (this.growthRatePositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
-			num = (int)Math.Round((double)((race.populationGrowthRate - 1f) * 100f));
-			string growthRateAmount = text + num.ToString() + "%";
-			newValue2 = (text + num.ToString() + "%");
+			amount = (int)Math.Round((double)((race.populationGrowthRate - 1f) * 100f));
+			string growthRateAmount = sign + amount.ToString() + "%";
+			newValue2 = (sign + amount.ToString() + "%");
 			this.growthRateTooltip = this.growthRateTooltip.Replace("%amt%", newValue2);
 			if (this.metalProductionPositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
-			num = (int)Math.Round((double)((race.metalProductionFactorRace - 1f) * 100f));
-			string metalProductionAmount = text + num.ToString() + "%";
-			newValue2 = (text + num.ToString() + "%");
+			amount = (int)Math.Round((double)((race.metalProductionFactorRace - 1f) * 100f));
+			string metalProductionAmount = sign + amount.ToString() + "%";
+			newValue2 = (sign + amount.ToString() + "%");
 			this.metalProductionTooltip = this.metalProductionTooltip.Replace("%amt%", newValue2);
 			if (this.foodProductionPositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
-			num = (int)Math.Round((double)((race.foodProductionFactorRace - 1f) * 100f));
-			string foodProductionAmount = text + num.ToString() + "%";
-			newValue2 = (text + num.ToString() + "%");
+			amount = (int)Math.Round((double)((race.foodProductionFactorRace - 1f) * 100f));
+			string foodProductionAmount = sign + amount.ToString() + "%";
+			newValue2 = (sign + amount.ToString() + "%");
 			this.foodProductionTooltip = this.foodProductionTooltip.Replace("%amt%", newValue2);
 			if (this.moraleBonusPositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
 			// This is also truncated rather than rounded, and shown without a percent sign.
-			num = (int)race.moraleIncreaseRaceBonus;
-			string moraleBonusAmount = text + num;
-			newValue = (text + num.ToString() ?? "");
+			amount = (int)race.moraleIncreaseRaceBonus;
+			string moraleBonusAmount = sign + amount;
+			newValue = (sign + amount.ToString() ?? "");
 			this.moraleBonusTooltip = this.moraleBonusTooltip.Replace("%amt%", newValue);
 			if (this.groundCombatPositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
-			num = race.groundCombatBonusRace;
-			string groundCombatAmount = text + num;
-			newValue = (text + num.ToString() ?? "");
+			amount = race.groundCombatBonusRace;
+			string groundCombatAmount = sign + amount;
+			newValue = (sign + amount.ToString() ?? "");
 			this.groundCombatTooltip = this.groundCombatTooltip.Replace("%amt%", newValue);
 			if (this.diplomacyPositive)
 			{
-				text = "+";
+				sign = "+";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
 			// Diplomacy is an integer shown directly as a percent, for example 10 gives +10%.
-			num = race.diplomacy;
-			string diplomacyAmount = text + num.ToString() + "%";
-			newValue2 = (text + num.ToString() + "%");
+			amount = race.diplomacy;
+			string diplomacyAmount = sign + amount.ToString() + "%";
+			newValue2 = (sign + amount.ToString() + "%");
 			this.diplomacyTooltip = this.diplomacyTooltip.Replace("%amt%", newValue2);
 			// Both branches leave the prefix empty, so homeworld counts never get a "+" even when
 			// their flag is positive. The flag still chooses between "bonus" and "penalty".
 			if (this.homeworldAncientRuinsPositive)
 			{
-				text = "";
+				sign = "";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
 			// Homeworld amounts are raw counts, not offsets from their thresholds. A ruins value
 			// of 3 shows as "3".
-			num = race.homePlanetAncientRuins;
-			string homeworldAncientRuinsAmount = text + num;
-			newValue = (text + num.ToString() ?? "");
+			amount = race.homePlanetAncientRuins;
+			string homeworldAncientRuinsAmount = sign + amount;
+			newValue = (sign + amount.ToString() ?? "");
 			this.homeworldAncientRuinsTooltip = this.homeworldAncientRuinsTooltip.Replace("%amt%", newValue);
 			if (this.homeworldCoalPositive)
 			{
-				text = "";
+				sign = "";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
-			num = race.homePlanetCoal;
-			string homeworldCoalAmount = text + num;
-			newValue = (text + num.ToString() ?? "");
+			amount = race.homePlanetCoal;
+			string homeworldCoalAmount = sign + amount;
+			newValue = (sign + amount.ToString() ?? "");
 			this.homeworldCoalTooltip = this.homeworldCoalTooltip.Replace("%amt%", newValue);
 			if (this.homeworldFoodPositive)
 			{
-				text = "";
+				sign = "";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
-			num = race.homePlanetFood;
-			string homeworldFoodAmount = text + num;
-			newValue = (text + num.ToString() ?? "");
+			amount = race.homePlanetFood;
+			string homeworldFoodAmount = sign + amount;
+			newValue = (sign + amount.ToString() ?? "");
 			this.homeworldFoodTooltip = this.homeworldFoodTooltip.Replace("%amt%", newValue);
 			if (this.homeworldGoldPositive)
 			{
-				text = "";
+				sign = "";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
-			num = race.homePlanetGold;
-			string homeworldGoldAmount = text + num;
-			newValue = (text + num.ToString() ?? "");
+			amount = race.homePlanetGold;
+			string homeworldGoldAmount = sign + amount;
+			newValue = (sign + amount.ToString() ?? "");
 			this.homeworldGoldTooltip = this.homeworldGoldTooltip.Replace("%amt%", newValue);
 			if (this.homeworldOrePositive)
 			{
-				text = "";
+				sign = "";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
-			num = race.homePlanetOre;
-			string homeworldOreAmount = text + num;
-			newValue = (text + num.ToString() ?? "");
+			amount = race.homePlanetOre;
+			string homeworldOreAmount = sign + amount;
+			newValue = (sign + amount.ToString() ?? "");
 			this.homeworldOreTooltip = this.homeworldOreTooltip.Replace("%amt%", newValue);
 			if (this.homeworldUraniumPositive)
 			{
-				text = "";
+				sign = "";
 			}
 			else
 			{
-				text = "";
+				sign = "";
 			}
-			num = race.homePlanetUranium;
-			string homeworldUraniumAmount = text + num;
-			newValue = (text + num.ToString() ?? "");
+			amount = race.homePlanetUranium;
+			string homeworldUraniumAmount = sign + amount;
+			newValue = (sign + amount.ToString() ?? "");
 			this.homeworldUraniumTooltip = this.homeworldUraniumTooltip.Replace("%amt%", newValue);
 			// The "bonus" and "penalty" words are fixed English strings substituted into %bonus%.
 			// Each trait's flag chooses between them independently of its displayed sign.
