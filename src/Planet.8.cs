@@ -20,14 +20,14 @@ namespace Predestination
             {
                 Level.DestroyRevenants(firingRace, this.parentStar.starNumber);
             }
-            bool flag = false;
+            bool onPlanetScreen = false;
             // The visual effects below run only when the planet screen is open and showing this
             // very planet; every other case takes the silent path at the end.
             if (PlanetScreen.instance != null && PlanetScreen.instance.IsActive && PlanetScreen.instance.planet != null && PlanetScreen.instance.planet == this)
             {
-                flag = true;
+                onPlanetScreen = true;
             }
-            if (flag)
+            if (onPlanetScreen)
             {
                 for (int i = 0; i < this.colonies.Count; i++)
                 {
@@ -73,21 +73,21 @@ namespace Predestination
                     this.deposits[l].Destroy();
                 }
             }
-            if (flag)
+            if (onPlanetScreen)
             {
                 MainUI.damageNumbers.Add(new DamageNumber(this.mapHex[hexB].center, destroyedMessage, DamageNumber.DamageType.MessagePurple, Shared.cameraPlanet));
-                int num = 0;
+                int delay = 0;
                 // Ten building explosions start at delays 0, 5, ..., 45 with rising size 1 to 10,
                 // and the final large one starts at delay 50.
                 for (int m = 0; m < 10; m++)
                 {
-                    PlanetScreen.instance.AddExplosion(hexB, num, m + 1, Nebula.NebulaType.PlanetBuildingExplosion, this, false, Planet.EnvironmentType.INVALID);
-                    num += 5;
+                    PlanetScreen.instance.AddExplosion(hexB, delay, m + 1, Nebula.NebulaType.PlanetBuildingExplosion, this, false, Planet.EnvironmentType.INVALID);
+                    delay += 5;
                 }
                 // When the planet is on screen, the new environment type goes to this last
                 // explosion (its true flag), so the terrain changes as part of the effect instead
                 // of being set at once as in the other branch.
-                PlanetScreen.instance.AddExplosion(hexB, num, 20, Nebula.NebulaType.PlanetInfrastructureExplosion, this, true, resultingType);
+                PlanetScreen.instance.AddExplosion(hexB, delay, 20, Nebula.NebulaType.PlanetInfrastructureExplosion, this, true, resultingType);
             }
             else
             {
@@ -116,7 +116,7 @@ namespace Predestination
             {
                 return;
             }
-            List<int> list = new List<int>();
+            List<int> toDemolish = new List<int>();
             for (int i = 0; i < this.infrastructure.Count; i++)
             {
                 // All three conditions must hold; an unpowered, unstaffed or unlinked building
@@ -129,9 +129,9 @@ namespace Predestination
                         ProcessInfrastructureDepletionBasic(i);
                 }
             }
-            for (int j = 0; j < list.Count; j++)
+            for (int j = 0; j < toDemolish.Count; j++)
             {
-                this.DemolishInfrastructureInSquare(list[j]);
+                this.DemolishInfrastructureInSquare(toDemolish[j]);
             }
         }
 
@@ -172,19 +172,19 @@ namespace Predestination
                 {
                     deposit.depositAmount -= deposit.depletionRate;
                 }
-                int num = 0;
+                int raceBonus = 0;
                 if (deposit.type == Deposit.DepositType.Coal)
                 {
-                    num = Level.races[this.owner].fossilFuelAdditionalFuel;
+                    raceBonus = Level.races[this.owner].fossilFuelAdditionalFuel;
                 }
                 if (deposit.type == Deposit.DepositType.Ore)
                 {
-                    num = Level.races[this.owner].oreAdditionalOre;
+                    raceBonus = Level.races[this.owner].oreAdditionalOre;
                 }
                 // The race bonus for coal or ore counts toward the remaining amount. With 3 left,
                 // a drain of 4 and a bonus of 2, the amount goes to -1 but -1 + 2 = 1 > 0, so the
                 // deposit is not yet depleted.
-                if (deposit.depositAmount + num <= 0)
+                if (deposit.depositAmount + raceBonus <= 0)
                 {
                     deposit.depleted = true;
                     // Coal feeding an energy-producing building never runs out; it is switched to
@@ -223,11 +223,11 @@ namespace Predestination
                 Deposit deposit = this.deposits[this.infrastructure[i].depositsConnected[j]];
                 if (deposit.type == Deposit.DepositType.CrashedShip || deposit.type == Deposit.DepositType.AncientRuins)
                 {
-                    float num = 1f;
+                    float multiplier = 1f;
                     // The multiplier is 1, so a colony making 12 research per turn adds 12 to the
                     // dig progress.
-                    int num2 = (int)((float)this.colonies[this.infrastructure[i].linkedColonyIndex].researchPerTurn * num);
-                    deposit.depositAmount += num2;
+                    int digProgress = (int)((float)this.colonies[this.infrastructure[i].linkedColonyIndex].researchPerTurn * multiplier);
+                    deposit.depositAmount += digProgress;
                     // The !depleted guard makes the reward fire once; after this the deposit is
                     // marked depleted and capped at its maximum.
                     if (deposit.depositAmount > deposit.depositAmountMax && !deposit.depleted)
@@ -299,12 +299,12 @@ namespace Predestination
         {
             for (int i = 0; i < this.colonies.Count; i++)
             {
-                List<Building> list = this.colonies[i].BuildingList(true, true);
-                for (int j = 0; j < list.Count; j++)
+                List<Building> buildings = this.colonies[i].BuildingList(true, true);
+                for (int j = 0; j < buildings.Count; j++)
                 {
-                    if (list[j].built && list[j].shipyard != null)
+                    if (buildings[j].built && buildings[j].shipyard != null)
                     {
-                        list[j].shipyard.AdvanceOneTurn();
+                        buildings[j].shipyard.AdvanceOneTurn();
                     }
                 }
             }
@@ -318,7 +318,7 @@ namespace Predestination
         {
             // Metal that is reserved is never spent here; the budget is the stored amount minus
             // the reserved amount.
-            int num = this.metalStored - this.metalReserved;
+            int budget = this.metalStored - this.metalReserved;
             for (int i = 0; i < this.colonies.Count; i++)
             {
                 if (this.colonies[i].blueprint != null)
@@ -337,9 +337,9 @@ namespace Predestination
                     // Strict less-than: with a cost of 50 and 50 available the else branch runs,
                     // pays 50 and leaves the cost and the budget at 0. Either way a cost the
                     // budget covers is fully paid.
-                    if (this.colonies[i].upgradingToBlueprintCost < num)
+                    if (this.colonies[i].upgradingToBlueprintCost < budget)
                     {
-                        num -= this.colonies[i].upgradingToBlueprintCost;
+                        budget -= this.colonies[i].upgradingToBlueprintCost;
                         this.metalStored -= this.colonies[i].upgradingToBlueprintCost;
                         this.colonies[i].upgradingToBlueprintCost = 0;
                     }
@@ -347,9 +347,9 @@ namespace Predestination
                     {
                         // Partial payment: a cost of 80 with 30 available leaves 50 owed, and the
                         // budget drops to 0 for the remaining colonies.
-                        this.colonies[i].upgradingToBlueprintCost -= num;
-                        this.metalStored -= num;
-                        num = 0;
+                        this.colonies[i].upgradingToBlueprintCost -= budget;
+                        this.metalStored -= budget;
+                        budget = 0;
                     }
                 }
                 else
@@ -370,31 +370,31 @@ namespace Predestination
                     else
                     {
                         // Normal queue: buildings are paid strictly in list order.
-                        List<Building> list = this.colonies[i].BuildingList();
-                        int num2 = 0;
-                        while (num2 < list.Count)
+                        List<Building> buildings = this.colonies[i].BuildingList();
+                        int b = 0;
+                        while (b < buildings.Count)
                         {
-                            if (!list[num2].paidFor && !list[num2].built && !this.ShouldBuildingBeSkipped(list[num2]))
+                            if (!buildings[b].paidFor && !buildings[b].built && !this.ShouldBuildingBeSkipped(buildings[b]))
                             {
-                                int num3 = list[num2].buildCostInMetal;
+                                int cost = buildings[b].buildCostInMetal;
                                 // The first affordable-in-principle building the budget cannot
                                 // cover stops this colony's queue, so cheaper buildings behind it
                                 // wait. The budget is kept for the next colony.
-                                if (num3 > num)
+                                if (cost > budget)
                                 {
                                     break;
                                 }
-                                this.metalStored -= num3;
-                                num -= num3;
-                                list[num2].paidFor = true;
+                                this.metalStored -= cost;
+                                budget -= cost;
+                                buildings[b].paidFor = true;
                             }
                             // A paid building with no build time left is marked built in the same
                             // pass.
-                            if (list[num2].paidFor && !list[num2].built && list[num2].buildTime <= 0)
+                            if (buildings[b].paidFor && !buildings[b].built && buildings[b].buildTime <= 0)
                             {
-                                list[num2].built = true;
+                                buildings[b].built = true;
                             }
-                            num2++;
+                            b++;
                         }
                     }
                 }
@@ -414,14 +414,14 @@ namespace Predestination
 
         private static int CalculateFoodConsumption(Planet planet)
         {
-            int num = 0;
+            int foodConsumption = 0;
             foreach (Colony current in planet.colonies)
             {
-                num += current.foodUsed;
+                foodConsumption += current.foodUsed;
             }
             // Stored population also eats food, one unit each, on top of the colonies' use.
-            num += planet.populationStored;
-            return num;
+            foodConsumption += planet.populationStored;
+            return foodConsumption;
         }
 
         /// <summary>
@@ -601,9 +601,9 @@ namespace Predestination
             this.loyaltyWarning = Planet.WarningLight.Green;
             this.loyaltyWarningMessage = "Population is safe, healthy, and happy.";
             // Each shortfall is the gap to 100; security 60 gives a 40% penalty.
-            int num = 100 - this.security;
-            int num2 = 100 - this.health;
-            int num3 = 100 - this.morale;
+            int securityPenalty = 100 - this.security;
+            int healthPenalty = 100 - this.health;
+            int moralePenalty = 100 - this.morale;
             // Priority order: a negative morale first, then morale, security and health at each of
             // the thresholds 25, 50, 75 and 100 in turn. Only the first failing check sets the
             // message.
@@ -617,84 +617,84 @@ namespace Predestination
                 if (this.morale < 25)
                 {
                     loyaltyWarning = Planet.WarningLight.Red;
-                    this.loyaltyWarningMessage = "Serious morale crisis! Riots and strikes may occur! Ground Combat defense reduced by -" + num3 + ".";
+                    this.loyaltyWarningMessage = "Serious morale crisis! Riots and strikes may occur! Ground Combat defense reduced by -" + moralePenalty + ".";
                 }
                 else
                 {
                     if (this.security < 25)
                     {
                         loyaltyWarning = Planet.WarningLight.Red;
-                        this.loyaltyWarningMessage = "Serious security crisis! Major crimes and riots may occur! Planetary GDP and Spy Defense reduced by " + num + "%.";
+                        this.loyaltyWarningMessage = "Serious security crisis! Major crimes and riots may occur! Planetary GDP and Spy Defense reduced by " + securityPenalty + "%.";
                     }
                     else
                     {
                         if (this.health < 25)
                         {
                             loyaltyWarning = Planet.WarningLight.Red;
-                            this.loyaltyWarningMessage = "Serious medical crisis! Major disease outbreaks may occur! Population Growth reduced by " + num2 + "%.";
+                            this.loyaltyWarningMessage = "Serious medical crisis! Major disease outbreaks may occur! Population Growth reduced by " + healthPenalty + "%.";
                         }
                         else
                         {
                             if (this.morale < 50)
                             {
                                 loyaltyWarning = Planet.WarningLight.Red;
-                                this.loyaltyWarningMessage = "Morale crisis! Workers will go on strike unless morale improves. Ground Combat defense reduced by -" + num3 + ".";
+                                this.loyaltyWarningMessage = "Morale crisis! Workers will go on strike unless morale improves. Ground Combat defense reduced by -" + moralePenalty + ".";
                             }
                             else
                             {
                                 if (this.security < 50)
                                 {
                                     loyaltyWarning = Planet.WarningLight.Red;
-                                    this.loyaltyWarningMessage = "Security crisis! Crimes and riots may occur. Planetary GDP and Spy Defense reduced by " + num + "%.";
+                                    this.loyaltyWarningMessage = "Security crisis! Crimes and riots may occur. Planetary GDP and Spy Defense reduced by " + securityPenalty + "%.";
                                 }
                                 else
                                 {
                                     if (this.health < 50)
                                     {
                                         loyaltyWarning = Planet.WarningLight.Red;
-                                        this.loyaltyWarningMessage = "Medical crisis! Health Centres are over capacity! Population Growth reduced by " + num2 + "%.";
+                                        this.loyaltyWarningMessage = "Medical crisis! Health Centres are over capacity! Population Growth reduced by " + healthPenalty + "%.";
                                     }
                                     else
                                     {
                                         if (this.morale < 75)
                                         {
                                             loyaltyWarning = Planet.WarningLight.Amber;
-                                            this.loyaltyWarningMessage = "Low planetary morale. Minor civil disturbances may occur. Ground Combat defense reduced by -" + num3 + ".";
+                                            this.loyaltyWarningMessage = "Low planetary morale. Minor civil disturbances may occur. Ground Combat defense reduced by -" + moralePenalty + ".";
                                         }
                                         else
                                         {
                                             if (this.security < 75)
                                             {
                                                 loyaltyWarning = Planet.WarningLight.Amber;
-                                                this.loyaltyWarningMessage = "Low security rating. Petty crimes may occur. Planetary GDP and Spy Defense reduced by " + num + "%.";
+                                                this.loyaltyWarningMessage = "Low security rating. Petty crimes may occur. Planetary GDP and Spy Defense reduced by " + securityPenalty + "%.";
                                             }
                                             else
                                             {
                                                 if (this.health < 75)
                                                 {
                                                     loyaltyWarning = Planet.WarningLight.Amber;
-                                                    this.loyaltyWarningMessage = "Low health rating. Minor disease outbreaks may occur. Population Growth reduced by " + num2 + "%.";
+                                                    this.loyaltyWarningMessage = "Low health rating. Minor disease outbreaks may occur. Population Growth reduced by " + healthPenalty + "%.";
                                                 }
                                                 else
                                                 {
                                                     if (this.morale < 100)
                                                     {
                                                         loyaltyWarning = Planet.WarningLight.Amber;
-                                                        this.loyaltyWarningMessage = "Planetary morale below optimal levels. Ground Combat defense reduced by -" + num3 + ".";
+                                                        this.loyaltyWarningMessage = "Planetary morale below optimal levels. Ground Combat defense reduced by -" + moralePenalty + ".";
                                                     }
                                                     else
                                                     {
                                                         if (this.security < 100)
                                                         {
                                                             loyaltyWarning = Planet.WarningLight.Amber;
-                                                            this.loyaltyWarningMessage = "Security rating below optimal levels. Planetary GDP and Spy Defense reduced by " + num + "%.";
+                                                            this.loyaltyWarningMessage = "Security rating below optimal levels. Planetary GDP and Spy Defense reduced by " + securityPenalty + "%.";
                                                         }
                                                         else
                                                         {
                                                             if (this.health < 100)
                                                             {
                                                                 loyaltyWarning = Planet.WarningLight.Amber;
-                                                                this.loyaltyWarningMessage = "Health rating below optimal levels. Population Growth reduced by " + num2 + "%.";
+                                                                this.loyaltyWarningMessage = "Health rating below optimal levels. Population Growth reduced by " + healthPenalty + "%.";
                                                             }
                                                         }
                                                     }
@@ -714,33 +714,33 @@ namespace Predestination
             {
                 if (this.energyWarning == Planet.WarningLight.Red && this.oldEnergyWarning != Planet.WarningLight.Red && GameOptions.popupShowEnergyWarning)
                 {
-                    int[] array = new int[this.colonies.Count];
-                    int num4 = 0;
+                    int[] unpoweredPerColony = new int[this.colonies.Count];
+                    int unpoweredTotal = 0;
                     for (int i = 0; i < this.colonies.Count; i++)
                     {
-                        List<Building> list = this.colonies[i].BuildingList(true, true);
-                        for (int j = 0; j < list.Count; j++)
+                        List<Building> buildings = this.colonies[i].BuildingList(true, true);
+                        for (int j = 0; j < buildings.Count; j++)
                         {
-                            if (list[j].built && (!list[j].online || !list[j].powered))
+                            if (buildings[j].built && (!buildings[j].online || !buildings[j].powered))
                             {
-                                array[i]++;
-                                num4++;
+                                unpoweredPerColony[i]++;
+                                unpoweredTotal++;
                             }
                         }
                     }
-                    int num5 = 0;
-                    int num6 = -1;
+                    int mostUnpowered = 0;
+                    int worstColony = -1;
                     // Finds the colony with the most built buildings that are offline or
                     // unpowered; the power-cut notice is raised only if at least one exists.
-                    for (int i = 0; i < array.Length; i++)
+                    for (int i = 0; i < unpoweredPerColony.Length; i++)
                     {
-                        if (array[i] > num5)
+                        if (unpoweredPerColony[i] > mostUnpowered)
                         {
-                            num5 = array[i];
-                            num6 = i;
+                            mostUnpowered = unpoweredPerColony[i];
+                            worstColony = i;
                         }
                     }
-                    if (num6 > -1)
+                    if (worstColony > -1)
                     {
                         if (MainUI.taskBar != null)
                         {
@@ -785,25 +785,25 @@ namespace Predestination
                     // this call.
                     if (this.populationWarning == Planet.WarningLight.Red && this.oldPopulationWarning != Planet.WarningLight.Red && GameOptions.popupShowPopulationWarning)
                     {
-                        bool flag = false;
-                        int num7 = -1;
+                        bool housingOffline = false;
+                        int offlineHousing = -1;
                         for (int k = 0; k < this.colonies.Count; k++)
                         {
-                            List<Building> list2 = this.colonies[k].BuildingList();
-                            for (int l = 0; l < list2.Count; l++)
+                            List<Building> buildings = this.colonies[k].BuildingList();
+                            for (int l = 0; l < buildings.Count; l++)
                             {
                                 // Housing is any built building with population capacity that is
                                 // offline; it is given as the reason for the decline.
-                                if (list2[l].built && !list2[l].online && list2[l].maxPopulation > 0)
+                                if (buildings[l].built && !buildings[l].online && buildings[l].maxPopulation > 0)
                                 {
-                                    flag = true;
-                                    num7 = l;
+                                    housingOffline = true;
+                                    offlineHousing = l;
                                 }
                             }
                         }
                         string reason = "Population declining on " + this.name;
                         string description = "Population is rapidly declining on " + this.name + ". \n \n ";
-                        if (flag)
+                        if (housingOffline)
                         {
                             description += " Reason: One or more housing buildings are offline.";
                         }
@@ -904,8 +904,8 @@ namespace Predestination
             {
                 // The six neighbours of the target, in a fixed order; the index is used to work
                 // out the road's rotation.
-                int[] array = Shared.HexList(closestHexToMouse, this.numGridsx, this.numGridsy, true);
-                List<Road> list = new List<Road>();
+                int[] neighbours = Shared.HexList(closestHexToMouse, this.numGridsx, this.numGridsy, true);
+                List<Road> candidates = new List<Road>();
                 foreach(Colony c in colonies)
                 {
                     // A road never goes on a colony square.
@@ -923,11 +923,11 @@ namespace Predestination
                     }
                 }
 
-                for (int num = 0; num < array.Length; num++)
+                for (int n = 0; n < neighbours.Length; n++)
                 {
                     foreach (Colony c in colonies)
                     {
-                        if (c.sq == array[num])
+                        if (c.sq == neighbours[n])
                         {
                             foreach (Road r in roads)
                             {
@@ -940,37 +940,37 @@ namespace Predestination
                             // A road next to a colony points back at it, with rotation 6 minus the
                             // neighbour index. An existing road on the target square prevents
                             // this.
-                            PlaceRoad(list, closestHexToMouse, 6 - num, false, false, null, roadType, linkToInfrastructure);
+                            PlaceRoad(candidates, closestHexToMouse, 6 - n, false, false, null, roadType, linkToInfrastructure);
                         }
                     }
                     foreach (Road r in roads)
                     {
                         // Extends an existing road of the same type only while nothing has been
                         // placed yet, so at most one candidate is made.
-                        if (r.sq == array[num] && r.type == roadType && list.Count == 0)
+                        if (r.sq == neighbours[n] && r.type == roadType && candidates.Count == 0)
                         {
-                            int[] hexesToExtend = Shared.HexList(array[num], this.numGridsx, this.numGridsy, true);
+                            int[] hexesToExtend = Shared.HexList(neighbours[n], this.numGridsx, this.numGridsy, true);
                             // The square straight ahead of the road and the two squares turning
                             // left and right of it. Adding 12 keeps the modulo positive for
                             // rotations up to 12.
-                            int num2 = hexesToExtend[(3 - r.rotate + 12) % 6];
-                            int num3 = hexesToExtend[(2 - r.rotate + 12) % 6];
-                            int num4 = hexesToExtend[(4 - r.rotate + 12) % 6];
-                            if (closestHexToMouse == num2 && list.Count == 0)
+                            int aheadHex = hexesToExtend[(3 - r.rotate + 12) % 6];
+                            int turnPlusHex = hexesToExtend[(2 - r.rotate + 12) % 6];
+                            int turnMinusHex = hexesToExtend[(4 - r.rotate + 12) % 6];
+                            if (closestHexToMouse == aheadHex && candidates.Count == 0)
                             {
-                                this.PlaceRoad(list, closestHexToMouse, r.rotate, false, false, r, roadType, linkToInfrastructure);
+                                this.PlaceRoad(candidates, closestHexToMouse, r.rotate, false, false, r, roadType, linkToInfrastructure);
                             }
                             else
                             {
-                                if (closestHexToMouse == num3 && list.Count == 0)
+                                if (closestHexToMouse == turnPlusHex && candidates.Count == 0)
                                 {
-                                    this.PlaceRoad(list, closestHexToMouse, r.rotate + 1, true, false, r, roadType, linkToInfrastructure);
+                                    this.PlaceRoad(candidates, closestHexToMouse, r.rotate + 1, true, false, r, roadType, linkToInfrastructure);
                                 }
                                 else
                                 {
-                                    if (closestHexToMouse == num4 && list.Count == 0)
+                                    if (closestHexToMouse == turnMinusHex && candidates.Count == 0)
                                     {
-                                        this.PlaceRoad(list, closestHexToMouse, r.rotate - 1, false, true, r, roadType, linkToInfrastructure);
+                                        this.PlaceRoad(candidates, closestHexToMouse, r.rotate - 1, false, true, r, roadType, linkToInfrastructure);
                                     }
                                 }
                             }
@@ -978,9 +978,9 @@ namespace Predestination
                     }
                 }
                 // Only the first candidate is added, then linked to its infrastructure.
-                if (list.Count > 0)
+                if (candidates.Count > 0)
                 {
-                    this.roads.Add(list[0]);
+                    this.roads.Add(candidates[0]);
                     this.ConnectRoad(this.roads.Count - 1, roads[roads.Count - 1].linkedInfrastructureIndex);
                     return true;
                 }
