@@ -15,7 +15,7 @@ namespace Predestination
         {
             // Seed square. It stays 0 when no search succeeds, and the check after the searches
             // treats 0 as failure, so square 0 can never seed a splat.
-            int num = 0;
+            int head = 0;
             switch (depositType)
             {
                 case Deposit.DepositType.Food:
@@ -35,74 +35,74 @@ namespace Predestination
             }
             // First search: up to 40 random squares, also demanding that no deposit lies within 3
             // hexes, so splats start apart.
-            int num1 = 0;
+            int tries = 0;
             do
             {
-                num = this.rand.Next(0, this.map.Length);
-                num1++;
+                head = this.rand.Next(0, this.map.Length);
+                tries++;
             }
-            while (num1 < 40 && (this.usedSquares.Contains(num) || this.CheckIfDepositHere(num) || this.Homeworld && this.range6Squares.Contains(num) || this.CheckIfColonyHere(num) || this.CheckifRoadHere(num) || this.CheckIfDepositNear(num, 3) || !this.CheckIfDepositLocationSuitable(this.mapHex[num].center, num, depositType, this.map[num].heightOfTerrainUnderCenter, this.map[num].slopeOfTerrainUnderCenter)));
+            while (tries < 40 && (this.usedSquares.Contains(head) || this.CheckIfDepositHere(head) || this.Homeworld && this.range6Squares.Contains(head) || this.CheckIfColonyHere(head) || this.CheckifRoadHere(head) || this.CheckIfDepositNear(head, 3) || !this.CheckIfDepositLocationSuitable(this.mapHex[head].center, head, depositType, this.map[head].heightOfTerrainUnderCenter, this.map[head].slopeOfTerrainUnderCenter)));
             // Second search: 40 more tries without the spacing rule, so crowded maps still get a
             // seed.
-            if (num1 >= 40)
+            if (tries >= 40)
             {
-                num1 = 0;
+                tries = 0;
                 do
                 {
-                    num = this.rand.Next(0, this.map.Length);
-                    num1++;
+                    head = this.rand.Next(0, this.map.Length);
+                    tries++;
                 }
-                while (num1 < 40 && (this.usedSquares.Contains(num) || this.CheckIfDepositHere(num) || this.Homeworld && this.range6Squares.Contains(num) || this.CheckIfColonyHere(num) || this.CheckifRoadHere(num) || !this.CheckIfDepositLocationSuitable(this.mapHex[num].center, num, depositType, this.map[num].heightOfTerrainUnderCenter, this.map[num].slopeOfTerrainUnderCenter)));
+                while (tries < 40 && (this.usedSquares.Contains(head) || this.CheckIfDepositHere(head) || this.Homeworld && this.range6Squares.Contains(head) || this.CheckIfColonyHere(head) || this.CheckifRoadHere(head) || !this.CheckIfDepositLocationSuitable(this.mapHex[head].center, head, depositType, this.map[head].heightOfTerrainUnderCenter, this.map[head].slopeOfTerrainUnderCenter)));
             }
-            // num1 reaching 40 means both searches failed.
-            if (num > 0 && num1 < 40)
+            // tries reaching 40 means both searches failed.
+            if (head > 0 && tries < 40)
             {
                 // Random.Next excludes its upper bound, so the roll is minimumRoll..maximumRoll-1.
                 // deepCore is then added on top. For example, rolls 2..3 with deepCore 1 give 3 or
                 // 4 deposits, and the last one is deep core.
-                int num2 = this.rand.Next(minimumRoll, maximumRoll);
-                int num3 = 3;
-                num2 += deepCore;
-                // num4 keeps the previous cluster head, so growth can step back after a failed
+                int remaining = this.rand.Next(minimumRoll, maximumRoll);
+                int clusterTries = 3;
+                remaining += deepCore;
+                // previousHead keeps the previous cluster head, so growth can step back after a failed
                 // expansion.
-                int num4 = num;
+                int previousHead = head;
                 // Counts failed expansion attempts. After more than 20 the splat stops, even if
                 // deposits are still owed.
-                int num5 = 0;
-                while (num2 > 0)
+                int failedSteps = 0;
+                while (remaining > 0)
                 {
                     // HexList is indexed 0..5 here as the six neighbours. A neighbour off the grid
                     // is rejected by the range checks below.
-                    int[] numArray = Shared.HexList(num, this.numGridsx, this.numGridsy, true);
-                    int num6 = 0;
-                    int num7 = 0;
-                    int num8 = -1;
+                    int[] neighbours = Shared.HexList(head, this.numGridsx, this.numGridsy, true);
+                    int fallbackTries = 0;
+                    int clusterAttempts = 0;
+                    int candidate = -1;
                     // Only 2 tries insist on CheckIfNearbySimilar (at least two same-type deposits
                     // adjacent), which biases growth toward compact blobs.
-                    num3 = 2;
+                    clusterTries = 2;
                     do
                     {
-                        num8 = numArray[this.rand.Next(0, 6)];
-                        num7++;
+                        candidate = neighbours[this.rand.Next(0, 6)];
+                        clusterAttempts++;
                     }
-                    while ((this.usedSquares.Contains(num8) || num8 < 0 || num8 > this.map.Length - 1 || this.Homeworld && this.range6Squares.Contains(num8) || this.CheckIfDepositHere(num8) || this.Homeworld && this.range6Squares.Contains(num8) || this.CheckIfColonyHere(num8) || this.CheckifRoadHere(num8) || !this.CheckIfDepositLocationSuitable(this.mapHex[num8].center, num8, depositType, this.map[num8].heightOfTerrainUnderCenter, this.map[num8].slopeOfTerrainUnderCenter) || !this.CheckIfNearbySimilar(num8, depositType)) && num7 < num3);
+                    while ((this.usedSquares.Contains(candidate) || candidate < 0 || candidate > this.map.Length - 1 || this.Homeworld && this.range6Squares.Contains(candidate) || this.CheckIfDepositHere(candidate) || this.Homeworld && this.range6Squares.Contains(candidate) || this.CheckIfColonyHere(candidate) || this.CheckifRoadHere(candidate) || !this.CheckIfDepositLocationSuitable(this.mapHex[candidate].center, candidate, depositType, this.map[candidate].heightOfTerrainUnderCenter, this.map[candidate].slopeOfTerrainUnderCenter) || !this.CheckIfNearbySimilar(candidate, depositType)) && clusterAttempts < clusterTries);
                     // Fallback: up to 20 tries on the same neighbours without the clustering rule.
-                    if (num7 >= num3)
+                    if (clusterAttempts >= clusterTries)
                     {
                         do
                         {
-                            num8 = numArray[this.rand.Next(0, 6)];
-                            num6++;
+                            candidate = neighbours[this.rand.Next(0, 6)];
+                            fallbackTries++;
                         }
-                        while ((this.usedSquares.Contains(num8) || num8 < 0 || num8 > this.map.Length - 1 || this.Homeworld && this.range6Squares.Contains(num8) || this.CheckIfDepositHere(num8) || this.Homeworld && this.range6Squares.Contains(num8) || this.CheckIfColonyHere(num8) || this.CheckifRoadHere(num8) || !this.CheckIfDepositLocationSuitable(this.mapHex[num8].center, num8, depositType, this.map[num8].heightOfTerrainUnderCenter, this.map[num8].slopeOfTerrainUnderCenter)) && num6 < 20);
+                        while ((this.usedSquares.Contains(candidate) || candidate < 0 || candidate > this.map.Length - 1 || this.Homeworld && this.range6Squares.Contains(candidate) || this.CheckIfDepositHere(candidate) || this.Homeworld && this.range6Squares.Contains(candidate) || this.CheckIfColonyHere(candidate) || this.CheckifRoadHere(candidate) || !this.CheckIfDepositLocationSuitable(this.mapHex[candidate].center, candidate, depositType, this.map[candidate].heightOfTerrainUnderCenter, this.map[candidate].slopeOfTerrainUnderCenter)) && fallbackTries < 20);
                     }
-                    // num6 is only advanced by the fallback, so it reaches 20 only when both
+                    // fallbackTries is only advanced by the fallback, so it reaches 20 only when both
                     // passes failed. The head then moves back to the previous square.
-                    if (num6 >= 20)
+                    if (fallbackTries >= 20)
                     {
-                        num = num4;
-                        num5++;
-                        if (num5 > 20)
+                        head = previousHead;
+                        failedSteps++;
+                        if (failedSteps > 20)
                         {
                             return;
                         }
@@ -111,33 +111,33 @@ namespace Predestination
                     {
                         // The cluster head advances to the new square, so the next step grows from
                         // it and forms a chain or blob rather than a ring.
-                        num4 = num;
-                        num = num8;
-                        bool flag = true;
+                        previousHead = head;
+                        head = candidate;
+                        bool isNew = true;
                         // The duplicate check guards the list. The square is still marked used and
-                        // num2 still decremented, even when the deposit is not added.
+                        // remaining still decremented, even when the deposit is not added.
                         for (int j = 0; j < this.deposits.Count; j++)
                         {
-                            if (num == this.deposits[j].sq)
+                            if (head == this.deposits[j].sq)
                             {
-                                flag = false;
+                                isNew = false;
                             }
                         }
-                        if (num >= 0 && num < this.map.Length)
+                        if (head >= 0 && head < this.map.Length)
                         {
-                            Deposit deposit = new Deposit(depositType, num, this.rand, this);
-                            this.usedSquares.Add(num);
-                            // num2 counts down, so only the final deepCore deposits of the splat
+                            Deposit deposit = new Deposit(depositType, head, this.rand, this);
+                            this.usedSquares.Add(head);
+                            // remaining counts down, so only the final deepCore deposits of the splat
                             // get the deepcore flag.
-                            if (num2 <= deepCore)
+                            if (remaining <= deepCore)
                             {
                                 deposit.deepcore = true;
                             }
-                            if (flag)
+                            if (isNew)
                             {
                                 this.deposits.Add(deposit);
                             }
-                            num2--;
+                            remaining--;
                         }
                     }
                 }
@@ -151,10 +151,10 @@ namespace Predestination
         /// </summary>
         private bool CheckIfDepositNear(int sq, int range)
         {
-            List<int> nums = Shared.RecursiveHexList(sq, this.numGridsx, this.numGridsy, range);
+            List<int> inRange = Shared.RecursiveHexList(sq, this.numGridsx, this.numGridsy, range);
             for (int i = 0; i < this.deposits.Count; i++)
             {
-                if (nums.Contains(this.deposits[i].sq))
+                if (inRange.Contains(this.deposits[i].sq))
                 {
                     return true;
                 }
@@ -168,16 +168,16 @@ namespace Predestination
         /// </summary>
         private bool CheckIfNearbySimilar(int sq, Deposit.DepositType depositType)
         {
-            List<int> nums = Shared.RecursiveHexList(sq, this.numGridsx, this.numGridsy, 1);
-            int num = 0;
+            List<int> adjacent = Shared.RecursiveHexList(sq, this.numGridsx, this.numGridsy, 1);
+            int similar = 0;
             for (int i = 0; i < this.deposits.Count; i++)
             {
-                if (this.deposits[i].type == depositType && nums.Contains(this.deposits[i].sq))
+                if (this.deposits[i].type == depositType && adjacent.Contains(this.deposits[i].sq))
                 {
-                    num++;
+                    similar++;
                 }
             }
-            return num >= 2;
+            return similar >= 2;
         }
 
 
@@ -207,47 +207,47 @@ namespace Predestination
             {
                 return false;
             }
-            List<int> nums = Shared.RecursiveHexList(sq, this.numGridsx, this.numGridsy, 2);
+            List<int> nearby = Shared.RecursiveHexList(sq, this.numGridsx, this.numGridsy, 2);
             // Organic family. A deposit of this family and one outside it may not sit within 2
             // hexes of each other, in either direction.
-            bool flag = (depositType == Deposit.DepositType.Food || depositType == Deposit.DepositType.Fish || depositType == Deposit.DepositType.CoffeeBeans || depositType == Deposit.DepositType.LandAnimals || depositType == Deposit.DepositType.Cactus ? true : false);
+            bool newIsOrganic = (depositType == Deposit.DepositType.Food || depositType == Deposit.DepositType.Fish || depositType == Deposit.DepositType.CoffeeBeans || depositType == Deposit.DepositType.LandAnimals || depositType == Deposit.DepositType.Cactus ? true : false);
             for (int i = 0; i < this.deposits.Count; i++)
             {
-                bool flag1 = (this.deposits[i].type == Deposit.DepositType.Food || this.deposits[i].type == Deposit.DepositType.Fish || this.deposits[i].type == Deposit.DepositType.CoffeeBeans || this.deposits[i].type == Deposit.DepositType.LandAnimals ? true : this.deposits[i].type == Deposit.DepositType.Cactus);
-                if (flag1 != flag && nums.Contains(this.deposits[i].sq))
+                bool isOrganic = (this.deposits[i].type == Deposit.DepositType.Food || this.deposits[i].type == Deposit.DepositType.Fish || this.deposits[i].type == Deposit.DepositType.CoffeeBeans || this.deposits[i].type == Deposit.DepositType.LandAnimals ? true : this.deposits[i].type == Deposit.DepositType.Cactus);
+                if (isOrganic != newIsOrganic && nearby.Contains(this.deposits[i].sq))
                 {
                     return false;
                 }
             }
             // The same two-way exclusion for the mineral family.
-            bool flag2 = (depositType == Deposit.DepositType.Ore || depositType == Deposit.DepositType.OreDepleted || depositType == Deposit.DepositType.GoldDeposits || depositType == Deposit.DepositType.Crystals || depositType == Deposit.DepositType.Neodymium || depositType == Deposit.DepositType.CoralMetal ? true : depositType == Deposit.DepositType.Osmium);
+            bool newIsMineral = (depositType == Deposit.DepositType.Ore || depositType == Deposit.DepositType.OreDepleted || depositType == Deposit.DepositType.GoldDeposits || depositType == Deposit.DepositType.Crystals || depositType == Deposit.DepositType.Neodymium || depositType == Deposit.DepositType.CoralMetal ? true : depositType == Deposit.DepositType.Osmium);
             for (int j = 0; j < this.deposits.Count; j++)
             {
-                bool flag3 = (this.deposits[j].type == Deposit.DepositType.Ore || this.deposits[j].type == Deposit.DepositType.OreDepleted || this.deposits[j].type == Deposit.DepositType.GoldDeposits || this.deposits[j].type == Deposit.DepositType.Crystals || this.deposits[j].type == Deposit.DepositType.Neodymium || this.deposits[j].type == Deposit.DepositType.CoralMetal ? true : this.deposits[j].type == Deposit.DepositType.Osmium);
-                if (flag3 != flag2 && nums.Contains(this.deposits[j].sq))
+                bool isMineral = (this.deposits[j].type == Deposit.DepositType.Ore || this.deposits[j].type == Deposit.DepositType.OreDepleted || this.deposits[j].type == Deposit.DepositType.GoldDeposits || this.deposits[j].type == Deposit.DepositType.Crystals || this.deposits[j].type == Deposit.DepositType.Neodymium || this.deposits[j].type == Deposit.DepositType.CoralMetal ? true : this.deposits[j].type == Deposit.DepositType.Osmium);
+                if (isMineral != newIsMineral && nearby.Contains(this.deposits[j].sq))
                 {
                     return false;
                 }
             }
             // These types may only sit near deposits of exactly the same type. Unlike the family
             // checks, this applies only when the new deposit is of this group.
-            bool flag4 = (depositType == Deposit.DepositType.Uranium || depositType == Deposit.DepositType.Coal || depositType == Deposit.DepositType.Research || depositType == Deposit.DepositType.GeothermalVent || depositType == Deposit.DepositType.AncientRuins || depositType == Deposit.DepositType.CrashedShip || depositType == Deposit.DepositType.ExcavatedRuins || depositType == Deposit.DepositType.ExcavatedRuins2 ? true : depositType == Deposit.DepositType.ExcavatedShip);
-            if (flag4)
+            bool sameTypeOnly = (depositType == Deposit.DepositType.Uranium || depositType == Deposit.DepositType.Coal || depositType == Deposit.DepositType.Research || depositType == Deposit.DepositType.GeothermalVent || depositType == Deposit.DepositType.AncientRuins || depositType == Deposit.DepositType.CrashedShip || depositType == Deposit.DepositType.ExcavatedRuins || depositType == Deposit.DepositType.ExcavatedRuins2 ? true : depositType == Deposit.DepositType.ExcavatedShip);
+            if (sameTypeOnly)
             {
                 for (int k = 0; k < this.deposits.Count; k++)
                 {
-                    if (nums.Contains(this.deposits[k].sq) && this.deposits[k].type != depositType)
+                    if (nearby.Contains(this.deposits[k].sq) && this.deposits[k].type != depositType)
                     {
                         return false;
                     }
                 }
             }
             // The same two-way exclusion for the gas family.
-            bool flag5 = (depositType == Deposit.DepositType.GasMethane || depositType == Deposit.DepositType.GasAmmonia || depositType == Deposit.DepositType.GasXenon ? true : depositType == Deposit.DepositType.Helium3);
+            bool newIsGas = (depositType == Deposit.DepositType.GasMethane || depositType == Deposit.DepositType.GasAmmonia || depositType == Deposit.DepositType.GasXenon ? true : depositType == Deposit.DepositType.Helium3);
             for (int l = 0; l < this.deposits.Count; l++)
             {
-                bool flag6 = (this.deposits[l].type == Deposit.DepositType.GasMethane || this.deposits[l].type == Deposit.DepositType.GasAmmonia || this.deposits[l].type == Deposit.DepositType.GasXenon ? true : this.deposits[l].type == Deposit.DepositType.Helium3);
-                if (flag6 != flag5 && nums.Contains(this.deposits[l].sq))
+                bool isGas = (this.deposits[l].type == Deposit.DepositType.GasMethane || this.deposits[l].type == Deposit.DepositType.GasAmmonia || this.deposits[l].type == Deposit.DepositType.GasXenon ? true : this.deposits[l].type == Deposit.DepositType.Helium3);
+                if (isGas != newIsGas && nearby.Contains(this.deposits[l].sq))
                 {
                     return false;
                 }
@@ -318,12 +318,12 @@ namespace Predestination
             {
                 return -1;
             }
-            float single = (pos.X + 9830400f) % 9830400f / 9830400f;
+            float fractionX = (pos.X + 9830400f) % 9830400f / 9830400f;
             // Z is wrapped by the X width but scaled by the height 4915200, so Z values at or past
             // 4915200 give rows past the grid.
-            float single1 = (pos.Z + 9830400f) % 9830400f / 4915200f;
-            int numGridsx = (int)(this.numGridsx * single);
-            return (int)(this.numGridsy * single1) * this.numGridsx + numGridsx;
+            float fractionZ = (pos.Z + 9830400f) % 9830400f / 4915200f;
+            int column = (int)(this.numGridsx * fractionX);
+            return (int)(this.numGridsy * fractionZ) * this.numGridsx + column;
         }
 
         public void UpdateColonyHeights()
