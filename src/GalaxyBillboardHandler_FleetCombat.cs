@@ -100,23 +100,23 @@ namespace Predestination
 		/// </summary>
 		public bool Remove(Vector3 positionIn, int spectral, Color colourIn, float scaleIn)
 		{
-			int num = -99;
+			int index = -99;
 			for (int i = 0; i < this.numModels; i++)
 			{
 				if (positionIn == this.treeList[i])
 				{
-					num = i;
+					index = i;
 				}
 			}
 			// -99 marks that no position matched, so nothing is removed.
-			if (num == -99)
+			if (index == -99)
 			{
 				return false;
 			}
-			this.treeList.RemoveAt(num);
-			this.scales.RemoveAt(num);
-			this.colours.RemoveAt(num);
-			this.spectralClasses.RemoveAt(num);
+			this.treeList.RemoveAt(index);
+			this.scales.RemoveAt(index);
+			this.colours.RemoveAt(index);
+			this.spectralClasses.RemoveAt(index);
 			this.numModels--;
 			return true;
 		}
@@ -184,16 +184,16 @@ namespace Predestination
 			}
 			// Six vertices per point make two triangles sharing the corners (0,0) and (1,1), for
 			// example 10 points give 60 vertices.
-			VertexBillboard[] array = new VertexBillboard[this.treeList.Count * 6];
-			int num = 0;
+			VertexBillboard[] vertices = new VertexBillboard[this.treeList.Count * 6];
+			int v = 0;
 			for (int i = 0; i < this.treeList.Count; i++)
 			{
-				float num2 = (float)random.NextDouble();
+				float randomTerm = (float)random.NextDouble();
 				// NextDouble is below 1, so this only guards the value passed to the vertex as the
 				// random term.
-				if (num2 == 1f)
+				if (randomTerm == 1f)
 				{
-					num2 = 0.99f;
+					randomTerm = 0.99f;
 				}
 				if (makeWhite)
 				{
@@ -205,15 +205,15 @@ namespace Predestination
 				}
 				// The point index is stored as a float in each vertex, so each quad carries which
 				// entry it came from.
-				array[num++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], num2, (float)i, new Vector2(0f, 0f));
-				array[num++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], num2, (float)i, new Vector2(1f, 0f));
-				array[num++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], num2, (float)i, new Vector2(1f, 1f));
-				array[num++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], num2, (float)i, new Vector2(0f, 0f));
-				array[num++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], num2, (float)i, new Vector2(1f, 1f));
-				array[num++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], num2, (float)i, new Vector2(0f, 1f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(0f, 0f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(1f, 0f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(1f, 1f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(0f, 0f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(1f, 1f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(0f, 1f));
 			}
-			this.verticesList = array;
-			return array;
+			this.verticesList = vertices;
+			return vertices;
 		}
 
 		public VertexBillboard[] Build(bool makeWhite, double bobo, int split, bool jumpy)
@@ -228,26 +228,26 @@ namespace Predestination
 			{
 				return null;
 			}
-			VertexBillboard[] array = new VertexBillboard[this.treeList.Count * 6];
-			int num = 0;
-			float num2 = 0f;
+			VertexBillboard[] vertices = new VertexBillboard[this.treeList.Count * 6];
+			int v = 0;
+			float splitTerm = 0f;
 
 			for (int i = 0; i < this.treeList.Count; i++)
 			{
 				// A split of zero makes this modulo throw DivideByZeroException.
 				if (i % split == 0)
 				{
-					num2 = 1f;
-					if (num2 > 0.99f)
+					splitTerm = 1f;
+					if (splitTerm > 0.99f)
 					{
-						num2 = 0.99f;
+						splitTerm = 0.99f;
 					}
 				}
 				// The value is capped at 0.99 so it stays below 1.
-				float num4 = (float)random.NextDouble();
-				if (num4 > 0.99f)
+				float randomTerm = (float)random.NextDouble();
+				if (randomTerm > 0.99f)
 				{
-					num4 = 0.99f;
+					randomTerm = 0.99f;
 				}
 				if (jumpy)
 				{
@@ -270,39 +270,39 @@ namespace Predestination
 				{
 					vector = this.colours[i].ToVector4();
 				}
-				array[num++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], num4, (float)i, new Vector2(0f, 0f));
-				array[num++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], num4, (float)i, new Vector2(1f, 0f));
-				array[num++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], num4, (float)i, new Vector2(1f, 1f));
-				array[num++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], num4, (float)i, new Vector2(0f, 0f));
-				array[num++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], num4, (float)i, new Vector2(1f, 1f));
-				array[num++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], num4, (float)i, new Vector2(0f, 1f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(0f, 0f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(1f, 0f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(1f, 1f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(0f, 0f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(1f, 1f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(0f, 1f));
 			}
-			this.verticesList = array;
-			return array;
+			this.verticesList = vertices;
+			return vertices;
 		}
 
 		/// <summary>
 		/// The result is alpha scaled by 100 and capped at 1, for example alpha 0.005 gives 0.5
-		/// when white, and 0.995 otherwise since num is 0.99.
+		/// when white, and 0.995 otherwise since factor is 0.99.
 		/// </summary>
 		public float getAlph(bool makeWhite, int j, double bobo, int split)
 		{
 			Random random = new Random(12398);
-			float num = 1f;
-			float num2 = (float)random.NextDouble();
-			if (num > 0.99f)
+			float factor = 1f;
+			float randomTerm = (float)random.NextDouble();
+			if (factor > 0.99f)
 			{
-				num = 0.99f;
+				factor = 0.99f;
 			}
-			if (num2 > 0.99f)
+			if (randomTerm > 0.99f)
 			{
-				num2 = 0.99f;
+				randomTerm = 0.99f;
 			}
 			if (makeWhite)
 			{
 				return Math.Min(this.alpha * 100f, 1f);
 			}
-			return Math.Min((this.alpha + this.alpha * num) * 100f, 1f);
+			return Math.Min((this.alpha + this.alpha * factor) * 100f, 1f);
 		}
 	}
 }
