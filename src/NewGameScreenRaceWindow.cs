@@ -156,69 +156,69 @@ namespace Predestination
 			this.raceShipDescriptions = new List<List<string>>();
 			for (int j = 0; j < this.races.Count; j++)
 			{
-				List<ModularShip> list = new List<ModularShip>();
-				List<string> list2 = new List<string>();
-				string text = this.races[j].name;
-				string text2 = text;
+				List<ModularShip> models = new List<ModularShip>();
+				List<string> descriptions = new List<string>();
+				string raceName = this.races[j].name;
+				string modelFolder = raceName;
 				// A race may reuse another race's ship models when useModelsOverride.txt names
 				// that folder. The file text is used as read, so trailing whitespace or a newline
 				// becomes part of the folder name.
-				string text3 = "Content/Races/" + text + "/useModelsOverride.txt";
-				if (File.Exists(text3))
+				string overridePath = "Content/Races/" + raceName + "/useModelsOverride.txt";
+				if (File.Exists(overridePath))
 				{
-					text2 = File.ReadAllText(text3);
+					modelFolder = File.ReadAllText(overridePath);
 				}
-				if (text2 == "Revenants")
+				if (modelFolder == "Revenants")
 				{
-					text2 = "Renegades";
+					modelFolder = "Renegades";
 				}
-				List<string> list3 = new List<string>();
-				string text4 = Path.Combine(Shared.Content.RootDirectory, "Races/" + text2 + "/DefaultShipDesigns/");
+				List<string> designFiles = new List<string>();
+				string designFolder = Path.Combine(Shared.Content.RootDirectory, "Races/" + modelFolder + "/DefaultShipDesigns/");
 				// Throws DirectoryNotFoundException when the race, or its override, has no
 				// DefaultShipDesigns folder.
-				string[] files = Directory.GetFiles(text4, "*.ship");
-				list3.AddRange(files);
-				ModularShip modularShip = null;
-				ModularShip modularShip2 = null;
-				ModularShip modularShip3 = null;
-				ModularShip modularShip4 = null;
+				string[] files = Directory.GetFiles(designFolder, "*.ship");
+				designFiles.AddRange(files);
+				ModularShip scienceVessel = null;
+				ModularShip asteroidMiner = null;
+				ModularShip colonyShip = null;
+				ModularShip warCruiser = null;
 				// Designs are matched by ship name, ignoring case. If several files share a name,
 				// the last one loaded wins.
-				for (int k = 0; k < list3.Count; k++)
+				for (int k = 0; k < designFiles.Count; k++)
 				{
-					ModularShip modularShip5 = ModularShip.Load(list3[k], this.races[j].name);
-					if (modularShip5 != null)
+					ModularShip design = ModularShip.Load(designFiles[k], this.races[j].name);
+					if (design != null)
 					{
-						if (modularShip5.shipName.ToLowerInvariant() == "colony ship")
+						if (design.shipName.ToLowerInvariant() == "colony ship")
 						{
-							modularShip3 = modularShip5;
+							colonyShip = design;
 						}
-						if (modularShip5.shipName.ToLowerInvariant() == "asteroid miner")
+						if (design.shipName.ToLowerInvariant() == "asteroid miner")
 						{
-							modularShip2 = modularShip5;
+							asteroidMiner = design;
 						}
-						if (modularShip5.shipName.ToLowerInvariant() == "science vessel")
+						if (design.shipName.ToLowerInvariant() == "science vessel")
 						{
-							modularShip = modularShip5;
+							scienceVessel = design;
 						}
-						if (modularShip5.shipName.ToLowerInvariant() == "war cruiser")
+						if (design.shipName.ToLowerInvariant() == "war cruiser")
 						{
-							modularShip4 = modularShip5;
+							warCruiser = design;
 						}
 					}
 				}
 				// Adds slots in fixed order with their bonus text. A missing design leaves a null
 				// entry, which Draw will dereference.
-				list.Add(modularShip);
-				list2.Add("(+10 Research / turn)");
-				list.Add(modularShip2);
-				list2.Add("(+25 Metal / turn)");
-				list.Add(modularShip3);
-				list2.Add("(+2000 Population)");
-				list.Add(modularShip4);
-				list2.Add("(+50 Energy / turn)");
-				this.raceShipModels.Add(list);
-				this.raceShipDescriptions.Add(list2);
+				models.Add(scienceVessel);
+				descriptions.Add("(+10 Research / turn)");
+				models.Add(asteroidMiner);
+				descriptions.Add("(+25 Metal / turn)");
+				models.Add(colonyShip);
+				descriptions.Add("(+2000 Population)");
+				models.Add(warCruiser);
+				descriptions.Add("(+50 Energy / turn)");
+				this.raceShipModels.Add(models);
+				this.raceShipDescriptions.Add(descriptions);
 			}
 			this.colourButtons = new List<ColouredUIElement>();
 			for (int l = 0; l < 8; l++)
@@ -261,21 +261,21 @@ namespace Predestination
 			text = text.Replace("\r", "");
 			text = text.Replace("\n", "");
 			text = text.Replace("\t", "");
-			string[] array = text.Split(new char[] { ';' });
-			List<string> list = new List<string>();
-			for (int i = 0; i < array.Length; i++)
+			string[] pieces = text.Split(new char[] { ';' });
+			List<string> names = new List<string>();
+			for (int i = 0; i < pieces.Length; i++)
 			{
 				// Pieces of three characters or fewer are dropped. This skips empty pieces from a
 				// trailing ';' and also any very short race name.
-				if (array[i].Length > 3)
+				if (pieces[i].Length > 3)
 				{
-					list.Add(array[i]);
+					names.Add(pieces[i]);
 				}
 			}
-			for (int j = 0; j < list.Count; j++)
+			for (int j = 0; j < names.Count; j++)
 			{
 				// The third argument is the race count plus one, as passed to Race.
-				this.races.Add(new Race(list[j], j, list.Count + 1, false));
+				this.races.Add(new Race(names[j], j, names.Count + 1, false));
 			}
 			int padding = (int)(Shared.uiScale * 10f);
 			this.modulePanelMask.bounds = new Rectangle(this.finalBounds.X, this.finalBounds.Bottom - this.modulePanelMask.bounds.Height, this.modulePanelMask.bounds.Width, this.modulePanelMask.bounds.Height);
@@ -403,22 +403,22 @@ namespace Predestination
 					this.bottomHeader.Move(this.bottomHeader.bounds.Right + padding * 2, this.optionsBottom.bounds.Top + padding);
 					this.bottomHeader.Draw(white, uiColor, 0);
 					Shared.DrawTextInBox(14f, true, "Colour", this.bottomHeader.bounds, white, Shared.CentreAxis.bothAxes, true);
-					int num = 0;
+					int slot = 0;
 					for (int j = 0; j < this.colourButtons.Count; j++)
 					{
 						// Colours sit in two rows of four. The second row is shifted half a hex
 						// right and three-quarters of a hex down so the hexes interlock. For
 						// example, j = 5 gives column 1.
-						int num2 = this.bottomHeader.bounds.X + this.colourButtons[j].bounds.Width * (num % 4);
-						int num3 = this.bottomHeader.bounds.Bottom + padding / 4;
+						int buttonX = this.bottomHeader.bounds.X + this.colourButtons[j].bounds.Width * (slot % 4);
+						int buttonY = this.bottomHeader.bounds.Bottom + padding / 4;
 						if (j > 3)
 						{
-							num2 += this.colourButtons[j].bounds.Width / 2;
-							num3 += (int)((float)this.colourButtons[j].bounds.Height * 0.75f);
+							buttonX += this.colourButtons[j].bounds.Width / 2;
+							buttonY += (int)((float)this.colourButtons[j].bounds.Height * 0.75f);
 						}
-						num++;
+						slot++;
 						this.colourButtons[j].grayedOut = false;
-						this.colourButtons[j].Move(num2, num3);
+						this.colourButtons[j].Move(buttonX, buttonY);
 						Color color = new Color(this.raceColours[j].ToVector4() * new Vector4(1f, 1f, 1f, transitioned));
 						this.colourButtons[j].Draw(color, color, 0);
 						this.colourButtons[j].Draw(color, color, 0);
@@ -439,10 +439,10 @@ namespace Predestination
 					{
 						index = this.selectedRace;
 					}
-					List<ModularShip> list = this.raceShipModels[index];
+					List<ModularShip> models = this.raceShipModels[index];
 					for (int k = 0; k < this.shipButtons.Count; k++)
 					{
-						list[k].Draw2D(Shared.cameraGalaxy, new Vector2((float)this.shipButtons[k].bounds.Center.X, (float)this.shipButtons[k].bounds.Center.Y), new Vector3(-20f, -10f, 0f), 0.015f, Ship.ShipState.Alive, transitioned, 1, 1f / Shared.uiScale);
+						models[k].Draw2D(Shared.cameraGalaxy, new Vector2((float)this.shipButtons[k].bounds.Center.X, (float)this.shipButtons[k].bounds.Center.Y), new Vector3(-20f, -10f, 0f), 0.015f, Ship.ShipState.Alive, transitioned, 1, 1f / Shared.uiScale);
 					}
 					// From here on, race-list drawing is clipped to the mask area. The stencil
 					// must be drawn after the ship previews so they are not clipped.
@@ -463,7 +463,7 @@ namespace Predestination
 						this.raceButtons[j].Draw(transitioned, 0);
 						float scale = (float)this.raceButtons[j].bounds.Height / (float)this.races[j].images.diplomacyHex.Height;
 						int height = this.raceButtons[j].bounds.Height - 2;
-						int num4 = (int)((float)this.races[j].images.diplomacyHex.Width * scale);
+						int hexWidth = (int)((float)this.races[j].images.diplomacyHex.Width * scale);
 					}
 					this.scrollbar.Draw(white);
 					this.line.Draw(transitioned, 0);
@@ -483,11 +483,11 @@ namespace Predestination
 					SpriteBatchXNA.Begin(GraphicsStates.State.StencilUseAlphaBlend, SpriteSortMode.Immediate);
 					for (int k = 0; k < this.raceButtons.Count; k++)
 					{
-						float num5 = (float)this.raceButtons[k].bounds.Height / (float)this.races[k].images.diplomacyHex.Height;
+						float hexScale = (float)this.raceButtons[k].bounds.Height / (float)this.races[k].images.diplomacyHex.Height;
 						int height2 = this.raceButtons[k].bounds.Height - 2;
-						int num6 = (int)((float)this.races[k].images.diplomacyHex.Width * num5);
-						SpriteBatchXNA.Draw(this.races[k].images.diplomacyHex, new Rectangle(this.raceButtons[k].bounds.X - num6 / 3, this.raceButtons[k].bounds.Center.Y - height2 / 2, num6, height2), white);
-						SpriteBatchXNA.Draw(this.races[k].images.header, new Vector2((float)(this.raceButtons[k].bounds.X + num6 + num6 / 3), (float)this.raceButtons[k].bounds.Center.Y), default(Rectangle?), white, 0f, new Vector2(0f, (float)(this.races[k].images.header.Height / 2)), 0.5f * Shared.uiScale, SpriteEffects.None, 0f);
+						int hexWidth = (int)((float)this.races[k].images.diplomacyHex.Width * hexScale);
+						SpriteBatchXNA.Draw(this.races[k].images.diplomacyHex, new Rectangle(this.raceButtons[k].bounds.X - hexWidth / 3, this.raceButtons[k].bounds.Center.Y - height2 / 2, hexWidth, height2), white);
+						SpriteBatchXNA.Draw(this.races[k].images.header, new Vector2((float)(this.raceButtons[k].bounds.X + hexWidth + hexWidth / 3), (float)this.raceButtons[k].bounds.Center.Y), default(Rectangle?), white, 0f, new Vector2(0f, (float)(this.races[k].images.header.Height / 2)), 0.5f * Shared.uiScale, SpriteEffects.None, 0f);
 					}
 					SpriteBatchXNA.End();
 					// Clears the stencil so the ship and colour highlights that follow are not
