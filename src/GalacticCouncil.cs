@@ -363,85 +363,85 @@ namespace Predestination
 			text = text.Replace ("††", "†");
 			text = text.Replace ("††", "†");
 			CouncilResolution newResolution = new CouncilResolution ();
-			string[] text2 = text.Split (new char[]{
+			string[] lines = text.Split (new char[]{
 				'†'
 			});
-			for (int i = 0; i < text2.Length; i++) 
+			for (int i = 0; i < lines.Length; i++) 
 			{
-				if (text2 [i].Length != 0 && !text2 [i].StartsWith ("//") && !text2 [i].StartsWith ("#")) 
+				if (lines [i].Length != 0 && !lines [i].StartsWith ("//") && !lines [i].StartsWith ("#")) 
 				{
 					// Splitting on '=' keeps only the part between the first and second '=', so
-					// values must not contain '='. A line with no '=' throws when array[1] is
+					// values must not contain '='. A line with no '=' throws when keyValue[1] is
 					// read.
-					string[] array = text2 [i].Split (new char[]{
+					string[] keyValue = lines [i].Split (new char[]{
 					'='
 				});
 					// A "name" key starts a new record and saves the previous one. Keys before the
 					// first name apply to the first record.
-					if (array [0].ToLowerInvariant () == "name") 
+					if (keyValue [0].ToLowerInvariant () == "name") 
 					{
 						if (newResolution.name != null && newResolution.name.Length > 0) 
 						{
 							possibleResolutions.Add (newResolution);
 							newResolution = new CouncilResolution ();
 						}
-						newResolution.name = array [1];
+						newResolution.name = keyValue [1];
 					}
-					if (array [0].ToLowerInvariant () == "description") 
+					if (keyValue [0].ToLowerInvariant () == "description") 
 					{
-						newResolution.description = array [1];
+						newResolution.description = keyValue [1];
 					}
-					if (array [0].ToLowerInvariant () == "resolutiontype") 
+					if (keyValue [0].ToLowerInvariant () == "resolutiontype") 
 					{
 						// Enum names must match exactly, case included. Unknown values leave the
 						// default from the constructor.
 						foreach (CouncilResolution.ResolutionType e in Enum.GetValues (typeof(CouncilResolution.ResolutionType))) 
 						
-							if (e.ToString () == array [1]) 
+							if (e.ToString () == keyValue [1]) 
 							
 								newResolution.type = e;
 					}
-					if (array [0].ToLowerInvariant () == "disableduntil") 
+					if (keyValue [0].ToLowerInvariant () == "disableduntil") 
 					{
 						foreach (CouncilResolution.DisabledUntil e in Enum.GetValues (typeof(CouncilResolution.DisabledUntil))) 
 						
-							if (e.ToString () == array [1]) 
+							if (e.ToString () == keyValue [1]) 
 							
 								newResolution.disabledUntil = e;
 					}
-					if (array [0].ToLowerInvariant () == "pointcost") 
+					if (keyValue [0].ToLowerInvariant () == "pointcost") 
 					{
 						// TryParse writes 0 when parsing fails, so a malformed number becomes 0
 						// rather than keeping its default.
-						Int32.TryParse (array [1], NumberStyles.Any, CultureInfo.InvariantCulture, out newResolution.pointCostToTable);
+						Int32.TryParse (keyValue [1], NumberStyles.Any, CultureInfo.InvariantCulture, out newResolution.pointCostToTable);
 					}
-					if (array [0].ToLowerInvariant () == "effectstrength") 
+					if (keyValue [0].ToLowerInvariant () == "effectstrength") 
 					{
-						Int32.TryParse (array [1], NumberStyles.Any, CultureInfo.InvariantCulture, out newResolution.effectStrength);
+						Int32.TryParse (keyValue [1], NumberStyles.Any, CultureInfo.InvariantCulture, out newResolution.effectStrength);
 					}
-					if (array [0].ToLowerInvariant () == "turnseffective") 
+					if (keyValue [0].ToLowerInvariant () == "turnseffective") 
 					{
-						Int32.TryParse (array [1], NumberStyles.Any, CultureInfo.InvariantCulture, out newResolution.turnsEffective);
+						Int32.TryParse (keyValue [1], NumberStyles.Any, CultureInfo.InvariantCulture, out newResolution.turnsEffective);
 					}
-					if (array [0].ToLowerInvariant () == "prerequisite") {
-						newResolution.prerequisites.Add (array [1]);
+					if (keyValue [0].ToLowerInvariant () == "prerequisite") {
+						newResolution.prerequisites.Add (keyValue [1]);
 					}
-					if (array [0].ToLowerInvariant () == "techprerequisite") {
-						newResolution.techPrerequisites.Add (array [1]);
+					if (keyValue [0].ToLowerInvariant () == "techprerequisite") {
+						newResolution.techPrerequisites.Add (keyValue [1]);
 					}
-					if (array [0].ToLowerInvariant () == "baninfrastructure") {
-						newResolution.bannedInfrastructure = array [1];
+					if (keyValue [0].ToLowerInvariant () == "baninfrastructure") {
+						newResolution.bannedInfrastructure = keyValue [1];
 					}
-					if (array [0].ToLowerInvariant () == "banbuilding") {
-						newResolution.bannedBuilding = array [1];
+					if (keyValue [0].ToLowerInvariant () == "banbuilding") {
+						newResolution.bannedBuilding = keyValue [1];
 					}
-					if (array [0].ToLowerInvariant () == "banweapon") {
-						newResolution.bannedWeapon = array [1];
+					if (keyValue [0].ToLowerInvariant () == "banweapon") {
+						newResolution.bannedWeapon = keyValue [1];
 					}
-					if (array [0].ToLowerInvariant () == "banmodule") {
+					if (keyValue [0].ToLowerInvariant () == "banmodule") {
 						// The last record is never added after the loop ends, so only records
 						// followed by another "name" line reach possibleResolutions.
-						newResolution.bannedModule = array [1];
+						newResolution.bannedModule = keyValue [1];
 					}
 				}
 			}
