@@ -974,7 +974,7 @@ namespace Predestination
                 {
                     if (numberOfColonyShips[racenum] <= 0 && !races[racenum].AIDoesNotColonise)
                     {
-                        int num = numberOfColonyShips[racenum];
+                        int shipCount = numberOfColonyShips[racenum];
                         int numshipstobuild = 1;
                         for (int j = 0; j < ships.Count; j++)
                         {
@@ -987,7 +987,7 @@ namespace Predestination
                                     // FinishBuildingShip completes the ship at once. The first
                                     // matching colony ship is rushed, then the loop stops.
                                     shipyards[j].FinishBuildingShip(index);
-                                    num += 1;
+                                    shipCount += 1;
                                 }
                                 else
                                 {
@@ -995,7 +995,7 @@ namespace Predestination
                                 }
                             }
 
-                            if (num >= numshipstobuild)
+                            if (shipCount >= numshipstobuild)
                             {
                                 // Setting j past the end breaks out of the loop once the target
                                 // count is reached.
@@ -1007,7 +1007,7 @@ namespace Predestination
                     // The colonise flag also blocks rushing survey ships.
                     if (numberOfSurveyShips[racenum] <= 0 && unexploredGoodPlanets[racenum].Count > 0 && !races[racenum].AIDoesNotColonise)
                     {
-                        int num = numberOfSurveyShips[racenum];
+                        int shipCount = numberOfSurveyShips[racenum];
                         int numshipstobuild = 1;
                         for (int j = 0; j < ships.Count; j++)
                         {
@@ -1018,7 +1018,7 @@ namespace Predestination
                                 if (index >= 0)
                                 {
                                     shipyards[j].FinishBuildingShip(index);
-                                    num += 1;
+                                    shipCount += 1;
                                 }
                                 else
                                 {
@@ -1026,7 +1026,7 @@ namespace Predestination
                                 }
                             }
 
-                            if (num >= numshipstobuild)
+                            if (shipCount >= numshipstobuild)
                             {
                                 j = ships.Count + 1;
                             }
@@ -1061,7 +1061,7 @@ namespace Predestination
 
                 if (behindPlayerInFleet && commandPoints > 0)
                 {
-                    int num = 0;
+                    int shipCount = 0;
                     int numshipstobuild = 1;
 
                     // While behind in fleet, up to 1 armed warship is rushed, or 3 at war. Each
@@ -1088,14 +1088,14 @@ namespace Predestination
                         {
                             shipyards[j].FinishBuildingShip(index);
                             commandPoints -= ships[j].commandPoints;
-                            num += 1;
+                            shipCount += 1;
                         }
                         else
                         {
                             //failed!
                         }
 
-                        if (num >= numshipstobuild)
+                        if (shipCount >= numshipstobuild)
                         {
                             j = ships.Count + 1;
                         }
@@ -1561,21 +1561,21 @@ namespace Predestination
                 }
             }
 
-            int num = -1;
-            // Searching backwards leaves num at the lowest index of a scout that is idle and
+            int idleScout = -1;
+            // Searching backwards leaves idleScout at the lowest index of a scout that is idle and
             // arrived before this turn.
             for (int j = scoutsFleet[racenum].Count - 1; j >= 0; j--)
             {
                 if (!scoutsFleet[racenum][j].moving && scouts[racenum][j].arrivedTurn < Level.turn)
-                    num = j;
+                    idleScout = j;
             }
 
-            if (num < 0)
+            if (idleScout < 0)
                 return;
 
-            Fleet castingFromFleet = scoutsFleet[racenum][num];
+            Fleet castingFromFleet = scoutsFleet[racenum][idleScout];
             List<Ship> ships = new List<Ship>();
-            ships.Add(scouts[racenum][num]);
+            ships.Add(scouts[racenum][idleScout]);
             Fleet newFleet = castingFromFleet.Split(ships);
 
             newFleet.SetDestination(unexploredStars[racenum][index]);
@@ -2165,7 +2165,7 @@ namespace Predestination
                 return false;
 
             float averagePlanets = 0;
-            int num = 0;
+            int otherRaces = 0;
 
             for (int i = 0; i < races.Count - 1; i++)
             {
@@ -2175,11 +2175,11 @@ namespace Predestination
                     continue;
 
                 averagePlanets += (float)planetsControlled[i].Count;
-                num++;
+                otherRaces++;
             }
 
-            // With no other living AI race, num is 0.
-            averagePlanets /= num;
+            // With no other living AI race, otherRaces is 0.
+            averagePlanets /= otherRaces;
 
             // Fewer than 3 planets, or under 75% of the other races' average, counts as small. For
             // example, an average of 8 means 5 or fewer planets.
@@ -2194,7 +2194,7 @@ namespace Predestination
                 return false;
 
             float averagePlanets = 0;
-            int num = 0;
+            int otherRaces = 0;
 
             for (int i = 0; i < races.Count - 1; i++)
             {
@@ -2204,10 +2204,10 @@ namespace Predestination
                     continue;
 
                 averagePlanets += (float)planetsControlled[i].Count;
-                num++;
+                otherRaces++;
             }
 
-            averagePlanets /= num;
+            averagePlanets /= otherRaces;
 
             // Larger means more than 3 planets and over 125% of the average.
             if (planetsControlled[racenum].Count > 3 && (planetsControlled[racenum].Count > averagePlanets * 1.25f))
@@ -2270,7 +2270,7 @@ namespace Predestination
         private bool EvaluateColonise()
         {
             float averagePlanets = 0;
-            int num = 0;
+            int otherRaces = 0;
 
             for (int i = 0; i < races.Count - 1; i++)
             {
@@ -2280,10 +2280,10 @@ namespace Predestination
                     continue;
 
                 averagePlanets += (float)planetsControlled[i].Count;
-                num++;
+                otherRaces++;
             }
 
-            averagePlanets /= num;
+            averagePlanets /= otherRaces;
 
             // Colonising stays on while small. It stops above 130% of the average with more than 3
             // planets. Otherwise it depends on having a free planet scoring over 12, not having
