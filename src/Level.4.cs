@@ -57,8 +57,7 @@ namespace Predestination
 			// it. Every later draw, including ruin placement below, then follows the seed. Drawing
 			// from another generator before galaxy generation would change the map produced for a
 			// fixed seed.
-			int num = text.GetHashCode();
-			Level.random = new Random(num);
+			Level.random = new Random(text.GetHashCode());
 			Shared.random = Level.random;
 			Level.seed = text;
 			Star.ResetNameUsage();

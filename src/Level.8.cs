@@ -502,12 +502,12 @@ namespace Predestination
             List<List<int>> ambassadorScores = new List<List<int>>();
             for (int i = 0; i < races.Count; i++)
             {
-                List<int> array = new List<int>();
+                List<int> scores = new List<int>();
                 for (int j = 0; j < races.Count; j++)
                 {
-                    array.Add(0);
+                    scores.Add(0);
                 }
-                ambassadorScores.Add(array);
+                ambassadorScores.Add(scores);
             }
 
             for (int i = 0; i < fleets.Count; i++)

@@ -69,31 +69,31 @@ namespace Predestination
                         System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binaryFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter() { SurrogateSelector = new SerializationSurrogates() };
                         fileStream.Position = 0;
                         galaxy = (Galaxy)binaryFormatter.Deserialize(fileStream);
-                        int num6 = (int)binaryFormatter.Deserialize(fileStream);
+                        int starCount = (int)binaryFormatter.Deserialize(fileStream);
                         galaxy.stars = new List<Star>();
-                        for (int i1 = 0; i1 < num6; i1++)
+                        for (int i1 = 0; i1 < starCount; i1++)
                         {
                             galaxy.stars.Add((Star)binaryFormatter.Deserialize(fileStream));
                         }
-                        int tnum = (int)binaryFormatter.Deserialize(fileStream);
+                        int raceCount = (int)binaryFormatter.Deserialize(fileStream);
                         races = new List<Race>();
-                        for (int i1 = 0; i1 < tnum; i1++)
+                        for (int i1 = 0; i1 < raceCount; i1++)
                         {
                             races.Add((Race)binaryFormatter.Deserialize(fileStream));
                         }
                         myRace = (int)binaryFormatter.Deserialize(fileStream);
                         seed = (string)binaryFormatter.Deserialize(fileStream);
                         random = (Random)binaryFormatter.Deserialize(fileStream);
-                        int num5 = (int)binaryFormatter.Deserialize(fileStream);
+                        int fleetCount = (int)binaryFormatter.Deserialize(fileStream);
                         fleets = new List<Fleet>();
-                        for (int i1 = 0; i1 < num5; i1++)
+                        for (int i1 = 0; i1 < fleetCount; i1++)
                         {
                             fleets.Add((Fleet)binaryFormatter.Deserialize(fileStream));
                         }
                         turn = (int)binaryFormatter.Deserialize(fileStream);
-                        int num7 = (int)binaryFormatter.Deserialize(fileStream);
+                        int tradeRouteCount = (int)binaryFormatter.Deserialize(fileStream);
                         tradeRoutes = new List<TradeRoute>();
-                        for (int i1 = 0; i1 < num7; i1++)
+                        for (int i1 = 0; i1 < tradeRouteCount; i1++)
                         {
                             tradeRoutes.Add((TradeRoute)binaryFormatter.Deserialize(fileStream));
                         }
@@ -218,8 +218,8 @@ namespace Predestination
                     using (FileStream fileStream = File.Create(filename))
                     {
                         System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binaryFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter() { SurrogateSelector = new SerializationSurrogates() };
-                        int num5 = 0;
-                        int num6 = 0;
+                        int fleetShipsSinceCleanup = 0;
+                        int starWeightSinceCleanup = 0;
                         binaryFormatter.Serialize(fileStream, galaxy);
                         binaryFormatter.Serialize(fileStream, galaxy.stars.Count);
                         
@@ -229,14 +229,14 @@ namespace Predestination
                             {
                                 if (galaxy.stars[i1].planets[w].exists && galaxy.stars[i1].planets[w].generated)
                                 {
-                                    num6 += galaxy.stars[i1].planets[w].sizeClass;
-                                    num6 += galaxy.stars[i1].planets[w].colonies.Count;
+                                    starWeightSinceCleanup += galaxy.stars[i1].planets[w].sizeClass;
+                                    starWeightSinceCleanup += galaxy.stars[i1].planets[w].colonies.Count;
                                 }
                             }
                             binaryFormatter.Serialize(fileStream, galaxy.stars[i1]);
-                            if (num6 > GameOptions.saveMemorySkipValue)
+                            if (starWeightSinceCleanup > GameOptions.saveMemorySkipValue)
                             {
-                                num6 = 0;
+                                starWeightSinceCleanup = 0;
                                 Shared.MemoryCleanup(true, true);
                             }
                         }
@@ -253,11 +253,11 @@ namespace Predestination
                        
                         for (int i1 = 0; i1 < Level.fleets.Count; i1++)
                         {
-                            num5 += Level.fleets[i1].ships.Count;
+                            fleetShipsSinceCleanup += Level.fleets[i1].ships.Count;
                             binaryFormatter.Serialize(fileStream, Level.fleets[i1]);
-                            if (num5 > GameOptions.saveMemorySkipValue2)
+                            if (fleetShipsSinceCleanup > GameOptions.saveMemorySkipValue2)
                             {
-                                num5 = 0;
+                                fleetShipsSinceCleanup = 0;
                                 Shared.MemoryCleanup(true, true);
                             }
                         }

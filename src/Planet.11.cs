@@ -301,7 +301,7 @@ namespace Predestination
 
             infrastructure = new List<Infrastructure>();
             roads = new List<Road>();
-            int num = 0;
+            int ruinsPlaced = 0;
             // Colony 0 is destroyed at the end of each pass, so the loop runs until none are left.
             while (colonies.Count > 0)
             {
@@ -322,7 +322,7 @@ namespace Predestination
 
                     Deposit d = new Deposit(Deposit.DepositType.AncientRuins, newSq, Shared.random, this);
                     placeDeposit(d, "preplaced");
-                    num++;
+                    ruinsPlaced++;
                     CompleteScoutMission(newSq, null, owner);
                     // The chosen square is likewise removed up to three times so it is not picked
                     // again.
@@ -336,7 +336,7 @@ namespace Predestination
             Disown();
 
             // The star records the ruins count, used for both of the last two arguments.
-            parentStar.special = new Star.Special(Star.Special.SpecialType.AncientRuins, planetNumber, num, num);
+            parentStar.special = new Star.Special(Star.Special.SpecialType.AncientRuins, planetNumber, ruinsPlaced, ruinsPlaced);
 
             return true;
         }

@@ -554,9 +554,9 @@ namespace Predestination
         {
             foreach (PlanetScout i in this.scoutDrones)
             {
-                bool flag = i.DeleteScoutMission(sq, p);
+                bool deleted = i.DeleteScoutMission(sq, p);
                 // The map is redrawn only when the planet screen is showing this planet.
-                if (flag && PlanetScreen.instance.IsActive && PlanetScreen.instance.planet == this)
+                if (deleted && PlanetScreen.instance.IsActive && PlanetScreen.instance.planet == this)
                 {
                     PlanetScreen.instance.planet.UpdateMap(true);
                 }
