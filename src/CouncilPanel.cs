@@ -444,13 +444,13 @@ namespace Predestination
                 // build.
                 if (hownumbered != lastnumbered)
                 {
-                    int num = 0;
+                    int resolutionCount = 0;
                     if (possibleResolutions != null)
                     {
-                        num = possibleResolutions[Level.myRace].Count;
+                        resolutionCount = possibleResolutions[Level.myRace].Count;
                     }
                     scrollbar.BuildScrollbar(true, Scrollbar.ScrollbarType.RightBlock);
-                    lastnumbered = num;
+                    lastnumbered = resolutionCount;
                 }
             }
             SpriteBatchXNA.End();

@@ -1265,7 +1265,7 @@ namespace Predestination
             // reflect its current contents.
             DiplomacyScreen.instance.deal.EvaluateDeal(true, true);
 
-            bool flag = DiplomacyScreen.instance.deal.ConsiderOffer(-1);
+            bool accepted = DiplomacyScreen.instance.deal.ConsiderOffer(-1);
             int diff = DiplomacyScreen.instance.deal.valueToReceiver - DiplomacyScreen.instance.deal.valueToInitiator;
             if (Level.races[otherRace].cutOffContact[race] == 0)
             {
@@ -1311,7 +1311,7 @@ namespace Predestination
                 }
                 else
                 {
-                    if (flag)
+                    if (accepted)
                     {
                         if (DiplomacyScreen.instance.deal.demandCoercions.Count > 0)
                         {

@@ -831,12 +831,12 @@ namespace Predestination
 					// Missile-class ships get no effect here, and their exploding flag stays set.
 					if (ships[i].shipClass != Ship.ShipClass.Missile)
 					{
-						int num = 0;
+						int explosionSize = 0;
 
 						// Ships larger than size 2 use the bigger explosion variant.
 						if (ships[i].size > 2)
 						{
-							num++;
+							explosionSize++;
 						}
 
 						Nebula.NebulaType type = Nebula.NebulaType.PurpleExplosion;
@@ -851,7 +851,7 @@ namespace Predestination
 							Sound.Play("ship explosion");
 						}
 
-						explosions.Add(new Explosion(type, ships[i].centreSquare, num, false));
+						explosions.Add(new Explosion(type, ships[i].centreSquare, explosionSize, false));
 						ships[i].exploding = false;
 					}
 				}

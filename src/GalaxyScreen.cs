@@ -1368,7 +1368,6 @@ namespace Predestination {
 			Music.SetVolume("Galaxy", unActFactor);
 
 			GameOptions.uiColour = Color.LightBlue;
-			float num = (float)gameTime.TotalGameTime.TotalMilliseconds / 100;
 			Shared.Device.Clear(Color.Black);
 
 			#region draw sphere and background
@@ -3174,15 +3173,15 @@ namespace Predestination {
 				Fleet fleet = fleetstodraw[i];
 				if (Level.revenants != null && fleet.owner == Level.revenants.number || GameOptions.CHEAT_OMNISCIENT || Level.myRace == fleet.owner || CanSendShipTo3DCoordinates(fleet.currentLoc, Level.myRace)) {
 					projectedPosition = Shared.cameraGalaxy.Viewport.Project(fleet.currentLoc, Shared.cameraGalaxy.projection, Shared.cameraGalaxy.viewMatrix, Matrix.Identity);
-					int num = 0;
+					int idleSlot = 0;
 					for (int j = 0; j < Level.fleets.Count; j++) {
-						// num counts earlier idle fleets at the same star. A seventh fleet wraps
+						// idleSlot counts earlier idle fleets at the same star. A seventh fleet wraps
 						// to slot 0 and overlaps the first.
 						if (j < i && i != j && Level.fleets[j].startStar == fleet.startStar && !Level.fleets[j].moving && !fleet.moving) {
-							num++;
+							idleSlot++;
 						}
 					}
-					num %= 6;
+					idleSlot %= 6;
 					float camDist;
 					float distanceModifier2;
 					colour = Level.races[fleet.owner].colour;
@@ -3203,8 +3202,8 @@ namespace Predestination {
 					if (projectedPosition.Z < Shared.cameraGalaxy.Viewport.MaxDepth && projectedPosition.Z > 1000) {
 						Vector2 offset = new Vector2(projectedPosition.X, projectedPosition.Y);
 						if (!fleet.moving) {
-							offset = new Vector2(projectedPosition.X + (xs[num] * 1 * Shared.uiScale * distanceModifier2),
-								projectedPosition.Y + (ys[num] * 1 * distanceModifier2));
+							offset = new Vector2(projectedPosition.X + (xs[idleSlot] * 1 * Shared.uiScale * distanceModifier2),
+								projectedPosition.Y + (ys[idleSlot] * 1 * distanceModifier2));
 						}
 						float actualx = offset.X - scoutIcon.Width * distanceModifier2 * 0.5f;
 						float actualy = offset.Y - scoutIcon.Height * distanceModifier2 * 0.5f;

@@ -47,17 +47,17 @@ namespace Predestination
             SetVariables();
 
             //Set up the nebula here
-            int nums = GameOptions.fleetCombatNumParticlesPerNebula;
+            int particles = GameOptions.fleetCombatNumParticlesPerNebula;
             int lobes = GameOptions.fleetCombatNumLobesPerNebula;
             // Explosions take their particle and lobe counts from separate options, so they can be
             // made lighter than persistent clouds.
             if (isExplosion == true)
             {
-                nums = GameOptions.fleetCombatNumParticlesPerExplosion;
+                particles = GameOptions.fleetCombatNumParticlesPerExplosion;
                 lobes = GameOptions.fleetCombatNumLobesPerExplosion;
             }
             this.lobes = lobes;
-            // With one ring, each handler holds nums particles and Generate runs once.
+            // With one ring, each handler holds particles particles and Generate runs once.
             int rings = 1;
 
             for (int j = 0; j < lobes; j++)
@@ -67,11 +67,11 @@ namespace Predestination
                 dustHandlers.Add(new GalaxyBillboardHandler(ref starBillboard,
                     0.0f,
                     Shared.random,
-                    nums * rings));
+                    particles * rings));
                 gasHandlers.Add(new GalaxyBillboardHandler(ref starBillboard,
                     0.0f,
                     Shared.random,
-                    nums * rings));
+                    particles * rings));
 
                 // Starting alpha is the type's base density, which UpdateAlpha later scales.
                 dustHandlers[j].alpha = this.dust;
@@ -84,7 +84,7 @@ namespace Predestination
             {
                 // Lobes are generated around the origin. Draw translates them to the target
                 // square.
-                this.Generate(Vector3.Zero, nums);
+                this.Generate(Vector3.Zero, particles);
             }
 
 

@@ -647,40 +647,40 @@ namespace Predestination
                 // One flicker value per blob; darkNebulae is indexed with the same j, so it must
                 // hold at least as many entries as nebulae, which Generate keeps by adding one of
                 // each per blob.
-                double[] numArray = new double[nebulae.Count];
-                List<VertexBillboard> list = new List<VertexBillboard>();
-                List<VertexBillboard> list2 = new List<VertexBillboard>();
+                double[] flicker = new double[nebulae.Count];
+                List<VertexBillboard> vertices = new List<VertexBillboard>();
+                List<VertexBillboard> darkVertices = new List<VertexBillboard>();
 
                 for (int j = 0; j < nebulae.Count; j++) {
                     if (effect == FNebulaEffect.Pulsing) {
                         // Triangle wave over 360 frames: frame 90 gives 0.5, frame 180 gives 1.0,
                         // frame 270 gives 2.0 - 1.5 = 0.5. A negative frame gives a negative
                         // remainder and a negative value.
-                        numArray[j] = frame % 360;
-                        numArray[j] /= 180.0;
-                        if (numArray[j] > 1.0)
-                            numArray[j] = 2.0 - numArray[j];
+                        flicker[j] = frame % 360;
+                        flicker[j] /= 180.0;
+                        if (flicker[j] > 1.0)
+                            flicker[j] = 2.0 - flicker[j];
                     }
                     else if (effect == FNebulaEffect.Flashing) {
-                        numArray[j] = Shared.random.NextDouble() - 0.5;
+                        flicker[j] = Shared.random.NextDouble() - 0.5;
                     }
                     else if (effect == FNebulaEffect.Lightning) {
                         // Adding 10000 keeps the sum positive for frames down to -9999; the i*17
                         // and 317*j offsets give each nebula and blob a different phase. For
                         // example frame 5, i 0, j 1 gives (5 + 10000 + 317) * 0.01 = 103.22.
-                        numArray[j] = (int) ((frame % 10000 + 10000 + i * 17 + 317 * j)) * 0.01;
+                        flicker[j] = (int) ((frame % 10000 + 10000 + i * 17 + 317 * j)) * 0.01;
                     }
                     else if (effect == FNebulaEffect.SlowLightning) {
                         // Same phase scheme as Lightning at under a third of the rate.
-                        numArray[j] = (int) ((frame % 10000 + 10000 + i * 17 + 317 * j)) * 0.003;
+                        flicker[j] = (int) ((frame % 10000 + 10000 + i * 17 + 317 * j)) * 0.003;
                     }
                     else if (effect == FNebulaEffect.StaticLightning) {
                         // Does not depend on the frame, so the pattern differs by nebula and blob
                         // but stays fixed over time.
-                        numArray[j] = (12345 + i * 17 + 317*j)*0.005;
+                        flicker[j] = (12345 + i * 17 + 317*j)*0.005;
                     }
-                    list.AddRange(nebulae[j].Build(false, numArray[j], 20, true));
-                    list2.AddRange(darkNebulae[j].Build(true, numArray[j], 20, true));
+                    vertices.AddRange(nebulae[j].Build(false, flicker[j], 20, true));
+                    darkVertices.AddRange(darkNebulae[j].Build(true, flicker[j], 20, true));
                 }
 
                 // Each buffer is created only if it is missing, so one that already exists keeps
@@ -688,15 +688,15 @@ namespace Predestination
                 if (nebulaVertexBuffer == null) {
                     // A VertexBuffer cannot be created with zero vertices, so this needs at least
                     // one particle, which Generate provides when blobs is at least 1.
-                    nebulaVertexBuffer = new VertexBuffer(Shared.Device, VertexBillboard.VertexDeclaration, list.Count,
+                    nebulaVertexBuffer = new VertexBuffer(Shared.Device, VertexBillboard.VertexDeclaration, vertices.Count,
                         BufferUsage.WriteOnly);
-                    nebulaVertexBuffer.SetData(list.ToArray());
+                    nebulaVertexBuffer.SetData(vertices.ToArray());
                 }
 
                 if (darkNebulaVertexBuffer == null) {
-                    darkNebulaVertexBuffer = new VertexBuffer(Shared.Device, VertexBillboard.VertexDeclaration, list2.Count,
+                    darkNebulaVertexBuffer = new VertexBuffer(Shared.Device, VertexBillboard.VertexDeclaration, darkVertices.Count,
                         BufferUsage.WriteOnly);
-                    darkNebulaVertexBuffer.SetData(list2.ToArray());
+                    darkNebulaVertexBuffer.SetData(darkVertices.ToArray());
                 }
             }
 
