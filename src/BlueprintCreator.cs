@@ -602,7 +602,7 @@ namespace Predestination
             // their own loop below.
             if (buildingLookup.housing != null && type != BlueprintType.MilitaryResidential && type != BlueprintType.Residential)
             {
-                float floatResult = (float)populationNeeded / (float)buildingLookup.housing.maxPopulation;
+                float floatResult = (float)populationNeeded / buildingLookup.housing.maxPopulation;
                 housing = System.Math.Max(0, (int)System.Math.Ceiling((double)floatResult));
             }
             int currentHealth = buildingLookup.hospitalBonus;
@@ -703,7 +703,7 @@ namespace Predestination
                 // Rounds up. For example, 12 needed with plants of 5 gives 3 plants. Plants are
                 // queued after the military buildings, so they are dropped if the hexes are
                 // already gone.
-                int numOfPowerPlants = (int)System.Math.Ceiling((float)((float)powerNeeded / (float)buildingLookup.powerPlantBonus));
+                int numOfPowerPlants = (int)System.Math.Ceiling((float)(powerNeeded / (float)buildingLookup.powerPlantBonus));
                 for (int i = 0; i < numOfPowerPlants; i++)
                 {
                     AddSmallBuilding(listOfBuildings, buildingLookup.powerPlant, NextInt(validHexes));

@@ -992,9 +992,9 @@ namespace Predestination
 						researchPerTurn += building.researchPerTurn;
 						// Per-thousand-population values scale linearly and truncate: researchPerK
 						// 3 with 2,500 people gives 7.
-						researchPerTurn += (int)((float)building.researchPerK * (float)populationLivingHereCache / 1000.0f);
-						metalProduced += (int)((float)building.metalPerThousandPop * populationLivingHereCache / 1000.0f);
-						taxFlatIncrease += (int)((float)building.moneyPerThousandPop * populationLivingHereCache / 1000.0f);
+						researchPerTurn += (int)(building.researchPerK * (float)populationLivingHereCache / 1000.0f);
+						metalProduced += (int)(building.metalPerThousandPop * populationLivingHereCache / 1000.0f);
+						taxFlatIncrease += (int)(building.moneyPerThousandPop * populationLivingHereCache / 1000.0f);
 						taxFlatIncrease += building.moneyPerTurn;
 
 						securityIncrease += building.securityIncrease;
@@ -1054,7 +1054,7 @@ namespace Predestination
 
 						if (building.globalScanRange > 0)
 						{
-							sensorRange = Math.Max((float)building.globalScanRange, sensorRange);
+							sensorRange = Math.Max(building.globalScanRange, sensorRange);
 
 							if (Level.races[planet.owner].enableSpaceSensors)
 							{
@@ -1164,7 +1164,7 @@ namespace Predestination
 
 			if (Level.races[planet.owner].enableDistributedComputing)
 			{
-				researchPerTurn += (int)((float)1 * (float)populationLivingHereCache / 1000.0f);
+				researchPerTurn += (int)(1 * (float)populationLivingHereCache / 1000.0f);
 			}
 
 			if (numCops > 0 && Level.races[planet.owner].enableSlaveConscription)
@@ -1296,7 +1296,7 @@ namespace Predestination
 							// Partly built buildings count their HP in proportion to elapsed build
 							// time: hp 100, baseBuildTime 10 and buildTime 4 give 60. A zero base
 							// time would divide by zero, so that case takes full HP.
-							float buildPercentage = (float)(buildingHexes[i].building.baseBuildTime - buildingHexes[i].building.buildTime) / (float)buildingHexes[i].building.baseBuildTime;
+							float buildPercentage = (buildingHexes[i].building.baseBuildTime - buildingHexes[i].building.buildTime) / (float)buildingHexes[i].building.baseBuildTime;
 							totalHP += (int)(buildingHexes[i].building.hp * buildPercentage);
 						}
 					}
@@ -1645,7 +1645,7 @@ namespace Predestination
 
 						if (projected.Z < Shared.cameraPlanet.Viewport.MaxDepth)
 						{
-							if (Vector2.Distance(new Vector2(projected.X, projected.Y), new Vector2((float)MouseHandler.x, (float)MouseHandler.y)) < 75.0f * scaling)
+							if (Vector2.Distance(new Vector2(projected.X, projected.Y), new Vector2(MouseHandler.x, MouseHandler.y)) < 75.0f * scaling)
 							{
 								if (Level.races[owner].name.Contains("Starforged"))
 								{

@@ -73,7 +73,7 @@ namespace Predestination
         {
             startTime = Shared.time.TotalGameTime.TotalMilliseconds;
             animating = true;
-            animTime = (((double)(framesCalc) / (double)60) * 1000);
+            animTime = ((framesCalc / (double)60) * 1000);
             timeCalc = animTime;
         }
 

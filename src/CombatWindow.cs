@@ -513,11 +513,11 @@ namespace Predestination
                 // Scales the portrait to bounds.Height - 80 while keeping its aspect ratio. For
                 // example, with a 480-high window and a 100×50 picture, it is drawn 400 high and
                 // 200 wide.
-                int width = (int)(((float)(bounds.Height - 80) / (float)friendlyPicture.Height) * (float)friendlyPicture.Width);
+                int width = (int)(((bounds.Height - 80) / (float)friendlyPicture.Height) * friendlyPicture.Width);
 
                 SpriteBatchXNA.Draw(friendlyPicture, new Rectangle(bounds.Left + 10, bounds.Top + 40, width, bounds.Height - 80), white);
 
-                width = (int)(((float)(bounds.Height - 80) / (float)enemyPicture.Height) * (float)enemyPicture.Width);
+                width = (int)(((bounds.Height - 80) / (float)enemyPicture.Height) * enemyPicture.Width);
 
                 SpriteBatchXNA.Draw(enemyPicture, new Rectangle(bounds.Right - 10 - width, bounds.Top + 40, width, bounds.Height - 80), white);
 

@@ -173,7 +173,7 @@ namespace Predestination
                 int y = header.bounds.Bottom + border;
 
                 
-                int offset = (bounds.Width - (int)(hexWidth/8)) / (Level.races.Count-1);
+                int offset = (bounds.Width - hexWidth/8) / (Level.races.Count-1);
                 int adjustment = 0;
                  // With an even race count the row is shifted half a hex to the right.
                  if(Level.races.Count % 2 == 0) { adjustment = hexWidth / 2; }
@@ -246,7 +246,7 @@ namespace Predestination
                     
                 }              
                 y += hexHeight;
-                y += (int)(hexHeight / 10);
+                y += hexHeight / 10;
                 currentFlagBounds = new Rectangle(currentFlagBounds.X, y, hexWidth, (hexHeight / 4));
                 button.AddText(10, true, taxButtonText, col, col, true);
                 button.DrawAt(col, col, currentFlagBounds);

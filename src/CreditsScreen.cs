@@ -67,7 +67,7 @@ namespace Predestination
             holographicEffect.Parameters["perlin"].SetValue(noise);
             holographicEffect.Parameters["normalT"].SetValue(normal);
             holographicEffect.Parameters["screenSize"].SetValue(new Vector2(GameOptions.screenWidth, GameOptions.screenHeight));
-            holographicEffect.Parameters["aspect"].SetValue(new Vector2((float)1920 / (float)GameOptions.screenWidth, (float)1080 / (float)GameOptions.screenHeight));
+            holographicEffect.Parameters["aspect"].SetValue(new Vector2(1920 / (float)GameOptions.screenWidth, 1080 / (float)GameOptions.screenHeight));
             holographicEffect.Parameters["MatrixTransform"].SetValue(offset * projection);
             holographicEffect.Parameters["ViewportSize"].SetValue(new Vector2(viewport.Width, viewport.Height));
 
@@ -230,14 +230,14 @@ namespace Predestination
             #region imminence
             float time = (float)gameTime.TotalGameTime.TotalMilliseconds / 100;
 
-            float screenRatio = (float)GameOptions.screenWidth / (float)1920;
-            float screenHeightRatio = (float)GameOptions.screenHeight / (float)1080;
+            float screenRatio = GameOptions.screenWidth / (float)1920;
+            float screenHeightRatio = GameOptions.screenHeight / (float)1080;
             // The larger ratio makes the background cover the whole screen and crop the overflow;
             // at 1280x1024 the ratios are 0.667 and 0.948, giving 1820x1024 centred 270 pixels
             // left of the edge.
             float biggestRatio = Math.Max(screenRatio, screenHeightRatio);
-            int width = (int)((float)1920 * biggestRatio);
-            int height = (int)((float)1080 * biggestRatio);
+            int width = (int)(1920 * biggestRatio);
+            int height = (int)(1080 * biggestRatio);
             
             Rectangle distroCloudRect = new Rectangle(GameOptions.screenWidth / 2 - width / 2, GameOptions.screenHeight / 2 - height / 2, width, height);
             holographicEffect.Parameters["frame"].SetValue(Shared.animTime);
@@ -275,8 +275,8 @@ namespace Predestination
                 int sizeY = 1000;
                 if (images[i] != null)
                 {
-                    sizeX = (int)((float)images[i].Width * Shared.uiScale); 
-                    sizeY = (int)((float)images[i].Height * Shared.uiScale); 
+                    sizeX = (int)(images[i].Width * Shared.uiScale); 
+                    sizeY = (int)(images[i].Height * Shared.uiScale); 
                     destinationPosition = new Rectangle(GameOptions.screenWidth / 2 - sizeX / 2, (int)cursorY + scrollOffset, sizeX, sizeY);
                     SpriteBatchXNA.Draw(images[i], destinationPosition, Color.White);
 

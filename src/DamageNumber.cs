@@ -248,7 +248,7 @@ namespace Predestination
 
             // startFrame can be later than animTime because of the random shift, so progress can
             // start below zero for a few frames.
-            float progress = ((float)(Shared.animTime - startFrame)) / (float)animFrames * 2f;
+            float progress = (Shared.animTime - startFrame) / (float)animFrames * 2f;
             if (progress < 0.5f)
             {
                 alph = (float)Math.Sin(progress * 3.14f);

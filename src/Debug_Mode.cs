@@ -463,10 +463,10 @@ namespace Predestination
                 int waterLevelOCEAN = Planet.WaterHeight(Planet.EnvironmentType.Ocean);
                 // Water height is the weighted sum of the base climates' heights. For example,
                 // Arid gives 0.5 * Terran + 0.5 * Desert, truncated to int.
-                int waterLevel = (int)(((float)waterLevelTERRAN * pl.terraformTerran) +
-                                        ((float)waterLevelOCEAN * pl.terraformOcean) +
-                                        ((float)waterLevelICE * pl.terraformIce) +
-                                        ((float)waterLevelDESERT * pl.terraformDesert));
+                int waterLevel = (int)((waterLevelTERRAN * pl.terraformTerran) +
+                                        (waterLevelOCEAN * pl.terraformOcean) +
+                                        (waterLevelICE * pl.terraformIce) +
+                                        (waterLevelDESERT * pl.terraformDesert));
 
                 // Types with all-zero weights would sum to a water level of 0, so they take their
                 // own water height directly instead. default(EnvironmentType) is the enum's zero

@@ -763,7 +763,7 @@ namespace Predestination
                         {
                             // This is a reference comparison, so only the exact planet object that
                             // is the revenant home gets 8000.
-                            if ((object)planet == (object)homePlanet)
+                            if (planet == homePlanet)
                             {
                                 depositAmountMax = 8000;
                             }

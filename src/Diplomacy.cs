@@ -1608,8 +1608,8 @@ namespace Predestination
 
 			// Scores money as a percentage of the poorer side's treasury. A zero treasury divides
 			// by zero and gives infinity, which overflows the int cast.
-			float valueMultiplier = (float)money / (float)race.spaceMoney;
-			float valueMultiplierOffer = (float)money / (float)raceOffering.spaceMoney;
+			float valueMultiplier = money / (float)race.spaceMoney;
+			float valueMultiplierOffer = money / (float)raceOffering.spaceMoney;
 			float best = Math.Max(valueMultiplierOffer, valueMultiplier);
 
 			value = (int)(100 * best);
@@ -1695,7 +1695,7 @@ namespace Predestination
 
 			// If every technology in the field has no cost, techMaxCost stays 0 and the ratio is
 			// infinity or NaN before the floor of 10.
-			value = (int)(100.0f * ((float)techObj.researchPointCost / (float)techMaxCost));
+			value = (int)(100.0f * (techObj.researchPointCost / (float)techMaxCost));
 			value = Math.Max(10, value);
 
 			return value;
@@ -1899,7 +1899,7 @@ namespace Predestination
 					if (memoryLasts > 0)
 					{
 						// Worked example: base -10 lasting 100 turns gives -5 with 50 turns left.
-						float memoryFactor = ((float)turnsLeft / (float)memoryLasts);
+						float memoryFactor = (turnsLeft / (float)memoryLasts);
 						if (memoryFactor < 1.0f)
 						{
 							eventEffectStrength = (int)(eventEffectStrength * memoryFactor);
@@ -2172,27 +2172,27 @@ namespace Predestination
 					// Resources of other types add no score.
 					if (offerStrategicResources[i].type == Deposit.DepositType.CoffeeBeans)
 					{
-						tempScores.Add(new ScorePair((int)(value), ScoreType.Scientific, true));
+						tempScores.Add(new ScorePair(value, ScoreType.Scientific, true));
 
 					}
 
 					// Required for: Sensors Array, Controlling More Star Systems, Subversion Comms, Warp+ engines, Wormhole dangers...
 					if (offerStrategicResources[i].type == Deposit.DepositType.Helium3)
 					{
-						tempScores.Add(new ScorePair((int)(value / 2), ScoreType.Military, true));
-						tempScores.Add(new ScorePair((int)(value / 2), ScoreType.Territory, true));
+						tempScores.Add(new ScorePair(value / 2, ScoreType.Military, true));
+						tempScores.Add(new ScorePair(value / 2, ScoreType.Territory, true));
 					}
 
 					// Required for: more powerful guns, allows some disassembling
 					if (offerStrategicResources[i].type == Deposit.DepositType.Neodymium)
 					{
-						tempScores.Add(new ScorePair((int)(value), ScoreType.Military, true));
+						tempScores.Add(new ScorePair(value, ScoreType.Military, true));
 					}
 
 					// Required for: Subversion Comms taking over planets and ships, and heavier armour than Neutronium.
 					if (offerStrategicResources[i].type == Deposit.DepositType.Osmium)
 					{
-						tempScores.Add(new ScorePair((int)(value), ScoreType.Military, true));
+						tempScores.Add(new ScorePair(value, ScoreType.Military, true));
 					}
 
 				}
@@ -2353,27 +2353,27 @@ namespace Predestination
 					int value = ValueStrategicResource(demandStrategicResources[i], raceOfInitiator);
 					if (demandStrategicResources[i].type == Deposit.DepositType.CoffeeBeans)
 					{
-						tempScores2.Add(new ScorePair((int)(value), ScoreType.Scientific));
+						tempScores2.Add(new ScorePair(value, ScoreType.Scientific));
 
 					}
 
 					// Required for: Sensors Array, Controlling More Star Systems, Subversion Comms, Warp+ engines, Wormhole dangers...
 					if (demandStrategicResources[i].type == Deposit.DepositType.Helium3)
 					{
-						tempScores2.Add(new ScorePair((int)(value / 2), ScoreType.Military));
-						tempScores2.Add(new ScorePair((int)(value / 2), ScoreType.Territory));
+						tempScores2.Add(new ScorePair(value / 2, ScoreType.Military));
+						tempScores2.Add(new ScorePair(value / 2, ScoreType.Territory));
 					}
 
 					// Required for: more powerful guns, allows some disassembling
 					if (demandStrategicResources[i].type == Deposit.DepositType.Neodymium)
 					{
-						tempScores2.Add(new ScorePair((int)(value), ScoreType.Military));
+						tempScores2.Add(new ScorePair(value, ScoreType.Military));
 					}
 
 					// Required for: Subversion Comms taking over planets and ships, and heavier armour than Neutronium.
 					if (demandStrategicResources[i].type == Deposit.DepositType.Osmium)
 					{
-						tempScores2.Add(new ScorePair((int)(value), ScoreType.Military));
+						tempScores2.Add(new ScorePair(value, ScoreType.Military));
 					}
 
 				}
@@ -2493,17 +2493,17 @@ namespace Predestination
 				for (int i = 0; i < offerShips.Count; i++)
 					uniqueSeedToDeal += (int)offerShips[i].armour + "-";
 				for (int i = 0; i < offerShips.Count; i++)
-					uniqueSeedToDeal += (int)offerShips[i].weapons.Count + "-";
+					uniqueSeedToDeal += offerShips[i].weapons.Count + "-";
 				for (int i = 0; i < offerShips.Count; i++)
-					uniqueSeedToDeal += (int)offerShips[i].modules.Count + "-";
+					uniqueSeedToDeal += offerShips[i].modules.Count + "-";
 				for (int i = 0; i < demandShips.Count; i++)
 					uniqueSeedToDeal += demandShips[i].name + "-";
 				for (int i = 0; i < demandShips.Count; i++)
 					uniqueSeedToDeal += (int)demandShips[i].armour + "-";
 				for (int i = 0; i < demandShips.Count; i++)
-					uniqueSeedToDeal += (int)demandShips[i].weapons.Count + "-";
+					uniqueSeedToDeal += demandShips[i].weapons.Count + "-";
 				for (int i = 0; i < demandShips.Count; i++)
-					uniqueSeedToDeal += (int)demandShips[i].modules.Count + "-";
+					uniqueSeedToDeal += demandShips[i].modules.Count + "-";
 				for (int i = 0; i < offerStars.Count; i++)
 					uniqueSeedToDeal += offerStars[i].starNumber + "-";
 				for (int i = 0; i < offerStars.Count; i++)
@@ -2525,29 +2525,29 @@ namespace Predestination
 				for (int i = 0; i < demandTechnologies.Count; i++)
 					uniqueSeedToDeal += demandTechnologies[i].name + "-";
 				for (int i = 0; i < offerTreaties.Count; i++)
-					uniqueSeedToDeal += (int)offerTreaties[i].effectForInitiator + "-";
+					uniqueSeedToDeal += offerTreaties[i].effectForInitiator + "-";
 				for (int i = 0; i < offerTreaties.Count; i++)
-					uniqueSeedToDeal += (int)offerTreaties[i].effectForReceiver + "-";
+					uniqueSeedToDeal += offerTreaties[i].effectForReceiver + "-";
 				for (int i = 0; i < offerTreaties.Count; i++)
-					uniqueSeedToDeal += (int)offerTreaties[i].valueToInitiator + "-";
+					uniqueSeedToDeal += offerTreaties[i].valueToInitiator + "-";
 				for (int i = 0; i < offerTreaties.Count; i++)
-					uniqueSeedToDeal += (int)offerTreaties[i].valueToReceiver + "-";
+					uniqueSeedToDeal += offerTreaties[i].valueToReceiver + "-";
 				for (int i = 0; i < demandCoercions.Count; i++)
 					uniqueSeedToDeal += demandCoercions[i].coercionBreakTreaty + "-";
 				for (int i = 0; i < demandCoercions.Count; i++)
-					uniqueSeedToDeal += (int)demandCoercions[i].coercionMakePeaceRaceID + "-";
+					uniqueSeedToDeal += demandCoercions[i].coercionMakePeaceRaceID + "-";
 				for (int i = 0; i < demandCoercions.Count; i++)
-					uniqueSeedToDeal += (int)demandCoercions[i].effectRace + "-";
+					uniqueSeedToDeal += demandCoercions[i].effectRace + "-";
 				for (int i = 0; i < demandCoercions.Count; i++)
-					uniqueSeedToDeal += (int)demandCoercions[i].raceOfThreatener + "-";
+					uniqueSeedToDeal += demandCoercions[i].raceOfThreatener + "-";
 				for (int i = 0; i < demandCoercions.Count; i++)
-					uniqueSeedToDeal += (int)demandCoercions[i].raceThreatened + "-";
+					uniqueSeedToDeal += demandCoercions[i].raceThreatened + "-";
 				for (int i = 0; i < demandCoercions.Count; i++)
-					uniqueSeedToDeal += (int)demandCoercions[i].threatTreatyCancelIndex + "-";
+					uniqueSeedToDeal += demandCoercions[i].threatTreatyCancelIndex + "-";
 				for (int i = 0; i < demandCoercions.Count; i++)
-					uniqueSeedToDeal += (int)demandCoercions[i].turnsEffective + "-";
+					uniqueSeedToDeal += demandCoercions[i].turnsEffective + "-";
 				for (int i = 0; i < demandCoercions.Count; i++)
-					uniqueSeedToDeal += (int)demandCoercions[i].valueOfThreat + "-";
+					uniqueSeedToDeal += demandCoercions[i].valueOfThreat + "-";
 				// string.GetHashCode can differ between processes or runtimes, so the same deal is
 				// only guaranteed the same answer within one run.
 				int hash = uniqueSeedToDeal.GetHashCode();
@@ -2609,7 +2609,7 @@ namespace Predestination
 						dealWorked++;
 				}
 
-				float ret = (float)dealWorked / (float)iterations;
+				float ret = dealWorked / (float)iterations;
 
 				return ret;
 			}
@@ -2657,11 +2657,11 @@ namespace Predestination
 					}
 					else if (netValue > 0)
 					{
-						Level.races[raceOfInitiator].DiplomaticPenalty(MemoryEvent.MemoryEventType.FairDeal, (int)diplomaticPoints, raceOfReceiver, 100);
+						Level.races[raceOfInitiator].DiplomaticPenalty(MemoryEvent.MemoryEventType.FairDeal, diplomaticPoints, raceOfReceiver, 100);
 					}
 					else if (netValue < 0)
 					{
-						Level.races[raceOfInitiator].DiplomaticPenalty(MemoryEvent.MemoryEventType.UnfairDeal, -(int)diplomaticPoints, raceOfReceiver, 100);
+						Level.races[raceOfInitiator].DiplomaticPenalty(MemoryEvent.MemoryEventType.UnfairDeal, -diplomaticPoints, raceOfReceiver, 100);
 					}
 
 				}
@@ -2944,8 +2944,8 @@ namespace Predestination
 
 					// Worked example for an alliance: a 500 initiator with a 1000 receiver gives
 					// the initiator 1000 and the receiver 250.
-					float percR = ((float)threatOfReceiver / (float)threatOfInitiator);
-					float percI = ((float)threatOfInitiator / (float)threatOfReceiver);
+					float percR = (threatOfReceiver / (float)threatOfInitiator);
+					float percI = (threatOfInitiator / (float)threatOfReceiver);
 
 					valueToInitiator = (int)(percR * 500.0f);
 					valueToReceiver = (int)(percI * 500.0f);
@@ -2962,8 +2962,8 @@ namespace Predestination
 					threatOfInitiator = Math.Max(threatOfInitiator, 500);
 					threatOfReceiver = Math.Max(threatOfReceiver, 500);
 
-					float percR = ((float)threatOfReceiver / (float)threatOfInitiator);
-					float percI = ((float)threatOfInitiator / (float)threatOfReceiver);
+					float percR = (threatOfReceiver / (float)threatOfInitiator);
+					float percI = (threatOfInitiator / (float)threatOfReceiver);
 
 					valueToInitiator = (int)(percR * 200.0f);
 					valueToReceiver = (int)(percI * 200.0f);
@@ -3276,7 +3276,7 @@ namespace Predestination
 				int threatenedScore = Math.Max(GalaxyAI.militaryTotalScore[raceThreatened], 500);
 				// Worked example: a threatener at 1000 against a target at 500 gives (2 - 0.5) *
 				// 200 = 300. Equal strength gives 100.
-				float scorePerc = ((float)originalScore / (float)threatenedScore) - 0.5f;
+				float scorePerc = (originalScore / (float)threatenedScore) - 0.5f;
 
 				valueOfThreat = (int)(scorePerc * 200.0f);
 			}
@@ -3286,7 +3286,7 @@ namespace Predestination
 				// Planets control is a better evaluation for star claims.
 				int originalScore = Math.Max(GalaxyAI.planetsControlled[raceOfThreatener].Count, 3);
 				int threatenedScore = Math.Max(GalaxyAI.planetsControlled[raceThreatened].Count, 3);
-				float scorePerc = ((float)originalScore / (float)threatenedScore);
+				float scorePerc = (originalScore / (float)threatenedScore);
 
 				valueOfThreat = (int)(scorePerc * 50.0f);
 			}
@@ -3295,7 +3295,7 @@ namespace Predestination
 			{
 				int originalScore = Math.Max(GalaxyAI.militaryTotalScore[coercionMakePeaceRaceID], 500);
 				int threatenedScore = Math.Max(GalaxyAI.militaryTotalScore[raceThreatened], 500);
-				float scorePerc = ((float)threatenedScore / (float)originalScore);
+				float scorePerc = (threatenedScore / (float)originalScore);
 
 				valueOfThreat = (int)(scorePerc * 200.0f);
 			}
@@ -3311,7 +3311,7 @@ namespace Predestination
 				valueOfThreat = 100;
 				int originalScore = Math.Max(GalaxyAI.militaryTotalScore[raceThatISeeTreatiesFrom], 500);
 				int threatenedScore = Math.Max(GalaxyAI.militaryTotalScore[raceThreatened], 500);
-				float scorePerc = ((float)originalScore / (float)threatenedScore);
+				float scorePerc = (originalScore / (float)threatenedScore);
 
 				if (treaty.type == Treaty.TreatyType.Peace)
 					valueOfThreat = (int)(scorePerc * 100.0f);
@@ -3346,7 +3346,7 @@ namespace Predestination
 				valueOfThreat = 100;
 				int originalScore = Math.Max(GalaxyAI.militaryTotalScore[raceOfThreatener], 500);
 				int threatenedScore = Math.Max(GalaxyAI.militaryTotalScore[raceThreatened], 500);
-				float scorePerc = ((float)originalScore / (float)threatenedScore);
+				float scorePerc = (originalScore / (float)threatenedScore);
 
 				if (treaty.type == Treaty.TreatyType.Peace)
 					valueOfThreat = (int)(scorePerc * 100.0f);

@@ -61,7 +61,7 @@ namespace Predestination
             holographicEffect.Parameters["screenSize"].SetValue(new Vector2(GameOptions.screenWidth, GameOptions.screenHeight));
             // Ratio of the 1920×1080 reference to the current resolution. For example, at 1280×720
             // this gives (1.5, 1.5).
-            holographicEffect.Parameters["aspect"].SetValue(new Vector2(1920f / (float)GameOptions.screenWidth, 1080f / (float)GameOptions.screenHeight));
+            holographicEffect.Parameters["aspect"].SetValue(new Vector2(1920f / GameOptions.screenWidth, 1080f / GameOptions.screenHeight));
 
             voteTick = new ColouredUIElement(@"RadialMenus\Tick Button", 0, 0);
             voteNo = new ColouredUIElement(@"RadialMenus\No Button", 0, 0);
@@ -401,7 +401,7 @@ namespace Predestination
             float widen = 2f * Shared.uiScale;
             // The fraction of the screen height taken by the bottom window, used to lift figures
             // above it.
-            float lower = (float)(GameOptions.screenHeight - bottomWindow.bounds.Y) / (float)GameOptions.screenHeight;
+            float lower = (GameOptions.screenHeight - bottomWindow.bounds.Y) / (float)GameOptions.screenHeight;
             float xScale = GameOptions.screenWidth / 1920f;
             float yScale = GameOptions.screenHeight / 1080f;
             // The larger axis scale is used so images cover the screen. For example, at 2560×1080
@@ -821,7 +821,7 @@ namespace Predestination
                         }
                     }
 
-                    float lower = (float)(GameOptions.screenHeight - bottomWindow.bounds.Y) / (float)GameOptions.screenHeight;
+                    float lower = (GameOptions.screenHeight - bottomWindow.bounds.Y) / (float)GameOptions.screenHeight;
 
                     float x, y, scale, width, height, X, Y;
 

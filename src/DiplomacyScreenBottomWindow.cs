@@ -1764,13 +1764,13 @@ namespace Predestination
                     else  
                     {
                         proposeDealButton.AddText(14, false, proposeDealButton.text, white, white);
-                        proposeDealButton.Move((int)(favourBar.bounds.Right - (proposeDealButton.bounds.Width * 1)), (int)(favourBar.bounds.Bottom + border * 2.5f));
+                        proposeDealButton.Move(favourBar.bounds.Right - (proposeDealButton.bounds.Width * 1), (int)(favourBar.bounds.Bottom + border * 2.5f));
 
                         proposeDealButton.Draw(transAlpha, 0);
 
                     }           
 
-                    Rectangle textBoxRect = new Rectangle((int)(GameOptions.screenWidth / 2 - optionWindowWidth * 1.5f), (int)(proposeDealButton.bounds.Bottom + (border * 4)), (int)(optionWindowWidth * 3), (int)(GameOptions.screenHeight - proposeDealButton.bounds.Bottom - (border * 12f)));
+                    Rectangle textBoxRect = new Rectangle((int)(GameOptions.screenWidth / 2 - optionWindowWidth * 1.5f), (int)(proposeDealButton.bounds.Bottom + (border * 4)), optionWindowWidth * 3, (int)(GameOptions.screenHeight - proposeDealButton.bounds.Bottom - (border * 12f)));
                     textBox.bounds = textBoxRect;
 
                     Shared.DrawTextInBox(16, responseMessage, textBoxRect, Color.White, Shared.CentreAxis.bothAxes);
@@ -2083,7 +2083,7 @@ namespace Predestination
 
                 SpriteBatchXNA.Draw(optionWindow.tradeWindow.strategicResourceButton.whiteImage, new Rectangle(startX, startY, buttonHeight, buttonHeight), Color.White);
                 SpriteBatchXNA.Draw(Deposit.icon[(int)optionWindow.tradeWindow.strategicResourcesInOffer[i].type], new Rectangle(startX, startY, buttonHeight, buttonHeight), Color.White);
-                Shared.DrawText(12, true, resourceName + textToDisplay, new Vector2(startX + (32f * Shared.uiScale), (float)startY), Color.White, Shared.CentreAxis.none);
+                Shared.DrawText(12, true, resourceName + textToDisplay, new Vector2(startX + (32f * Shared.uiScale), startY), Color.White, Shared.CentreAxis.none);
 
                 startY += (int)(24f * Shared.uiScale);
 
@@ -2117,7 +2117,7 @@ namespace Predestination
                 }
 
                 SpriteBatchXNA.Draw(optionWindow.tradeWindow.technologyInfoButton.whiteImage, new Rectangle(startX, startY, buttonHeight, buttonHeight), Color.White);
-                Shared.DrawText(12, true, techName + textToDisplay, new Vector2(startX + (32f * Shared.uiScale), (float)startY), Color.White, Shared.CentreAxis.none);
+                Shared.DrawText(12, true, techName + textToDisplay, new Vector2(startX + (32f * Shared.uiScale), startY), Color.White, Shared.CentreAxis.none);
 
                 startY += (int)(24f * Shared.uiScale);
 
@@ -2130,7 +2130,7 @@ namespace Predestination
             // The summary appears only when more than one item was hidden.
             if (exceeded == true && offerT > 1)
             {
-                Shared.DrawText(12, true, "... and " + offerT + " more items.", new Vector2(startX, (float)startY), Color.White, Shared.CentreAxis.none);
+                Shared.DrawText(12, true, "... and " + offerT + " more items.", new Vector2(startX, startY), Color.White, Shared.CentreAxis.none);
             }
         }
     }
