@@ -879,7 +879,7 @@ namespace Predestination
                 smallbutton.grayedOut = true;
                 footer.grayedOut = true;
                 footer.AddText(10, true, "Threat effective for " + threat.turnsEffective + " turns", Color.White, Color.White);
-                footer.Move(smallbutton.bounds.Right - footer.bounds.Width - (int)(xPad / 8), smallbutton.bounds.Y);
+                footer.Move(smallbutton.bounds.Right - footer.bounds.Width - xPad / 8, smallbutton.bounds.Y);
                 footer.mouseoverOnActivated = true;
 
                 footer.Draw(0);

@@ -119,7 +119,7 @@ namespace Predestination
                     // Progress is measured in whole animation lengths; a negative value means the
                     // staggered start has not arrived yet. An animFrames of zero gives infinity or
                     // NaN here.
-                    float framesElapsed = (float)(Shared.animTime - explosions[i].startFrame) / (float)explosions[i].animFrames;
+                    float framesElapsed = (Shared.animTime - explosions[i].startFrame) / (float)explosions[i].animFrames;
 
                     if (framesElapsed >= 0)
                     {
@@ -139,7 +139,7 @@ namespace Predestination
                 }
                 else
                 {
-                    float timeElapsed = (float)(Shared.animTime - explosions[i].startFrame) / (float)explosions[i].animFrames;
+                    float timeElapsed = (Shared.animTime - explosions[i].startFrame) / (float)explosions[i].animFrames;
 
                     float gasAlphaCalc = 0f;
                     float dustAlphaCalc = 0f;

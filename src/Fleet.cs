@@ -181,11 +181,11 @@ namespace Predestination
                     }
                     else
                     {
-                        float lol = (float)distanceFullToGo;
+                        float lol = distanceFullToGo;
                         // t is the fraction of the leg already covered. Example: 12 in total with
                         // 4 left gives t = 2/3, and the position is drawn two thirds of the way
                         // from start to destination.
-                        float t = 1 - (float)distanceLeftToGo / lol;
+                        float t = 1 - distanceLeftToGo / lol;
                         currentLoc = (float)t * destinationStarLoc + (float)(1 - t) * startStarLoc;
                     }
                 }
@@ -746,7 +746,7 @@ namespace Predestination
                 int oldStar = startStar;
                 RecalculateSpeed();
 
-                int turns = (int)Math.Ceiling((float)distanceLeftToGo / (float)speed);
+                int turns = (int)Math.Ceiling(distanceLeftToGo / speed);
 
                 // The distance is rounded to a whole number of turns at the current speed, so the
                 // fleet always lands exactly on the arrival turn. Example: distance 10 at speed 4
@@ -775,7 +775,7 @@ namespace Predestination
                             moving = true;
                             RecalculateSpeed();
 
-                            int goHereTurns = (int)Math.Ceiling((float)distance / (float)speed);
+                            int goHereTurns = (int)Math.Ceiling((float)distance / speed);
 
                             // The second leg starts from the far end of the wormhole. Setting
                             // startStar here lets the hyperspace gate and star gate rules apply to
@@ -788,7 +788,7 @@ namespace Predestination
                             moving = true;
                             RecalculateSpeed();
 
-                            int goThereTurns = (int)Math.Ceiling((float)distance / (float)speed);
+                            int goThereTurns = (int)Math.Ceiling((float)distance / speed);
 
                             // Route cost is the turns to the entrance, plus 1 for the jump, plus
                             // the turns from the exit to the target. Example: 3 + 1 + 2 = 6 beats
@@ -829,7 +829,7 @@ namespace Predestination
                 moving = true;
                 RecalculateSpeed();
 
-                turns = (int)Math.Ceiling((float)distanceLeftToGo / (float)speed);
+                turns = (int)Math.Ceiling(distanceLeftToGo / speed);
 
                 distanceLeftToGo = (int)(turns * speed);
                 distanceFullToGo = distanceLeftToGo;
@@ -860,7 +860,7 @@ namespace Predestination
                 testMoving = true;
                 RecalculateSpeed();
 
-                int turns = (int)Math.Ceiling((float)testDistanceLeftToGo / (float)testSpeed);
+                int turns = (int)Math.Ceiling(testDistanceLeftToGo / testSpeed);
                 testDistanceLeftToGo = (int)(turns * testSpeed);
 
                 //wormhole dirty hax
@@ -887,7 +887,7 @@ namespace Predestination
                             testMoving = true;
                             RecalculateSpeed();
 
-                            int goHereTurns = (int)Math.Ceiling((float)distance / (float)testSpeed);
+                            int goHereTurns = (int)Math.Ceiling((float)distance / testSpeed);
 
                             startStar = Level.galaxy.stars[i].wormhole;
                             testDestinationStar = starToGoTo;
@@ -897,7 +897,7 @@ namespace Predestination
                             testMoving = true;
                             RecalculateSpeed();
 
-                            int goThereTurns = (int)Math.Ceiling((float)distance / (float)testSpeed);
+                            int goThereTurns = (int)Math.Ceiling((float)distance / testSpeed);
 
                             int stupidBestTurns = goHereTurns + goThereTurns + 1;
 
@@ -930,7 +930,7 @@ namespace Predestination
                     testMoving = true;
                     RecalculateSpeed();
 
-                    turns = (int)Math.Ceiling((float)testDistanceLeftToGo / (float)testSpeed);
+                    turns = (int)Math.Ceiling(testDistanceLeftToGo / testSpeed);
                     testDistanceLeftToGo = (int)(turns * testSpeed);
 
                 }

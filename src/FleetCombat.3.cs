@@ -214,7 +214,7 @@ namespace Predestination
                             // gives strength 1, a cost of 2 gives 0.6, and a cost of 4 gives 0.2.
                             // Because the divisor is range + 1, the last hex in range is never
                             // fully transparent.
-                            float strength = 1f - ((float)steps / (float)(FleetCombatState.GetState().weaponBeingHighlighted.range + 1));
+                            float strength = 1f - (steps / (float)(FleetCombatState.GetState().weaponBeingHighlighted.range + 1));
 
                             SetHexColour(FleetCombatState.GetState().weaponBeingHighlighted.squares[i], Colours.firingArc, strength, strength);
                         }

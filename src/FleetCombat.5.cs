@@ -84,12 +84,12 @@ namespace Predestination
             for (int l = 0; l < 6; l++)
             {
                 // Scaling through Vector3 drops alpha, so the result is always fully opaque.
-                grids[square * 6 + l].Color = new Color((Vector3)colour.Get(l).ToVector3() * colourMultiplier);
+                grids[square * 6 + l].Color = new Color(colour.Get(l).ToVector3() * colourMultiplier);
             }
 
             for (int l = 0; l < 12; l++)
             {
-                gridsBorder[square * 12 + l].Color = new Color((Vector3)colour.border.Get(l).ToVector3() * borderColourMultiplier);
+                gridsBorder[square * 12 + l].Color = new Color(colour.border.Get(l).ToVector3() * borderColourMultiplier);
             }
         }
 

@@ -262,7 +262,7 @@ namespace Predestination
                                 // A dummy ship stands in at the destination square and facing so
                                 // each weapon's firing map can be rebuilt for that position. The
                                 // real ship's arcs are refreshed again at the end.
-                                Ship dummyShip = new Ship((ModularShip)null, activeShip.owner);
+                                Ship dummyShip = new Ship(null, activeShip.owner);
                                 dummyShip.speed = activeShip.speed;
 
                                 dummyShip.shipClass = activeShip.shipClass;
@@ -465,7 +465,7 @@ namespace Predestination
                         matrix *= Matrix.CreateTranslation(planetCameraPos);
                         Matrix planetViewMatrix = Matrix.Invert(matrix);
                         Matrix planetProjMatrix = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(Shared.cameraFleet.field),
-                            (float)Shared.cameraFleet.Viewport.Width / (float)Shared.cameraFleet.Viewport.Height,
+                            Shared.cameraFleet.Viewport.Width / (float)Shared.cameraFleet.Viewport.Height,
                             Shared.cameraFleet.Viewport.MinDepth, Shared.cameraFleet.Viewport.MaxDepth);
 
                         GraphicsStates.SetState(GraphicsStates.State.DrawAlphaBlend);
@@ -551,12 +551,12 @@ namespace Predestination
                                 col.W *= (0.5f - Math.Abs(State.Progress - 0.5f)) * 2;
                                 if (State.Progress < 0.5f)
                                 {
-                                    col.W = (float)Math.Pow((double)col.W, 8d);
+                                    col.W = (float)Math.Pow(col.W, 8d);
                                     col.W *= 8f;
                                 }
                                 else
                                 {
-                                    col.W = (float)Math.Pow((double)col.W, 2d);
+                                    col.W = (float)Math.Pow(col.W, 2d);
                                     col.W *= 2f;
                                 }
                                 Color color = new Color(col);

@@ -181,13 +181,13 @@ namespace Predestination
             // This is the fraction of the list that fits in the visible height. For a list 600
             // high and a visible area 300 high, it is 1 - (600-300)/600 = 0.5. When the list is
             // shorter than the area, it is above 1 and the scroll parts are hidden.
-            float uipBasedOnScruller = 1.0f - ((float)fullModuleListHeight - (float)shovelHeight) / (float)fullModuleListHeight;
+            float uipBasedOnScruller = 1.0f - (fullModuleListHeight - (float)shovelHeight) / fullModuleListHeight;
 
             // The notch is only shrunk when the list overflows the area. A factor of 0.5 halves
             // it.
             if (fullModuleListHeight > shovelHeight)
             {
-                scrollNotchHeight = (int)(float)((float)scrollNotchHeight * (float)uipBasedOnScruller);
+                scrollNotchHeight = (int)(float)(scrollNotchHeight * (float)uipBasedOnScruller);
             }
             // The notch never becomes shorter than its scaled image height, so it stays grabbable
             // even for very long lists.

@@ -29,7 +29,7 @@ namespace Predestination
         int scrollbarHardOffsetY;
         float moduleListScrollFactorForNotch;
         bool scrollingpanel = false;
-        public int startHeight = (int)((float)GameOptions.fleetCombatShipWindowStartHeight * Shared.uiScale*1.2f);
+        public int startHeight = (int)(GameOptions.fleetCombatShipWindowStartHeight * Shared.uiScale*1.2f);
 
 
         int activatedWeaponButton = -99;
@@ -144,7 +144,7 @@ namespace Predestination
 
             // Sizes the 3D preview against a reference height of 240 pixels, so a 120-pixel mask
             // gives a scale of 0.5. Draw later recomputes this against 120.
-            statWindow.shipScale = ((float)dropdownmask.finalBounds.Height) / 240f;
+            statWindow.shipScale = dropdownmask.finalBounds.Height / 240f;
         }
 
         /// <summary>
@@ -236,7 +236,7 @@ namespace Predestination
             scrollbar.bounds = new Rectangle(modulePanel.bounds.Right + arrowoffsetfromsideX, modulePanel.bounds.Top + scrollup.bounds.Height + arrowoffsetfromsideY, scrollup.bounds.Width, scrollbarLength - scrolldown.bounds.Height);
             int totalHeight = 0;
             if (weaponButtons.Count > 0)
-                totalHeight = (weaponButtons.Count + 1) * weaponButtons[0].bounds.Height + (int)((float)dropdownmask.whiteImage.Height*Shared.uiScale);
+                totalHeight = (weaponButtons.Count + 1) * weaponButtons[0].bounds.Height + (int)(dropdownmask.whiteImage.Height*Shared.uiScale);
             int notchHeight = scrollbarLength - scrollup.bounds.Height;
 
             // This works out to scrollbarLength / totalHeight. For example, 900 pixels of content
@@ -244,7 +244,7 @@ namespace Predestination
             float visibleRatioOfHeight = 1.0f - ((float)(totalHeight - scrollbarLength) / totalHeight);// ratio
             if (totalHeight > scrollbarLength)
             {
-                notchHeight = (int)((float)notchHeight * visibleRatioOfHeight);
+                notchHeight = (int)(notchHeight * visibleRatioOfHeight);
             }
 
             // The notch is never drawn smaller than its scaled image height.
@@ -368,7 +368,7 @@ namespace Predestination
                 {
                     // Converts a notch drag into list movement by dividing by the visible ratio.
                     // At a ratio of 0.5, dragging 10 pixels scrolls the list 20.
-                    yoffset -= (int)((float)ydif / moduleListScrollFactorForNotch);
+                    yoffset -= (int)(ydif / moduleListScrollFactorForNotch);
                 }
             }
             else if (modulePanel.bounds.Contains(x, y))
@@ -403,7 +403,7 @@ namespace Predestination
                 }
                 // The notch is placed from the absolute offset, not moved by the delta, so it
                 // cannot drift out of step with the list.
-                scrollnotch.bounds = new Rectangle(scrollnotch.bounds.X, scrollnotch.originalBounds.Y + (int)((float)moduleListScrollOffset * moduleListScrollFactorForNotch), scrollnotch.bounds.Width, scrollnotch.bounds.Height);
+                scrollnotch.bounds = new Rectangle(scrollnotch.bounds.X, scrollnotch.originalBounds.Y + (int)(moduleListScrollOffset * moduleListScrollFactorForNotch), scrollnotch.bounds.Width, scrollnotch.bounds.Height);
                 for (int i = 0; i < weaponButtons.Count; i++)
                 {
                     weaponButtons[i].MoveBy(0, yoffset);
@@ -504,8 +504,8 @@ namespace Predestination
                         dropdownmask2.StartAnimating();
                     }
 
-                    int maskwidth = (int)((float)dropdownmask.whiteImage.Width * Shared.uiScale);
-                    int maskheight = (int)((float)dropdownmask.whiteImage.Height * Shared.uiScale);
+                    int maskwidth = (int)(dropdownmask.whiteImage.Width * Shared.uiScale);
+                    int maskheight = (int)(dropdownmask.whiteImage.Height * Shared.uiScale);
                     //now for dropdownmask
                     dropdownmask.originalBounds = new Rectangle(weaponButtons[activatedWeaponButton].bounds.Left, weaponButtons[activatedWeaponButton].bounds.Bottom, maskwidth, 0);
                     dropdownmask.finalBounds = new Rectangle(weaponButtons[activatedWeaponButton].bounds.Left, weaponButtons[activatedWeaponButton].bounds.Bottom, maskwidth, maskheight);
@@ -581,7 +581,7 @@ namespace Predestination
                 {
                     Ship ship = (Ship)weaponButtons[i].tag;
                     weaponButtons[i].Draw(new Color(Level.races[ship.owner].colour.ToVector3() + new Vector3(0.3f, 0.3f, 0.3f)), GameOptions.uiColour, 0);
-                    Shared.DrawText(14, false, ship.GetName(), new Vector2((float)(weaponButtons[i].bounds.Left + weaponButtons[i].bounds.Width / 8), (float)(weaponButtons[i].bounds.Center.Y)), Color.White, Shared.CentreAxis.yAxis);
+                    Shared.DrawText(14, false, ship.GetName(), new Vector2(weaponButtons[i].bounds.Left + weaponButtons[i].bounds.Width / 8, weaponButtons[i].bounds.Center.Y), Color.White, Shared.CentreAxis.yAxis);
                 }
 
                 scrollbar.Draw(0);
@@ -637,7 +637,7 @@ namespace Predestination
                 }
 
 
-                    statWindow.shipScale = ((float)dropdownmask.finalBounds.Height) / 120f;
+                    statWindow.shipScale = dropdownmask.finalBounds.Height / 120f;
                     statWindow.Draw(false);
                     statWindow.DrawShip();
             }

@@ -227,7 +227,7 @@ namespace Predestination
                 Color armourCol = new Color(1.0f, 0.5f, 0.5f, 0.5f);
                 // This is the fraction lost, not the fraction left. At 30 / 40 armour it is 0.25,
                 // so only the top quarter of the armour texture is drawn.
-                float armourPercent = 1.0f - (float)ship.armour / (float)ship.maxArmour;
+                float armourPercent = 1.0f - ship.armour / ship.maxArmour;
                 SpriteBatchXNA.Draw(armourBase, center, new Rectangle(0, 0, armourBase.Width, (int)(armourBase.Height * armourPercent)), armourCol, 0, new Vector2(armourBase.Width / 2, armourBase.Height / 2), scale, SpriteEffects.None, 0.0f);
                 if (showHP)
                 {
