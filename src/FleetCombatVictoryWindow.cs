@@ -197,23 +197,23 @@ namespace Predestination
 
             // Reset every image to its zero-size start so the opening animation plays again on
             // each Open.
-            background.bounds = (Rectangle)background.originalBounds;
+            background.bounds = background.originalBounds;
             background.percentageOfInitial = 0;
 
             background.activated = false;
             background.StartAnimating();
 
-            victoryImage.bounds = (Rectangle)victoryImage.originalBounds;
+            victoryImage.bounds = victoryImage.originalBounds;
             victoryImage.percentageOfInitial = 0;
 
             victoryImage.activated = false;
 
-            defeatImage.bounds = (Rectangle)defeatImage.originalBounds;
+            defeatImage.bounds = defeatImage.originalBounds;
             defeatImage.percentageOfInitial = 0;
 
             defeatImage.activated = false;
 
-            doubleKOImage.bounds = (Rectangle)doubleKOImage.originalBounds;
+            doubleKOImage.bounds = doubleKOImage.originalBounds;
             doubleKOImage.percentageOfInitial = 0;
 
             doubleKOImage.activated = false;
@@ -280,20 +280,20 @@ namespace Predestination
             scrollbar.BuildScrollbar(true, Scrollbar.ScrollbarType.NoChange);
 
             // Start doing stuff
-            background.bounds = (Rectangle)background.originalBounds;
+            background.bounds = background.originalBounds;
             background.percentageOfInitial = 0;
             background.activated = false;
             background.StartAnimating();
 
-            victoryImage.bounds = (Rectangle)victoryImage.originalBounds;
+            victoryImage.bounds = victoryImage.originalBounds;
             victoryImage.percentageOfInitial = 0;
             victoryImage.activated = false;
 
-            defeatImage.bounds = (Rectangle)defeatImage.originalBounds;
+            defeatImage.bounds = defeatImage.originalBounds;
             defeatImage.percentageOfInitial = 0;
             defeatImage.activated = false;
 
-            doubleKOImage.bounds = (Rectangle)doubleKOImage.originalBounds;
+            doubleKOImage.bounds = doubleKOImage.originalBounds;
             doubleKOImage.percentageOfInitial = 0;
             doubleKOImage.activated = false;
 
@@ -1048,7 +1048,7 @@ namespace Predestination
                                     image = Race.raceImages[Level.races[this.friendlyShips[0].owner].name].soldier;
                                 }
 
-                                float ratio = (float)(box.bounds.Height - boxBottom.bounds.Height) / (float)image.Height;
+                                float ratio = (box.bounds.Height - boxBottom.bounds.Height) / (float)image.Height;
 
                                 int height = (int)(image.Height * ratio);
                                 int width = (int)(image.Width * ratio);
@@ -1080,11 +1080,11 @@ namespace Predestination
                                 float amount = (member.currentXP % 100) / 100.0f;
                                 SpriteBatchXNA.Draw(boxBottom.whiteImage,
                                     new Rectangle(boxBottom.bounds.X, boxBottom.bounds.Y,
-                                    (int)(((float)boxBottom.bounds.Width) * amount), boxBottom.bounds.Height),
+                                    (int)(boxBottom.bounds.Width * amount), boxBottom.bounds.Height),
                                     new Rectangle(0, 0, (int)(boxBottom.whiteImage.Width * amount), boxBottom.whiteImage.Height), factionColor);
 
                                 SpriteBatchXNA.Draw(boxBottom.whiteImage, new Rectangle(boxBottom.bounds.X, boxBottom.bounds.Y,
-                                    (int)(((float)boxBottom.bounds.Width) * amount), boxBottom.bounds.Height),
+                                    (int)(boxBottom.bounds.Width * amount), boxBottom.bounds.Height),
                                     new Rectangle(0, 0, (int)(boxBottom.whiteImage.Width * amount), boxBottom.whiteImage.Height), factionColor);
 
 
@@ -1113,7 +1113,7 @@ namespace Predestination
 
                                 Texture2D image = officer.Image();
 
-                                float ratio = (float)(box.bounds.Height - boxBottom.bounds.Height) / (float)image.Height;
+                                float ratio = (box.bounds.Height - boxBottom.bounds.Height) / (float)image.Height;
 
                                 int height = (int)(image.Height * ratio);
                                 int width = (int)(image.Width * ratio);
@@ -1140,11 +1140,11 @@ namespace Predestination
                                 float amount = (officer.xp % 100) / 100.0f;
                                 SpriteBatchXNA.Draw(boxBottom.whiteImage,
                                     new Rectangle(boxBottom.bounds.X, boxBottom.bounds.Y,
-                                    (int)(((float)boxBottom.bounds.Width) * amount), boxBottom.bounds.Height),
+                                    (int)(boxBottom.bounds.Width * amount), boxBottom.bounds.Height),
                                     new Rectangle(0, 0, (int)(boxBottom.whiteImage.Width * amount), boxBottom.whiteImage.Height), factionColor);
 
                                 SpriteBatchXNA.Draw(boxBottom.whiteImage, new Rectangle(boxBottom.bounds.X, boxBottom.bounds.Y,
-                                    (int)(((float)boxBottom.bounds.Width) * amount), boxBottom.bounds.Height),
+                                    (int)(boxBottom.bounds.Width * amount), boxBottom.bounds.Height),
                                     new Rectangle(0, 0, (int)(boxBottom.whiteImage.Width * amount), boxBottom.whiteImage.Height), factionColor);
 
 

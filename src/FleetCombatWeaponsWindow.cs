@@ -328,8 +328,8 @@ namespace Predestination
 						
 			// This is the anchor for the 3D ship model drawn at the end. It sits about a sixth of
 			// the visible width in and 59 scaled units down.
-			Vector2 position = new Vector2(background.bounds.X + (int)(fullwid / 6), background.bounds.Y + (int)(ten * 5.9f));
-			int width = (int)(position.X + (int)(fullwid / 4));
+			Vector2 position = new Vector2(background.bounds.X + fullwid / 6, background.bounds.Y + (int)(ten * 5.9f));
+			int width = (int)(position.X + fullwid / 4);
 			int height = background.bounds.Y + ten * 8;
 			
 			// background
@@ -843,12 +843,12 @@ namespace Predestination
 
 				// The star texture index is level minus 1, so a captain's level must be at least
 				// 1.
-				SpriteBatchXNA.Draw(PlanetScreen.instance.combatQuadStarRatingsTex[(int)ship.captain.level - 1], new Rectangle(captainBox.bounds.Center.X, captainBox.bounds.Y, captainBox.bounds.Width / 2, captainBox.bounds.Height / 2), white);
+				SpriteBatchXNA.Draw(PlanetScreen.instance.combatQuadStarRatingsTex[ship.captain.level - 1], new Rectangle(captainBox.bounds.Center.X, captainBox.bounds.Y, captainBox.bounds.Width / 2, captainBox.bounds.Height / 2), white);
 
 				// XP
 				float xpPercent = (ship.captain.xp % 100) / 100.0f;
-				SpriteBatchXNA.Draw(boxBottom.whiteImage, new Rectangle(boxBottom.bounds.X, boxBottom.bounds.Y, (int)(boxBottom.bounds.Width * xpPercent), (int)boxBottom.bounds.Height), new Rectangle(0, 0, (int)(boxBottom.whiteImage.Width * xpPercent), boxBottom.whiteImage.Height), raceCol);
-				SpriteBatchXNA.Draw(boxBottom.whiteImage, new Rectangle(boxBottom.bounds.X, boxBottom.bounds.Y, (int)(boxBottom.bounds.Width * xpPercent), (int)boxBottom.bounds.Height), new Rectangle(0, 0, (int)(boxBottom.whiteImage.Width * xpPercent), boxBottom.whiteImage.Height), raceCol);
+				SpriteBatchXNA.Draw(boxBottom.whiteImage, new Rectangle(boxBottom.bounds.X, boxBottom.bounds.Y, (int)(boxBottom.bounds.Width * xpPercent), boxBottom.bounds.Height), new Rectangle(0, 0, (int)(boxBottom.whiteImage.Width * xpPercent), boxBottom.whiteImage.Height), raceCol);
+				SpriteBatchXNA.Draw(boxBottom.whiteImage, new Rectangle(boxBottom.bounds.X, boxBottom.bounds.Y, (int)(boxBottom.bounds.Width * xpPercent), boxBottom.bounds.Height), new Rectangle(0, 0, (int)(boxBottom.whiteImage.Width * xpPercent), boxBottom.whiteImage.Height), raceCol);
 
 				if (captainBox.bounds.Contains(MouseHandler.x, MouseHandler.y))
 				{				

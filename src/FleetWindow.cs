@@ -160,7 +160,7 @@ namespace Predestination
 			int width = (int)(background.whiteImage.Width * Shared.uiScale);
 			int height = (int)(background.whiteImage.Height * Shared.uiScale);
 
-			bounds = new Rectangle(MainUI.researchMenu.bounds.Right + (int)(16f * Shared.uiScale), (int)(GameOptions.screenHeight * 0.2f), (int)(width), (int)(height));
+			bounds = new Rectangle(MainUI.researchMenu.bounds.Right + (int)(16f * Shared.uiScale), (int)(GameOptions.screenHeight * 0.2f), width, height);
 			// Original and final bounds are set to the same rectangle, so the animation plays in
 			// place.
 			originalBounds = bounds;
@@ -430,7 +430,7 @@ namespace Predestination
 						{
 							float sca = 0.018f;
 
-							Shared.lensFlarelightpos = new Vector3((float)(Shared.cycle), 0, 0);
+							Shared.lensFlarelightpos = new Vector3(Shared.cycle, 0, 0);
 
 							shipsToDraw[i].shipDesign.Draw2D(Shared.cameraGalaxy, new Vector2(shipPositions[i].X, shipPositions[i].Y), new Vector3(-20, -10, 0), sca, Ship.ShipState.Alive, alpha, 1, 1 / Shared.uiScale);
 						}

@@ -1913,32 +1913,32 @@ namespace Predestination
             if (gsize == GalaxySize.Tiny)
             {
                 numberOfNebulae = 1;
-                nebulaSize = (int)((float)nebulaSize * 0.9f);
+                nebulaSize = (int)(nebulaSize * 0.9f);
             }
             if (gsize == GalaxySize.Small)
             {
                 numberOfNebulae = 2;
-                nebulaSize = (int)((float)nebulaSize * 0.8f);
+                nebulaSize = (int)(nebulaSize * 0.8f);
             }
             if (gsize == GalaxySize.Medium)
             {
                 numberOfNebulae = 3;
-                nebulaSize = (int)((float)nebulaSize * 0.8f);
+                nebulaSize = (int)(nebulaSize * 0.8f);
             }
             if (gsize == GalaxySize.Large)
             {
                 numberOfNebulae = 3;
-                nebulaSize = (int)((float)nebulaSize * 0.9f);
+                nebulaSize = (int)(nebulaSize * 0.9f);
             }
             if (gsize == GalaxySize.Huge)
             {
                 numberOfNebulae = 4;
-                nebulaSize = (int)((float)nebulaSize * 0.8f);
+                nebulaSize = (int)(nebulaSize * 0.8f);
             }
             if (gsize == GalaxySize.Colossal)
             {
                 numberOfNebulae = 4;
-                nebulaSize = (int)((float)nebulaSize * 0.8f);
+                nebulaSize = (int)(nebulaSize * 0.8f);
             }
 
             List<List<int>> regions = new List<List<int>>();
@@ -1983,7 +1983,7 @@ namespace Predestination
 
             Vector3 nebWhite = new Vector3((24 + brightness * 2) * nebulaDust, (24 + brightness * 2) * nebulaDust, (24 + brightness * 2) * nebulaDust);
 
-            int nebulaBrightness2 = (int)(((float)brightness) * this.nebulaBrightness);
+            int nebulaBrightness2 = (int)(brightness * this.nebulaBrightness);
 
             nebulaNames = new List<string>();
             nebulaNamePositions = new List<Vector3>();
@@ -2173,7 +2173,7 @@ namespace Predestination
             float zret = (float)((rand.NextDouble() - 0.5) * 2);
             backLoc = new Vector3(xret, yret, zret);
             backLoc.Normalize();
-            backLoc *= (float)dist;
+            backLoc *= dist;
             backLoc += baseloc;
 
             float maxJumpDist = 0.5f;
@@ -2224,11 +2224,11 @@ namespace Predestination
 
             // With minDistBetweenStars 20 the full distance minimum is 16 and the plane minimum 8;
             // flat maps use 10 for the full distance and skip the plane check.
-            int currStarSystemJumpMinDistance = (int)((float)minDistBetweenStars * 0.8f);
-            int currStarSystemJumpMinDistancePlane = (int)((float)minDistBetweenStars * 0.4f);
+            int currStarSystemJumpMinDistance = (int)(minDistBetweenStars * 0.8f);
+            int currStarSystemJumpMinDistancePlane = (int)(minDistBetweenStars * 0.4f);
             if (flat)
             {
-                currStarSystemJumpMinDistance = (int)((float)minDistBetweenStars * 0.5f);
+                currStarSystemJumpMinDistance = (int)(minDistBetweenStars * 0.5f);
             }
 
             int closestHex = -1;

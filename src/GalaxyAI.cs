@@ -579,7 +579,7 @@ namespace Predestination
 
                     // This is the number of turns before the enemy arrives, rounded up. For
                     // example, 130 distance left at speed 40 gives 4 turns.
-                    int turns = (int)Math.Ceiling((double)((float)Level.fleets[theirFleetIndex[target]].distanceLeftToGo / (float)Level.fleets[theirFleetIndex[target]].speed));
+                    int turns = (int)Math.Ceiling((double)(Level.fleets[theirFleetIndex[target]].distanceLeftToGo / Level.fleets[theirFleetIndex[target]].speed));
 
                     List<Ship> homefleetReqsShips = new List<Ship>();
                     List<Fleet> homefleetReqsFleet = new List<Fleet>();
@@ -866,7 +866,7 @@ namespace Predestination
                         float score = 100.0f;
 
                         // always a decent treat
-                        score += (float)Shared.random.Next(0, 20);
+                        score += Shared.random.Next(0, 20);
 
                         if ((mission.type == Spying.SpyMission.MissionType.AssassinateLeader))
                         {
@@ -1451,8 +1451,8 @@ namespace Predestination
         {
             // This compares military score per command point. For example, 120/4 = 30 beats 100/5
             // = 20.
-            float newValue = (float)newShip.MilitaryScore() / (float)newShip.commandPoints;
-            float oldValue = (float)oldShip.MilitaryScore() / (float)oldShip.commandPoints;
+            float newValue = newShip.MilitaryScore() / (float)newShip.commandPoints;
+            float oldValue = oldShip.MilitaryScore() / (float)oldShip.commandPoints;
             return (newValue>oldValue);
         }
 
@@ -1880,7 +1880,7 @@ namespace Predestination
                                 // The base score is minus the number of turns to research the
                                 // tech. For example, a cost of 600 at 20 per turn gives -30. Each
                                 // field we lead in subtracts 4 more.
-                                int score = -(int)((float)tech.researchPointCost / (float)Level.races[racenum].calculatedResearchPerTurn);
+                                int score = -(int)(tech.researchPointCost / (float)Level.races[racenum].calculatedResearchPerTurn);
 
 
                                 score -= (TLeadership[i]*4);
@@ -2174,7 +2174,7 @@ namespace Predestination
                 if (i == racenum)
                     continue;
 
-                averagePlanets += (float)planetsControlled[i].Count;
+                averagePlanets += planetsControlled[i].Count;
                 otherRaces++;
             }
 
@@ -2203,7 +2203,7 @@ namespace Predestination
                 if (i == racenum)
                     continue;
 
-                averagePlanets += (float)planetsControlled[i].Count;
+                averagePlanets += planetsControlled[i].Count;
                 otherRaces++;
             }
 
@@ -2279,7 +2279,7 @@ namespace Predestination
                 if (i == racenum)
                     continue;
 
-                averagePlanets += (float)planetsControlled[i].Count;
+                averagePlanets += planetsControlled[i].Count;
                 otherRaces++;
             }
 

@@ -229,7 +229,7 @@ namespace Predestination
             treeList.Add(positionIn);
             scales.Add(scaleIn);
             colours.Add(colourIn);
-            spectralClasses.Add((int)spectral);
+            spectralClasses.Add(spectral);
             inside.Add(true);
             numModels++;
         }

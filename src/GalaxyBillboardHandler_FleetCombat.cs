@@ -205,12 +205,12 @@ namespace Predestination
 				}
 				// The point index is stored as a float in each vertex, so each quad carries which
 				// entry it came from.
-				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(0f, 0f));
-				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(1f, 0f));
-				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(1f, 1f));
-				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(0f, 0f));
-				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(1f, 1f));
-				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(0f, 1f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, i, new Vector2(0f, 0f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, i, new Vector2(1f, 0f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, i, new Vector2(1f, 1f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, i, new Vector2(0f, 0f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, i, new Vector2(1f, 1f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, i, new Vector2(0f, 1f));
 			}
 			this.verticesList = vertices;
 			return vertices;
@@ -270,12 +270,12 @@ namespace Predestination
 				{
 					vector = this.colours[i].ToVector4();
 				}
-				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(0f, 0f));
-				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(1f, 0f));
-				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(1f, 1f));
-				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(0f, 0f));
-				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(1f, 1f));
-				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, (float)i, new Vector2(0f, 1f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, i, new Vector2(0f, 0f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, i, new Vector2(1f, 0f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, i, new Vector2(1f, 1f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, i, new Vector2(0f, 0f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, i, new Vector2(1f, 1f));
+				vertices[v++] = new VertexBillboard(this.treeList[i], vector, this.scales[i], randomTerm, i, new Vector2(0f, 1f));
 			}
 			this.verticesList = vertices;
 			return vertices;

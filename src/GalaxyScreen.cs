@@ -987,9 +987,9 @@ namespace Predestination {
 			Matrix roll = Matrix.Identity;
 			Vector3 possibleRelLocation = Vector3.Zero;
 			do {
-				pitch = Matrix.CreateRotationX(MathHelper.ToRadians((float)Shared.random.Next(0, 360)));
-				yaw = Matrix.CreateRotationY(MathHelper.ToRadians((float)Shared.random.Next(0, 360)));
-				roll = Matrix.CreateRotationZ(MathHelper.ToRadians((float)Shared.random.Next(0, 360))); 
+				pitch = Matrix.CreateRotationX(MathHelper.ToRadians(Shared.random.Next(0, 360)));
+				yaw = Matrix.CreateRotationY(MathHelper.ToRadians(Shared.random.Next(0, 360)));
+				roll = Matrix.CreateRotationZ(MathHelper.ToRadians(Shared.random.Next(0, 360))); 
 
 				possibleRelLocation = Vector3.Transform(directionToPutItIn, pitch * yaw * roll);
 				if (Level.galaxy.flat) {
@@ -1818,7 +1818,7 @@ namespace Predestination {
 
 								// Rows step by sgridZsize - sr (44 - 11 = 33 for size 22), so each
 								// row's pointed top overlaps the row above.
-								float z_ = (float)((float)(i / numGridsx) * (sgridZsize) - (i / numGridsx) * sr);
+								float z_ = (float)(i / numGridsx * (sgridZsize) - (i / numGridsx) * sr);
 
 								// This subtracts half the total grid extent so the grid is centred
 								// on the origin.
@@ -2856,7 +2856,7 @@ namespace Predestination {
 			float colonizationRate = 0f;
 
 			for (int i = 0; i < Level.races.Count; i++) {
-				float ratio = (float)among[i] / (float)total;
+				float ratio = among[i] / (float)total;
 				int start = (int)Math.Round(colonizationRate * starName.Length);
 				int len = 0;
 				// The last race that brings the running share to at least 0.95 takes the rest of
@@ -2954,7 +2954,7 @@ namespace Predestination {
 
 			Vector3 tCol = colour.ToVector3();
 			SpriteBatchXNA.Begin(GraphicsStates.State.StencilUseAlphaBlend);
-			SpriteBatchXNA.Draw(blankwhite, new Rectangle(0, 0, GameOptions.screenWidth, GameOptions.screenHeight), new Color((float)tCol.X, (float)tCol.Y, (float)tCol.Z, 0.15f));
+			SpriteBatchXNA.Draw(blankwhite, new Rectangle(0, 0, GameOptions.screenWidth, GameOptions.screenHeight), new Color(tCol.X, tCol.Y, tCol.Z, 0.15f));
 			SpriteBatchXNA.End();
 		}
 		

@@ -167,7 +167,7 @@ namespace Predestination
             // The homeworld and anything indexed by myRace assume Level.myRace is a valid index
             // into Level.races.
             myRace = Level.races[Level.myRace];
-            taxRateCitizen = (int)(myRace.taxFromGDP);
+            taxRateCitizen = myRace.taxFromGDP;
             researchPicked = 0;
             if(myRace.currentResearchProject != null)
             {

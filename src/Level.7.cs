@@ -416,7 +416,7 @@ namespace Predestination
             {
                 Star starO = galaxy.stars[tradeRoutes[i].starOrigin];
                 Planet planetO = starO.planets[tradeRoutes[i].planetOrigin];
-                whyInvalid = planetO.CanTradeWith((int)tradeRoutes[i].owner, (int)tradeRoutes[i].starDestination, (int)tradeRoutes[i].planetDestination);
+                whyInvalid = planetO.CanTradeWith(tradeRoutes[i].owner, tradeRoutes[i].starDestination, tradeRoutes[i].planetDestination);
                 if (whyInvalid != Planet.CanTradeResponse.CanTrade)
                 {
                     // i-- steps back so the next route is not skipped after removal.
