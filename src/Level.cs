@@ -478,7 +478,7 @@ namespace Predestination
             }
             Star.ResetNameUsage();
             Galaxy.ResetNameUsage();
-            CrewMember.ResetNameUsage(((int)seed.GetHashCode()) + 1104);
+            CrewMember.ResetNameUsage(seed.GetHashCode() + 1104);
             Shared.seed = seed;                        
             random = new Random(seed.GetHashCode());
             Shared.random = random;
@@ -686,7 +686,7 @@ namespace Predestination
             MainUI.researchMenu.Close();
             MainUI.fleetMenu.Close();
             MainUI.diplomacyMenu.Close();   
-            CrewMember.ResetNameUsage(((int)seed.GetHashCode()) + 1101);
+            CrewMember.ResetNameUsage(seed.GetHashCode() + 1101);
             if (!Shared.executingEndTurnMethod)
             {
                 if (singleplayerMission.realMission)

@@ -361,7 +361,7 @@ namespace Predestination
 			}
 			// The cast truncates toward zero, so 1.9 shows as 1 and -1.9 shows as -1. The percent
 			// traits round instead.
-			amount = ((int)(race.spyRollBonusRace));
+			amount = race.spyRollBonusRace;
 			string spyingAmount = sign + amount;
 			newValue = (sign + amount.ToString() ?? "");
 			this.spyingTooltip = this.spyingTooltip.Replace("%amt%", newValue);
@@ -422,7 +422,7 @@ namespace Predestination
 				sign = "";
 			}
 			// This is also truncated rather than rounded, and shown without a percent sign.
-			amount = (int)race.moraleIncreaseRaceBonus;
+			amount = race.moraleIncreaseRaceBonus;
 			string moraleBonusAmount = sign + amount;
 			newValue = (sign + amount.ToString() ?? "");
 			this.moraleBonusTooltip = this.moraleBonusTooltip.Replace("%amt%", newValue);

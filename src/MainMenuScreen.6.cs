@@ -116,7 +116,7 @@ namespace Predestination
 
                         Matrix view = Matrix.Invert(centrePlanetWorld);
 
-                        Matrix projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(Shared.cameraPlanet.field), (float)Shared.cameraPlanet.Viewport.Width / (float)Shared.cameraPlanet.Viewport.Height, Shared.cameraPlanet.Viewport.MinDepth, Shared.cameraPlanet.Viewport.MaxDepth);
+                        Matrix projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(Shared.cameraPlanet.field), Shared.cameraPlanet.Viewport.Width / (float)Shared.cameraPlanet.Viewport.Height, Shared.cameraPlanet.Viewport.MinDepth, Shared.cameraPlanet.Viewport.MaxDepth);
 
                         // The planet camera is forced to a fixed pose on every frame it draws, so
                         // it does not matter where it was left by other screens.

@@ -256,8 +256,8 @@ namespace Predestination
                         float bgh = bg.Height * maxD * bgm;
                         // The background X offset is divided by deltaX, but Y is not divided by
                         // deltaY. The two axes interpret their position fractions differently.
-                        float bgxx = (float)GameOptions.screenWidth * bgx / deltaX;
-                        float bgyy = (float)GameOptions.screenHeight * bgy;
+                        float bgxx = GameOptions.screenWidth * bgx / deltaX;
+                        float bgyy = GameOptions.screenHeight * bgy;
                         // The colour is passed into the holographic shader as data, not as a tint.
                         // RGBA carries the sprite's x, y, width and height as fractions of the
                         // screen. The shader gets the same value whatever the actual colour.
@@ -285,8 +285,8 @@ namespace Predestination
                         // Character positions are centre points given as screen fractions, so half
                         // the scaled size is subtracted. A 400 pixel wide sprite at X 0.5 on a
                         // 1920 pixel screen with scale 1 starts at 960 - 200 = 760.
-                        bgxx = (float)GameOptions.screenWidth * bgx - bgw / 2;
-                        bgyy = (float)GameOptions.screenHeight * bgy - bgh / 2;
+                        bgxx = GameOptions.screenWidth * bgx - bgw / 2;
+                        bgyy = GameOptions.screenHeight * bgy - bgh / 2;
                         frontColor = new Color(bgxx / GameOptions.screenWidth, bgyy / GameOptions.screenHeight, (float)bgw / GameOptions.screenWidth, (float)bgh / GameOptions.screenHeight);
 
                         SpriteBatchXNA.Draw(scientist, new Rectangle((int)bgxx, (int)bgyy, (int)bgw, (int)bgh), frontColor);
@@ -297,8 +297,8 @@ namespace Predestination
                         bgm = raceSelectWindow.races[r].images.mainScreenSoldierPos.Z;
                         bgw = soldier.Width * bgm * maxD;
                         bgh = soldier.Height * bgm * maxD;
-                        bgxx = (float)GameOptions.screenWidth * bgx - bgw / 2;
-                        bgyy = (float)GameOptions.screenHeight * bgy - bgh / 2;
+                        bgxx = GameOptions.screenWidth * bgx - bgw / 2;
+                        bgyy = GameOptions.screenHeight * bgy - bgh / 2;
                         frontColor = new Color(bgxx / GameOptions.screenWidth, bgyy / GameOptions.screenHeight, (float)bgw / GameOptions.screenWidth, (float)bgh / GameOptions.screenHeight);
 
                         SpriteBatchXNA.Draw(soldier, new Rectangle((int)bgxx, (int)bgyy, (int)bgw, (int)bgh), frontColor);
@@ -309,8 +309,8 @@ namespace Predestination
                         bgm = raceSelectWindow.races[r].images.mainScreenDiplomatPos.Z;
                         bgw = diplomat.Width * bgm * maxD;
                         bgh = diplomat.Height * bgm * maxD;
-                        bgxx = (float)GameOptions.screenWidth * bgx - bgw / 2;
-                        bgyy = (float)GameOptions.screenHeight * bgy - bgh / 2;
+                        bgxx = GameOptions.screenWidth * bgx - bgw / 2;
+                        bgyy = GameOptions.screenHeight * bgy - bgh / 2;
                         frontColor = new Color(bgxx / GameOptions.screenWidth, bgyy / GameOptions.screenHeight, (float)bgw / GameOptions.screenWidth, (float)bgh / GameOptions.screenHeight);
 
                         SpriteBatchXNA.Draw(diplomat, new Rectangle((int)bgxx, (int)bgyy, (int)bgw, (int)bgh), frontColor);

@@ -210,21 +210,21 @@ namespace Predestination
 					{
 						armourHP.Move(specialStart, specialHeight);
 						armourHP.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.armourRegen > 0f)
 					{
 						armourRegen.Move(specialStart, specialHeight);
 						armourRegen.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.shieldHP > 1f)
 					{
 						shieldHP.Move(specialStart, specialHeight);
 						shieldHP.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					// Shield regen is tested against 1, unlike armour regen, which is tested
@@ -233,42 +233,42 @@ namespace Predestination
 					{
 						shieldRegen.Move(specialStart, specialHeight);
 						shieldRegen.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.combatSpeedBonus > 0f)
 					{
 						combatSpeed.Move(specialStart, specialHeight);
 						combatSpeed.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.beamWeaponDamage > 1f)
 					{
 						beamDamage.Move(specialStart, specialHeight);
 						beamDamage.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.projectileWeaponDamage > 1f)
 					{
 						projectileDamage.Move(specialStart, specialHeight);
 						projectileDamage.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.droneWeaponDamage > 1f)
 					{
 						droneDamage.Move(specialStart, specialHeight);
 						droneDamage.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.missileWeaponDamage > 1f)
 					{
 						missileDamage.Move(specialStart, specialHeight);
 						missileDamage.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					// Tax is never shown for Robotic races, whatever their taxBonus is.
@@ -276,70 +276,70 @@ namespace Predestination
 					{
 						tax.Move(specialStart, specialHeight);
 						tax.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.scanRange > 0f)
 					{
 						scanRange.Move(specialStart, specialHeight);
 						scanRange.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.spyRollBonusRace > 0f)
 					{
 						spying.Move(specialStart, specialHeight);
 						spying.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.researchFactor > 1f)
 					{
 						research.Move(specialStart, specialHeight);
 						research.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.populationGrowthRate > 1f)
 					{
 						growthRate.Move(specialStart, specialHeight);
 						growthRate.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.metalProductionFactorRace > 1f)
 					{
 						metalProduction.Move(specialStart, specialHeight);
 						metalProduction.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.foodProductionFactorRace > 1f)
 					{
 						foodProduction.Move(specialStart, specialHeight);
 						foodProduction.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.moraleIncreaseRaceBonus > 0f)
 					{
 						moraleBonus.Move(specialStart, specialHeight);
 						moraleBonus.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.groundCombatBonusRace > 0f)
 					{
 						groundCombat.Move(specialStart, specialHeight);
 						groundCombat.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.diplomacy > 0)
 					{
 						diplomacy.Move(specialStart, specialHeight);
 						diplomacy.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 
@@ -350,42 +350,42 @@ namespace Predestination
 					{
 						homeworldAncientRuins.Move(specialStart, specialHeight);
 						homeworldAncientRuins.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.homePlanetCoal > 4)
 					{
 						homeworldCoal.Move(specialStart, specialHeight);
 						homeworldCoal.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					} 
 					if (race.homePlanetFood > 4)
 					{
 						homeworldFood.Move(specialStart, specialHeight);
 						homeworldFood.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.homePlanetGold > 0)
 					{
 						homeworldGold.Move(specialStart, specialHeight);
 						homeworldGold.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.homePlanetOre > 4)
 					{
 						homeworldOre.Move(specialStart, specialHeight);
 						homeworldOre.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.homePlanetUranium > 1)
 					{
 						homeworldUranium.Move(specialStart, specialHeight);
 						homeworldUranium.Draw(col, col);
-						Shared.DrawText(16f, true, "+", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), pcol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(16f, true, "+", new Vector2(specialStart + spacing, specialHeight + spacing), pcol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 
@@ -396,63 +396,63 @@ namespace Predestination
 					{
 						armourHP.Move(specialStart, specialHeight);
 						armourHP.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.armourRegen < 0f)
 					{
 						armourRegen.Move(specialStart, specialHeight);
 						armourRegen.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.shieldHP < 1f)
 					{
 						shieldHP.Move(specialStart, specialHeight);
 						shieldHP.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.shieldRegen < 1f)
 					{
 						shieldRegen.Move(specialStart, specialHeight);
 						shieldRegen.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.combatSpeedBonus < 0f)
 					{
 						combatSpeed.Move(specialStart, specialHeight);
 						combatSpeed.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.beamWeaponDamage < 1f)
 					{
 						beamDamage.Move(specialStart, specialHeight);
 						beamDamage.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.projectileWeaponDamage < 1f)
 					{
 						projectileDamage.Move(specialStart, specialHeight);
 						projectileDamage.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.droneWeaponDamage < 1f)
 					{
 						droneDamage.Move(specialStart, specialHeight);
 						droneDamage.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.missileWeaponDamage < 1f)
 					{
 						missileDamage.Move(specialStart, specialHeight);
 						missileDamage.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					// The same Robotic exclusion applies to the tax weakness.
@@ -460,70 +460,70 @@ namespace Predestination
 					{
 						tax.Move(specialStart, specialHeight);
 						tax.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.scanRange < 0f)
 					{
 						scanRange.Move(specialStart, specialHeight);
 						scanRange.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.spyRollBonusRace < 0f)
 					{
 						spying.Move(specialStart, specialHeight);
 						spying.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.researchFactor < 1f)
 					{
 						research.Move(specialStart, specialHeight);
 						research.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.populationGrowthRate < 1f)
 					{
 						growthRate.Move(specialStart, specialHeight);
 						growthRate.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.metalProductionFactorRace < 1f)
 					{
 						metalProduction.Move(specialStart, specialHeight);
 						metalProduction.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.foodProductionFactorRace < 1f)
 					{
 						foodProduction.Move(specialStart, specialHeight);
 						foodProduction.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.moraleIncreaseRaceBonus < 0f)
 					{
 						moraleBonus.Move(specialStart, specialHeight);
 						moraleBonus.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.groundCombatBonusRace < 0f)
 					{
 						groundCombat.Move(specialStart, specialHeight);
 						groundCombat.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.diplomacy < 0)
 					{
 						diplomacy.Move(specialStart, specialHeight);
 						diplomacy.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 
@@ -533,42 +533,42 @@ namespace Predestination
 					{
 						homeworldAncientRuins.Move(specialStart, specialHeight);
 						homeworldAncientRuins.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.homePlanetCoal < 4)
 					{
 						homeworldCoal.Move(specialStart, specialHeight);
 						homeworldCoal.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.homePlanetFood < 4)
 					{
 						homeworldFood.Move(specialStart, specialHeight);
 						homeworldFood.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.homePlanetGold < 0)
 					{
 						homeworldGold.Move(specialStart, specialHeight);
 						homeworldGold.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.homePlanetOre < 4)
 					{
 						homeworldOre.Move(specialStart, specialHeight);
 						homeworldOre.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 					if (race.homePlanetUranium < 1)
 					{
 						homeworldUranium.Move(specialStart, specialHeight);
 						homeworldUranium.Draw(col, col);
-						Shared.DrawText(18f, true, "-", new Vector2((int)(specialStart + spacing), (int)(specialHeight + spacing)), ncol, Shared.CentreAxis.bothAxes, true);
+						Shared.DrawText(18f, true, "-", new Vector2(specialStart + spacing, specialHeight + spacing), ncol, Shared.CentreAxis.bothAxes, true);
 						specialStart += archetypeAquatic.bounds.Width + spacing;
 					}
 				}

@@ -190,8 +190,8 @@ namespace Predestination
             tutorialTick = new ColouredUIElement("RadialMenus\\Tick Button", (int)(tutorialButton.bounds.Right + 32f * Shared.uiScale), tutorialButton.bounds.Center.Y);
             // The tick keeps its own aspect ratio but is stretched to the button's height, so a
             // 2:1 tick next to a 30 pixel button becomes 60 by 30.
-            float ratio = (float)tutorialTick.bounds.Width / (float)tutorialTick.bounds.Height;
-            int w = (int)((float)tutorialButton.bounds.Height * ratio);
+            float ratio = tutorialTick.bounds.Width / (float)tutorialTick.bounds.Height;
+            int w = (int)(tutorialButton.bounds.Height * ratio);
             int h = tutorialButton.bounds.Height;
             tutorialTick.bounds = new Rectangle(tutorialTick.bounds.X, tutorialTick.bounds.Y, w, h);
             // Centre is called after the resize so the new width and height are used when it
@@ -205,8 +205,8 @@ namespace Predestination
             // The mission tick is laid out the same way as the tutorial tick, against the story
             // mode button.
             missionTick = new ColouredUIElement("RadialMenus\\Tick Button", (int)(storyModeButton.bounds.Right + 32f * Shared.uiScale), storyModeButton.bounds.Center.Y);
-            ratio = (float)missionTick.bounds.Width / (float)missionTick.bounds.Height;
-            w = (int)((float)storyModeButton.bounds.Height * ratio);
+            ratio = missionTick.bounds.Width / (float)missionTick.bounds.Height;
+            w = (int)(storyModeButton.bounds.Height * ratio);
             h = storyModeButton.bounds.Height;
             missionTick.bounds = new Rectangle(missionTick.bounds.X, missionTick.bounds.Y, w, h);
             missionTick.Centre();
@@ -285,11 +285,11 @@ namespace Predestination
             holographicEffect.Parameters["screenSize"].SetValue(new Vector2(GameOptions.screenWidth, GameOptions.screenHeight));
             // The aspect parameter scales against a 1920 by 1080 reference, e.g. 1280 by 720 gives
             // 1.5 on both axes.
-            holographicEffect.Parameters["aspect"].SetValue(new Vector2(1920f / (float)GameOptions.screenWidth, 1080f / (float)GameOptions.screenHeight));
+            holographicEffect.Parameters["aspect"].SetValue(new Vector2(1920f / GameOptions.screenWidth, 1080f / GameOptions.screenHeight));
             Viewport viewPort = Shared.Device.Viewport;
             // The orthographic projection puts the origin at the top left with y pointing down,
             // matching sprite coordinates.
-            Matrix projection = Matrix.CreateOrthographicOffCenter(0.0f, (float)viewPort.Width, (float)viewPort.Height, 0.0f, 0.0f, 1.0f);
+            Matrix projection = Matrix.CreateOrthographicOffCenter(0.0f, viewPort.Width, viewPort.Height, 0.0f, 0.0f, 1.0f);
             // The -0.5 translation is applied before the projection so texels line up with screen
             // pixels.
             Matrix halfPixelOffset = Matrix.CreateTranslation(-0.5f, -0.5f, 0);

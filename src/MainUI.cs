@@ -131,19 +131,19 @@ namespace Predestination
             MainUI.galaxyButton = new ColouredUIElement("galaxyButton", 0, 0);
             MainUI.lineEdge = new ColouredUIElement("\\Menus\\LineEdge", 0, 0, 0, 0);
             MainUI.line = new ColouredUIElement("\\Menus\\Line", 0, 0, 0, 0);
-            MainUI.menuMenu = new MenuDropdown("Menu", 18, (int)((float)MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
-            MainUI.coloniesMenu = new MenuDropdown("Empire", 18, (int)((float)MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
-            MainUI.diplomacyMenu = new MenuDropdown("Diplomacy", 18, (int)((float)MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
-            MainUI.fleetMenu = new MenuDropdown("Fleet", 18, (int)((float)MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
-            MainUI.researchMenu = new MenuDropdown("Research", 18, (int)((float)MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
+            MainUI.menuMenu = new MenuDropdown("Menu", 18, (int)(MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
+            MainUI.coloniesMenu = new MenuDropdown("Empire", 18, (int)(MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
+            MainUI.diplomacyMenu = new MenuDropdown("Diplomacy", 18, (int)(MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
+            MainUI.fleetMenu = new MenuDropdown("Fleet", 18, (int)(MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
+            MainUI.researchMenu = new MenuDropdown("Research", 18, (int)(MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
             // Step between menu buttons, meaning button width plus the configured spacing, all
             // scaled. For example, a 150 px button with 10 spacing at uiScale 1.2 gives a step of
             // 192 px, and the fourth button starts at 768.
-            int buttonStep = (int)((float)(MainUI.diplomacyMenu.button.whiteImage.Width + x) * Predestination.Shared.uiScale);
+            int buttonStep = (int)((MainUI.diplomacyMenu.button.whiteImage.Width + x) * Predestination.Shared.uiScale);
             MainUI.moneyIcon = new ColouredUIElement("\\Money Hex Icon", 0, 0);
             // All menu buttons share the Menu button's size. They are laid out left to right at
             // multiples of buttonStep, starting at x 0.
-            Microsoft.Xna.Framework.Rectangle value = new Microsoft.Xna.Framework.Rectangle(0, 0, (int)((float)MainUI.menuMenu.button.whiteImage.Width * Predestination.Shared.uiScale), (int)((float)MainUI.menuMenu.button.whiteImage.Height * Predestination.Shared.uiScale));
+            Microsoft.Xna.Framework.Rectangle value = new Microsoft.Xna.Framework.Rectangle(0, 0, (int)(MainUI.menuMenu.button.whiteImage.Width * Predestination.Shared.uiScale), (int)(MainUI.menuMenu.button.whiteImage.Height * Predestination.Shared.uiScale));
             Microsoft.Xna.Framework.Rectangle bounds = new Microsoft.Xna.Framework.Rectangle(value.X, value.Y, value.Width, value.Height);
             bounds.Offset(buttonStep, 0);
             Microsoft.Xna.Framework.Rectangle bounds2 = new Microsoft.Xna.Framework.Rectangle(value.X, value.Y, value.Width, value.Height);
@@ -152,11 +152,11 @@ namespace Predestination
             bounds3.Offset(buttonStep * 3, 0);
             Microsoft.Xna.Framework.Rectangle bounds4 = new Microsoft.Xna.Framework.Rectangle(value.X, value.Y, value.Width, value.Height);
             bounds4.Offset(buttonStep * 4, 0);
-            Microsoft.Xna.Framework.Rectangle value2 = new Microsoft.Xna.Framework.Rectangle(value.X, value.Y, (int)((float)MainUI.lineEdge.whiteImage.Width * Predestination.Shared.uiScale), (int)((float)MainUI.lineEdge.whiteImage.Height * Predestination.Shared.uiScale));
+            Microsoft.Xna.Framework.Rectangle value2 = new Microsoft.Xna.Framework.Rectangle(value.X, value.Y, (int)(MainUI.lineEdge.whiteImage.Width * Predestination.Shared.uiScale), (int)(MainUI.lineEdge.whiteImage.Height * Predestination.Shared.uiScale));
             value2.Offset(buttonStep * 4, 0);
             // The top line runs the full screen width minus two money-icon widths, leaving room on
             // the right for the hex resource icons.
-            Microsoft.Xna.Framework.Rectangle value3 = new Microsoft.Xna.Framework.Rectangle(0, 0, GameOptions.screenWidth - MainUI.moneyIcon.bounds.Width * 2, (int)((float)MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
+            Microsoft.Xna.Framework.Rectangle value3 = new Microsoft.Xna.Framework.Rectangle(0, 0, GameOptions.screenWidth - MainUI.moneyIcon.bounds.Width * 2, (int)(MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
             // originalBounds is the resting position the dropdown animates back to. bounds is
             // where it is drawn right now. RescaleResolution repeats these assignments, so any
             // change here must be mirrored there.
@@ -217,11 +217,11 @@ namespace Predestination
             // cluster sit on the top row at 1 and 2 widths in. Population and command sit on a
             // second row lowered by 0.74 of an icon height, offset by half a width at 1.5 and 2.5
             // widths in, so they interlock with the top row.
-            MainUI.cluster.bounds = new Microsoft.Xna.Framework.Rectangle(GameOptions.screenWidth - (int)((float)MainUI.cluster.whiteImage.Width * Predestination.Shared.uiScale), 0, (int)((float)MainUI.cluster.whiteImage.Width * Predestination.Shared.uiScale), (int)((float)MainUI.cluster.whiteImage.Height * Predestination.Shared.uiScale));
-            MainUI.researchIcon.bounds = new Microsoft.Xna.Framework.Rectangle(GameOptions.screenWidth - (int)((float)MainUI.researchIcon.whiteImage.Width * Predestination.Shared.uiScale), 0, (int)((float)MainUI.researchIcon.whiteImage.Width * Predestination.Shared.uiScale), (int)((float)MainUI.researchIcon.whiteImage.Height * Predestination.Shared.uiScale));
-            MainUI.populationIcon.bounds = new Microsoft.Xna.Framework.Rectangle(GameOptions.screenWidth - (int)((float)MainUI.populationIcon.whiteImage.Width * Predestination.Shared.uiScale * 1.5f), (int)((float)MainUI.populationIcon.whiteImage.Height * Predestination.Shared.uiScale * 0.74f), (int)((float)MainUI.populationIcon.whiteImage.Width * Predestination.Shared.uiScale), (int)((float)MainUI.populationIcon.whiteImage.Height * Predestination.Shared.uiScale));
-            MainUI.moneyIcon.bounds = new Microsoft.Xna.Framework.Rectangle(GameOptions.screenWidth - (int)((float)MainUI.moneyIcon.whiteImage.Width * Predestination.Shared.uiScale * 2f), 0, (int)((float)MainUI.moneyIcon.whiteImage.Width * Predestination.Shared.uiScale), (int)((float)MainUI.moneyIcon.whiteImage.Height * Predestination.Shared.uiScale));
-            MainUI.commandIcon.bounds = new Microsoft.Xna.Framework.Rectangle(GameOptions.screenWidth - (int)((float)MainUI.commandIcon.whiteImage.Width * Predestination.Shared.uiScale * 2.5f), (int)((float)MainUI.commandIcon.whiteImage.Height * Predestination.Shared.uiScale * 0.74f), (int)((float)MainUI.commandIcon.whiteImage.Width * Predestination.Shared.uiScale), (int)((float)MainUI.commandIcon.whiteImage.Height * Predestination.Shared.uiScale));
+            MainUI.cluster.bounds = new Microsoft.Xna.Framework.Rectangle(GameOptions.screenWidth - (int)(MainUI.cluster.whiteImage.Width * Predestination.Shared.uiScale), 0, (int)(MainUI.cluster.whiteImage.Width * Predestination.Shared.uiScale), (int)(MainUI.cluster.whiteImage.Height * Predestination.Shared.uiScale));
+            MainUI.researchIcon.bounds = new Microsoft.Xna.Framework.Rectangle(GameOptions.screenWidth - (int)(MainUI.researchIcon.whiteImage.Width * Predestination.Shared.uiScale), 0, (int)(MainUI.researchIcon.whiteImage.Width * Predestination.Shared.uiScale), (int)(MainUI.researchIcon.whiteImage.Height * Predestination.Shared.uiScale));
+            MainUI.populationIcon.bounds = new Microsoft.Xna.Framework.Rectangle(GameOptions.screenWidth - (int)(MainUI.populationIcon.whiteImage.Width * Predestination.Shared.uiScale * 1.5f), (int)(MainUI.populationIcon.whiteImage.Height * Predestination.Shared.uiScale * 0.74f), (int)(MainUI.populationIcon.whiteImage.Width * Predestination.Shared.uiScale), (int)(MainUI.populationIcon.whiteImage.Height * Predestination.Shared.uiScale));
+            MainUI.moneyIcon.bounds = new Microsoft.Xna.Framework.Rectangle(GameOptions.screenWidth - (int)(MainUI.moneyIcon.whiteImage.Width * Predestination.Shared.uiScale * 2f), 0, (int)(MainUI.moneyIcon.whiteImage.Width * Predestination.Shared.uiScale), (int)(MainUI.moneyIcon.whiteImage.Height * Predestination.Shared.uiScale));
+            MainUI.commandIcon.bounds = new Microsoft.Xna.Framework.Rectangle(GameOptions.screenWidth - (int)(MainUI.commandIcon.whiteImage.Width * Predestination.Shared.uiScale * 2.5f), (int)(MainUI.commandIcon.whiteImage.Height * Predestination.Shared.uiScale * 0.74f), (int)(MainUI.commandIcon.whiteImage.Width * Predestination.Shared.uiScale), (int)(MainUI.commandIcon.whiteImage.Height * Predestination.Shared.uiScale));
             MainUI.tooltips.Register(MainUI.researchIcon, "<No Current Research>", "You are currently not researching anything. Click to open the Research pane.");
             MainUI.tooltips.Register(MainUI.moneyIcon, "Treasury:", "Shows how much money you have in your treasury. Click to set your empire's tax rate.");
             MainUI.tooltips.Register(MainUI.commandIcon, "Command Points:", "Shows how many command points your empire currently has. This limits the size of your fleet.");
@@ -635,10 +635,10 @@ namespace Predestination
                     // Alpha follows the fourth power of the window's transition, plus a floor of
                     // 0.01. For example, transition 0.5 gives 0.0725 and 1 gives 1.01, so windows
                     // stay nearly invisible until late in the fade-in.
-                    Microsoft.Xna.Framework.Color colour = new Microsoft.Xna.Framework.Color(new Microsoft.Xna.Framework.Vector4(1f, 1f, 1f, 0.01f + (float)System.Math.Pow((double)MainUI.windowsOpen[i].transition, 4.0)));
+                    Microsoft.Xna.Framework.Color colour = new Microsoft.Xna.Framework.Color(new Microsoft.Xna.Framework.Vector4(1f, 1f, 1f, 0.01f + (float)System.Math.Pow(MainUI.windowsOpen[i].transition, 4.0)));
                     // The UI colour components are passed as raw byte values into a Vector4 that
                     // expects 0 to 1. Each channel therefore saturates once it is non-zero.
-                    Microsoft.Xna.Framework.Color colour2 = new Microsoft.Xna.Framework.Color(new Microsoft.Xna.Framework.Vector4((float)GameOptions.uiColour.R, (float)GameOptions.uiColour.G, (float)GameOptions.uiColour.B, 0.01f + (float)System.Math.Pow((double)MainUI.windowsOpen[i].transition, 4.0)));
+                    Microsoft.Xna.Framework.Color colour2 = new Microsoft.Xna.Framework.Color(new Microsoft.Xna.Framework.Vector4(GameOptions.uiColour.R, GameOptions.uiColour.G, GameOptions.uiColour.B, 0.01f + (float)System.Math.Pow(MainUI.windowsOpen[i].transition, 4.0)));
                     if (justStencillableParts)
                     {
                         MainUI.windowsOpen[i].background.Draw(colour, colour2, 0);
@@ -950,20 +950,20 @@ namespace Predestination
                         breakAllBelow = 30;
                         breakOneBelow = 40;
                     }
-                    if (Level.races[Level.diplomacyQueue[0].raceOrigin].favour[Level.diplomacyQueue[0].raceTarget] < (float)warBelow)
+                    if (Level.races[Level.diplomacyQueue[0].raceOrigin].favour[Level.diplomacyQueue[0].raceTarget] < warBelow)
                     {
                         Diplomacy.Event e4 = Level.diplomacyQueue[0];
                         System.Collections.Generic.List<Diplomacy.Treaty> breakTreaties3 = Level.WorkOutTreatiesBetweenTwoRaces(e4.raceTarget, e4.raceOrigin);
                         Level.diplomacyQueue[0].breakTreaties = breakTreaties3;
                         Level.diplomacyQueue[0].declareWar = true;
                     }
-                    else if (Level.races[Level.diplomacyQueue[0].raceOrigin].favour[Level.diplomacyQueue[0].raceTarget] < (float)breakAllBelow)
+                    else if (Level.races[Level.diplomacyQueue[0].raceOrigin].favour[Level.diplomacyQueue[0].raceTarget] < breakAllBelow)
                     {
                         Diplomacy.Event e5 = Level.diplomacyQueue[0];
                         System.Collections.Generic.List<Diplomacy.Treaty> breakTreaties4 = Level.WorkOutTreatiesBetweenTwoRaces(e5.raceTarget, e5.raceOrigin);
                         Level.diplomacyQueue[0].breakTreaties = breakTreaties4;
                     }
-                    else if (Level.races[Level.diplomacyQueue[0].raceOrigin].favour[Level.diplomacyQueue[0].raceTarget] < (float)breakOneBelow && Predestination.Shared.random.NextDouble() < 0.5)
+                    else if (Level.races[Level.diplomacyQueue[0].raceOrigin].favour[Level.diplomacyQueue[0].raceTarget] < breakOneBelow && Predestination.Shared.random.NextDouble() < 0.5)
                     {
                         Diplomacy.Event e6 = Level.diplomacyQueue[0];
                         System.Collections.Generic.List<Diplomacy.Treaty> treaties = Level.WorkOutTreatiesBetweenTwoRaces(e6.raceTarget, e6.raceOrigin);
@@ -1240,7 +1240,7 @@ namespace Predestination
                 // The description is always shown at font size 12, whatever size was given to
                 // PopupInfo.AddText.
                 int fontSize = 12;
-                MainUI.dialogPopup.AddText(popupInfo.description, (float)fontSize, true, popupInfo.textAreaStart, popupInfo.textAreaEnd);
+                MainUI.dialogPopup.AddText(popupInfo.description, fontSize, true, popupInfo.textAreaStart, popupInfo.textAreaEnd);
             }
             if (MainUI.popupQueue[0].foundDeposit != null)
             {
@@ -2010,10 +2010,10 @@ namespace Predestination
             {
                 MainUI.uiElements[i].Draw(Microsoft.Xna.Framework.Color.White, buttonColour, 0);
             }
-            float moneyDistance = Microsoft.Xna.Framework.Vector2.Distance(new Microsoft.Xna.Framework.Vector2((float)MainUI.moneyIcon.bounds.Center.X, (float)MainUI.moneyIcon.bounds.Center.Y), new Microsoft.Xna.Framework.Vector2((float)MouseHandler.x, (float)MouseHandler.y));
-            float populationDistance = Microsoft.Xna.Framework.Vector2.Distance(new Microsoft.Xna.Framework.Vector2((float)MainUI.populationIcon.bounds.Center.X, (float)MainUI.populationIcon.bounds.Center.Y), new Microsoft.Xna.Framework.Vector2((float)MouseHandler.x, (float)MouseHandler.y));
-            float researchDistance = Microsoft.Xna.Framework.Vector2.Distance(new Microsoft.Xna.Framework.Vector2((float)MainUI.researchIcon.bounds.Center.X, (float)MainUI.researchIcon.bounds.Center.Y), new Microsoft.Xna.Framework.Vector2((float)MouseHandler.x, (float)MouseHandler.y));
-            float commandDistance = Microsoft.Xna.Framework.Vector2.Distance(new Microsoft.Xna.Framework.Vector2((float)MainUI.commandIcon.bounds.Center.X, (float)MainUI.commandIcon.bounds.Center.Y), new Microsoft.Xna.Framework.Vector2((float)MouseHandler.x, (float)MouseHandler.y));
+            float moneyDistance = Microsoft.Xna.Framework.Vector2.Distance(new Microsoft.Xna.Framework.Vector2(MainUI.moneyIcon.bounds.Center.X, MainUI.moneyIcon.bounds.Center.Y), new Microsoft.Xna.Framework.Vector2(MouseHandler.x, MouseHandler.y));
+            float populationDistance = Microsoft.Xna.Framework.Vector2.Distance(new Microsoft.Xna.Framework.Vector2(MainUI.populationIcon.bounds.Center.X, MainUI.populationIcon.bounds.Center.Y), new Microsoft.Xna.Framework.Vector2(MouseHandler.x, MouseHandler.y));
+            float researchDistance = Microsoft.Xna.Framework.Vector2.Distance(new Microsoft.Xna.Framework.Vector2(MainUI.researchIcon.bounds.Center.X, MainUI.researchIcon.bounds.Center.Y), new Microsoft.Xna.Framework.Vector2(MouseHandler.x, MouseHandler.y));
+            float commandDistance = Microsoft.Xna.Framework.Vector2.Distance(new Microsoft.Xna.Framework.Vector2(MainUI.commandIcon.bounds.Center.X, MainUI.commandIcon.bounds.Center.Y), new Microsoft.Xna.Framework.Vector2(MouseHandler.x, MouseHandler.y));
             bool moneyHovered = MainUI.moneyIcon.Contains(MouseHandler.x, MouseHandler.y);
             bool populationHovered = MainUI.populationIcon.Contains(MouseHandler.x, MouseHandler.y);
             bool researchHovered = MainUI.researchIcon.Contains(MouseHandler.x, MouseHandler.y);
@@ -2098,7 +2098,7 @@ namespace Predestination
                 // Turns remaining is rounded up. For example, 250 points left at 60 per turn gives
                 // 4.17, shown as 5 turns. At zero or negative research per turn the label shows
                 // dashes instead of a number.
-                float exactTurns = (float)pointsLeft / (float)calculatedResearchPerTurn;
+                float exactTurns = pointsLeft / (float)calculatedResearchPerTurn;
                 int turnsLeft = (int)System.Math.Ceiling((double)exactTurns);
                 // Halted research shows HALT. Hovering shows the per-turn rate instead of the turn
                 // count.
@@ -2128,10 +2128,10 @@ namespace Predestination
             // separately, spaced lineGap apart around the icon centre.
             MainUI.moneyIcon.text = "";
             MainUI.moneyIcon.Draw(0);
-            Predestination.Shared.DrawText(14f, true, string.Concat(Level.races[Level.myRace].spaceMoney), new Microsoft.Xna.Framework.Vector2((float)MainUI.moneyIcon.bounds.Center.X, (float)(MainUI.moneyIcon.bounds.Center.Y - lineGap / 2)), Microsoft.Xna.Framework.Color.White, Predestination.Shared.CentreAxis.bothAxes, true);
-            Predestination.Shared.DrawText(14f, true, incomeSign + Level.races[Level.myRace].spaceMoneyPerTurn, new Microsoft.Xna.Framework.Vector2((float)MainUI.moneyIcon.bounds.Center.X, (float)(MainUI.moneyIcon.bounds.Center.Y + lineGap)), Microsoft.Xna.Framework.Color.White, Predestination.Shared.CentreAxis.bothAxes, true);
+            Predestination.Shared.DrawText(14f, true, string.Concat(Level.races[Level.myRace].spaceMoney), new Microsoft.Xna.Framework.Vector2(MainUI.moneyIcon.bounds.Center.X, MainUI.moneyIcon.bounds.Center.Y - lineGap / 2), Microsoft.Xna.Framework.Color.White, Predestination.Shared.CentreAxis.bothAxes, true);
+            Predestination.Shared.DrawText(14f, true, incomeSign + Level.races[Level.myRace].spaceMoneyPerTurn, new Microsoft.Xna.Framework.Vector2(MainUI.moneyIcon.bounds.Center.X, MainUI.moneyIcon.bounds.Center.Y + lineGap), Microsoft.Xna.Framework.Color.White, Predestination.Shared.CentreAxis.bothAxes, true);
             MainUI.populationIcon.Draw(0);
-            Predestination.Shared.DrawText(14f, true, "Year:", new Microsoft.Xna.Framework.Vector2((float)MainUI.populationIcon.bounds.Center.X, (float)(MainUI.populationIcon.bounds.Center.Y - lineGap / 2)), Microsoft.Xna.Framework.Color.White, Predestination.Shared.CentreAxis.bothAxes, true);
+            Predestination.Shared.DrawText(14f, true, "Year:", new Microsoft.Xna.Framework.Vector2(MainUI.populationIcon.bounds.Center.X, MainUI.populationIcon.bounds.Center.Y - lineGap / 2), Microsoft.Xna.Framework.Color.White, Predestination.Shared.CentreAxis.bothAxes, true);
             // Each turn is a tenth of a year from year 1000. For example, turn 47 shows 1004.7.
             int year = 1000 + Level.turn / 10;
             Predestination.Shared.DrawText(14f, true, string.Concat(new object[]
@@ -2139,7 +2139,7 @@ namespace Predestination
                 year,
                 ".",
                 Level.turn % 10
-            }), new Microsoft.Xna.Framework.Vector2((float)MainUI.populationIcon.bounds.Center.X, (float)(MainUI.populationIcon.bounds.Center.Y + lineGap)), Microsoft.Xna.Framework.Color.White, Predestination.Shared.CentreAxis.bothAxes, true);
+            }), new Microsoft.Xna.Framework.Vector2(MainUI.populationIcon.bounds.Center.X, MainUI.populationIcon.bounds.Center.Y + lineGap), Microsoft.Xna.Framework.Color.White, Predestination.Shared.CentreAxis.bothAxes, true);
             MainUI.commandIcon.text = "";
             MainUI.commandIcon.Draw(0);
             Predestination.Shared.DrawText(14f, true, string.Concat(new object[]
@@ -2147,7 +2147,7 @@ namespace Predestination
                 Level.races[Level.myRace].commandPointsUsed,
                 " / ",
                 Level.races[Level.myRace].commandPoints
-            }), new Microsoft.Xna.Framework.Vector2((float)MainUI.commandIcon.bounds.Center.X, (float)MainUI.commandIcon.bounds.Center.Y), Microsoft.Xna.Framework.Color.White, Predestination.Shared.CentreAxis.bothAxes, true);
+            }), new Microsoft.Xna.Framework.Vector2(MainUI.commandIcon.bounds.Center.X, MainUI.commandIcon.bounds.Center.Y), Microsoft.Xna.Framework.Color.White, Predestination.Shared.CentreAxis.bothAxes, true);
             if (MainUI.taxWindow.activated || MainUI.taxWindow.animating)
             {
                 MainUI.taxWindow.Draw(Microsoft.Xna.Framework.Color.White, buttonColour, false, 1f);
@@ -2171,7 +2171,7 @@ namespace Predestination
             MainUI.endTurnButton.Draw(0);
             // The galaxy button overlaps the left quarter of End Turn. HandleInput gives End Turn
             // priority in that overlap.
-            MainUI.galaxyButton.Move(MainUI.endTurnButton.bounds.X - (int)((float)MainUI.galaxyButton.bounds.Width * 0.75f), GameOptions.screenHeight - (MainUI.galaxyButton.bounds.Height + 10));
+            MainUI.galaxyButton.Move(MainUI.endTurnButton.bounds.X - (int)(MainUI.galaxyButton.bounds.Width * 0.75f), GameOptions.screenHeight - (MainUI.galaxyButton.bounds.Height + 10));
             if (Level.races[Level.myRace].enableStarMap)
             {
                 MainUI.galaxyButton.Draw(0);
@@ -2210,12 +2210,12 @@ namespace Predestination
                 // Progress fraction fills the icon from the bottom. For example, 30 of 120 points
                 // gives 0.25, so an 80 px icon is filled 20 px up, using the bottom quarter of the
                 // source image.
-                float progress = (float)currentResearchProject.researchPoints / (float)researchPointCost;
+                float progress = currentResearchProject.researchPoints / (float)researchPointCost;
                 if (currentResearchProject.researchPoints > 0)
                 {
-                    int fillHeight = (int)((float)MainUI.researchIcon.bounds.Height * progress);
+                    int fillHeight = (int)(MainUI.researchIcon.bounds.Height * progress);
                     Microsoft.Xna.Framework.Rectangle destinationRectangle = new Microsoft.Xna.Framework.Rectangle(MainUI.researchIcon.bounds.X, MainUI.researchIcon.bounds.Bottom - fillHeight, MainUI.researchIcon.bounds.Width, fillHeight);
-                    Microsoft.Xna.Framework.Rectangle value = new Microsoft.Xna.Framework.Rectangle(0, (int)((float)MainUI.researchIcon.whiteImage.Height * (1f - progress)), MainUI.researchIcon.whiteImage.Width, (int)((float)MainUI.researchIcon.whiteImage.Height * progress));
+                    Microsoft.Xna.Framework.Rectangle value = new Microsoft.Xna.Framework.Rectangle(0, (int)(MainUI.researchIcon.whiteImage.Height * (1f - progress)), MainUI.researchIcon.whiteImage.Width, (int)(MainUI.researchIcon.whiteImage.Height * progress));
                     // The same fill is drawn twice with additive blending, in pure blue and then
                     // in the shared blue, to brighten it.
                     SpriteBatchXNA.Draw(MainUI.researchIcon.whiteImage, destinationRectangle, value, new Microsoft.Xna.Framework.Color(0f, 0f, 1f, 1f));
@@ -2260,15 +2260,15 @@ namespace Predestination
             int.TryParse(details[0], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out x);
             float.TryParse(details[1], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out MainUI.uiTopBarBlackFactor);
             ColouredUIElement colouredUIElement = new ColouredUIElement("\\Money Hex Icon", 0, 0);
-            Microsoft.Xna.Framework.Rectangle value = new Microsoft.Xna.Framework.Rectangle(0, 0, GameOptions.screenWidth - colouredUIElement.bounds.Width * 2, (int)((float)MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
+            Microsoft.Xna.Framework.Rectangle value = new Microsoft.Xna.Framework.Rectangle(0, 0, GameOptions.screenWidth - colouredUIElement.bounds.Width * 2, (int)(MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
             MainUI.line.bounds = value;
-            int buttonStep = (int)((float)(MainUI.diplomacyMenu.button.whiteImage.Width + x) * Predestination.Shared.uiScale);
+            int buttonStep = (int)((MainUI.diplomacyMenu.button.whiteImage.Width + x) * Predestination.Shared.uiScale);
             MainUI.menuMenu.CalculateHeight(MainUI.line.bounds.Height);
             MainUI.coloniesMenu.CalculateHeight(MainUI.line.bounds.Height);
             MainUI.diplomacyMenu.CalculateHeight(MainUI.line.bounds.Height);
             MainUI.fleetMenu.CalculateHeight(MainUI.line.bounds.Height);
             MainUI.researchMenu.CalculateHeight(MainUI.line.bounds.Height);
-            Microsoft.Xna.Framework.Rectangle value2 = new Microsoft.Xna.Framework.Rectangle(0, 0, (int)((float)MainUI.menuMenu.button.whiteImage.Width * Predestination.Shared.uiScale), (int)((float)MainUI.menuMenu.button.whiteImage.Height * Predestination.Shared.uiScale));
+            Microsoft.Xna.Framework.Rectangle value2 = new Microsoft.Xna.Framework.Rectangle(0, 0, (int)(MainUI.menuMenu.button.whiteImage.Width * Predestination.Shared.uiScale), (int)(MainUI.menuMenu.button.whiteImage.Height * Predestination.Shared.uiScale));
             Microsoft.Xna.Framework.Rectangle bounds = new Microsoft.Xna.Framework.Rectangle(value2.X, value2.Y, value2.Width, value2.Height);
             bounds.Offset(buttonStep, 0);
             Microsoft.Xna.Framework.Rectangle bounds2 = new Microsoft.Xna.Framework.Rectangle(value2.X, value2.Y, value2.Width, value2.Height);
@@ -2277,7 +2277,7 @@ namespace Predestination
             bounds3.Offset(buttonStep * 3, 0);
             Microsoft.Xna.Framework.Rectangle bounds4 = new Microsoft.Xna.Framework.Rectangle(value2.X, value2.Y, value2.Width, value2.Height);
             bounds4.Offset(buttonStep * 4, 0);
-            Microsoft.Xna.Framework.Rectangle value3 = new Microsoft.Xna.Framework.Rectangle(value2.X, value2.Y, (int)((float)MainUI.lineEdge.whiteImage.Width * Predestination.Shared.uiScale), (int)((float)MainUI.lineEdge.whiteImage.Height * Predestination.Shared.uiScale));
+            Microsoft.Xna.Framework.Rectangle value3 = new Microsoft.Xna.Framework.Rectangle(value2.X, value2.Y, (int)(MainUI.lineEdge.whiteImage.Width * Predestination.Shared.uiScale), (int)(MainUI.lineEdge.whiteImage.Height * Predestination.Shared.uiScale));
             value3.Offset(buttonStep * 4, 0);
             MainUI.menuMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(value2.X, value2.Y, value2.Width, value2.Height);
             MainUI.menuMenu.button.bounds = value2;

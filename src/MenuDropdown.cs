@@ -258,7 +258,7 @@ namespace Predestination
                 if (i != selectedTab)
                     line.DrawAt(white, uiColour, new Rectangle(hoverRect.X, hoverRect.Y, (int)(line.whiteImage.Width * Shared.uiScale * 1.5f), hoverRect.Height));
                 //Text goes here
-                Vector2 tabTextSize = Shared.MeasureString((float)16, tabs[i]);
+                Vector2 tabTextSize = Shared.MeasureString(16, tabs[i]);
                 // The text is drawn rotated a quarter turn, so the measured height is compared
                 // with the tab's width and the measured width with its height.
                 float heightMultiplier = hoverRect.Width / tabTextSize.Y;
@@ -272,7 +272,7 @@ namespace Predestination
                 Rectangle bounds = new Rectangle(hoverRect.X, hoverRect.Y, hoverRect.Width, hoverRect.Height);
 
                 //Bottom Bit
-                hoverRect = new Rectangle(hoverRect.Left, hoverRect.Bottom, hoverRect.Width, (int)Math.Min(Math.Max(middle.bounds.Bottom - hoverRect.Bottom, 0), capHeight));
+                hoverRect = new Rectangle(hoverRect.Left, hoverRect.Bottom, hoverRect.Width, Math.Min(Math.Max(middle.bounds.Bottom - hoverRect.Bottom, 0), capHeight));
                 if (i != selectedTab) { if (hoverRect.Contains(MouseHandler.x, MouseHandler.y)) { haveMouseOver = true; } }
                 if (haveMouseOver) { tabtop.forceMouseOver = true; tabmiddle.forceMouseOver = true; tabbottom.forceMouseOver = true; tabtopCut.forceMouseOver = true; tabbottomCut.forceMouseOver = true; }
                 if (i < selectedTab)
@@ -312,7 +312,7 @@ namespace Predestination
                 float multiplier = 1;
                 // Squaring the open fraction makes contents stay faint until the panel is mostly
                 // open; at half open the alpha is 0.25.
-                if (openingMenu) { multiplier = (float)middle.bounds.Height / (float)totalTabHeight; multiplier *= multiplier; }
+                if (openingMenu) { multiplier = middle.bounds.Height / totalTabHeight; multiplier *= multiplier; }
                 for (int i = 0; i < panels.Count; i++)
                 {
                     if (panelWhichTab[i] == selectedTab)
@@ -372,10 +372,10 @@ namespace Predestination
             // Tabs fill the screen from lineheight down, leaving one pixel; e.g. screen 1080 and
             // lineheight 79 give 1000, or 250 per tab with four tabs.
             totalTabHeight = GameOptions.screenHeight - (lineheight + 1);
-            tabHeight = (float)totalTabHeight / (float)tabs.Count;
+            tabHeight = totalTabHeight / tabs.Count;
             // animationSpeed is the number of frames a full open takes at animMult 1; it must not
             // be zero.
-            pixelsPerFrame = (float)totalTabHeight / (float)animationSpeed;
+            pixelsPerFrame = totalTabHeight / animationSpeed;
             bounds = new Rectangle(0, lineheight, button.bounds.Right, (int)totalTabHeight);
         }
     }

@@ -213,7 +213,7 @@ namespace Predestination
                 // Battleship's 8 needs 2 and a DoomStar's 32 needs 8. A class that matches none of
                 // the branches above keeps numCrew at 0 and keeps whatever numEnginesRequired it
                 // had before.
-                numCrewQuartersRequired = (int)Math.Ceiling((float)(((float)numCrew) / 4f));
+                numCrewQuartersRequired = (int)Math.Ceiling((float)(numCrew / 4f));
                 if (shipClass == Ship.ShipClass.Structure)
                     numCrewQuartersRequired = 0;
 
@@ -310,7 +310,7 @@ namespace Predestination
                 if (hulls[0].shipClass == Ship.ShipClass.Structure)
                 {
                     metalCost = 5000;
-                    moneyCost = (int)(moneyCost * 2);
+                    moneyCost = moneyCost * 2;
                 }
 
                 // Runs last because it needs weaponsAttachedParts, which is filled above,

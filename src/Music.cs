@@ -254,7 +254,7 @@ namespace Predestination
                 // Final level is volume raised to the player's exponent, times the player's
                 // volume, the per-track tweak and the call's tweak. For example, 0.5 with exponent
                 // 2, player volume 0.8 and the Galaxy tweak of 0.25 gives 0.05.
-                float instanceVolume = (float)Math.Pow((double)volume, (double)GameOptions.musicVolumeExponent) * GameOptions.musicVolume * musicVolumeTweak[soundName] * volumeTweak;
+                float instanceVolume = (float)Math.Pow((double)volume, GameOptions.musicVolumeExponent) * GameOptions.musicVolume * musicVolumeTweak[soundName] * volumeTweak;
                 if (pool[soundName].Volume != instanceVolume)
                 {
                     pool[soundName].Volume = instanceVolume;

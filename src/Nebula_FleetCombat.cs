@@ -668,11 +668,11 @@ namespace Predestination
                         // Adding 10000 keeps the sum positive for frames down to -9999; the i*17
                         // and 317*j offsets give each nebula and blob a different phase. For
                         // example frame 5, i 0, j 1 gives (5 + 10000 + 317) * 0.01 = 103.22.
-                        flicker[j] = (int) ((frame % 10000 + 10000 + i * 17 + 317 * j)) * 0.01;
+                        flicker[j] = (frame % 10000 + 10000 + i * 17 + 317 * j) * 0.01;
                     }
                     else if (effect == FNebulaEffect.SlowLightning) {
                         // Same phase scheme as Lightning at under a third of the rate.
-                        flicker[j] = (int) ((frame % 10000 + 10000 + i * 17 + 317 * j)) * 0.003;
+                        flicker[j] = (frame % 10000 + 10000 + i * 17 + 317 * j) * 0.003;
                     }
                     else if (effect == FNebulaEffect.StaticLightning) {
                         // Does not depend on the frame, so the pattern differs by nebula and blob

@@ -414,7 +414,7 @@ namespace Predestination
 						if (j > 3)
 						{
 							buttonX += this.colourButtons[j].bounds.Width / 2;
-							buttonY += (int)((float)this.colourButtons[j].bounds.Height * 0.75f);
+							buttonY += (int)(this.colourButtons[j].bounds.Height * 0.75f);
 						}
 						slot++;
 						this.colourButtons[j].grayedOut = false;
@@ -442,7 +442,7 @@ namespace Predestination
 					List<ModularShip> models = this.raceShipModels[index];
 					for (int k = 0; k < this.shipButtons.Count; k++)
 					{
-						models[k].Draw2D(Shared.cameraGalaxy, new Vector2((float)this.shipButtons[k].bounds.Center.X, (float)this.shipButtons[k].bounds.Center.Y), new Vector3(-20f, -10f, 0f), 0.015f, Ship.ShipState.Alive, transitioned, 1, 1f / Shared.uiScale);
+						models[k].Draw2D(Shared.cameraGalaxy, new Vector2(this.shipButtons[k].bounds.Center.X, this.shipButtons[k].bounds.Center.Y), new Vector3(-20f, -10f, 0f), 0.015f, Ship.ShipState.Alive, transitioned, 1, 1f / Shared.uiScale);
 					}
 					// From here on, race-list drawing is clipped to the mask area. The stencil
 					// must be drawn after the ship previews so they are not clipped.
@@ -461,9 +461,9 @@ namespace Predestination
 						this.raceButtons[j].Move(this.bounds.X + (int)(60f * Shared.uiScale), this.raceButtons[j].bounds.Y);
 						this.raceButtons[j].grayedOut = false;
 						this.raceButtons[j].Draw(transitioned, 0);
-						float scale = (float)this.raceButtons[j].bounds.Height / (float)this.races[j].images.diplomacyHex.Height;
+						float scale = this.raceButtons[j].bounds.Height / (float)this.races[j].images.diplomacyHex.Height;
 						int height = this.raceButtons[j].bounds.Height - 2;
-						int hexWidth = (int)((float)this.races[j].images.diplomacyHex.Width * scale);
+						int hexWidth = (int)(this.races[j].images.diplomacyHex.Width * scale);
 					}
 					this.scrollbar.Draw(white);
 					this.line.Draw(transitioned, 0);
@@ -483,11 +483,11 @@ namespace Predestination
 					SpriteBatchXNA.Begin(GraphicsStates.State.StencilUseAlphaBlend, SpriteSortMode.Immediate);
 					for (int k = 0; k < this.raceButtons.Count; k++)
 					{
-						float hexScale = (float)this.raceButtons[k].bounds.Height / (float)this.races[k].images.diplomacyHex.Height;
+						float hexScale = this.raceButtons[k].bounds.Height / (float)this.races[k].images.diplomacyHex.Height;
 						int height2 = this.raceButtons[k].bounds.Height - 2;
-						int hexWidth = (int)((float)this.races[k].images.diplomacyHex.Width * hexScale);
+						int hexWidth = (int)(this.races[k].images.diplomacyHex.Width * hexScale);
 						SpriteBatchXNA.Draw(this.races[k].images.diplomacyHex, new Rectangle(this.raceButtons[k].bounds.X - hexWidth / 3, this.raceButtons[k].bounds.Center.Y - height2 / 2, hexWidth, height2), white);
-						SpriteBatchXNA.Draw(this.races[k].images.header, new Vector2((float)(this.raceButtons[k].bounds.X + hexWidth + hexWidth / 3), (float)this.raceButtons[k].bounds.Center.Y), default(Rectangle?), white, 0f, new Vector2(0f, (float)(this.races[k].images.header.Height / 2)), 0.5f * Shared.uiScale, SpriteEffects.None, 0f);
+						SpriteBatchXNA.Draw(this.races[k].images.header, new Vector2(this.raceButtons[k].bounds.X + hexWidth + hexWidth / 3, this.raceButtons[k].bounds.Center.Y), default(Rectangle?), white, 0f, new Vector2(0f, this.races[k].images.header.Height / 2), 0.5f * Shared.uiScale, SpriteEffects.None, 0f);
 					}
 					SpriteBatchXNA.End();
 					// Clears the stencil so the ship and colour highlights that follow are not
