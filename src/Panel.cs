@@ -172,14 +172,14 @@ namespace Predestination
                         // sliderTicks, the same formula used to place the notch and draw the
                         // ticks, so a click snaps to the nearest drawn tick. With X = 100, width
                         // 210, notch 10 and 10 ticks, tick 3 is at 100 + 5 + 20 * 3 = 165.
-                        int localTickPosition = (int)System.Math.Round(sliderBackground.bounds.X + sliderNotch.bounds.Width / 2 + ((float)(sliderBackground.bounds.Width - sliderNotch.bounds.Width) / (float)sliderTicks) * i, System.MidpointRounding.AwayFromZero);
+                        int localTickPosition = (int)System.Math.Round(sliderBackground.bounds.X + sliderNotch.bounds.Width / 2 + ((sliderBackground.bounds.Width - sliderNotch.bounds.Width) / (float)sliderTicks) * i, System.MidpointRounding.AwayFromZero);
                         int dif = System.Math.Abs(x - localTickPosition);
                         if (dif < lowestdif)
                         {
                             lowestdif = dif;
                             // The setting stays a fraction from 0 to 1 in steps of 1/sliderTicks.
                             // Tick 3 of 10 stores 0.3.
-                            newPosition = (float)i / (float)sliderTicks;
+                            newPosition = i / (float)sliderTicks;
                         }
                     }
 
@@ -210,9 +210,9 @@ namespace Predestination
                 // Each scroll step moves one tick and is then clamped to 0 to 1. A scrolldif of 0
                 // only places the notch again at the current value, which Move and Update depend on.
                 if (scrolldif > 0)
-                    setting += 1f / (float)sliderTicks;
+                    setting += 1f / sliderTicks;
                 else if (scrolldif < 0)
-                    setting -= 1f / (float)sliderTicks;
+                    setting -= 1f / sliderTicks;
                 if (setting < 0)
                     setting = 0;
                 if (setting > 1)
@@ -257,9 +257,9 @@ namespace Predestination
                     }
                     // Ticks use the same spacing as the snapping in Mousedown. sliderTicks must be
                     // above 0, or the spacing divides by zero.
-                    float tickTop0 = sliderBackground.bounds.X + sliderNotch.bounds.Width / 2 + ((float)(sliderBackground.bounds.Width - sliderNotch.bounds.Width) / (float)sliderTicks) * i;
+                    float tickTop0 = sliderBackground.bounds.X + sliderNotch.bounds.Width / 2 + ((sliderBackground.bounds.Width - sliderNotch.bounds.Width) / (float)sliderTicks) * i;
                     float tickTop1 = sliderBackground.bounds.Center.Y - sliderBackground.bounds.Height * length;
-                    float tickBottom0 = sliderBackground.bounds.X + sliderNotch.bounds.Width / 2 + ((float)(sliderBackground.bounds.Width - sliderNotch.bounds.Width) / (float)sliderTicks) * i;
+                    float tickBottom0 = sliderBackground.bounds.X + sliderNotch.bounds.Width / 2 + ((sliderBackground.bounds.Width - sliderNotch.bounds.Width) / (float)sliderTicks) * i;
                     float tickBottom1 = sliderBackground.bounds.Center.Y + sliderBackground.bounds.Height * length;
                     SpriteBatchXNA.DrawLine(new Vector2(tickTop0, tickTop1), new Vector2(tickBottom0, tickBottom1), color, 2);
                 }

@@ -285,8 +285,8 @@ namespace Predestination
 						// The strongest block and the highest energy-per-damage among shield
 						// buildings are used. Shield buildings are not summed, and shieldBuildings counts
 						// them without being read.
-						shieldBlock = Math.Max(shieldBlock, (float)defenceBuildings[l].shieldBlock);
-						energyPerDamage = Math.Max(energyPerDamage, (float)defenceBuildings[l].shieldEnergyPerDamage);
+						shieldBlock = Math.Max(shieldBlock, defenceBuildings[l].shieldBlock);
+						energyPerDamage = Math.Max(energyPerDamage, defenceBuildings[l].shieldEnergyPerDamage);
 						shieldBuildings++;
 						planetShip.buildings.Add(defenceBuildings[l]);
 					}
@@ -306,7 +306,7 @@ namespace Predestination
 
 				// The shield pool is the planet's stored energy and does not regenerate. It covers
 				// all six arcs, so there is no blind side.
-				Shield shield = new Shield((float)this.energyStored, shieldBlock, 0);
+				Shield shield = new Shield(this.energyStored, shieldBlock, 0);
 				shield.DamageMultiplier = energyPerDamage;
 				shield.regenerates = false;
 				shield.AddArc(Shield.ShieldArc.ForwardCenter, Ship.ShipClass.DoomStar);
@@ -508,7 +508,7 @@ namespace Predestination
 										{
 											if (buildings[j].chanceOfDestroyBomb > 0f)
 											{
-												if (random.NextDouble() < (double)buildings[j].chanceOfDestroyBomb)
+												if (random.NextDouble() < buildings[j].chanceOfDestroyBomb)
 												{
 													if (onPlanetScreen)
 													{

@@ -808,7 +808,7 @@ namespace Predestination
 
 					// This uses the shared generator and not the planet's seeded rand, so the
 					// results of soil enrichment and drilling differ between runs.
-					Deposit d = new Deposit((Deposit.DepositType)depositType, loc, (Random)null, this);
+					Deposit d = new Deposit(depositType, loc, null, this);
 					// A deposit added here is known and accessible to the owning race at once. An
 					// unowned planet has owner below 0 and skips this.
 					if (this.owner >= 0)

@@ -147,7 +147,7 @@ namespace Predestination
                     }
                     else if (row > numGridsy * 0.6f)
                     {
-                        windBand = (numGridsy * 0.8f - (float)row) / (numGridsy * 0.2f);
+                        windBand = (numGridsy * 0.8f - row) / (numGridsy * 0.2f);
                     }
                     // The calm chance depends on the planet's position, from 0.4 for planet 0 down
                     // to 0.1 for planet 5. Other positions keep 0.25. The result is then scaled by
@@ -262,7 +262,7 @@ namespace Predestination
                         exploredCount++;
                     }
                 }
-                this.explorationPercentage[j] = (float)exploredCount / (float)this.map.Length;
+                this.explorationPercentage[j] = exploredCount / (float)this.map.Length;
                 if (exploredCount == 0)
                 {
                     this.explorationPercentage[j] = 0f;
@@ -317,9 +317,9 @@ namespace Predestination
             // 10 Desert and 10 Ice give 0.6, 0.2 and 0.2.
             if (landCount > 0)
             {
-                this.percentageTerran = (float)terranCount / (float)landCount;
-                this.percentageDesert = (float)desertCount / (float)landCount;
-                this.percentageIce = (float)iceCount / (float)landCount;
+                this.percentageTerran = terranCount / (float)landCount;
+                this.percentageDesert = desertCount / (float)landCount;
+                this.percentageIce = iceCount / (float)landCount;
             }
             if (fullmapscan)
             {
@@ -989,7 +989,7 @@ namespace Predestination
                 // Stored population is spread across colonies in proportion to their capacity.
                 // Example: 1000 stored, with a colony holding 200 of 500 capacity, gives that
                 // colony 400.
-                float percentage = (float)colonies[i].populationStorage / (float)newpopulationStorage;
+                float percentage = colonies[i].populationStorage / (float)newpopulationStorage;
                 colonies[i].populationLivingHereCache = (int)(populationStored * percentage);
             }
 

@@ -537,7 +537,7 @@ namespace Predestination
             int industryForMoney = CalculateIndustryTaxed();
             // Every 10 units of taxed metal give 1 money, truncated. For example, 69 taxed metal
             // gives 6.
-            int moneyFromTax = (int)(((float)industryForMoney) / 10f);
+            int moneyFromTax = (int)(industryForMoney / 10f);
             // A production tax of zero always yields no money, regardless of the metal figures.
             if (Level.races[owner].productionTax == 0)
             {

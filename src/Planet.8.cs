@@ -226,7 +226,7 @@ namespace Predestination
                     float multiplier = 1f;
                     // The multiplier is 1, so a colony making 12 research per turn adds 12 to the
                     // dig progress.
-                    int digProgress = (int)((float)this.colonies[this.infrastructure[i].linkedColonyIndex].researchPerTurn * multiplier);
+                    int digProgress = (int)(this.colonies[this.infrastructure[i].linkedColonyIndex].researchPerTurn * multiplier);
                     deposit.depositAmount += digProgress;
                     // The !depleted guard makes the reward fire once; after this the deposit is
                     // marked depleted and capped at its maximum.

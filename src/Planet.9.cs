@@ -374,7 +374,7 @@ namespace Predestination {
 			}
 			// Integer split: deposits of 7 and 4 give 11/2, truncated to 5 each, so the building
 			// total becomes 10, not 11.
-			int amountDividedByConnections = (int)((float)depositTotal / (float)depositCount);
+			int amountDividedByConnections = (int)(depositTotal / (float)depositCount);
 			for (int j = 0; j < deposits.Count; j++) {
 				if (infra.territory.Contains(deposits[j].sq)
 					&& (infra.building.depositAllowed.Contains(deposits[j].type) || infra.building.depositRequired.Contains(deposits[j].type))
@@ -404,7 +404,7 @@ namespace Predestination {
 					List<Building> buildingsWithGoobers = colonies[infra.linkedColonyIndex].BuildingList(true);
 					for (int b = 0; b < buildingsWithGoobers.Count; b++) {
 						originalResearchForcolony += buildingsWithGoobers[b].researchPerTurn;
-						originalResearchForcolony += (int)((float)buildingsWithGoobers[b].researchPerK * ((float)colonies[infra.linkedColonyIndex].populationLivingHereCache / 1000f));
+						originalResearchForcolony += (int)(buildingsWithGoobers[b].researchPerK * (colonies[infra.linkedColonyIndex].populationLivingHereCache / 1000f));
 					}
 				}
 				infra.depletionRate = originalResearchForcolony;

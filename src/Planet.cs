@@ -1001,9 +1001,9 @@ namespace Predestination
             // The centre offsets fall within half the eccentricity either way, and the axial tilt
             // within four times it. When the eccentricity is below 2, the halves are 0 and the
             // offsets are 0.
-            this.orbitOffsetX = (float)rand.Next(-this.orbitEccentricity / 2, this.orbitEccentricity / 2);
-            this.orbitOffsetY = (float)rand.Next(-this.orbitEccentricity / 2, this.orbitEccentricity / 2);
-            orbitAxialTilt = (float)rand.Next(-this.orbitEccentricity * 4, this.orbitEccentricity * 4);
+            this.orbitOffsetX = rand.Next(-this.orbitEccentricity / 2, this.orbitEccentricity / 2);
+            this.orbitOffsetY = rand.Next(-this.orbitEccentricity / 2, this.orbitEccentricity / 2);
+            orbitAxialTilt = rand.Next(-this.orbitEccentricity * 4, this.orbitEccentricity * 4);
             if (distanceFromSun < 30)
             {
                 orbitAxialTilt /= 10;

@@ -271,7 +271,7 @@ namespace Predestination
 							tempVal -= 40;
 						}
 					}
-					int amountToAdd = (int)(((float)(30 - tempVal) / (float)moraleInf.building.moraleIncrease));
+					int amountToAdd = (int)(((30 - tempVal) / (float)moraleInf.building.moraleIncrease));
 					if (amountToAdd > 0) {
 						needMorale = true;
 					}
@@ -1345,7 +1345,7 @@ namespace Predestination
 				// The goal is 40 here, higher than the 30 TakeTurn uses to decide morale is
 				// needed, so candidates exist before the need arises. Ceiling rounds up, so 35
 				// short with 10 per building gives 4.
-				int amountToAdd = (int)Math.Ceiling ((double)((float)(40 - tempVal) / (float)moraleInf.building.moraleIncrease));
+				int amountToAdd = (int)Math.Ceiling ((double)((40 - tempVal) / (float)moraleInf.building.moraleIncrease));
 				if (amountToAdd > 0) {
 					for (int i = 0; i < planet.colonies.Count; i++) {
 						List <int> adjacentHexes = Shared.RecursiveHexList (planet.colonies [i].sq, planet.numGridsx, planet.numGridsy, 1, true);
@@ -1719,7 +1719,7 @@ namespace Predestination
 			}
 
 			// A farm bonus of 25 multiplies by 1.5; for example 20 becomes 30.
-			score = (int)(score * (1 + (float)city.farmBonus * 2 / 100f));
+			score = (int)(score * (1 + city.farmBonus * 2 / 100f));
 
 			// less scores for less nearby cities
 			int distTest = planet.TestDistance (city.sq, hex);

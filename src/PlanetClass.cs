@@ -603,7 +603,7 @@ namespace Predestination
             //each unit of pop requires larger and larger security forces
             int raf = sec * 200;
             int popReq = planet.populationStored - raf;
-            float popReqFrac = (float)raf / (float)planet.populationStored;
+            float popReqFrac = raf / (float)planet.populationStored;
 
             if (popReq < 0) { popReq = 0; popReqFrac = 1.0f; }
 
@@ -671,7 +671,7 @@ namespace Predestination
                 if (c.hasHospital) { guessedHospitals++; }
             }
             
-            float mf = (float)guessedHospitals / (float)planet.colonies.Count;
+            float mf = guessedHospitals / (float)planet.colonies.Count;
 
             if (Level.races[planet.owner].enableHappyPills && guessedHospitals > 0)
             {
@@ -764,7 +764,7 @@ namespace Predestination
             //each unit of pop requires larger and larger hospital coverage
             int raf = health * 200;
             int popReq = planet.populationStored - raf;
-            float popReqFrac = (float)raf / (float)planet.populationStored;
+            float popReqFrac = raf / (float)planet.populationStored;
 
             if (popReq < 0) { popReq = 0; popReqFrac = 1.0f; }
 

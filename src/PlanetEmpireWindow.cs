@@ -1184,7 +1184,7 @@ namespace Predestination
 
                     // Fill ratio is stored divided by storage, clamped to 0 to 1. For example, 30
                     // / 120 fills a quarter of the strip width.
-                    float percentage = (float)planet.populationStored / (float)planet.populationStorage;
+                    float percentage = planet.populationStored / (float)planet.populationStorage;
                     percentage = Math.Min(1, Math.Max(0, percentage));
                     drawTo = new Rectangle(hexWarning.bounds.X, hexWarning.bounds.Y, (int)(hexWarning.bounds.Width * percentage), hexWarning.bounds.Height);
                     // The source rectangle is cut by the same ratio, so the strip image is cropped
@@ -1195,7 +1195,7 @@ namespace Predestination
                     // A second, additive bar shows the projected level after growth. Where it
                     // overlaps the current bar the strip is brighter, and the part beyond shows
                     // the expected gain.
-                    percentage = (float)(planet.populationStored + planet.populationGrowth) / (float)planet.populationStorage;
+                    percentage = (planet.populationStored + planet.populationGrowth) / (float)planet.populationStorage;
                     percentage = Math.Min(1, Math.Max(0, percentage));
                     drawTo = new Rectangle(hexWarning.bounds.X, hexWarning.bounds.Y, (int)(hexWarning.bounds.Width * percentage), hexWarning.bounds.Height);
                     source = new Rectangle(0, 0, (int)(hexWarning.whiteImage.Width * percentage), hexWarning.whiteImage.Height);
@@ -1203,7 +1203,7 @@ namespace Predestination
 
                     hexWarning.Move(planetFoodHex[a].bounds.X, planetFoodHex[a].bounds.Y + hexTop.bounds.Height);
 
-                    percentage = (float)planet.foodStored / (float)planet.foodStorage;
+                    percentage = planet.foodStored / (float)planet.foodStorage;
                     percentage = Math.Min(1, Math.Max(0, percentage));
                     drawTo = new Rectangle(hexWarning.bounds.X, hexWarning.bounds.Y, (int)(hexWarning.bounds.Width * percentage), hexWarning.bounds.Height);
                     source = new Rectangle(0, 0, (int)(hexWarning.whiteImage.Width * percentage), hexWarning.whiteImage.Height);
@@ -1211,7 +1211,7 @@ namespace Predestination
 
                     // The projection uses stored plus produced minus used, without imports or
                     // exports. For example, (40 + 10 - 5) / 100 gives 0.45.
-                    percentage = (float)(planet.foodStored + planet.foodProduced - planet.foodUsed) / (float)planet.foodStorage;
+                    percentage = (planet.foodStored + planet.foodProduced - planet.foodUsed) / (float)planet.foodStorage;
                     percentage = Math.Min(1, Math.Max(0, percentage));
                     drawTo = new Rectangle(hexWarning.bounds.X, hexWarning.bounds.Y, (int)(hexWarning.bounds.Width * percentage), hexWarning.bounds.Height);
                     source = new Rectangle(0, 0, (int)(hexWarning.whiteImage.Width * percentage), hexWarning.whiteImage.Height);
@@ -1219,13 +1219,13 @@ namespace Predestination
 
                     hexWarning.Move(planetEnergyHex[a].bounds.X, planetEnergyHex[a].bounds.Y + hexTop.bounds.Height);
 
-                    percentage = (float)planet.energyStored / (float)planet.energyStorage;
+                    percentage = planet.energyStored / (float)planet.energyStorage;
                     percentage = Math.Min(1, Math.Max(0, percentage));
                     drawTo = new Rectangle(hexWarning.bounds.X, hexWarning.bounds.Y, (int)(hexWarning.bounds.Width * percentage), hexWarning.bounds.Height);
                     source = new Rectangle(0, 0, (int)(hexWarning.whiteImage.Width * percentage), hexWarning.whiteImage.Height);
                     SpriteBatchXNA.Draw(hexWarning.whiteImage, drawTo, source, energyWarningColour[a]);
 
-                    percentage = (float)(planet.energyStored + planet.energyProduced - planet.energyUsed) / (float)planet.energyStorage;
+                    percentage = (planet.energyStored + planet.energyProduced - planet.energyUsed) / (float)planet.energyStorage;
                     percentage = Math.Min(1, Math.Max(0, percentage));
                     drawTo = new Rectangle(hexWarning.bounds.X, hexWarning.bounds.Y, (int)(hexWarning.bounds.Width * percentage), hexWarning.bounds.Height);
                     source = new Rectangle(0, 0, (int)(hexWarning.whiteImage.Width * percentage), hexWarning.whiteImage.Height);
@@ -1233,13 +1233,13 @@ namespace Predestination
 
                     hexWarning.Move(planetMetalHex[a].bounds.X, planetMetalHex[a].bounds.Y + hexTop.bounds.Height);
 
-                    percentage = (float)planet.metalStored / (float)planet.metalStorage;
+                    percentage = planet.metalStored / (float)planet.metalStorage;
                     percentage = Math.Min(1, Math.Max(0, percentage));
                     drawTo = new Rectangle(hexWarning.bounds.X, hexWarning.bounds.Y, (int)(hexWarning.bounds.Width * percentage), hexWarning.bounds.Height);
                     source = new Rectangle(0, 0, (int)(hexWarning.whiteImage.Width * percentage), hexWarning.whiteImage.Height);
                     SpriteBatchXNA.Draw(hexWarning.whiteImage, drawTo, source, metalWarningColour[a]);
 
-                    percentage = (float)(planet.metalStored + planet.metalProduced - planet.metalUsed) / (float)planet.metalStorage;
+                    percentage = (planet.metalStored + planet.metalProduced - planet.metalUsed) / (float)planet.metalStorage;
                     percentage = Math.Min(1, Math.Max(0, percentage));
                     drawTo = new Rectangle(hexWarning.bounds.X, hexWarning.bounds.Y, (int)(hexWarning.bounds.Width * percentage), hexWarning.bounds.Height);
                     source = new Rectangle(0, 0, (int)(hexWarning.whiteImage.Width * percentage), hexWarning.whiteImage.Height);
@@ -1255,13 +1255,13 @@ namespace Predestination
                     // The morale hex fills upward from the bottom. With a fill of 0.4 and a height
                     // of 50, the drawn part starts 30 pixels down and is 20 pixels tall.
                     drawTo = new Rectangle(planetMoraleHex[a].bounds.X,
-                        planetMoraleHex[a].bounds.Y + (int)((1.0f - percentage) * (float)planetMoraleHex[a].bounds.Height),
+                        planetMoraleHex[a].bounds.Y + (int)((1.0f - percentage) * planetMoraleHex[a].bounds.Height),
                         planetMoraleHex[a].bounds.Width,
                         (int)(planetMoraleHex[a].bounds.Height * percentage));
                     // The source rectangle uses the same bottom-up crop in image pixels, so the
                     // visible part is not stretched.
                     source = new Rectangle(0,
-                        (int)((1.0f - percentage) * (float)planetMoraleHex[a].whiteImage.Height),
+                        (int)((1.0f - percentage) * planetMoraleHex[a].whiteImage.Height),
                         planetMoraleHex[a].whiteImage.Width,
                         (int)(planetMoraleHex[a].whiteImage.Height * percentage));
                     SpriteBatchXNA.Draw(loyaltyHex.whiteImage, drawTo, source, loyaltyWarningColour[a]);

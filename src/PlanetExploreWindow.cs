@@ -809,9 +809,9 @@ namespace Predestination
         /// </summary>
         public void Activate()
         {
-            int width = (int)((float)this.background.whiteImage.Width * Shared.uiScale);
-            int height = (int)((float)this.background.whiteImage.Height * Shared.uiScale);
-            this.bounds = new Rectangle(MainUI.researchMenu.bounds.Right + (int)(16f * Shared.uiScale), (int)((float)GameOptions.screenHeight * 0.2f), width, height);
+            int width = (int)(this.background.whiteImage.Width * Shared.uiScale);
+            int height = (int)(this.background.whiteImage.Height * Shared.uiScale);
+            this.bounds = new Rectangle(MainUI.researchMenu.bounds.Right + (int)(16f * Shared.uiScale), (int)(GameOptions.screenHeight * 0.2f), width, height);
             this.originalBounds = this.bounds;
             this.finalBounds = this.bounds;
             base.AnimateUsingExistingBounds(GameOptions.timerWindowAnimationFrames);
@@ -1205,7 +1205,7 @@ namespace Predestination
             SpriteBatchXNA.Begin(GraphicsStates.State.StencilMaskDraw, SpriteSortMode.Immediate, SpriteBatchXNA.alphaTestEffect);
             // Panels taller than 60% of the screen use the square background texture as the mask.
             // Shorter ones use the mask element's own image.
-            if ((float)this.modulePanelMask.bounds.Height < (float)GameOptions.screenHeight * 0.6f)
+            if (this.modulePanelMask.bounds.Height < GameOptions.screenHeight * 0.6f)
             {
                 SpriteBatchXNA.Draw(this.modulePanelMask.whiteImage, this.modulePanelMask.bounds, white2);
             }
@@ -1215,7 +1215,7 @@ namespace Predestination
             }
             SpriteBatchXNA.End();
             SpriteBatchXNA.Begin(GraphicsStates.State.StencilUseAlphaBlend, SpriteSortMode.Immediate);
-            if ((float)this.modulePanelMask.bounds.Height < (float)GameOptions.screenHeight * 0.6f)
+            if (this.modulePanelMask.bounds.Height < GameOptions.screenHeight * 0.6f)
             {
                 this.modulePanelMask.Draw(white2, uiColour2, 0);
             }
@@ -1280,11 +1280,11 @@ namespace Predestination
                     // bottom 40 pixels are shown, offset 60 from the top. The source rectangle
                     // uses the same proportion so the texture is cropped, not squashed.
                     float explored = this.planets[i].explorationPercentage[Level.myRace];
-                    int height = (int)(explored * (float)this.planetImages[i].bounds.Height);
-                    int y = (int)((1f - explored) * (float)this.planetImages[i].bounds.Height);
+                    int height = (int)(explored * this.planetImages[i].bounds.Height);
+                    int y = (int)((1f - explored) * this.planetImages[i].bounds.Height);
                     Rectangle destinationRectangle = new Rectangle(this.planetImages[i].bounds.Left, this.planetImages[i].bounds.Y + y, this.planetImages[i].bounds.Width, height);
-                    int height2 = (int)(explored * (float)this.planetImages[i].whiteImage.Height);
-                    int y2 = (int)((1f - explored) * (float)this.planetImages[i].whiteImage.Height);
+                    int height2 = (int)(explored * this.planetImages[i].whiteImage.Height);
+                    int y2 = (int)((1f - explored) * this.planetImages[i].whiteImage.Height);
                     Rectangle value = new Rectangle(0, y2, this.planetImages[i].whiteImage.Width, height2);
                     SpriteBatchXNA.Draw(this.planetImages[i].whiteImage, destinationRectangle, new Rectangle?(value), white2);
                     // While a scan is partly done, a scan line and the rounded percentage are
@@ -1292,8 +1292,8 @@ namespace Predestination
                     // shown, and a finished scan shows neither.
                     if (explored > 0f && explored < 1f)
                     {
-                        SpriteBatchXNA.DrawLineWithGraphic(new Vector2((float)(destinationRectangle.X - unit), (float)destinationRectangle.Y), new Vector2((float)(destinationRectangle.Right + unit), (float)destinationRectangle.Y), new Color(1f, 1f, 1f, 1f), 2, this.softLine);
-                        SpriteBatchXNA.DrawLineWithGraphic(new Vector2((float)(destinationRectangle.X - unit), (float)destinationRectangle.Y), new Vector2((float)(destinationRectangle.Right + unit), (float)destinationRectangle.Y), new Color(1f, 1f, 1f, 1f), 2, this.softLine);
+                        SpriteBatchXNA.DrawLineWithGraphic(new Vector2(destinationRectangle.X - unit, destinationRectangle.Y), new Vector2(destinationRectangle.Right + unit, destinationRectangle.Y), new Color(1f, 1f, 1f, 1f), 2, this.softLine);
+                        SpriteBatchXNA.DrawLineWithGraphic(new Vector2(destinationRectangle.X - unit, destinationRectangle.Y), new Vector2(destinationRectangle.Right + unit, destinationRectangle.Y), new Color(1f, 1f, 1f, 1f), 2, this.softLine);
                         Shared.DrawTextInBox(11f, true, string.Concat((int)Math.Round((double)(explored * 100f))) + "%", this.planetImages[i].bounds, Color.White, Shared.CentreAxis.bothAxes, true);
                     }
                     else if (explored == 0f)
@@ -1305,22 +1305,22 @@ namespace Predestination
                     // and bottom. Each is drawn only when its icon is not greyed.
                     if (!this.planetShipsInSystem[i].grayedOut)
                     {
-                        int width2 = (int)((float)this.planetShipsInSystem[i].whiteImage.Width * 0.5f * Shared.uiScale);
-                        int height3 = (int)((float)this.planetShipsInSystem[i].whiteImage.Height * 0.5f * Shared.uiScale);
+                        int width2 = (int)(this.planetShipsInSystem[i].whiteImage.Width * 0.5f * Shared.uiScale);
+                        int height3 = (int)(this.planetShipsInSystem[i].whiteImage.Height * 0.5f * Shared.uiScale);
                         this.planetShipsInSystem[i].bounds = new Rectangle(this.planetImages[i].bounds.Right, this.planetImages[i].bounds.Top + height3 / 4, width2, height3);
                         this.planetShipsInSystem[i].Draw(alphap, 0);
                     }
                     if (!this.planetSurveyShipInOrbit[i].grayedOut)
                     {
-                        int width3 = (int)((float)this.planetSurveyShipInOrbit[i].whiteImage.Width * 0.5f * Shared.uiScale);
-                        int height4 = (int)((float)this.planetSurveyShipInOrbit[i].whiteImage.Height * 0.5f * Shared.uiScale);
+                        int width3 = (int)(this.planetSurveyShipInOrbit[i].whiteImage.Width * 0.5f * Shared.uiScale);
+                        int height4 = (int)(this.planetSurveyShipInOrbit[i].whiteImage.Height * 0.5f * Shared.uiScale);
                         this.planetSurveyShipInOrbit[i].bounds = new Rectangle(this.planetImages[i].bounds.Right, this.planetImages[i].bounds.Center.Y, width3, height4);
                         this.planetSurveyShipInOrbit[i].Draw(alphap, 0);
                     }
                     if (!this.planetClaimIcon[i].grayedOut)
                     {
-                        int width4 = (int)((float)this.planetClaimIcon[i].whiteImage.Width * 0.5f * Shared.uiScale);
-                        int height5 = (int)((float)this.planetClaimIcon[i].whiteImage.Height * 0.5f * Shared.uiScale);
+                        int width4 = (int)(this.planetClaimIcon[i].whiteImage.Width * 0.5f * Shared.uiScale);
+                        int height5 = (int)(this.planetClaimIcon[i].whiteImage.Height * 0.5f * Shared.uiScale);
                         this.planetClaimIcon[i].bounds = new Rectangle(this.planetImages[i].bounds.Right, this.planetImages[i].bounds.Bottom - height5 - height5 / 4, width4, height5);
                         this.planetClaimIcon[i].Draw(alphap, 0);
                     }
@@ -1334,9 +1334,9 @@ namespace Predestination
                         // The owner hex keeps its texture aspect ratio at twice the deposit icon
                         // size. It is tinted halfway toward the race colour only while the cursor
                         // is over it.
-                        float hexAspect = (float)Race.raceImages[Level.races[this.planets[i].owner].name].diplomacyHex.Width / (float)Race.raceImages[Level.races[this.planets[i].owner].name].diplomacyHex.Height;
+                        float hexAspect = Race.raceImages[Level.races[this.planets[i].owner].name].diplomacyHex.Width / (float)Race.raceImages[Level.races[this.planets[i].owner].name].diplomacyHex.Height;
                         int hexHeight = iconSize * 2;
-                        int width5 = (int)((float)hexHeight * hexAspect);
+                        int width5 = (int)(hexHeight * hexAspect);
                         Color color3 = new Color((Level.races[this.planets[i].owner].colour.ToVector4() * 0.5f + new Vector4(0.5f, 0.5f, 0.5f, 0.5f)) * new Vector4(1f, 1f, 1f, alphap));
                         Rectangle rectangle = new Rectangle(bounds2.Center.X - width5 / 2, bounds2.Center.Y - hexHeight / 2, width5, hexHeight);
                         if (!rectangle.Contains(MouseHandler.x, MouseHandler.y))
