@@ -1164,12 +1164,12 @@ namespace Predestination
                 base.Draw(white, uiColour);
                 return;
             }
-            Color white2 = new Color(white.ToVector4() * new Vector4(1f, 1f, 1f, alphap));
-            Color uiColour2 = new Color(uiColour.ToVector4() * new Vector4(1f, 1f, 1f, alphap));
-            Color white3 = new Color(0.7f, 0.7f, 0.7f, 0.7f * alphap);
+            Color fadedWhite = new Color(white.ToVector4() * new Vector4(1f, 1f, 1f, alphap));
+            Color fadedUiColour = new Color(uiColour.ToVector4() * new Vector4(1f, 1f, 1f, alphap));
+            Color dimWhite = new Color(0.7f, 0.7f, 0.7f, 0.7f * alphap);
             // The UI colour is replaced by the alpha-scaled white, so the panel is drawn untinted.
-            uiColour2 = white2;
-            base.Draw(white2, uiColour2);
+            fadedUiColour = fadedWhite;
+            base.Draw(fadedWhite, fadedUiColour);
             // unit is the base layout unit, 10 scaled pixels. Most row sizes are multiples of it.
             int unit = (int)(10f * Shared.uiScale);
             // The mask bounds are recomputed every frame so the list follows the colonies menu as
@@ -1183,22 +1183,22 @@ namespace Predestination
             this.technologyTab.Move(this.modulePanelMask.bounds.Left + this.technologyTab.bounds.Width * 5, this.modulePanelMask.bounds.Y - this.technologyTab.bounds.Height);
             this.specialTab.Move(this.modulePanelMask.bounds.Left + this.specialTab.bounds.Width * 6, this.modulePanelMask.bounds.Y - this.specialTab.bounds.Height);
             this.dispatchTab.Move(this.modulePanelMask.bounds.Left + this.dispatchTab.bounds.Width * 7, this.modulePanelMask.bounds.Y - this.dispatchTab.bounds.Height);
-            this.dispatchTab.AddText(11f, true, "Dispatch", white2, white2, true);
-            this.mineralsTab.AddText(11f, true, "Minerals", white2, white2, true);
-            this.nameTab.AddText(11f, true, "Name", white2, white2, true);
-            this.organicsTab.AddText(11f, true, "Organics", white2, white2, true);
-            this.ownerTab.AddText(11f, true, "Owner", white2, white2, true);
-            this.sizeTab.AddText(11f, true, "Size", white2, white2, true);
-            this.specialTab.AddText(11f, true, "Special", white2, white2, true);
-            this.technologyTab.AddText(11f, true, "Technology", white2, white2, true);
-            this.dispatchTab.Draw(white2, white2, 0);
-            this.mineralsTab.Draw(white2, white2, 0);
-            this.nameTab.Draw(white2, white2, 0);
-            this.organicsTab.Draw(white2, white2, 0);
-            this.ownerTab.Draw(white2, white2, 0);
-            this.sizeTab.Draw(white2, white2, 0);
-            this.specialTab.Draw(white2, white2, 0);
-            this.technologyTab.Draw(white2, white2, 0);
+            this.dispatchTab.AddText(11f, true, "Dispatch", fadedWhite, fadedWhite, true);
+            this.mineralsTab.AddText(11f, true, "Minerals", fadedWhite, fadedWhite, true);
+            this.nameTab.AddText(11f, true, "Name", fadedWhite, fadedWhite, true);
+            this.organicsTab.AddText(11f, true, "Organics", fadedWhite, fadedWhite, true);
+            this.ownerTab.AddText(11f, true, "Owner", fadedWhite, fadedWhite, true);
+            this.sizeTab.AddText(11f, true, "Size", fadedWhite, fadedWhite, true);
+            this.specialTab.AddText(11f, true, "Special", fadedWhite, fadedWhite, true);
+            this.technologyTab.AddText(11f, true, "Technology", fadedWhite, fadedWhite, true);
+            this.dispatchTab.Draw(fadedWhite, fadedWhite, 0);
+            this.mineralsTab.Draw(fadedWhite, fadedWhite, 0);
+            this.nameTab.Draw(fadedWhite, fadedWhite, 0);
+            this.organicsTab.Draw(fadedWhite, fadedWhite, 0);
+            this.ownerTab.Draw(fadedWhite, fadedWhite, 0);
+            this.sizeTab.Draw(fadedWhite, fadedWhite, 0);
+            this.specialTab.Draw(fadedWhite, fadedWhite, 0);
+            this.technologyTab.Draw(fadedWhite, fadedWhite, 0);
             SpriteBatchXNA.End();
             // Clears the stencil so only the mask drawn next limits the rows.
             Shared.Device.Clear(ClearOptions.Stencil, Color.Black, 0f, 0);
@@ -1207,30 +1207,30 @@ namespace Predestination
             // Shorter ones use the mask element's own image.
             if (this.modulePanelMask.bounds.Height < GameOptions.screenHeight * 0.6f)
             {
-                SpriteBatchXNA.Draw(this.modulePanelMask.whiteImage, this.modulePanelMask.bounds, white2);
+                SpriteBatchXNA.Draw(this.modulePanelMask.whiteImage, this.modulePanelMask.bounds, fadedWhite);
             }
             else
             {
-                SpriteBatchXNA.Draw(this.squareBackground, this.modulePanelMask.bounds, white2);
+                SpriteBatchXNA.Draw(this.squareBackground, this.modulePanelMask.bounds, fadedWhite);
             }
             SpriteBatchXNA.End();
             SpriteBatchXNA.Begin(GraphicsStates.State.StencilUseAlphaBlend, SpriteSortMode.Immediate);
             if (this.modulePanelMask.bounds.Height < GameOptions.screenHeight * 0.6f)
             {
-                this.modulePanelMask.Draw(white2, uiColour2, 0);
+                this.modulePanelMask.Draw(fadedWhite, fadedUiColour, 0);
             }
             else
             {
-                SpriteBatchXNA.Draw(this.squareBackground, this.modulePanelMask.bounds, white2);
+                SpriteBatchXNA.Draw(this.squareBackground, this.modulePanelMask.bounds, fadedWhite);
             }
-            this.dispatchTab.Draw(white2, white2, 0);
-            this.mineralsTab.Draw(white2, white2, 0);
-            this.nameTab.Draw(white2, white2, 0);
-            this.organicsTab.Draw(white2, white2, 0);
-            this.ownerTab.Draw(white2, white2, 0);
-            this.sizeTab.Draw(white2, white2, 0);
-            this.specialTab.Draw(white2, white2, 0);
-            this.technologyTab.Draw(white2, white2, 0);
+            this.dispatchTab.Draw(fadedWhite, fadedWhite, 0);
+            this.mineralsTab.Draw(fadedWhite, fadedWhite, 0);
+            this.nameTab.Draw(fadedWhite, fadedWhite, 0);
+            this.organicsTab.Draw(fadedWhite, fadedWhite, 0);
+            this.ownerTab.Draw(fadedWhite, fadedWhite, 0);
+            this.sizeTab.Draw(fadedWhite, fadedWhite, 0);
+            this.specialTab.Draw(fadedWhite, fadedWhite, 0);
+            this.technologyTab.Draw(fadedWhite, fadedWhite, 0);
             int iconSize = (int)(Shared.uiScale * 38f);
             // The list is built lazily on the first draw when no refresh has been called.
             if (this.planets == null)
@@ -1252,10 +1252,10 @@ namespace Predestination
                     this.planetImages[i].grayedOut = false;
                     this.planetImages[i].bounds = new Rectangle(x + unit - unit / 2, rowY - unit / 2, unit * 10 + unit / 1, unit * 10 + unit / 1);
                     Rectangle bounds = this.planetImages[i].bounds;
-                    Color color2 = new Color(new Vector4(SunRenderer.GetPlanetColour(this.planets[i].parentStar, this.planets[i].planetNumber), 1f * alphap));
+                    Color planetColour = new Color(new Vector4(SunRenderer.GetPlanetColour(this.planets[i].parentStar, this.planets[i].planetNumber), 1f * alphap));
                     if (this.planets[i].owner >= 0)
                     {
-                        color2 = new Color(new Vector4(SunRenderer.GetPlanetColour(this.planets[i].parentStar, this.planets[i].planetNumber), (0.25f + 0.5f * Shared.pulse) * alphap));
+                        planetColour = new Color(new Vector4(SunRenderer.GetPlanetColour(this.planets[i].parentStar, this.planets[i].planetNumber), (0.25f + 0.5f * Shared.pulse) * alphap));
                     }
                     int haloSize = unit;
                     // The halo grows from one unit to two only when hovering a planet that can be
@@ -1269,13 +1269,13 @@ namespace Predestination
                     // planet colour and pulses for owned planets. The inner black one is half the
                     // size.
                     bounds = new Rectangle(x + unit - haloSize / 2, rowY - haloSize / 2, unit * 10 + haloSize, unit * 10 + haloSize);
-                    SpriteBatchXNA.Draw(this.planetIconFuzzy, bounds, color2);
-                    color2 = new Color(0f, 0f, 0f, alphap);
+                    SpriteBatchXNA.Draw(this.planetIconFuzzy, bounds, planetColour);
+                    planetColour = new Color(0f, 0f, 0f, alphap);
                     bounds = new Rectangle(x + unit - haloSize / 4, rowY - haloSize / 4, unit * 10 + haloSize / 2, unit * 10 + haloSize / 2);
-                    SpriteBatchXNA.Draw(this.planetIconFuzzy, bounds, color2);
-                    color2 = new Color(0.3f, 0.3f, 0.3f, alphap);
+                    SpriteBatchXNA.Draw(this.planetIconFuzzy, bounds, planetColour);
+                    planetColour = new Color(0.3f, 0.3f, 0.3f, alphap);
                     this.planetImages[i].bounds = new Rectangle(x + unit, rowY, unit * 10, unit * 10);
-                    this.planetImages[i].Draw(color2, color2, 0);
+                    this.planetImages[i].Draw(planetColour, planetColour, 0);
                     // The scan fill is drawn from the bottom up. At 0.4 on a 100-pixel image the
                     // bottom 40 pixels are shown, offset 60 from the top. The source rectangle
                     // uses the same proportion so the texture is cropped, not squashed.
@@ -1286,7 +1286,7 @@ namespace Predestination
                     int height2 = (int)(explored * this.planetImages[i].whiteImage.Height);
                     int y2 = (int)((1f - explored) * this.planetImages[i].whiteImage.Height);
                     Rectangle value = new Rectangle(0, y2, this.planetImages[i].whiteImage.Width, height2);
-                    SpriteBatchXNA.Draw(this.planetImages[i].whiteImage, destinationRectangle, new Rectangle?(value), white2);
+                    SpriteBatchXNA.Draw(this.planetImages[i].whiteImage, destinationRectangle, new Rectangle?(value), fadedWhite);
                     // While a scan is partly done, a scan line and the rounded percentage are
                     // shown, for example 0.456 shows as 46%. At exactly 0 a question mark is
                     // shown, and a finished scan shows neither.
@@ -1300,7 +1300,7 @@ namespace Predestination
                     {
                         Shared.DrawTextInBox(24f, true, "?", this.planetImages[i].bounds, new Color(1f, 1f, 1f, alphap), Shared.CentreAxis.bothAxes, true);
                     }
-                    Shared.DrawTextInBox(10f, true, this.planets[i].name, new Rectangle(this.planetImages[i].bounds.X, this.planetImages[i].bounds.Center.Y + unit, this.planetImages[i].bounds.Width, this.planetImages[i].bounds.Height / 2), white2, Shared.CentreAxis.bothAxes, true);
+                    Shared.DrawTextInBox(10f, true, this.planets[i].name, new Rectangle(this.planetImages[i].bounds.X, this.planetImages[i].bounds.Center.Y + unit, this.planetImages[i].bounds.Width, this.planetImages[i].bounds.Height / 2), fadedWhite, Shared.CentreAxis.bothAxes, true);
                     // The three small status icons sit on the image's right edge at top, middle
                     // and bottom. Each is drawn only when its icon is not greyed.
                     if (!this.planetShipsInSystem[i].grayedOut)
@@ -1324,10 +1324,10 @@ namespace Predestination
                         this.planetClaimIcon[i].bounds = new Rectangle(this.planetImages[i].bounds.Right, this.planetImages[i].bounds.Bottom - height5 - height5 / 4, width4, height5);
                         this.planetClaimIcon[i].Draw(alphap, 0);
                     }
-                    Rectangle bounds2 = new Rectangle(this.ownerTab.bounds.X, rowY, this.ownerTab.bounds.Width, this.planetImages[i].bounds.Height);
+                    Rectangle ownerCell = new Rectangle(this.ownerTab.bounds.X, rowY, this.ownerTab.bounds.Width, this.planetImages[i].bounds.Height);
                     if (this.planets[i].owner < 0)
                     {
-                        Shared.DrawTextInBox(14f, true, "NONE", bounds2, white3, Shared.CentreAxis.bothAxes, true);
+                        Shared.DrawTextInBox(14f, true, "NONE", ownerCell, dimWhite, Shared.CentreAxis.bothAxes, true);
                     }
                     else
                     {
@@ -1336,14 +1336,14 @@ namespace Predestination
                         // is over it.
                         float hexAspect = Race.raceImages[Level.races[this.planets[i].owner].name].diplomacyHex.Width / (float)Race.raceImages[Level.races[this.planets[i].owner].name].diplomacyHex.Height;
                         int hexHeight = iconSize * 2;
-                        int width5 = (int)(hexHeight * hexAspect);
-                        Color color3 = new Color((Level.races[this.planets[i].owner].colour.ToVector4() * 0.5f + new Vector4(0.5f, 0.5f, 0.5f, 0.5f)) * new Vector4(1f, 1f, 1f, alphap));
-                        Rectangle rectangle = new Rectangle(bounds2.Center.X - width5 / 2, bounds2.Center.Y - hexHeight / 2, width5, hexHeight);
-                        if (!rectangle.Contains(MouseHandler.x, MouseHandler.y))
+                        int hexWidth = (int)(hexHeight * hexAspect);
+                        Color ownerColour = new Color((Level.races[this.planets[i].owner].colour.ToVector4() * 0.5f + new Vector4(0.5f, 0.5f, 0.5f, 0.5f)) * new Vector4(1f, 1f, 1f, alphap));
+                        Rectangle ownerHex = new Rectangle(ownerCell.Center.X - hexWidth / 2, ownerCell.Center.Y - hexHeight / 2, hexWidth, hexHeight);
+                        if (!ownerHex.Contains(MouseHandler.x, MouseHandler.y))
                         {
-                            color3 = white2;
+                            ownerColour = fadedWhite;
                         }
-                        SpriteBatchXNA.Draw(Race.raceImages[Level.races[this.planets[i].owner].name].diplomacyHex, rectangle, color3);
+                        SpriteBatchXNA.Draw(Race.raceImages[Level.races[this.planets[i].owner].name].diplomacyHex, ownerHex, ownerColour);
                     }
                     // Size classes outside 1 to 7 show "Broken".
                     string text = "Broken";
@@ -1375,135 +1375,135 @@ namespace Predestination
                     {
                         text = "Stupid";
                     }
-                    Shared.DrawTextInBox(14f, true, text ?? "", new Rectangle(this.sizeTab.bounds.X, rowY, this.sizeTab.bounds.Width, this.planetImages[i].bounds.Height), white2, Shared.CentreAxis.bothAxes, true);
+                    Shared.DrawTextInBox(14f, true, text ?? "", new Rectangle(this.sizeTab.bounds.X, rowY, this.sizeTab.bounds.Width, this.planetImages[i].bounds.Height), fadedWhite, Shared.CentreAxis.bothAxes, true);
                     for (int j = 0; j < this.planetOre[i].Count; j++)
                     {
                         // Six slots laid out three across and two down, each iconSize square with a
                         // quarter-unit gap. Slot j sits in column j % 3 and row j / 3.
-                        Rectangle rectangle2 = new Rectangle(this.mineralsTab.bounds.X + unit / 2 + j % 3 * (iconSize + unit / 4), rowY + unit + j / 3 * (iconSize + unit / 4), iconSize, iconSize);
+                        Rectangle slotBounds = new Rectangle(this.mineralsTab.bounds.X + unit / 2 + j % 3 * (iconSize + unit / 4), rowY + unit + j / 3 * (iconSize + unit / 4), iconSize, iconSize);
                         if (this.planetOre[i][j] == null)
                         {
-                            this.tinyButton.bounds = rectangle2;
+                            this.tinyButton.bounds = slotBounds;
                             this.tinyButton.grayedOut = true;
-                            this.tinyButton.Draw(white2, white2, 0);
+                            this.tinyButton.Draw(fadedWhite, fadedWhite, 0);
                         }
                         else
                         {
-                            this.tinyButton.bounds = rectangle2;
+                            this.tinyButton.bounds = slotBounds;
                             this.tinyButton.grayedOut = false;
-                            this.tinyButton.Draw(white2, white2, 0);
-                            this.planetOre[i][j].bounds = rectangle2;
-                            this.planetOre[i][j].Draw(white2, white2, 0);
+                            this.tinyButton.Draw(fadedWhite, fadedWhite, 0);
+                            this.planetOre[i][j].bounds = slotBounds;
+                            this.planetOre[i][j].Draw(fadedWhite, fadedWhite, 0);
                         }
                     }
                     for (int k = 0; k < this.planetFood[i].Count; k++)
                     {
-                        Rectangle rectangle3 = new Rectangle(this.organicsTab.bounds.X + unit / 2 + k % 3 * (iconSize + unit / 4), rowY + unit + k / 3 * (iconSize + unit / 4), iconSize, iconSize);
+                        Rectangle slotBounds = new Rectangle(this.organicsTab.bounds.X + unit / 2 + k % 3 * (iconSize + unit / 4), rowY + unit + k / 3 * (iconSize + unit / 4), iconSize, iconSize);
                         if (this.planetFood[i][k] == null)
                         {
-                            this.tinyButton.bounds = rectangle3;
+                            this.tinyButton.bounds = slotBounds;
                             this.tinyButton.grayedOut = true;
-                            this.tinyButton.Draw(white2, white2, 0);
+                            this.tinyButton.Draw(fadedWhite, fadedWhite, 0);
                         }
                         else
                         {
-                            this.tinyButton.bounds = rectangle3;
+                            this.tinyButton.bounds = slotBounds;
                             this.tinyButton.grayedOut = false;
-                            this.tinyButton.Draw(white2, white2, 0);
-                            this.planetFood[i][k].bounds = rectangle3;
-                            this.planetFood[i][k].Draw(white2, white2, 0);
+                            this.tinyButton.Draw(fadedWhite, fadedWhite, 0);
+                            this.planetFood[i][k].bounds = slotBounds;
+                            this.planetFood[i][k].Draw(fadedWhite, fadedWhite, 0);
                         }
                     }
                     for (int l = 0; l < this.planetRuins[i].Count; l++)
                     {
-                        Rectangle rectangle4 = new Rectangle(this.technologyTab.bounds.X + unit / 2 + l % 3 * (iconSize + unit / 4), rowY + unit + l / 3 * (iconSize + unit / 4), iconSize, iconSize);
+                        Rectangle slotBounds = new Rectangle(this.technologyTab.bounds.X + unit / 2 + l % 3 * (iconSize + unit / 4), rowY + unit + l / 3 * (iconSize + unit / 4), iconSize, iconSize);
                         if (this.planetRuins[i][l] == null)
                         {
-                            this.tinyButton.bounds = rectangle4;
+                            this.tinyButton.bounds = slotBounds;
                             this.tinyButton.grayedOut = true;
-                            this.tinyButton.Draw(white2, white2, 0);
+                            this.tinyButton.Draw(fadedWhite, fadedWhite, 0);
                         }
                         else
                         {
-                            this.tinyButton.bounds = rectangle4;
+                            this.tinyButton.bounds = slotBounds;
                             this.tinyButton.grayedOut = false;
-                            this.tinyButton.Draw(white2, white2, 0);
-                            this.planetRuins[i][l].bounds = rectangle4;
-                            this.planetRuins[i][l].Draw(white2, white2, 0);
+                            this.tinyButton.Draw(fadedWhite, fadedWhite, 0);
+                            this.planetRuins[i][l].bounds = slotBounds;
+                            this.planetRuins[i][l].Draw(fadedWhite, fadedWhite, 0);
                         }
                     }
-                    Rectangle bounds3 = new Rectangle(this.specialTab.bounds.X, rowY, this.specialTab.bounds.Width, this.planetImages[i].bounds.Height);
+                    Rectangle specialCell = new Rectangle(this.specialTab.bounds.X, rowY, this.specialTab.bounds.Width, this.planetImages[i].bounds.Height);
                     if (this.planetSpecial[i] != null)
                     {
                         int specialSize = iconSize * 2;
-                        this.planetSpecial[i].bounds = new Rectangle(bounds3.Center.X - specialSize / 2, bounds3.Center.Y - specialSize / 2, specialSize, specialSize);
-                        this.planetSpecial[i].Draw(white2, white2, 0);
+                        this.planetSpecial[i].bounds = new Rectangle(specialCell.Center.X - specialSize / 2, specialCell.Center.Y - specialSize / 2, specialSize, specialSize);
+                        this.planetSpecial[i].Draw(fadedWhite, fadedWhite, 0);
                     }
                     else if (this.planets[i].owner < 0)
                     {
-                        Shared.DrawTextInBox(14f, true, "NONE", bounds3, white3, Shared.CentreAxis.bothAxes, true);
+                        Shared.DrawTextInBox(14f, true, "NONE", specialCell, dimWhite, Shared.CentreAxis.bothAxes, true);
                     }
-                    Rectangle bounds4 = new Rectangle(this.dispatchTab.bounds.X, rowY, this.dispatchTab.bounds.Width, this.planetImages[i].bounds.Height);
+                    Rectangle dispatchCell = new Rectangle(this.dispatchTab.bounds.X, rowY, this.dispatchTab.bounds.Width, this.planetImages[i].bounds.Height);
                     // Survey and spy sit side by side around the column centre, and the colony
                     // button is centred above them. Positions come from each button's current
                     // bounds, so their sizes are kept.
-                    this.planetSpy[i].bounds = new Rectangle(bounds4.Center.X, bounds4.Center.Y - this.planetSpy[i].bounds.Height / 4, this.planetSpy[i].bounds.Width, this.planetSpy[i].bounds.Height);
-                    this.planetSurvey[i].bounds = new Rectangle(bounds4.Center.X - this.planetSurvey[i].bounds.Width, bounds4.Center.Y - this.planetSurvey[i].bounds.Height / 4, this.planetSurvey[i].bounds.Width, this.planetSurvey[i].bounds.Height);
-                    this.planetColony[i].bounds = new Rectangle(bounds4.Center.X - this.planetColony[i].bounds.Width / 2, bounds4.Center.Y - this.planetColony[i].bounds.Height, this.planetColony[i].bounds.Width, this.planetColony[i].bounds.Height);
-                    this.planetSpy[i].Draw(white2, white2, 0);
-                    this.planetSurvey[i].Draw(white2, white2, 0);
-                    this.planetColony[i].Draw(white2, white2, 0);
+                    this.planetSpy[i].bounds = new Rectangle(dispatchCell.Center.X, dispatchCell.Center.Y - this.planetSpy[i].bounds.Height / 4, this.planetSpy[i].bounds.Width, this.planetSpy[i].bounds.Height);
+                    this.planetSurvey[i].bounds = new Rectangle(dispatchCell.Center.X - this.planetSurvey[i].bounds.Width, dispatchCell.Center.Y - this.planetSurvey[i].bounds.Height / 4, this.planetSurvey[i].bounds.Width, this.planetSurvey[i].bounds.Height);
+                    this.planetColony[i].bounds = new Rectangle(dispatchCell.Center.X - this.planetColony[i].bounds.Width / 2, dispatchCell.Center.Y - this.planetColony[i].bounds.Height, this.planetColony[i].bounds.Width, this.planetColony[i].bounds.Height);
+                    this.planetSpy[i].Draw(fadedWhite, fadedWhite, 0);
+                    this.planetSurvey[i].Draw(fadedWhite, fadedWhite, 0);
+                    this.planetColony[i].Draw(fadedWhite, fadedWhite, 0);
                     // Each row is 120 scaled pixels tall.
                     rowY += (int)(Shared.uiScale * 120f);
                 }
                 SpriteBatchXNA.End();
                 SpriteBatchXNA.Begin(GraphicsStates.State.DrawAdditive, SpriteSortMode.Immediate);
-                Color white4 = new Color(Shared.blue.ToVector4() * new Vector4(1f, 1f, 1f, alphap));
+                Color tabHighlight = new Color(Shared.blue.ToVector4() * new Vector4(1f, 1f, 1f, alphap));
                 // Only the active sort tab gets the additive blue highlight.
                 if (this.order == Predestination.PlanetExploreWindow.PlanetExploreOrdering.Dispatch)
                 {
-                    this.dispatchTab.Draw(white4, white4, 0);
+                    this.dispatchTab.Draw(tabHighlight, tabHighlight, 0);
                 }
                 if (this.order == Predestination.PlanetExploreWindow.PlanetExploreOrdering.Minerals)
                 {
-                    this.mineralsTab.Draw(white4, white4, 0);
+                    this.mineralsTab.Draw(tabHighlight, tabHighlight, 0);
                 }
                 if (this.order == Predestination.PlanetExploreWindow.PlanetExploreOrdering.Name)
                 {
-                    this.nameTab.Draw(white4, white4, 0);
+                    this.nameTab.Draw(tabHighlight, tabHighlight, 0);
                 }
                 if (this.order == Predestination.PlanetExploreWindow.PlanetExploreOrdering.Organics)
                 {
-                    this.organicsTab.Draw(white4, white4, 0);
+                    this.organicsTab.Draw(tabHighlight, tabHighlight, 0);
                 }
                 if (this.order == Predestination.PlanetExploreWindow.PlanetExploreOrdering.Owner)
                 {
-                    this.ownerTab.Draw(white4, white4, 0);
+                    this.ownerTab.Draw(tabHighlight, tabHighlight, 0);
                 }
                 if (this.order == Predestination.PlanetExploreWindow.PlanetExploreOrdering.Size)
                 {
-                    this.sizeTab.Draw(white4, white4, 0);
+                    this.sizeTab.Draw(tabHighlight, tabHighlight, 0);
                 }
                 if (this.order == Predestination.PlanetExploreWindow.PlanetExploreOrdering.Special)
                 {
-                    this.specialTab.Draw(white4, white4, 0);
+                    this.specialTab.Draw(tabHighlight, tabHighlight, 0);
                 }
                 if (this.order == Predestination.PlanetExploreWindow.PlanetExploreOrdering.Technology)
                 {
-                    this.technologyTab.Draw(white4, white4, 0);
+                    this.technologyTab.Draw(tabHighlight, tabHighlight, 0);
                 }
                 SpriteBatchXNA.End();
                 SpriteBatchXNA.Begin(GraphicsStates.State.DrawAlphaBlend, SpriteSortMode.Immediate);
                 this.scrollbar.Draw(white);
                 // Tabs are redrawn last so they sit over the scrollbar and the highlight.
-                this.dispatchTab.Draw(white2, white2, 0);
-                this.mineralsTab.Draw(white2, white2, 0);
-                this.nameTab.Draw(white2, white2, 0);
-                this.organicsTab.Draw(white2, white2, 0);
-                this.ownerTab.Draw(white2, white2, 0);
-                this.sizeTab.Draw(white2, white2, 0);
-                this.specialTab.Draw(white2, white2, 0);
-                this.technologyTab.Draw(white2, white2, 0);
+                this.dispatchTab.Draw(fadedWhite, fadedWhite, 0);
+                this.mineralsTab.Draw(fadedWhite, fadedWhite, 0);
+                this.nameTab.Draw(fadedWhite, fadedWhite, 0);
+                this.organicsTab.Draw(fadedWhite, fadedWhite, 0);
+                this.ownerTab.Draw(fadedWhite, fadedWhite, 0);
+                this.sizeTab.Draw(fadedWhite, fadedWhite, 0);
+                this.specialTab.Draw(fadedWhite, fadedWhite, 0);
+                this.technologyTab.Draw(fadedWhite, fadedWhite, 0);
             }
         }
 
