@@ -143,35 +143,35 @@ namespace Predestination
             MainUI.moneyIcon = new ColouredUIElement("\\Money Hex Icon", 0, 0);
             // All menu buttons share the Menu button's size. They are laid out left to right at
             // multiples of buttonStep, starting at x 0.
-            Microsoft.Xna.Framework.Rectangle value = new Microsoft.Xna.Framework.Rectangle(0, 0, (int)(MainUI.menuMenu.button.whiteImage.Width * Predestination.Shared.uiScale), (int)(MainUI.menuMenu.button.whiteImage.Height * Predestination.Shared.uiScale));
-            Microsoft.Xna.Framework.Rectangle bounds = new Microsoft.Xna.Framework.Rectangle(value.X, value.Y, value.Width, value.Height);
-            bounds.Offset(buttonStep, 0);
-            Microsoft.Xna.Framework.Rectangle bounds2 = new Microsoft.Xna.Framework.Rectangle(value.X, value.Y, value.Width, value.Height);
-            bounds2.Offset(buttonStep * 2, 0);
-            Microsoft.Xna.Framework.Rectangle bounds3 = new Microsoft.Xna.Framework.Rectangle(value.X, value.Y, value.Width, value.Height);
-            bounds3.Offset(buttonStep * 3, 0);
-            Microsoft.Xna.Framework.Rectangle bounds4 = new Microsoft.Xna.Framework.Rectangle(value.X, value.Y, value.Width, value.Height);
-            bounds4.Offset(buttonStep * 4, 0);
-            Microsoft.Xna.Framework.Rectangle value2 = new Microsoft.Xna.Framework.Rectangle(value.X, value.Y, (int)(MainUI.lineEdge.whiteImage.Width * Predestination.Shared.uiScale), (int)(MainUI.lineEdge.whiteImage.Height * Predestination.Shared.uiScale));
-            value2.Offset(buttonStep * 4, 0);
+            Microsoft.Xna.Framework.Rectangle menuButtonBounds = new Microsoft.Xna.Framework.Rectangle(0, 0, (int)(MainUI.menuMenu.button.whiteImage.Width * Predestination.Shared.uiScale), (int)(MainUI.menuMenu.button.whiteImage.Height * Predestination.Shared.uiScale));
+            Microsoft.Xna.Framework.Rectangle slot1Bounds = new Microsoft.Xna.Framework.Rectangle(menuButtonBounds.X, menuButtonBounds.Y, menuButtonBounds.Width, menuButtonBounds.Height);
+            slot1Bounds.Offset(buttonStep, 0);
+            Microsoft.Xna.Framework.Rectangle slot2Bounds = new Microsoft.Xna.Framework.Rectangle(menuButtonBounds.X, menuButtonBounds.Y, menuButtonBounds.Width, menuButtonBounds.Height);
+            slot2Bounds.Offset(buttonStep * 2, 0);
+            Microsoft.Xna.Framework.Rectangle slot3Bounds = new Microsoft.Xna.Framework.Rectangle(menuButtonBounds.X, menuButtonBounds.Y, menuButtonBounds.Width, menuButtonBounds.Height);
+            slot3Bounds.Offset(buttonStep * 3, 0);
+            Microsoft.Xna.Framework.Rectangle slot4Bounds = new Microsoft.Xna.Framework.Rectangle(menuButtonBounds.X, menuButtonBounds.Y, menuButtonBounds.Width, menuButtonBounds.Height);
+            slot4Bounds.Offset(buttonStep * 4, 0);
+            Microsoft.Xna.Framework.Rectangle lineEdgeBounds = new Microsoft.Xna.Framework.Rectangle(menuButtonBounds.X, menuButtonBounds.Y, (int)(MainUI.lineEdge.whiteImage.Width * Predestination.Shared.uiScale), (int)(MainUI.lineEdge.whiteImage.Height * Predestination.Shared.uiScale));
+            lineEdgeBounds.Offset(buttonStep * 4, 0);
             // The top line runs the full screen width minus two money-icon widths, leaving room on
             // the right for the hex resource icons.
-            Microsoft.Xna.Framework.Rectangle value3 = new Microsoft.Xna.Framework.Rectangle(0, 0, GameOptions.screenWidth - MainUI.moneyIcon.bounds.Width * 2, (int)(MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
+            Microsoft.Xna.Framework.Rectangle lineBounds = new Microsoft.Xna.Framework.Rectangle(0, 0, GameOptions.screenWidth - MainUI.moneyIcon.bounds.Width * 2, (int)(MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
             // originalBounds is the resting position the dropdown animates back to. bounds is
             // where it is drawn right now. RescaleResolution repeats these assignments, so any
             // change here must be mirrored there.
-            MainUI.menuMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(value.X, value.Y, value.Width, value.Height);
-            MainUI.menuMenu.button.bounds = value;
-            MainUI.coloniesMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(bounds2.X, bounds2.Y, bounds2.Width, bounds2.Height);
-            MainUI.coloniesMenu.button.bounds = bounds3;
-            MainUI.diplomacyMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(bounds3.X, bounds3.Y, bounds3.Width, bounds3.Height);
-            MainUI.diplomacyMenu.button.bounds = bounds2;
-            MainUI.fleetMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(bounds.X, bounds.Y, bounds.Width, bounds.Height);
-            MainUI.fleetMenu.button.bounds = bounds;
-            MainUI.researchMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(bounds4.X, bounds4.Y, bounds4.Width, bounds4.Height);
-            MainUI.researchMenu.button.bounds = bounds4;
+            MainUI.menuMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(menuButtonBounds.X, menuButtonBounds.Y, menuButtonBounds.Width, menuButtonBounds.Height);
+            MainUI.menuMenu.button.bounds = menuButtonBounds;
+            MainUI.coloniesMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(slot2Bounds.X, slot2Bounds.Y, slot2Bounds.Width, slot2Bounds.Height);
+            MainUI.coloniesMenu.button.bounds = slot3Bounds;
+            MainUI.diplomacyMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(slot3Bounds.X, slot3Bounds.Y, slot3Bounds.Width, slot3Bounds.Height);
+            MainUI.diplomacyMenu.button.bounds = slot2Bounds;
+            MainUI.fleetMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(slot1Bounds.X, slot1Bounds.Y, slot1Bounds.Width, slot1Bounds.Height);
+            MainUI.fleetMenu.button.bounds = slot1Bounds;
+            MainUI.researchMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(slot4Bounds.X, slot4Bounds.Y, slot4Bounds.Width, slot4Bounds.Height);
+            MainUI.researchMenu.button.bounds = slot4Bounds;
             MainUI.line.mouseoverOnActivated = true;
-            MainUI.line.bounds = value3;
+            MainUI.line.bounds = lineBounds;
             // Only line is added to uiElements. Draw paints every element in that list under the
             // menus each frame.
             MainUI.uiElements.Add(MainUI.line);
@@ -200,7 +200,7 @@ namespace Predestination
             MainUI.cluster.mouseoverOnActivated = true;
             MainUI.researchIcon = new ColouredUIElement("\\Research Hex Icon", 0, 0, 0, 0);
             MainUI.populationIcon = new ColouredUIElement("\\Population Hex Icon", 0, 0, 0, 0);
-            // moneyIcon was already created earlier only to measure its width for value3. It is
+            // moneyIcon was already created earlier only to measure its width for lineBounds. It is
             // created again here with explicit bounds arguments, and this is the instance that
             // stays in use.
             MainUI.moneyIcon = new ColouredUIElement("\\Money Hex Icon", 0, 0, 0, 0);
@@ -277,47 +277,47 @@ namespace Predestination
             y += (int)(100f * Predestination.Shared.uiScale);
             // A tab-style label button sits above each slider. y advances by the label height,
             // then by the slider height plus 10 scaled px, so label and slider never overlap.
-            ColouredUIElement colouredUIElement = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", margin, y);
-            colouredUIElement.mouseoverOnActivated = true;
-            panel.AddButton(colouredUIElement, "Music Volume", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
+            ColouredUIElement musicLabel = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", margin, y);
+            musicLabel.mouseoverOnActivated = true;
+            panel.AddButton(musicLabel, "Music Volume", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
             panel.buttons[panel.buttons.Count - 1].AddText(12f, true, "Music Volume", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
-            y += colouredUIElement.bounds.Height;
+            y += musicLabel.bounds.Height;
             MainUI.AddOptionSlider(panel, margin, y, "musicVolume", 20, "Music Volume", "Set the volume of the music using this slider.");
             y += panel.sliders[panel.sliders.Count - 1].sliderBackground.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
-            ColouredUIElement colouredUIElement2 = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", margin, y);
-            colouredUIElement2.mouseoverOnActivated = true;
-            panel.AddButton(colouredUIElement2, "Sound Volume", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
+            ColouredUIElement soundLabel = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", margin, y);
+            soundLabel.mouseoverOnActivated = true;
+            panel.AddButton(soundLabel, "Sound Volume", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
             panel.buttons[panel.buttons.Count - 1].AddText(12f, true, "Sound Volume", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
-            y += colouredUIElement2.bounds.Height;
+            y += soundLabel.bounds.Height;
             MainUI.AddOptionSlider(panel, margin, y, "soundVolume", 20, "Sound Volume", "Set the volume of the sound effects using this slider.");
             y += panel.sliders[panel.sliders.Count - 1].sliderBackground.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
-            ColouredUIElement colouredUIElement3 = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", margin, y);
-            colouredUIElement3.mouseoverOnActivated = true;
-            panel.AddButton(colouredUIElement3, "Voiceover Volume", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
+            ColouredUIElement voiceLabel = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", margin, y);
+            voiceLabel.mouseoverOnActivated = true;
+            panel.AddButton(voiceLabel, "Voiceover Volume", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
             panel.buttons[panel.buttons.Count - 1].AddText(12f, true, "Voice Volume", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
-            y += colouredUIElement3.bounds.Height;
+            y += voiceLabel.bounds.Height;
             MainUI.AddOptionSlider(panel, margin, y, "voiceVolume", 20, "Voice Volume", "Set the volume of all voiceovers using this slider.");
             y += panel.sliders[panel.sliders.Count - 1].sliderBackground.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
             y += (int)(100f * Predestination.Shared.uiScale);
             // All four action buttons reuse the Quit image. Their action string, such as "Quick
             // Load" or "Exit to Main Menu", is what MenuAction matches on, so the text here must
             // stay in step with the StartsWith checks there.
-            ColouredUIElement colouredUIElement4 = new ColouredUIElement("\\Menus\\Menu\\Quit", margin, y);
-            panel.AddButton(colouredUIElement4, "Quick Load", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            ColouredUIElement menuButton = new ColouredUIElement("\\Menus\\Menu\\Quit", margin, y);
+            panel.AddButton(menuButton, "Quick Load", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             panel.buttons[panel.buttons.Count - 1].AddText(12f, true, "Quick Load ", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            y += colouredUIElement4.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
-            colouredUIElement4 = new ColouredUIElement("\\Menus\\Menu\\Quit", margin, y);
-            panel.AddButton(colouredUIElement4, "Report Bugs", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            y += menuButton.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
+            menuButton = new ColouredUIElement("\\Menus\\Menu\\Quit", margin, y);
+            panel.AddButton(menuButton, "Report Bugs", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             panel.buttons[panel.buttons.Count - 1].AddText(12f, true, "Report Bugs", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            y += colouredUIElement4.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
-            colouredUIElement4 = new ColouredUIElement("\\Menus\\Menu\\Quit", margin, y);
-            panel.AddButton(colouredUIElement4, "Give Feedback", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            y += menuButton.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
+            menuButton = new ColouredUIElement("\\Menus\\Menu\\Quit", margin, y);
+            panel.AddButton(menuButton, "Give Feedback", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             panel.buttons[panel.buttons.Count - 1].AddText(12f, true, "Give Feedback", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            y += colouredUIElement4.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
-            colouredUIElement4 = new ColouredUIElement("\\Menus\\Menu\\Quit", margin, y);
-            panel.AddButton(colouredUIElement4, "Exit to Main Menu", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            y += menuButton.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
+            menuButton = new ColouredUIElement("\\Menus\\Menu\\Quit", margin, y);
+            panel.AddButton(menuButton, "Exit to Main Menu", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             panel.buttons[panel.buttons.Count - 1].AddText(12f, true, "Exit to Main Menu", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
-            y += colouredUIElement4.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
+            y += menuButton.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
             // Gameplay is tab 0.
             MainUI.menuMenu.AddPanel(panel, 0);
             // Graphics tab. It restarts y from the template checkbox height and reuses the same
@@ -336,25 +336,25 @@ namespace Predestination
             MainUI.AddOptionCheckbox(panel2, margin, y, checkBox, "graphicsBorderlessRESETADAPTOR", "Borderless Window", "Toggle borderless or bordered window.", null, false);
             y += checkBox.checkbox.bounds.Height * 2;
             y += (int)(100f * Predestination.Shared.uiScale);
-            ColouredUIElement colouredUIElement5 = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", margin, y);
-            colouredUIElement5.mouseoverOnActivated = true;
-            panel2.AddButton(colouredUIElement5, "Star Lines", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
+            ColouredUIElement starLinesLabel = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", margin, y);
+            starLinesLabel.mouseoverOnActivated = true;
+            panel2.AddButton(starLinesLabel, "Star Lines", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
             panel2.buttons[panel2.buttons.Count - 1].AddText(12f, true, "Star Lines", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
-            y += colouredUIElement5.bounds.Height;
+            y += starLinesLabel.bounds.Height;
             MainUI.AddOptionSlider(panel2, margin, y, "galaxyScreenStarHeightLineAlpha", 20, "Star Lines", "Change the brightness of lines between stars and the galactic plane.");
             y += panel2.sliders[panel2.sliders.Count - 1].sliderBackground.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
-            ColouredUIElement colouredUIElement6 = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", margin, y);
-            colouredUIElement6.mouseoverOnActivated = true;
-            panel2.AddButton(colouredUIElement6, "Star Name Fade", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
+            ColouredUIElement nameFadeLabel = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", margin, y);
+            nameFadeLabel.mouseoverOnActivated = true;
+            panel2.AddButton(nameFadeLabel, "Star Name Fade", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
             panel2.buttons[panel2.buttons.Count - 1].AddText(12f, true, "Star Name Fade", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
-            y += colouredUIElement6.bounds.Height;
+            y += nameFadeLabel.bounds.Height;
             MainUI.AddOptionSlider(panel2, margin, y, "galaxyScreenStarNameFadeFactor", 20, "Star Name Fade", "Change the distance at which uncolonised star names fade out");
             y += panel2.sliders[panel2.sliders.Count - 1].sliderBackground.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
-            ColouredUIElement colouredUIElement7 = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", margin, y);
-            colouredUIElement7.mouseoverOnActivated = true;
-            panel2.AddButton(colouredUIElement7, "Star Name Size", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
+            ColouredUIElement nameSizeLabel = new ColouredUIElement("", "PlanetScreen\\Planet Global Tab White", "", margin, y);
+            nameSizeLabel.mouseoverOnActivated = true;
+            panel2.AddButton(nameSizeLabel, "Star Name Size", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
             panel2.buttons[panel2.buttons.Count - 1].AddText(12f, true, "Star Name Size", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f));
-            y += colouredUIElement7.bounds.Height;
+            y += nameSizeLabel.bounds.Height;
             MainUI.AddOptionSlider(panel2, margin, y, "galaxyScreenStarNameSizeFactor", 20, "Star Name Size", "Change the size of the star names on the galaxy map");
             y += panel2.sliders[panel2.sliders.Count - 1].sliderBackground.bounds.Height + (int)(10f * Predestination.Shared.uiScale);
             y += (int)(100f * Predestination.Shared.uiScale);
@@ -369,45 +369,45 @@ namespace Predestination
             // top at panel top + 15 + k * 68.
             int topMargin = (int)(Predestination.Shared.uiScale * 15f);
             int slotGap = (int)(Predestination.Shared.uiScale * 8f);
-            ColouredUIElement colouredUIElement8 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin);
-            MainUI.savePanel.AddButton(colouredUIElement8, "Save Game In Slot 1", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            ColouredUIElement saveSlot1 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin);
+            MainUI.savePanel.AddButton(saveSlot1, "Save Game In Slot 1", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             slot++;
             // The heading is the version tag drawn near the bottom-right corner of the slot button
             // just added. SaveUpdate overwrites its text and colour.
             MainUI.savePanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement9 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (colouredUIElement8.bounds.Height + slotGap));
-            MainUI.savePanel.AddButton(colouredUIElement9, "Save Game In Slot 2", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            ColouredUIElement saveSlot2 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (saveSlot1.bounds.Height + slotGap));
+            MainUI.savePanel.AddButton(saveSlot2, "Save Game In Slot 2", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             slot++;
             MainUI.savePanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement10 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (colouredUIElement8.bounds.Height + slotGap));
-            MainUI.savePanel.AddButton(colouredUIElement10, "Save Game In Slot 3", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            ColouredUIElement saveSlot3 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (saveSlot1.bounds.Height + slotGap));
+            MainUI.savePanel.AddButton(saveSlot3, "Save Game In Slot 3", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             slot++;
             MainUI.savePanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement11 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (colouredUIElement8.bounds.Height + slotGap));
-            MainUI.savePanel.AddButton(colouredUIElement11, "Save Game In Slot 4", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            ColouredUIElement saveSlot4 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (saveSlot1.bounds.Height + slotGap));
+            MainUI.savePanel.AddButton(saveSlot4, "Save Game In Slot 4", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             slot++;
             MainUI.savePanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement12 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (colouredUIElement8.bounds.Height + slotGap));
-            MainUI.savePanel.AddButton(colouredUIElement12, "Save Game In Slot 5", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            ColouredUIElement saveSlot5 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (saveSlot1.bounds.Height + slotGap));
+            MainUI.savePanel.AddButton(saveSlot5, "Save Game In Slot 5", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             slot++;
             MainUI.savePanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement13 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (colouredUIElement8.bounds.Height + slotGap));
-            MainUI.savePanel.AddButton(colouredUIElement13, "Save Game In Slot 6", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            ColouredUIElement saveSlot6 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (saveSlot1.bounds.Height + slotGap));
+            MainUI.savePanel.AddButton(saveSlot6, "Save Game In Slot 6", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             slot++;
             MainUI.savePanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement14 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (colouredUIElement8.bounds.Height + slotGap));
-            MainUI.savePanel.AddButton(colouredUIElement14, "Save Game In Slot 7", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            ColouredUIElement saveSlot7 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (saveSlot1.bounds.Height + slotGap));
+            MainUI.savePanel.AddButton(saveSlot7, "Save Game In Slot 7", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             slot++;
             MainUI.savePanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement15 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (colouredUIElement8.bounds.Height + slotGap));
-            MainUI.savePanel.AddButton(colouredUIElement15, "Save Game In Slot 8", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            ColouredUIElement saveSlot8 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin + slot * (saveSlot1.bounds.Height + slotGap));
+            MainUI.savePanel.AddButton(saveSlot8, "Save Game In Slot 8", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             // Slot 8 starts with empty text, unlike the others. SaveUpdate replaces the text of
             // every slot anyway.
             MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].AddText(12f, true, "", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
@@ -415,89 +415,89 @@ namespace Predestination
             MainUI.savePanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
             // The ninth slot is the autosave. It is pushed down by one extra top margin to
             // separate it visually from the manual slots.
-            ColouredUIElement colouredUIElement16 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin * 2 + slot * (colouredUIElement8.bounds.Height + slotGap));
+            ColouredUIElement saveSlot9 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.savePanel.bounds.Left + slotGap, MainUI.savePanel.bounds.Top + topMargin * 2 + slot * (saveSlot1.bounds.Height + slotGap));
             // The action name "Nothing" matches no branch in MenuAction, so clicking the autosave
             // slot on the save tab does nothing. grayedOut also marks it as unavailable.
-            MainUI.savePanel.AddButton(colouredUIElement16, "Nothing", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
-            colouredUIElement16.grayedOut = true;
+            MainUI.savePanel.AddButton(saveSlot9, "Nothing", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            saveSlot9.grayedOut = true;
             MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             slot++;
             // Save Game is tab 2. The heading for slot 9 is added after the panel is attached, but
             // still before the delete buttons, so headings[8] stays slot 9's heading.
             MainUI.menuMenu.AddPanel(MainUI.savePanel, 2);
-            MainUI.tooltips.Register(colouredUIElement16, "Autosave", "The game automatically saves into this slot every 40 turns. You can't manually overwrite this save game file.");
+            MainUI.tooltips.Register(saveSlot9, "Autosave", "The game automatically saves into this slot every 40 turns. You can't manually overwrite this save game file.");
             MainUI.savePanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.savePanel.buttons[MainUI.savePanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
             // Runs after all nine slot buttons exist, so buttons[i] here is always slot i+1. Each
             // delete button is then appended at index 9 + i, so the slot indices do not shift.
             for (int i = 0; i < 9; i++)
             {
-                ColouredUIElement colouredUIElement17 = new ColouredUIElement("\\Tiny Cancel Button", 0, 0);
+                ColouredUIElement deleteButton = new ColouredUIElement("\\Tiny Cancel Button", 0, 0);
                 int x2 = MainUI.savePanel.buttons[i].bounds.X;
                 // Anchors the small delete button to the bottom-left corner of its slot.
-                int y2 = MainUI.savePanel.buttons[i].bounds.Bottom - colouredUIElement17.bounds.Height;
-                colouredUIElement17.bounds = new Microsoft.Xna.Framework.Rectangle(x2, y2, colouredUIElement17.bounds.Width, colouredUIElement17.bounds.Height);
+                int y2 = MainUI.savePanel.buttons[i].bounds.Bottom - deleteButton.bounds.Height;
+                deleteButton.bounds = new Microsoft.Xna.Framework.Rectangle(x2, y2, deleteButton.bounds.Width, deleteButton.bounds.Height);
                 // originalBounds and finalBounds are set equal to bounds, so panel animation does
                 // not move the button from where it was placed.
-                colouredUIElement17.originalBounds = colouredUIElement17.bounds;
-                colouredUIElement17.finalBounds = colouredUIElement17.bounds;
+                deleteButton.originalBounds = deleteButton.bounds;
+                deleteButton.finalBounds = deleteButton.bounds;
                 // The tooltip and action text use 1-based slot numbers, matching the "SaveN"
                 // directory names.
-                MainUI.tooltips.Register(colouredUIElement17, "Delete Save Game", "Click this button to delete the save game in slot " + (i + 1) + ".");
-                MainUI.savePanel.AddButton(colouredUIElement17, "Delete Game In Slot " + (i + 1), "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+                MainUI.tooltips.Register(deleteButton, "Delete Save Game", "Click this button to delete the save game in slot " + (i + 1) + ".");
+                MainUI.savePanel.AddButton(deleteButton, "Delete Game In Slot " + (i + 1), "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             }
             // Load tab. It has the same layout as the save tab, but slot 9 has a real load action,
             // and empty slots are greyed out later by SaveUpdate.
             MainUI.loadPanel = new Panel(MainUI.menuMenu.bounds);
             slot = 0;
-            ColouredUIElement colouredUIElement18 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin);
+            ColouredUIElement loadSlot1 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin);
             slot = 0;
-            MainUI.loadPanel.AddButton(colouredUIElement18, "Load Game In Slot 1", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            MainUI.loadPanel.AddButton(loadSlot1, "Load Game In Slot 1", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             slot++;
             MainUI.loadPanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement19 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (colouredUIElement18.bounds.Height + slotGap));
-            MainUI.loadPanel.AddButton(colouredUIElement19, "Load Game In Slot 2", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            ColouredUIElement loadSlot2 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (loadSlot1.bounds.Height + slotGap));
+            MainUI.loadPanel.AddButton(loadSlot2, "Load Game In Slot 2", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             slot++;
             MainUI.loadPanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement20 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (colouredUIElement18.bounds.Height + slotGap));
-            MainUI.loadPanel.AddButton(colouredUIElement20, "Load Game In Slot 3", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            ColouredUIElement loadSlot3 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (loadSlot1.bounds.Height + slotGap));
+            MainUI.loadPanel.AddButton(loadSlot3, "Load Game In Slot 3", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             slot++;
             MainUI.loadPanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement21 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (colouredUIElement18.bounds.Height + slotGap));
-            MainUI.loadPanel.AddButton(colouredUIElement21, "Load Game In Slot 4", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            ColouredUIElement loadSlot4 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (loadSlot1.bounds.Height + slotGap));
+            MainUI.loadPanel.AddButton(loadSlot4, "Load Game In Slot 4", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             slot++;
             MainUI.loadPanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement22 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (colouredUIElement18.bounds.Height + slotGap));
-            MainUI.loadPanel.AddButton(colouredUIElement22, "Load Game In Slot 5", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            ColouredUIElement loadSlot5 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (loadSlot1.bounds.Height + slotGap));
+            MainUI.loadPanel.AddButton(loadSlot5, "Load Game In Slot 5", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             slot++;
             MainUI.loadPanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement23 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (colouredUIElement18.bounds.Height + slotGap));
-            MainUI.loadPanel.AddButton(colouredUIElement23, "Load Game In Slot 6", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            ColouredUIElement loadSlot6 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (loadSlot1.bounds.Height + slotGap));
+            MainUI.loadPanel.AddButton(loadSlot6, "Load Game In Slot 6", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             slot++;
             MainUI.loadPanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement24 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (colouredUIElement18.bounds.Height + slotGap));
-            MainUI.loadPanel.AddButton(colouredUIElement24, "Load Game In Slot 7", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            ColouredUIElement loadSlot7 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (loadSlot1.bounds.Height + slotGap));
+            MainUI.loadPanel.AddButton(loadSlot7, "Load Game In Slot 7", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             slot++;
             MainUI.loadPanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
-            ColouredUIElement colouredUIElement25 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (colouredUIElement18.bounds.Height + slotGap));
-            MainUI.loadPanel.AddButton(colouredUIElement25, "Load Game In Slot 8", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            ColouredUIElement loadSlot8 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin + slot * (loadSlot1.bounds.Height + slotGap));
+            MainUI.loadPanel.AddButton(loadSlot8, "Load Game In Slot 8", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             slot++;
             MainUI.loadPanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
             // The autosave slot again gets the extra top margin.
-            ColouredUIElement colouredUIElement26 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin * 2 + slot * (colouredUIElement18.bounds.Height + slotGap));
-            MainUI.loadPanel.AddButton(colouredUIElement26, "Load Game In Slot 9", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
+            ColouredUIElement loadSlot9 = new ColouredUIElement("\\Menus\\Menu\\emptyslot", MainUI.loadPanel.bounds.Left + slotGap, MainUI.loadPanel.bounds.Top + topMargin * 2 + slot * (loadSlot1.bounds.Height + slotGap));
+            MainUI.loadPanel.AddButton(loadSlot9, "Load Game In Slot 9", "", new Microsoft.Xna.Framework.Color(0.7f, 0.7f, 0.7f, 1f), Microsoft.Xna.Framework.Color.White);
             MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].AddText(12f, true, "Empty", Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.White);
             slot++;
             // Load Game is tab 3.
             MainUI.menuMenu.AddPanel(MainUI.loadPanel, 3);
-            MainUI.tooltips.Register(colouredUIElement26, "Load Last Autosave", "Return to the last autosave point. The game automatically saves into this slot every 40 turns.");
+            MainUI.tooltips.Register(loadSlot9, "Load Last Autosave", "Return to the last autosave point. The game automatically saves into this slot every 40 turns.");
             MainUI.loadPanel.AddHeading(10f, "", new Microsoft.Xna.Framework.Vector2(MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Right - Predestination.Shared.uiScale * 64f, MainUI.loadPanel.buttons[MainUI.loadPanel.buttons.Count - 1].bounds.Bottom - Predestination.Shared.uiScale * 7f), 0f, Predestination.Shared.CentreAxis.bothAxes, Microsoft.Xna.Framework.Color.White, true, 0);
             for (int j = 0; j < 9; j++)
             {
@@ -1040,9 +1040,9 @@ namespace Predestination
                 // estimated acceptance chance. Revenant races never take part.
                 if (((Level.diplomacyQueue[0].raceOrigin != Level.myRace && Level.diplomacyQueue[0].raceTarget != Level.myRace) || ((Level.diplomacyQueue[0].raceOrigin == Level.myRace || Level.diplomacyQueue[0].raceTarget == Level.myRace) && Level.races[Level.myRace].galaxyAI != null)) && !Level.races[Level.diplomacyQueue[0].raceOrigin].revenant && !Level.races[Level.diplomacyQueue[0].raceTarget].revenant && Level.diplomacyQueue[0].deal != null)
                 {
-                    Race race2 = Level.races[Level.diplomacyQueue[0].deal.raceOfReceiver];
-                    Race race3 = Level.races[Level.diplomacyQueue[0].deal.raceOfInitiator];
-                    float acceptChance = Level.diplomacyQueue[0].deal.SimulateDealChances(race2.leader.personality);
+                    Race receiver = Level.races[Level.diplomacyQueue[0].deal.raceOfReceiver];
+                    Race initiator = Level.races[Level.diplomacyQueue[0].deal.raceOfInitiator];
+                    float acceptChance = Level.diplomacyQueue[0].deal.SimulateDealChances(receiver.leader.personality);
                     // This flag is set before executing or rejecting. It is never cleared here.
                     DiplomacyScreen.instance.aiCounterOfferInEffect = true;
                     double roll = Predestination.Shared.random.NextDouble();
@@ -2259,36 +2259,36 @@ namespace Predestination
             MainUI.uiTopBarBlackFactor = 0f;
             int.TryParse(details[0], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out x);
             float.TryParse(details[1], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out MainUI.uiTopBarBlackFactor);
-            ColouredUIElement colouredUIElement = new ColouredUIElement("\\Money Hex Icon", 0, 0);
-            Microsoft.Xna.Framework.Rectangle value = new Microsoft.Xna.Framework.Rectangle(0, 0, GameOptions.screenWidth - colouredUIElement.bounds.Width * 2, (int)(MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
-            MainUI.line.bounds = value;
+            ColouredUIElement moneyIconTemplate = new ColouredUIElement("\\Money Hex Icon", 0, 0);
+            Microsoft.Xna.Framework.Rectangle lineBounds = new Microsoft.Xna.Framework.Rectangle(0, 0, GameOptions.screenWidth - moneyIconTemplate.bounds.Width * 2, (int)(MainUI.line.whiteImage.Height * Predestination.Shared.uiScale));
+            MainUI.line.bounds = lineBounds;
             int buttonStep = (int)((MainUI.diplomacyMenu.button.whiteImage.Width + x) * Predestination.Shared.uiScale);
             MainUI.menuMenu.CalculateHeight(MainUI.line.bounds.Height);
             MainUI.coloniesMenu.CalculateHeight(MainUI.line.bounds.Height);
             MainUI.diplomacyMenu.CalculateHeight(MainUI.line.bounds.Height);
             MainUI.fleetMenu.CalculateHeight(MainUI.line.bounds.Height);
             MainUI.researchMenu.CalculateHeight(MainUI.line.bounds.Height);
-            Microsoft.Xna.Framework.Rectangle value2 = new Microsoft.Xna.Framework.Rectangle(0, 0, (int)(MainUI.menuMenu.button.whiteImage.Width * Predestination.Shared.uiScale), (int)(MainUI.menuMenu.button.whiteImage.Height * Predestination.Shared.uiScale));
-            Microsoft.Xna.Framework.Rectangle bounds = new Microsoft.Xna.Framework.Rectangle(value2.X, value2.Y, value2.Width, value2.Height);
-            bounds.Offset(buttonStep, 0);
-            Microsoft.Xna.Framework.Rectangle bounds2 = new Microsoft.Xna.Framework.Rectangle(value2.X, value2.Y, value2.Width, value2.Height);
-            bounds2.Offset(buttonStep * 2, 0);
-            Microsoft.Xna.Framework.Rectangle bounds3 = new Microsoft.Xna.Framework.Rectangle(value2.X, value2.Y, value2.Width, value2.Height);
-            bounds3.Offset(buttonStep * 3, 0);
-            Microsoft.Xna.Framework.Rectangle bounds4 = new Microsoft.Xna.Framework.Rectangle(value2.X, value2.Y, value2.Width, value2.Height);
-            bounds4.Offset(buttonStep * 4, 0);
-            Microsoft.Xna.Framework.Rectangle value3 = new Microsoft.Xna.Framework.Rectangle(value2.X, value2.Y, (int)(MainUI.lineEdge.whiteImage.Width * Predestination.Shared.uiScale), (int)(MainUI.lineEdge.whiteImage.Height * Predestination.Shared.uiScale));
-            value3.Offset(buttonStep * 4, 0);
-            MainUI.menuMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(value2.X, value2.Y, value2.Width, value2.Height);
-            MainUI.menuMenu.button.bounds = value2;
-            MainUI.coloniesMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(bounds2.X, bounds2.Y, bounds2.Width, bounds2.Height);
-            MainUI.coloniesMenu.button.bounds = bounds3;
-            MainUI.diplomacyMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(bounds3.X, bounds3.Y, bounds3.Width, bounds3.Height);
-            MainUI.diplomacyMenu.button.bounds = bounds2;
-            MainUI.fleetMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(bounds.X, bounds.Y, bounds.Width, bounds.Height);
-            MainUI.fleetMenu.button.bounds = bounds;
-            MainUI.researchMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(bounds4.X, bounds4.Y, bounds4.Width, bounds4.Height);
-            MainUI.researchMenu.button.bounds = bounds4;
+            Microsoft.Xna.Framework.Rectangle menuButtonBounds = new Microsoft.Xna.Framework.Rectangle(0, 0, (int)(MainUI.menuMenu.button.whiteImage.Width * Predestination.Shared.uiScale), (int)(MainUI.menuMenu.button.whiteImage.Height * Predestination.Shared.uiScale));
+            Microsoft.Xna.Framework.Rectangle slot1Bounds = new Microsoft.Xna.Framework.Rectangle(menuButtonBounds.X, menuButtonBounds.Y, menuButtonBounds.Width, menuButtonBounds.Height);
+            slot1Bounds.Offset(buttonStep, 0);
+            Microsoft.Xna.Framework.Rectangle slot2Bounds = new Microsoft.Xna.Framework.Rectangle(menuButtonBounds.X, menuButtonBounds.Y, menuButtonBounds.Width, menuButtonBounds.Height);
+            slot2Bounds.Offset(buttonStep * 2, 0);
+            Microsoft.Xna.Framework.Rectangle slot3Bounds = new Microsoft.Xna.Framework.Rectangle(menuButtonBounds.X, menuButtonBounds.Y, menuButtonBounds.Width, menuButtonBounds.Height);
+            slot3Bounds.Offset(buttonStep * 3, 0);
+            Microsoft.Xna.Framework.Rectangle slot4Bounds = new Microsoft.Xna.Framework.Rectangle(menuButtonBounds.X, menuButtonBounds.Y, menuButtonBounds.Width, menuButtonBounds.Height);
+            slot4Bounds.Offset(buttonStep * 4, 0);
+            Microsoft.Xna.Framework.Rectangle lineEdgeBounds = new Microsoft.Xna.Framework.Rectangle(menuButtonBounds.X, menuButtonBounds.Y, (int)(MainUI.lineEdge.whiteImage.Width * Predestination.Shared.uiScale), (int)(MainUI.lineEdge.whiteImage.Height * Predestination.Shared.uiScale));
+            lineEdgeBounds.Offset(buttonStep * 4, 0);
+            MainUI.menuMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(menuButtonBounds.X, menuButtonBounds.Y, menuButtonBounds.Width, menuButtonBounds.Height);
+            MainUI.menuMenu.button.bounds = menuButtonBounds;
+            MainUI.coloniesMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(slot2Bounds.X, slot2Bounds.Y, slot2Bounds.Width, slot2Bounds.Height);
+            MainUI.coloniesMenu.button.bounds = slot3Bounds;
+            MainUI.diplomacyMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(slot3Bounds.X, slot3Bounds.Y, slot3Bounds.Width, slot3Bounds.Height);
+            MainUI.diplomacyMenu.button.bounds = slot2Bounds;
+            MainUI.fleetMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(slot1Bounds.X, slot1Bounds.Y, slot1Bounds.Width, slot1Bounds.Height);
+            MainUI.fleetMenu.button.bounds = slot1Bounds;
+            MainUI.researchMenu.button.originalBounds = new Microsoft.Xna.Framework.Rectangle(slot4Bounds.X, slot4Bounds.Y, slot4Bounds.Width, slot4Bounds.Height);
+            MainUI.researchMenu.button.bounds = slot4Bounds;
         }
         /// <summary>
         /// Deletes the slot directory and everything inside it, then refreshes the slot labels.
