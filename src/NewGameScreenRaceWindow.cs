@@ -280,12 +280,11 @@ namespace Predestination
 			int padding = (int)(Shared.uiScale * 10f);
 			this.modulePanelMask.bounds = new Rectangle(this.finalBounds.X, this.finalBounds.Bottom - this.modulePanelMask.bounds.Height, this.modulePanelMask.bounds.Width, this.modulePanelMask.bounds.Height);
 			// This element is only used to measure one race button's height for the row spacing.
-			ColouredUIElement colouredUIElement = new ColouredUIElement("Race Button", this.finalBounds.X + padding * 2, this.finalBounds.Y + padding * 4);
+			ColouredUIElement raceButtonTemplate = new ColouredUIElement("Race Button", this.finalBounds.X + padding * 2, this.finalBounds.Y + padding * 4);
 			this.raceButtons = new List<ColouredUIElement>();
 			for (int k = 0; k < this.races.Count; k++)
 			{
-				ColouredUIElement colouredUIElement2 = new ColouredUIElement("Race Button", this.finalBounds.X + padding * 4, this.modulePanelMask.bounds.Y + padding * 2 + (colouredUIElement.bounds.Height + padding) * k);
-				this.raceButtons.Add(colouredUIElement2);
+				this.raceButtons.Add(new ColouredUIElement("Race Button", this.finalBounds.X + padding * 4, this.modulePanelMask.bounds.Y + padding * 2 + (raceButtonTemplate.bounds.Height + padding) * k));
 			}
 		}
 
