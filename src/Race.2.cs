@@ -140,550 +140,550 @@ namespace Predestination
 			homePlanetType = Planet.EnvironmentType.Terran;
 			homePlanet = -1;
 			homeSystem = -1;
-			int num = 0; int num2 = 0; int num3 = 0; int num4 = 0; int num6 = 0; int num7 = 0;
-			int num8 = 0; int num9 = 0; int num10 = 0; int num11 = 0; int num12 = 0; int num13 = 0; int num14 = 0; int num15 = 0;
-			int num16 = 0; int num17 = 0; int num18 = 0; int num19 = 0;
+			int populationGrowthPercent = 0; int foodProductionPercent = 0; int metalProductionPercent = 0; int researchPercent = 0; int tradePercent = 0; int beamWeaponDamagePercent = 0;
+			int projectileWeaponDamagePercent = 0; int missileWeaponDamagePercent = 0; int droneWeaponDamagePercent = 0; int armourHPPercent = 0; int shieldHPPercent = 0; int shieldRegenPercent = 0; int armourRegenPercent = 0; int combatSpeed = 0;
+			int groundCombatBonus = 0; int spyRollBonus = 0; int diplomacyBonus = 0; int scanRangeBonus = 0;
 			if (!fakeGen)
 			{
 				// Reads the species' stats file only when fakeGen is false; a fake race keeps the
 				// defaults set above and loads no files.
 				string path = "Content/Races/" + raceName + "/stats.txt";
-				string text = File.ReadAllText(path);
+				string statsText = File.ReadAllText(path);
 				// Spaces around '=' are stripped so "Key = Value", "Key= Value" and "Key =Value"
 				// all split into the same two parts. Spaces elsewhere on the line are kept.
-				text = text.Replace(" = ", "=");
-				text = text.Replace("= ", "=");
-				text = text.Replace(" =", "=");
+				statsText = statsText.Replace(" = ", "=");
+				statsText = statsText.Replace("= ", "=");
+				statsText = statsText.Replace(" =", "=");
 				// Percent signs are removed so a line like "Research = 10%" parses as the integer
 				// 10.
-				text = text.Replace("%", "");
+				statsText = statsText.Replace("%", "");
 				// Every line break becomes '†' so the whole file can be split on that one
 				// character. A "\r\n" pair first becomes "††".
-				text = text.Replace("\r", "†");
-				text = text.Replace("\r", "†");
-				text = text.Replace("\n", "†");
-				text = text.Replace("\n", "†");
-				text = text.Replace("\t", "");
-				text = text.Replace("\t", "");
+				statsText = statsText.Replace("\r", "†");
+				statsText = statsText.Replace("\r", "†");
+				statsText = statsText.Replace("\n", "†");
+				statsText = statsText.Replace("\n", "†");
+				statsText = statsText.Replace("\t", "");
+				statsText = statsText.Replace("\t", "");
 				// Collapses doubled separators from "\r\n" pairs. Longer runs of blank lines can
 				// still leave empty entries, and the blank-line check in the loop skips those.
-				text = text.Replace("††", "†");
-				text = text.Replace("††", "†");
-				List<string> list = new List<string>();
-				string[] array = text.Split('†');
-				for (int i = 0; i < array.Length; i++)
+				statsText = statsText.Replace("††", "†");
+				statsText = statsText.Replace("††", "†");
+				List<string> startingTechs = new List<string>();
+				string[] lines = statsText.Split('†');
+				for (int i = 0; i < lines.Length; i++)
 				{
 					// Skips empty entries and comment lines starting with "//" or "#". Every other
 					// line is taken as "key=value".
-					if (!(array[i].Length != 0 && !array[i].StartsWith("//")) || array[i].StartsWith("#"))
+					if (!(lines[i].Length != 0 && !lines[i].StartsWith("//")) || lines[i].StartsWith("#"))
                     {
 
                     }
 					else
 					{
-						// Only array2[0] and array2[1] are read, so any further '=' in a value
+						// Only keyValue[0] and keyValue[1] are read, so any further '=' in a value
 						// cuts the value off at that point. A flag key with no '=' only ever reads
-						// array2[0].
-						string[] array2 = array[i].Split('=');
+						// keyValue[0].
+						string[] keyValue = lines[i].Split('=');
 						// Keys and enum values are compared case-insensitively. An unknown value
 						// leaves the default in place, and a key that appears twice keeps its last
 						// value.
-						if (array2[0].ToLowerInvariant() == "archetype")
+						if (keyValue[0].ToLowerInvariant() == "archetype")
 						{
-							if (array2[1].ToLowerInvariant() == "humanoid")
+							if (keyValue[1].ToLowerInvariant() == "humanoid")
 							{
 								this.archetype = Archetype.Humanoid;
 							}
-							if (array2[1].ToLowerInvariant() == "aquatic")
+							if (keyValue[1].ToLowerInvariant() == "aquatic")
 							{
 								this.archetype = Archetype.Aquatic;
 							}
-							if (array2[1].ToLowerInvariant() == "robotic")
+							if (keyValue[1].ToLowerInvariant() == "robotic")
 							{
 								this.archetype = Archetype.Robotic;
 							}
-							if (array2[1].ToLowerInvariant() == "reptilian")
+							if (keyValue[1].ToLowerInvariant() == "reptilian")
 							{
 								this.archetype = Archetype.Reptilian;
 							}
 						}
-						else if (array2[0].ToLowerInvariant() == "lore")
+						else if (keyValue[0].ToLowerInvariant() == "lore")
                         {
-                            this.lore = array2[1];
+                            this.lore = keyValue[1];
                         }
-                        else if (array2[0].ToLowerInvariant() == "homesystemstartype")
+                        else if (keyValue[0].ToLowerInvariant() == "homesystemstartype")
 						{
 							// Star types are stored as integer codes. A name not listed here
 							// leaves the default of 2, which is also the code for "orange".
-							if (array2[1].ToLowerInvariant() == "blue")
+							if (keyValue[1].ToLowerInvariant() == "blue")
 							{
 								this.homeSystemStarType = 6;
 							}
-							if (array2[1].ToLowerInvariant() == "brightblue")
+							if (keyValue[1].ToLowerInvariant() == "brightblue")
 							{
 								this.homeSystemStarType = 7;
 							}
-							if (array2[1].ToLowerInvariant() == "neutron")
+							if (keyValue[1].ToLowerInvariant() == "neutron")
 							{
 								this.homeSystemStarType = 8;
 							}
-							if (array2[1].ToLowerInvariant() == "orangered")
+							if (keyValue[1].ToLowerInvariant() == "orangered")
 							{
 								this.homeSystemStarType = 3;
 							}
-							if (array2[1].ToLowerInvariant() == "orange")
+							if (keyValue[1].ToLowerInvariant() == "orange")
 							{
 								this.homeSystemStarType = 2;
 							}
-							if (array2[1].ToLowerInvariant() == "redgiant")
+							if (keyValue[1].ToLowerInvariant() == "redgiant")
 							{
 								this.homeSystemStarType = 0;
 							}
-							if (array2[1].ToLowerInvariant() == "red")
+							if (keyValue[1].ToLowerInvariant() == "red")
 							{
 								this.homeSystemStarType = 1;
 							}
-							if (array2[1].ToLowerInvariant() == "white")
+							if (keyValue[1].ToLowerInvariant() == "white")
 							{
 								this.homeSystemStarType = 5;
 							}
-							if (array2[1].ToLowerInvariant() == "yellow")
+							if (keyValue[1].ToLowerInvariant() == "yellow")
 							{
 								this.homeSystemStarType = 4;
 							}
-							if (array2[1].ToLowerInvariant() == "blackhole")
+							if (keyValue[1].ToLowerInvariant() == "blackhole")
 							{
 								this.homeSystemStarType = 9;
 							}
 						}
-						else if (array2[0].ToLowerInvariant() == "racename")
+						else if (keyValue[0].ToLowerInvariant() == "racename")
 						{
-                            this.properName = array2[1];
+                            this.properName = keyValue[1];
 						}
-						else if (array2[0].ToLowerInvariant() == "demonym")
+						else if (keyValue[0].ToLowerInvariant() == "demonym")
                         {
-                            this.demonym = array2[1];
+                            this.demonym = keyValue[1];
                         }
-                        else if (array2[0].ToLowerInvariant() == "demonymplural")
+                        else if (keyValue[0].ToLowerInvariant() == "demonymplural")
                         {
-                            this.demonymplural = array2[1];
+                            this.demonymplural = keyValue[1];
                         }
-                        else if (array2[0].ToLowerInvariant() == "homesystemname")
+                        else if (keyValue[0].ToLowerInvariant() == "homesystemname")
 						{
-							this.homeSystemName = array2[1];
+							this.homeSystemName = keyValue[1];
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetname")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetname")
 						{
-							this.homePlanetName = array2[1];
+							this.homePlanetName = keyValue[1];
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetsize")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetsize")
 						{
 							// The parse is done straight into the field, so a value that fails to
 							// parse sets homePlanetSize to 0, not back to the default.
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out this.homePlanetSize);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out this.homePlanetSize);
 						}
-						else if (array2[0].ToLowerInvariant() == "hugehomeworld")
+						else if (keyValue[0].ToLowerInvariant() == "hugehomeworld")
 						{
 							// These three flag keys set the size without reading a value. When
 							// several size keys appear, the last one in the file wins.
 							this.homePlanetSize = 101;
 						}
-						else if (array2[0].ToLowerInvariant() == "largehomeworld")
+						else if (keyValue[0].ToLowerInvariant() == "largehomeworld")
 						{
 							this.homePlanetSize = 76;
 						}
-						else if (array2[0].ToLowerInvariant() == "mediumhomeworld")
+						else if (keyValue[0].ToLowerInvariant() == "mediumhomeworld")
 						{
 							this.homePlanetSize = 56;
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanettype")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanettype")
 						{
-							if (array2[1].ToLowerInvariant() == "terran")
+							if (keyValue[1].ToLowerInvariant() == "terran")
 							{
 								this.homePlanetType = Planet.EnvironmentType.Terran;
 							}
-							if (array2[1].ToLowerInvariant() == "desert")
+							if (keyValue[1].ToLowerInvariant() == "desert")
 							{
 								this.homePlanetType = Planet.EnvironmentType.Desert;
 							}
-							if (array2[1].ToLowerInvariant() == "ocean")
+							if (keyValue[1].ToLowerInvariant() == "ocean")
 							{
 								this.homePlanetType = Planet.EnvironmentType.Ocean;
 							}
-							if (array2[1].ToLowerInvariant() == "ice")
+							if (keyValue[1].ToLowerInvariant() == "ice")
 							{
 								this.homePlanetType = Planet.EnvironmentType.Ice;
 							}
-							if (array2[1].ToLowerInvariant() == "barren")
+							if (keyValue[1].ToLowerInvariant() == "barren")
 							{
 								this.homePlanetType = Planet.EnvironmentType.Barren;
 							}
-							if (array2[1].ToLowerInvariant() == "gaia")
+							if (keyValue[1].ToLowerInvariant() == "gaia")
 							{
 								this.homePlanetType = Planet.EnvironmentType.Gaia;
 							}
-							if (array2[1].ToLowerInvariant() == "molten")
+							if (keyValue[1].ToLowerInvariant() == "molten")
 							{
 								this.homePlanetType = Planet.EnvironmentType.Molten;
 							}
-							if (array2[1].ToLowerInvariant() == "swamp")
+							if (keyValue[1].ToLowerInvariant() == "swamp")
 							{
 								this.homePlanetType = Planet.EnvironmentType.Swamp;
 							}
-							if (array2[1].ToLowerInvariant() == "arid")
+							if (keyValue[1].ToLowerInvariant() == "arid")
 							{
 								this.homePlanetType = Planet.EnvironmentType.Arid;
 							}
-							if (array2[1].ToLowerInvariant() == "tundra")
+							if (keyValue[1].ToLowerInvariant() == "tundra")
 							{
 								this.homePlanetType = Planet.EnvironmentType.Tundra;
 							}
-							if (array2[1].ToLowerInvariant() == "toxic")
+							if (keyValue[1].ToLowerInvariant() == "toxic")
 							{
 								this.homePlanetType = Planet.EnvironmentType.Toxic;
 							}
 						}
-						else if (array2[0].ToLowerInvariant() == "crashedshiptype")
+						else if (keyValue[0].ToLowerInvariant() == "crashedshiptype")
 						{
-							if (array2[1].ToLowerInvariant() == "colony")
+							if (keyValue[1].ToLowerInvariant() == "colony")
 							{
 								this.crashedShipType = CrashedShipType.Colony;
 							}
-							if (array2[1].ToLowerInvariant() == "industry")
+							if (keyValue[1].ToLowerInvariant() == "industry")
 							{
 								this.crashedShipType = CrashedShipType.Industry;
 							}
-							if (array2[1].ToLowerInvariant() == "science")
+							if (keyValue[1].ToLowerInvariant() == "science")
 							{
 								this.crashedShipType = CrashedShipType.Science;
 							}
-							if (array2[1].ToLowerInvariant() == "warship")
+							if (keyValue[1].ToLowerInvariant() == "warship")
 							{
 								this.crashedShipType = CrashedShipType.Warship;
 							}
-							if (array2[1].ToLowerInvariant() == "none")
+							if (keyValue[1].ToLowerInvariant() == "none")
 							{
 								this.crashedShipType = CrashedShipType.None;
 							}
 						}
-						else if (array2[0].ToLowerInvariant() == "colour")
+						else if (keyValue[0].ToLowerInvariant() == "colour")
 						{
 							// Colour is written as "R-G-B", for example "200-40-40". Fewer than
 							// three parts throws IndexOutOfRangeException. The cast to byte wraps
 							// values above 255, so 256 becomes 0.
-							string[] array3 = array2[1].Split('-');
-							int num23 = 0;
-							int num24 = 0;
-							int num25 = 0;
-							int.TryParse(array3[0], NumberStyles.Any, CultureInfo.InvariantCulture, out num23);
-							int.TryParse(array3[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num24);
-							int.TryParse(array3[2], NumberStyles.Any, CultureInfo.InvariantCulture, out num25);
-							this.colour = new Color((byte)num23, (byte)num24, (byte)num25);
+							string[] rgb = keyValue[1].Split('-');
+							int red = 0;
+							int green = 0;
+							int blue = 0;
+							int.TryParse(rgb[0], NumberStyles.Any, CultureInfo.InvariantCulture, out red);
+							int.TryParse(rgb[1], NumberStyles.Any, CultureInfo.InvariantCulture, out green);
+							int.TryParse(rgb[2], NumberStyles.Any, CultureInfo.InvariantCulture, out blue);
+							this.colour = new Color((byte)red, (byte)green, (byte)blue);
 							this.hexColourInTacticalCombat = new Colour(this.colour);
 							// The glow colour is the base colour at half brightness, so (200, 40,
 							// 40) gives (100, 20, 20).
 							this.hexColourInTacticalCombatGlow = new Colour(this.colour, new Color(this.colour.ToVector3() / 2f), 2, false);
 						}
-						else if (array2[0].ToLowerInvariant() == "populationgrowthrate")
+						else if (keyValue[0].ToLowerInvariant() == "populationgrowthrate")
 						{
 							// Percentage stats are collected into locals here and applied only
 							// after the whole file has been read. A repeated key therefore
 							// overrides the earlier one instead of adding to it.
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out populationGrowthPercent);
 						}
-						else if (array2[0].ToLowerInvariant() == "foodproduction")
+						else if (keyValue[0].ToLowerInvariant() == "foodproduction")
 						{
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num2);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out foodProductionPercent);
 						}
-						else if (array2[0].ToLowerInvariant() == "metalproduction")
+						else if (keyValue[0].ToLowerInvariant() == "metalproduction")
 						{
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num3);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out metalProductionPercent);
 						}
-						else if (array2[0].ToLowerInvariant() == "research")
+						else if (keyValue[0].ToLowerInvariant() == "research")
 						{
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num4);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out researchPercent);
 						}
-						else if (array2[0].ToLowerInvariant() == "trade")
+						else if (keyValue[0].ToLowerInvariant() == "trade")
 						{
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num6);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out tradePercent);
 						}
-						else if (array2[0].ToLowerInvariant() == "beamweapondamage")
+						else if (keyValue[0].ToLowerInvariant() == "beamweapondamage")
 						{
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num7);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out beamWeaponDamagePercent);
 						}
-						else if (array2[0].ToLowerInvariant() == "projectileweapondamage")
+						else if (keyValue[0].ToLowerInvariant() == "projectileweapondamage")
 						{
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num8);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out projectileWeaponDamagePercent);
 						}
-						else if (array2[0].ToLowerInvariant() == "missileweapondamage")
+						else if (keyValue[0].ToLowerInvariant() == "missileweapondamage")
 						{
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num9);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out missileWeaponDamagePercent);
 						}
-						else if (array2[0].ToLowerInvariant() == "droneweapondamage")
+						else if (keyValue[0].ToLowerInvariant() == "droneweapondamage")
 						{
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num10);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out droneWeaponDamagePercent);
 						}
-						else if (array2[0].ToLowerInvariant() == "armourhp")
+						else if (keyValue[0].ToLowerInvariant() == "armourhp")
 						{
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num11);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out armourHPPercent);
 						}
-						else if (array2[0].ToLowerInvariant() == "shieldhp")
+						else if (keyValue[0].ToLowerInvariant() == "shieldhp")
 						{
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num12);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out shieldHPPercent);
 						}
-						else if (array2[0].ToLowerInvariant() == "shieldregen")
+						else if (keyValue[0].ToLowerInvariant() == "shieldregen")
 						{
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num13);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out shieldRegenPercent);
 						}
-						else if (array2[0].ToLowerInvariant() == "armourregen")
+						else if (keyValue[0].ToLowerInvariant() == "armourregen")
 						{
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num14);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out armourRegenPercent);
 						}
-						else if (array2[0].ToLowerInvariant() == "combatspeed")
+						else if (keyValue[0].ToLowerInvariant() == "combatspeed")
 						{
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num15);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out combatSpeed);
 						}
-						else if (array2[0].ToLowerInvariant() == "groundcombatbonus")
+						else if (keyValue[0].ToLowerInvariant() == "groundcombatbonus")
 						{
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num16);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out groundCombatBonus);
 						}
-						else if (array2[0].ToLowerInvariant() == "spyrollbonus")
+						else if (keyValue[0].ToLowerInvariant() == "spyrollbonus")
 						{
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num17);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out spyRollBonus);
 						}
-						else if (array2[0].ToLowerInvariant() == "spylimit")
+						else if (keyValue[0].ToLowerInvariant() == "spylimit")
 						{
 							// Spy limit, spy deploy cost and morale increase parse straight into
 							// their fields, so a value that fails to parse makes them 0.
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out this.baseSpyLimit);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out this.baseSpyLimit);
 						}
-						else if (array2[0].ToLowerInvariant() == "diplomacy")
+						else if (keyValue[0].ToLowerInvariant() == "diplomacy")
 						{
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num18);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out diplomacyBonus);
 						}
-						else if (array2[0].ToLowerInvariant() == "scanrange")
+						else if (keyValue[0].ToLowerInvariant() == "scanrange")
 						{
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num19);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out scanRangeBonus);
 						}
-						else if (array2[0].ToLowerInvariant() == "spydeploycost")
+						else if (keyValue[0].ToLowerInvariant() == "spydeploycost")
 						{
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out this.baseSpyDeployCost);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out this.baseSpyDeployCost);
 						}
-						else if (array2[0].ToLowerInvariant() == "moraleincrease")
+						else if (keyValue[0].ToLowerInvariant() == "moraleincrease")
 						{
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out this.moraleIncreaseRaceBonus);
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out this.moraleIncreaseRaceBonus);
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetmineralrich")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetmineralrich")
 						{
 							// These presence-only keys add to the home planet's deposits, and each
 							// repeat of a line adds again. Mineral-rich plus ultra-rich gives ore
 							// 4 + 1 + 2 = 7.
 							this.homePlanetOre++;
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetorganicrich")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetorganicrich")
 						{
 							this.homePlanetFood++;
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetmineralultrarich")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetmineralultrarich")
 						{
 							this.homePlanetOre += 2;
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetorganicultrarich")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetorganicultrarich")
 						{
 							this.homePlanetFood += 2;
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetbonuscoal")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetbonuscoal")
 						{
 							// The home-planet bonus keys are also cumulative: each line adds its
 							// parsed value to the default, and a value that fails to parse adds 0.
-							int num26 = 0;
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num26);
-							this.homePlanetCoal += num26;
+							int bonus = 0;
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out bonus);
+							this.homePlanetCoal += bonus;
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetbonusuranium")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetbonusuranium")
 						{
-							int num27 = 0;
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num27);
-							this.homePlanetUranium += num27;
+							int bonus = 0;
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out bonus);
+							this.homePlanetUranium += bonus;
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetbonusancientruins")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetbonusancientruins")
 						{
-							int num28 = 0;
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num28);
-							this.homePlanetAncientRuins += num28;
+							int bonus = 0;
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out bonus);
+							this.homePlanetAncientRuins += bonus;
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetbonusgold")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetbonusgold")
 						{
-							int num29 = 0;
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num29);
-							this.homePlanetGold += num29;
+							int bonus = 0;
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out bonus);
+							this.homePlanetGold += bonus;
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetbonusenergycrystals")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetbonusenergycrystals")
 						{
-							int num30 = 0;
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num30);
-							this.homePlanetEnergyCrystals += num30;
+							int bonus = 0;
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out bonus);
+							this.homePlanetEnergyCrystals += bonus;
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetshipcruiser")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetshipcruiser")
 						{
 							this.homePlanetShipCruiser = true;
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetbonuscrashedships")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetbonuscrashedships")
 						{
-							int num31 = 0;
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num31);
-							this.homePlanetCrashedShips += num31;
+							int bonus = 0;
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out bonus);
+							this.homePlanetCrashedShips += bonus;
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetbonuscoaldeepcore")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetbonuscoaldeepcore")
 						{
-							int num32 = 0;
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num32);
-							this.homePlanetCoalExtra += num32;
+							int bonus = 0;
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out bonus);
+							this.homePlanetCoalExtra += bonus;
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetbonusuraniumdeepcore")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetbonusuraniumdeepcore")
 						{
-							int num33 = 0;
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num33);
-							this.homePlanetUraniumExtra += num33;
+							int bonus = 0;
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out bonus);
+							this.homePlanetUraniumExtra += bonus;
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetbonusstartingcoal")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetbonusstartingcoal")
 						{
-							int num34 = 0;
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num34);
-							this.homePlanetStartingCoal += num34;
+							int bonus = 0;
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out bonus);
+							this.homePlanetStartingCoal += bonus;
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetbonusstartinguranium")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetbonusstartinguranium")
 						{
-							int num35 = 0;
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num35);
-							this.homePlanetStartingUranium += num35;
+							int bonus = 0;
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out bonus);
+							this.homePlanetStartingUranium += bonus;
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetbonusstartingcrashedships")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetbonusstartingcrashedships")
 						{
-							int num36 = 0;
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num36);
-							this.homePlanetStartingCrashedShips += num36;
+							int bonus = 0;
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out bonus);
+							this.homePlanetStartingCrashedShips += bonus;
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetbonusstartingruins")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetbonusstartingruins")
 						{
-							int num37 = 0;
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num37);
-							this.homePlanetStartingRuins += num37;
+							int bonus = 0;
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out bonus);
+							this.homePlanetStartingRuins += bonus;
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetbonusanomalycargo")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetbonusanomalycargo")
 						{
-							int num38 = 0;
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num38);
-							this.homePlanetAnomaliesCargo += num38;
+							int bonus = 0;
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out bonus);
+							this.homePlanetAnomaliesCargo += bonus;
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetbonusanomalylifesigns")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetbonusanomalylifesigns")
 						{
-							int num39 = 0;
-							int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out num39);
-							this.homePlanetAnomaliesLifesigns += num39;
+							int bonus = 0;
+							int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out bonus);
+							this.homePlanetAnomaliesLifesigns += bonus;
 						}
-						else if (array2[0].ToLowerInvariant() == "homeplanetorbitalscan")
+						else if (keyValue[0].ToLowerInvariant() == "homeplanetorbitalscan")
 						{
 							this.homePlanetOrbitalScan = true;
 						}
-						else if (array2[0].ToLowerInvariant() == "lithovore")
+						else if (keyValue[0].ToLowerInvariant() == "lithovore")
 						{
 							this.lithovore = true;
 						}
-						else if (array2[0].ToLowerInvariant() == "eatscoal")
+						else if (keyValue[0].ToLowerInvariant() == "eatscoal")
 						{
 							this.eatscoal = true;
 						}
-                        else if (array2[0].ToLowerInvariant() == "revenant")
+                        else if (keyValue[0].ToLowerInvariant() == "revenant")
                         {
                             this.revenant = true;
                         }
-                        else if (array2[0].ToLowerInvariant() == "nohomeworld")
+                        else if (keyValue[0].ToLowerInvariant() == "nohomeworld")
                         {
                             this.nohomeworld = true;
                         }
-                        else if (array2[0].ToLowerInvariant() == "lowmetabolism")
+                        else if (keyValue[0].ToLowerInvariant() == "lowmetabolism")
 						{
 							this.lowmetabolism = true;
 						}
-						else if (array2[0].ToLowerInvariant() == "telepathic")
+						else if (keyValue[0].ToLowerInvariant() == "telepathic")
 						{
 							this.telepathic = true;
 						}
-						else if (array2[0].ToLowerInvariant() == "charismatic")
+						else if (keyValue[0].ToLowerInvariant() == "charismatic")
 						{
 							this.charismatic = true;
 						}
-						else if (array2[0].ToLowerInvariant() == "creative")
+						else if (keyValue[0].ToLowerInvariant() == "creative")
 						{
 							this.creative = true;
 						}
-						else if (array2[0].ToLowerInvariant() == "uncreative")
+						else if (keyValue[0].ToLowerInvariant() == "uncreative")
 						{
 							this.uncreative = true;
 						}
-						else if (array2[0].ToLowerInvariant() == "warlord")
+						else if (keyValue[0].ToLowerInvariant() == "warlord")
 						{
 							this.warlord = true;
 						}
-						else if (array2[0].ToLowerInvariant() == "blackmarket")
+						else if (keyValue[0].ToLowerInvariant() == "blackmarket")
 						{
 							this.blackMarket = true;
 						}
-						else if (array2[0].ToLowerInvariant() == "lucky")
+						else if (keyValue[0].ToLowerInvariant() == "lucky")
 						{
 							this.lucky = true;
 						}
-						else if (array2[0].ToLowerInvariant() == "unlucky")
+						else if (keyValue[0].ToLowerInvariant() == "unlucky")
 						{
 							this.unlucky = true;
 						}
-						else if (array2[0].ToLowerInvariant() == "transdimensional")
+						else if (keyValue[0].ToLowerInvariant() == "transdimensional")
 						{
 							this.transdimensional = true;
 						}
-						else if (array2[0].ToLowerInvariant() == "ancient")
+						else if (keyValue[0].ToLowerInvariant() == "ancient")
 						{
 							this.ancient = true;
 						}
-						else if (array2[0].ToLowerInvariant() == "startingtech")
+						else if (keyValue[0].ToLowerInvariant() == "startingtech")
 						{
-							// Starting techs are collected into this list by name.
-							list.Add(array2[1]);
+							// Starting techs are collected into this startingTechs by name.
+							startingTechs.Add(keyValue[1]);
 						}
-                        else if (array2[0].ToLowerInvariant() == "colonyterritorysize")
+                        else if (keyValue[0].ToLowerInvariant() == "colonyterritorysize")
                         {
                             // Parses straight into the field, so a value that fails to parse sets
                             // it to 0, not back to the default of 1 or 3.
-                            int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out this.colonyTerritorySize);
+                            int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out this.colonyTerritorySize);
                         }
-                        else if (array2[0].ToLowerInvariant() == "colonygridsize")
+                        else if (keyValue[0].ToLowerInvariant() == "colonygridsize")
                         {
-                            int.TryParse(array2[1], NumberStyles.Any, CultureInfo.InvariantCulture, out this.colonyGridSize);
+                            int.TryParse(keyValue[1], NumberStyles.Any, CultureInfo.InvariantCulture, out this.colonyGridSize);
                         }
 					}
 				}
 				// Converts the collected percentages into multipliers on the 1.0 base. A value of
 				// 15 gives 1.15 and -20 gives 0.8. armourRegen starts at 0, so 10 gives 0.1.
-				this.populationGrowthRate += (float)num * 0.01f;
-				this.foodProductionFactorRace += (float)num2 * 0.01f;
-				this.metalProductionFactorRace += (float)num3 * 0.01f;
-				this.researchFactor += (float)num4 * 0.01f;
-				this.tradeFactor += (float)num6 * 0.01f;
-				this.beamWeaponDamage += (float)num7 * 0.01f;
-				this.projectileWeaponDamage += (float)num8 * 0.01f;
-				this.missileWeaponDamage += (float)num9 * 0.01f;
-				this.droneWeaponDamage += (float)num10 * 0.01f;
-				this.armourHP += (float)num11 * 0.01f;
-				this.shieldHP += (float)num12 * 0.01f;
-				this.shieldRegen += (float)num13 * 0.01f;
-				this.armourRegen += (float)num14 * 0.01f;
+				this.populationGrowthRate += (float)populationGrowthPercent * 0.01f;
+				this.foodProductionFactorRace += (float)foodProductionPercent * 0.01f;
+				this.metalProductionFactorRace += (float)metalProductionPercent * 0.01f;
+				this.researchFactor += (float)researchPercent * 0.01f;
+				this.tradeFactor += (float)tradePercent * 0.01f;
+				this.beamWeaponDamage += (float)beamWeaponDamagePercent * 0.01f;
+				this.projectileWeaponDamage += (float)projectileWeaponDamagePercent * 0.01f;
+				this.missileWeaponDamage += (float)missileWeaponDamagePercent * 0.01f;
+				this.droneWeaponDamage += (float)droneWeaponDamagePercent * 0.01f;
+				this.armourHP += (float)armourHPPercent * 0.01f;
+				this.shieldHP += (float)shieldHPPercent * 0.01f;
+				this.shieldRegen += (float)shieldRegenPercent * 0.01f;
+				this.armourRegen += (float)armourRegenPercent * 0.01f;
 				// These stats are flat bonuses, not percentages, and are added unscaled.
-				this.combatSpeedBonus += num15;
-				this.groundCombatBonusRace += num16;
-				this.spyRollBonusRace += num17;
-				this.diplomacy += num18;
-				this.scanRange += (float)num19;
+				this.combatSpeedBonus += combatSpeed;
+				this.groundCombatBonusRace += groundCombatBonus;
+				this.spyRollBonusRace += spyRollBonus;
+				this.diplomacy += diplomacyBonus;
+				this.scanRange += (float)scanRangeBonus;
 				// Starts the leader offer countdown at the galaxy's legendary leader counter, so
 				// this must run after Level.galaxy exists. enableLeaders and charismatic each take
 				// away a quarter of it: with a counter of 100, both together leave 50.
@@ -779,12 +779,12 @@ namespace Predestination
 			// The tree is built in layers: the base tree (or replaceBaseDir), then the archetype
 			// tree merged over it, then the mission trees, then the race's own replacement
 			// instructions.
-			string text = "Base";
+			string baseDir = "Base";
 			if (replaceBaseDir != null)
 			{
-				text = replaceBaseDir;
+				baseDir = replaceBaseDir;
 			}
-			ResearchField researchField = Race.LoadResearchFieldFromFile("Content/TechTrees/" + text + "/", fieldName, maxEra, true, race);
+			ResearchField researchField = Race.LoadResearchFieldFromFile("Content/TechTrees/" + baseDir + "/", fieldName, maxEra, true, race);
 			if (race != null)
 			{
 				// Merging is done only when a race is given. With race null, only the base tree
@@ -796,47 +796,47 @@ namespace Predestination
 			// exists. Otherwise the race's replacements still apply further down.
 			if (mission.realMission)
 			{
-				string text2 = mission.directory + "/TechTrees/";
-				if (Directory.Exists(text2))
+				string missionTechTreeDir = mission.directory + "/TechTrees/";
+				if (Directory.Exists(missionTechTreeDir))
 				{
 					if (mission.mergeTechs)
 					{
-						ResearchField researchField2 = Race.LoadResearchFieldFromFile(text2 + text + "/", fieldName, maxEra, true, race);
+						ResearchField missionField = Race.LoadResearchFieldFromFile(missionTechTreeDir + baseDir + "/", fieldName, maxEra, true, race);
 						if (race != null)
 						{
-							ResearchField researchField3 = Race.LoadResearchFieldFromFile(text2 + race.archetype + "/", fieldName, maxEra, true, race);
+							ResearchField missionArchetypeField = Race.LoadResearchFieldFromFile(missionTechTreeDir + race.archetype + "/", fieldName, maxEra, true, race);
 							// StartingTech trees are appended instead of merged, so mission
 							// starting techs add to the base list instead of overwriting it.
 							if (fieldName == "StartingTech")
 							{
-								researchField2 = Race.AppendResearchFields(researchField3, researchField2);
+								missionField = Race.AppendResearchFields(missionArchetypeField, missionField);
 							}
 							else
 							{
-								researchField2 = Race.MergeResearchFields(researchField2, researchField3);
+								missionField = Race.MergeResearchFields(missionField, missionArchetypeField);
 							}
 						}
 						if (fieldName == "StartingTech")
 						{
-							researchField = Race.AppendResearchFields(researchField, researchField2);
+							researchField = Race.AppendResearchFields(researchField, missionField);
 						}
 						else
 						{
-							researchField = Race.MergeResearchFields(researchField, researchField2);
+							researchField = Race.MergeResearchFields(researchField, missionField);
 						}
 					}
 					else
 					{
 						// Without mergeTechs the mission tree replaces the base result entirely. A
 						// mission archetype tree, if present, replaces that too.
-						ResearchField researchField4 = Race.LoadResearchFieldFromFile(text2 + text + "/", fieldName, maxEra, true, race);
-						researchField = researchField4;
+						ResearchField missionField = Race.LoadResearchFieldFromFile(missionTechTreeDir + baseDir + "/", fieldName, maxEra, true, race);
+						researchField = missionField;
 						if (race != null)
 						{
-							ResearchField researchField5 = Race.LoadResearchFieldFromFile(text2 + race.archetype + "/", fieldName, maxEra, true, race);
-							if (researchField5 != null)
+							ResearchField missionArchetypeField = Race.LoadResearchFieldFromFile(missionTechTreeDir + race.archetype + "/", fieldName, maxEra, true, race);
+							if (missionArchetypeField != null)
 							{
-								researchField = researchField5;
+								researchField = missionArchetypeField;
 							}
 						}
 					}
