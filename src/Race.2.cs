@@ -665,25 +665,25 @@ namespace Predestination
 				}
 				// Converts the collected percentages into multipliers on the 1.0 base. A value of
 				// 15 gives 1.15 and -20 gives 0.8. armourRegen starts at 0, so 10 gives 0.1.
-				this.populationGrowthRate += (float)populationGrowthPercent * 0.01f;
-				this.foodProductionFactorRace += (float)foodProductionPercent * 0.01f;
-				this.metalProductionFactorRace += (float)metalProductionPercent * 0.01f;
-				this.researchFactor += (float)researchPercent * 0.01f;
-				this.tradeFactor += (float)tradePercent * 0.01f;
-				this.beamWeaponDamage += (float)beamWeaponDamagePercent * 0.01f;
-				this.projectileWeaponDamage += (float)projectileWeaponDamagePercent * 0.01f;
-				this.missileWeaponDamage += (float)missileWeaponDamagePercent * 0.01f;
-				this.droneWeaponDamage += (float)droneWeaponDamagePercent * 0.01f;
-				this.armourHP += (float)armourHPPercent * 0.01f;
-				this.shieldHP += (float)shieldHPPercent * 0.01f;
-				this.shieldRegen += (float)shieldRegenPercent * 0.01f;
-				this.armourRegen += (float)armourRegenPercent * 0.01f;
+				this.populationGrowthRate += populationGrowthPercent * 0.01f;
+				this.foodProductionFactorRace += foodProductionPercent * 0.01f;
+				this.metalProductionFactorRace += metalProductionPercent * 0.01f;
+				this.researchFactor += researchPercent * 0.01f;
+				this.tradeFactor += tradePercent * 0.01f;
+				this.beamWeaponDamage += beamWeaponDamagePercent * 0.01f;
+				this.projectileWeaponDamage += projectileWeaponDamagePercent * 0.01f;
+				this.missileWeaponDamage += missileWeaponDamagePercent * 0.01f;
+				this.droneWeaponDamage += droneWeaponDamagePercent * 0.01f;
+				this.armourHP += armourHPPercent * 0.01f;
+				this.shieldHP += shieldHPPercent * 0.01f;
+				this.shieldRegen += shieldRegenPercent * 0.01f;
+				this.armourRegen += armourRegenPercent * 0.01f;
 				// These stats are flat bonuses, not percentages, and are added unscaled.
 				this.combatSpeedBonus += combatSpeed;
 				this.groundCombatBonusRace += groundCombatBonus;
 				this.spyRollBonusRace += spyRollBonus;
 				this.diplomacy += diplomacyBonus;
-				this.scanRange += (float)scanRangeBonus;
+				this.scanRange += scanRangeBonus;
 				// Starts the leader offer countdown at the galaxy's legendary leader counter, so
 				// this must run after Level.galaxy exists. enableLeaders and charismatic each take
 				// away a quarter of it: with a counter of 100, both together leave 50.
@@ -717,7 +717,7 @@ namespace Predestination
 				{
 					value = 66;
 				}
-				this.favour.Add((float)value);
+				this.favour.Add(value);
 				this.contactCounter.Add(0);
 				this.cutOffContact.Add(0);
 			}
@@ -829,8 +829,7 @@ namespace Predestination
 					{
 						// Without mergeTechs the mission tree replaces the base result entirely. A
 						// mission archetype tree, if present, replaces that too.
-						ResearchField missionField = Race.LoadResearchFieldFromFile(missionTechTreeDir + baseDir + "/", fieldName, maxEra, true, race);
-						researchField = missionField;
+						researchField = Race.LoadResearchFieldFromFile(missionTechTreeDir + baseDir + "/", fieldName, maxEra, true, race);
 						if (race != null)
 						{
 							ResearchField missionArchetypeField = Race.LoadResearchFieldFromFile(missionTechTreeDir + race.archetype + "/", fieldName, maxEra, true, race);
