@@ -126,31 +126,31 @@ namespace Predestination
             {
                 // This sums the owner race's bonus, the planet's own spy defence and the leader's
                 // stat, plus one point for every 5 security. For example, security 60 adds 12.
-                int num = CalculateSpyDefenseRating(planet);
-                int num2 = CalculateSpyOffenseRating(spy, planet);
+                int defense = CalculateSpyDefenseRating(planet);
+                int offense = CalculateSpyOffenseRating(spy, planet);
                 // The final chance is baseChance plus offence minus defence, clamped to 0..100.
                 // For example, base 30, offence 25 and defence 40 give 15. Base 20, offence 90 and
                 // defence 5 give 105, which clamps to 100.
-                int num3 = baseChance + num2 - num;
-                num3 = Math.Min(num3, 100);
-                num3 = Math.Max(num3, 0);
+                int chance = baseChance + offense - defense;
+                chance = Math.Min(chance, 100);
+                chance = Math.Max(chance, 0);
                 // Random.Next(0, 101) draws 0..100 inclusive, and success needs roll < chance. A
                 // clamped chance of 0 therefore never succeeds, and a chance of 100 succeeds only
                 // 100 times in 101.
-                int num4 = random.Next(0, 101);
+                int roll = random.Next(0, 101);
                 // Hide always succeeds, whatever the ratings. The roll above is still drawn, so
                 // the random stream advances the same way for every mission type.
                 if (type == SpyMission.MissionType.Hide)
                 {
                     return SpyMission.MissionOutcome.Success;
                 }
-                if (num4 < num3)
+                if (roll < chance)
                 {
                     // Even a successful mission carries a 10% chance of capture. A failed one
                     // carries 25%.
-                    int num5 = 10;
-                    int num6 = random.Next(0, 100);
-                    if (num6 < num5)
+                    int captureChance = 10;
+                    int captureRoll = random.Next(0, 100);
+                    if (captureRoll < captureChance)
                     {
                         return SpyMission.MissionOutcome.Caught;
                     }
@@ -165,9 +165,9 @@ namespace Predestination
                         return SpyMission.MissionOutcome.Fail;
                     }
 
-                    int num5 = 25;
-                    int num6 = random.Next(0, 100);
-                    if (num6 < num5)
+                    int captureChance = 25;
+                    int captureRoll = random.Next(0, 100);
+                    if (captureRoll < captureChance)
                     {
                         return SpyMission.MissionOutcome.Caught;
                     }
@@ -178,21 +178,21 @@ namespace Predestination
 
             private int CalculateSpyDefenseRating(Planet planet)
             {
-                int num = 0;
-                num += planet.security / 5;
-                num += Level.races[planet.owner].spyRollBonusTotal;
-                num += planet.spyDefense;
+                int rating = 0;
+                rating += planet.security / 5;
+                rating += Level.races[planet.owner].spyRollBonusTotal;
+                rating += planet.spyDefense;
                 // This +10 mirrors the offence side. When both races have enableSpyMissions, the
                 // two bonuses cancel for HackComputers.
                 if (Level.races[planet.owner].enableSpyMissions && type == SpyMission.MissionType.HackComputers)
                 {
-                    num += 10;
+                    rating += 10;
                 }
                 if (planet.leader != null)
                 {
-                    num += (int)planet.leader.FetchStat(PlanetLeader.PlanetLeaderStatType.spyDefense);
+                    rating += (int)planet.leader.FetchStat(PlanetLeader.PlanetLeaderStatType.spyDefense);
                 }
-                return num;
+                return rating;
             }
 
             /// <summary>
@@ -202,12 +202,12 @@ namespace Predestination
             /// </summary>
             private int CalculateSpyOffenseRating(Spying.Spy spy, Planet planet)
             {
-                int num = 0;
-                num += spy.infiltrationRating / 5;
-                num += Level.races[spy.owner].spyRollBonusTotal;
+                int rating = 0;
+                rating += spy.infiltrationRating / 5;
+                rating += Level.races[spy.owner].spyRollBonusTotal;
                 if (Level.races[spy.owner].enableSpyMissions && type == SpyMission.MissionType.HackComputers)
                 {
-                    num += 10;
+                    rating += 10;
                 }
                 // The per-spy bonus uses this spy's infiltration, not spy2's. For example,
                 // infiltration 60 with 3 other spies adds 6 * 3 = 18.
@@ -216,7 +216,7 @@ namespace Predestination
                     Spying.Spy spy2 = planet.spiesInstalled[spy.owner][i];
                     if (spy2 != spy)
                     {
-                        num += spy.infiltrationRating / 10;
+                        rating += spy.infiltrationRating / 10;
                     }
                 }
                 // The array is checked against the race count before it is indexed by owner. A
@@ -229,11 +229,11 @@ namespace Predestination
                         {
                             // Every passive effect entry adds its strength, whatever its kind. The
                             // cast to int truncates each value on its own before they are summed.
-                            num += (int)planet.spySatelliteInOrbit[spy.owner].modules[j].effectStrengthPassive[k];
+                            rating += (int)planet.spySatelliteInOrbit[spy.owner].modules[j].effectStrengthPassive[k];
                         }
                     }
                 }
-                return num;
+                return rating;
             }
 
             /// <summary>
@@ -262,7 +262,7 @@ namespace Predestination
                 {
                     // A single draw is shared by every branch below that splits by probability, so
                     // the thresholds inside each branch are cumulative.
-                    double num = Shared.random.NextDouble();
+                    double roll = Shared.random.NextDouble();
                     if (type == SpyMission.MissionType.AssassinateLeader)
                     {
                         ExecuteAssassinateLeader(planet, spy);
@@ -283,11 +283,11 @@ namespace Predestination
                         {
                             // Terrorism splits 40% city bombing, 20% ship in orbit and 40%
                             // starbase.
-                            if (num < 0.4)
+                            if (roll < 0.4)
                             {
                                 ExecuteSabotageCity(planet, spy);
                             }
-                            else if (num < 0.6)
+                            else if (roll < 0.6)
                             {
                                 ExecuteSabotageShipInOrbit(planet, spy);
                             }
@@ -306,7 +306,7 @@ namespace Predestination
                             // research. Otherwise it splits 30% money, 30% research and 40% map.
                             if (planet.explorationPercentage[spy.owner] >= 1f)
                             {
-                                if (num < 0.5)
+                                if (roll < 0.5)
                                 {
                                     ExecuteStealMoney(planet, spy);
                                     return;
@@ -316,12 +316,12 @@ namespace Predestination
                             }
                             else
                             {
-                                if (num < 0.3)
+                                if (roll < 0.3)
                                 {
                                     ExecuteStealMoney(planet, spy);
                                     return;
                                 }
-                                if (num < 0.6)
+                                if (roll < 0.6)
                                 {
                                     ExecuteStealResearch(planet, spy);
                                     return;
@@ -409,10 +409,10 @@ namespace Predestination
                 }
                 else
                 {
-                    string text = "";
+                    string captainFate = "";
                     if (ship.captain != null)
                     {
-                        bool flag = false;
+                        bool survivalPod = false;
                         // Modules and stats are refreshed before the survival-pod check so that
                         // ship.modules is current. The check only changes the message, and the
                         // captain outcome is otherwise left to RemoveShip.
@@ -422,16 +422,16 @@ namespace Predestination
                         {
                             if (ship.modules[j].passiveEffect.Contains(Module.PassiveEffect.CaptainSurvival))
                             {
-                                flag = true;
+                                survivalPod = true;
                             }
                         }
-                        if (flag)
+                        if (survivalPod)
                         {
-                            text = " \n Legendary commander " + ship.captain.name + " ejected in a Survival Pod and was not killed in the explosion.";
+                            captainFate = " \n Legendary commander " + ship.captain.name + " ejected in a Survival Pod and was not killed in the explosion.";
                         }
                         else
                         {
-                            text = " \n Legendary commander " + ship.captain.name + " was killed in the explosion.";
+                            captainFate = " \n Legendary commander " + ship.captain.name + " was killed in the explosion.";
                         }
                     }
                     if (MainUI.taskBar != null && spy.owner == Level.myRace)
@@ -439,7 +439,7 @@ namespace Predestination
                         MainUI.PopupInfo popupInfo2 = new MainUI.PopupInfo(MainUI.PopupInfo.PopupType.Basic);
                         popupInfo2.AddImage(Icon(), 1f, false, new Vector2(0.05f, 0.1f));
                         popupInfo2.AddTitle("Spy Mission Successful!", 16f, true);
-                        popupInfo2.AddText("Your spy on " + planet.name + " successfully planted a virus in the computer of the " + ship.name + " in orbit of the planet, overloading the ship's engines and causing it to explode. " + text, 12f, true, 0.2f, 0.8f);
+                        popupInfo2.AddText("Your spy on " + planet.name + " successfully planted a virus in the computer of the " + ship.name + " in orbit of the planet, overloading the ship's engines and causing it to explode. " + captainFate, 12f, true, 0.2f, 0.8f);
                         popupInfo2.AddRightButton("Close", null);
                         MainUI.taskBar.AddPopup(TaskBar.TaskbarType.SpyMissionSuccess, popupInfo2);
                     }
@@ -459,48 +459,48 @@ namespace Predestination
             /// </summary>
             private void ExecuteInciteCivilUnrest(Planet planet, Spying.Spy spy)
             {
-                int num = 0;
-                bool flag = false;
-                while (!flag)
+                int outcome = 0;
+                bool accepted = false;
+                while (!accepted)
                 {
-                    flag = true;
-                    double num2 = Shared.random.NextDouble();
+                    accepted = true;
+                    double roll = Shared.random.NextDouble();
                     // These constants are float literals widened to double, which is why they are
                     // not exactly .35, .65, .80 and .94.
-                    if (num2 < 0.34999999403953552)
+                    if (roll < 0.34999999403953552)
                     {
-                        num = 1;
+                        outcome = 1;
                     }
-                    else if (num2 < 0.64999997615814209)
+                    else if (roll < 0.64999997615814209)
                     {
-                        num = 2;
+                        outcome = 2;
                     }
-                    else if (num2 < 0.800000011920929)
+                    else if (roll < 0.800000011920929)
                     {
-                        num = 3;
+                        outcome = 3;
                     }
-                    else if (num2 < 0.93999999761581421)
+                    else if (roll < 0.93999999761581421)
                     {
-                        num = 5;
+                        outcome = 5;
                     }
                     else
                     {
-                        num = 4;
+                        outcome = 4;
                     }
-                    if (num == 4 && planet.permanentBonusMorale >= 20)
+                    if (outcome == 4 && planet.permanentBonusMorale >= 20)
                     {
-                        flag = false;
+                        accepted = false;
                     }
-                    if (num == 5 && planet.permanentBonusMorale <= -40 && Shared.random.NextDouble() > 0.5)
+                    if (outcome == 5 && planet.permanentBonusMorale <= -40 && Shared.random.NextDouble() > 0.5)
                     {
-                        flag = false;
+                        accepted = false;
                     }
-                    if (num == 3 && planet.permanentBonusSecurity <= -40 && Shared.random.NextDouble() > 0.5)
+                    if (outcome == 3 && planet.permanentBonusSecurity <= -40 && Shared.random.NextDouble() > 0.5)
                     {
-                        flag = false;
+                        accepted = false;
                     }
                 }
-                if (num == 1)
+                if (outcome == 1)
                 {
                     if (MainUI.taskBar != null && spy.owner == Level.myRace)
                     {
@@ -514,7 +514,7 @@ namespace Predestination
                         MainUI.taskBar.AddPopup(TaskBar.TaskbarType.SpyMissionSuccess, popupInfo);
                     }
                 }
-                else if (num == 2)
+                else if (outcome == 2)
                 {
                     // Population is cut to 80% and truncated. For example, 1234 becomes 987.
                     planet.populationStored = (int)((float)planet.populationStored * 0.8f);
@@ -530,7 +530,7 @@ namespace Predestination
                         MainUI.taskBar.AddPopup(TaskBar.TaskbarType.SpyMissionSuccess, popupInfo);
                     }
                 }
-                else if (num == 3)
+                else if (outcome == 3)
                 {
                     planet.permanentBonusSecurity -= 10;
                     if (MainUI.taskBar != null && spy.owner == Level.myRace)
@@ -545,7 +545,7 @@ namespace Predestination
                         MainUI.taskBar.AddPopup(TaskBar.TaskbarType.SpyMissionSuccess, popupInfo);
                     }
                 }
-                if (num == 4)
+                if (outcome == 4)
                 {
                     planet.permanentBonusMorale += 10;
                     if (MainUI.taskBar != null && spy.owner == Level.myRace)
@@ -560,7 +560,7 @@ namespace Predestination
                         MainUI.taskBar.AddPopup(TaskBar.TaskbarType.SpyMissionSuccess, popupInfo);
                     }
                 }
-                if (num == 5)
+                if (outcome == 5)
                 {
                     planet.permanentBonusMorale -= 10;
                     if (MainUI.taskBar != null && spy.owner == Level.myRace)
@@ -589,8 +589,8 @@ namespace Predestination
                 {
                     Weapon weapon = Weapon.pool["Destroy Building"];
                     int index = 0;
-                    double num = Shared.random.NextDouble();
-                    if (num < 0.30000001192092896)
+                    double roll = Shared.random.NextDouble();
+                    if (roll < 0.30000001192092896)
                     {
                         index = 1;
                     }
@@ -616,17 +616,17 @@ namespace Predestination
                             }
                         }
                     }
-                    int num2 = -1;
+                    int shipyardSquare = -1;
                     for (int i = 0; i < planet.infrastructure.Count; i++)
                     {
                         // The last infrastructure entry with a shipyard supplies the square that
                         // gets bombed.
                         if (planet.infrastructure[i].building.hasShipyard)
                         {
-                            num2 = planet.infrastructure[i].sq;
+                            shipyardSquare = planet.infrastructure[i].sq;
                         }
                     }
-                    if (num2 == -1 && index == 1)
+                    if (shipyardSquare == -1 && index == 1)
                     {
                         index = 3;
                     }
@@ -636,7 +636,7 @@ namespace Predestination
                     }
                     // A starbase without a shipyard building cancels every outcome, including
                     // index 2.
-                    if (planet.hasStarbase && num2 == -1)
+                    if (planet.hasStarbase && shipyardSquare == -1)
                     {
                         index = 3;
                     }
@@ -645,16 +645,16 @@ namespace Predestination
                         lock (planet.parentStar.shipyardReference[planet.owner].buildQueue)
                         {
                             int count = planet.parentStar.shipyardReference[planet.owner].buildQueue.Count;
-                            string text = "";
+                            string shipName = "";
                             if (count > 0)
                             {
-                                text = planet.parentStar.shipyardReference[planet.owner].buildQueue[0].name;
+                                shipName = planet.parentStar.shipyardReference[planet.owner].buildQueue[0].name;
                                 // DestroyShip is given 1 here. Its meaning is not shown.
                                 planet.parentStar.shipyardReference[planet.owner].DestroyShip(1);
                             }
                             // The starbase is removed by bombing the shipyard square with the
                             // "Destroy Building" weapon, attributed to the spy's race.
-                            planet.DropBombOnPlanet(weapon, num2, spy.owner, true);
+                            planet.DropBombOnPlanet(weapon, shipyardSquare, spy.owner, true);
                             if (MainUI.taskBar != null && spy.owner == Level.myRace)
                             {
                                 MainUI.PopupInfo popupInfo = new MainUI.PopupInfo(MainUI.PopupInfo.PopupType.Basic);
@@ -662,7 +662,7 @@ namespace Predestination
                                 popupInfo.AddTitle("Spy Mission Successful!", 16f, true);
                                 if (count > 0)
                                 {
-                                    popupInfo.AddText("Your spy on " + planet.name + " successfully planted a bomb on the planet's starbase, destroying the entire orbital structure, the ground station, and the " + text + " that was under construction.", 12f, true, 0.2f, 0.8f);
+                                    popupInfo.AddText("Your spy on " + planet.name + " successfully planted a bomb on the planet's starbase, destroying the entire orbital structure, the ground station, and the " + shipName + " that was under construction.", 12f, true, 0.2f, 0.8f);
                                 }
                                 else
                                 {
@@ -709,21 +709,21 @@ namespace Predestination
                 }
                 // Next(2, 6) gives 2 to 5 bombs. Each one is a clone, so the bombing can consume
                 // its own copies.
-                int @int = Shared.random.Next(2, 6);
-                List<Weapon> list = new List<Weapon>();
-                for (int i = 0; i < @int; i++)
+                int bombCount = Shared.random.Next(2, 6);
+                List<Weapon> bombs = new List<Weapon>();
+                for (int i = 0; i < bombCount; i++)
                 {
-                    list.Add(weapon.Clone());
+                    bombs.Add(weapon.Clone());
                 }
                 // Next(1, n) excludes n, giving 1..Count-1. With a single colony it always returns
                 // 1.
                 int incapacitate = Shared.random.Next(1, planet.colonies.Count);
-                string text = string.Concat(new object[]
+                string message = string.Concat(new object[]
                 {
                     "Your spy on ",
                     planet.name,
                     " has detonated ",
-                    @int,
+                    bombCount,
                     " ",
                     weapon.name,
                     "s inside a ",
@@ -732,20 +732,20 @@ namespace Predestination
                 });
                 // The spy dies 25% of the time, but the bombing below still goes ahead and is
                 // reported.
-                bool flag = Shared.random.NextDouble() < 0.25;
-                if (flag)
+                bool spyKilled = Shared.random.NextDouble() < 0.25;
+                if (spyKilled)
                 {
                     planet.SpyKill(spy);
-                    text += " Your spy was killed when the bombs went off.";
+                    message += " Your spy was killed when the bombs went off.";
                 }
-                string str = planet.AutomaticBombing(list, true, true, spy.owner, incapacitate);
-                text = text + " \n \n " + str;
+                string bombingReport = planet.AutomaticBombing(bombs, true, true, spy.owner, incapacitate);
+                message = message + " \n \n " + bombingReport;
                 if (MainUI.taskBar != null && spy.owner == Level.myRace)
                 {
                     MainUI.PopupInfo popupInfo = new MainUI.PopupInfo(MainUI.PopupInfo.PopupType.Basic);
                     popupInfo.AddImage(Icon(), 1f, false, new Vector2(0.05f, 0.1f));
                     popupInfo.AddTitle("Spy Mission Successful!", 16f, true);
-                    popupInfo.AddText(text, 12f, true, 0.2f, 0.8f);
+                    popupInfo.AddText(message, 12f, true, 0.2f, 0.8f);
                     popupInfo.AddRightButton("Close", null);
                     MainUI.taskBar.AddPopup(TaskBar.TaskbarType.SpyMissionSuccess, popupInfo);
                 }
@@ -756,11 +756,11 @@ namespace Predestination
             /// the same owner on the planet gains 50 points, capped at 100. The popup says 50% for
             /// this flat +50.
             /// </summary>
-            private void ExecuteMakeContacts(Planet planet, Spying.Spy spyn)
+            private void ExecuteMakeContacts(Planet planet, Spying.Spy spy)
             {
-                if (spyn.infiltrationRating < 100)
+                if (spy.infiltrationRating < 100)
                 {
-                    foreach (Spying.Spy current in planet.spiesInstalled[spyn.owner])
+                    foreach (Spying.Spy current in planet.spiesInstalled[spy.owner])
                     {
                         current.infiltrationRating += 50;
                         if (current.infiltrationRating >= 100)
@@ -768,7 +768,7 @@ namespace Predestination
                             current.infiltrationRating = 100;
                         }
                     }
-                    if (MainUI.taskBar != null && spyn.owner == Level.myRace)
+                    if (MainUI.taskBar != null && spy.owner == Level.myRace)
                     {
                         MainUI.PopupInfo popupInfo = new MainUI.PopupInfo(MainUI.PopupInfo.PopupType.Basic);
                         popupInfo.AddImage(Icon(), 1f, false, new Vector2(0.05f, 0.1f));
@@ -789,72 +789,72 @@ namespace Predestination
             private void ExecuteStealResearch(Planet planet, Spying.Spy spy)
             {
                 Technology technology = null;
-                int num = 0;
-                double num2 = Shared.random.NextDouble();
-                if (num2 < 0.25)
+                int stolenPoints = 0;
+                double roll = Shared.random.NextDouble();
+                if (roll < 0.25)
                 {
-                    List<Technology> list = new List<Technology>();
-                    List<Technology> list2 = new List<Technology>();
-                    list = Diplomacy.TechnologiesForTrade(list2, spy.owner, planet.owner);
-                    if (list.Count > 0)
+                    List<Technology> tradableTechs = new List<Technology>();
+                    List<Technology> technologyListTotal = new List<Technology>();
+                    tradableTechs = Diplomacy.TechnologiesForTrade(technologyListTotal, spy.owner, planet.owner);
+                    if (tradableTechs.Count > 0)
                     {
-                        technology = list[Shared.random.Next(0, list.Count)];
+                        technology = tradableTechs[Shared.random.Next(0, tradableTechs.Count)];
                     }
                 }
-                if (num2 >= 0.25 || technology == null)
+                if (roll >= 0.25 || technology == null)
                 {
                     if (Level.races[planet.owner].currentResearchProject != null)
                     {
                         // The percentage rises as security falls: 5 at 75+, 7.5 below 75, 10 below
                         // 50, 12.5 below 25 and 15 below 10. For example, a cost of 1200 at
                         // security 30 gives 120.
-                        float num3 = 5f;
+                        float stealPercent = 5f;
                         if (planet.security < 75)
                         {
-                            num3 = 7.5f;
+                            stealPercent = 7.5f;
                         }
                         if (planet.security < 50)
                         {
-                            num3 = 10f;
+                            stealPercent = 10f;
                         }
                         if (planet.security < 25)
                         {
-                            num3 = 12.5f;
+                            stealPercent = 12.5f;
                         }
                         if (planet.security < 10)
                         {
-                            num3 = 15f;
+                            stealPercent = 15f;
                         }
-                        num = (int)((float)Level.races[planet.owner].currentResearchProject.researchPointCost / 100f * num3);
+                        stolenPoints = (int)((float)Level.races[planet.owner].currentResearchProject.researchPointCost / 100f * stealPercent);
                     }
                     else if (Level.races[spy.owner].currentResearchProject != null)
                     {
-                        float num4 = 5f;
+                        float stealPercent = 5f;
                         if (planet.security < 75)
                         {
-                            num4 = 7.5f;
+                            stealPercent = 7.5f;
                         }
                         if (planet.security < 50)
                         {
-                            num4 = 10f;
+                            stealPercent = 10f;
                         }
                         if (planet.security < 25)
                         {
-                            num4 = 12.5f;
+                            stealPercent = 12.5f;
                         }
                         if (planet.security < 10)
                         {
-                            num4 = 15f;
+                            stealPercent = 15f;
                         }
-                        num = (int)((float)Level.races[spy.owner].currentResearchProject.researchPointCost / 100f * num4);
+                        stolenPoints = (int)((float)Level.races[spy.owner].currentResearchProject.researchPointCost / 100f * stealPercent);
                     }
                 }
                 // The stolen points are capped at what the thief's project still needs. Without a
                 // project of its own, the points are lost.
-                if (num > 0 && Level.races[spy.owner].currentResearchProject != null)
+                if (stolenPoints > 0 && Level.races[spy.owner].currentResearchProject != null)
                 {
-                    int val = Level.races[spy.owner].currentResearchProject.researchPointCost - Level.races[spy.owner].currentResearchProject.researchPoints;
-                    num = Math.Min(val, num);
+                    int pointsNeeded = Level.races[spy.owner].currentResearchProject.researchPointCost - Level.races[spy.owner].currentResearchProject.researchPoints;
+                    stolenPoints = Math.Min(pointsNeeded, stolenPoints);
                 }
                 if (technology != null)
                 {
@@ -873,7 +873,7 @@ namespace Predestination
                         }
                     }
                 }
-                else if (num > 0 && Level.races[spy.owner].currentResearchProject != null)
+                else if (stolenPoints > 0 && Level.races[spy.owner].currentResearchProject != null)
                 {
                     if (MainUI.taskBar != null && spy.owner == Level.myRace)
                     {
@@ -887,7 +887,7 @@ namespace Predestination
                             " has successfully broken into the ",
                             Level.races[planet.owner].demonym,
                             " scientific computer networks and stolen research data, providing ",
-                            num,
+                            stolenPoints,
                             " research points toward your ",
                             Level.races[spy.owner].currentResearchProject.name,
                             " project."
@@ -895,7 +895,7 @@ namespace Predestination
                         popupInfo.AddRightButton("Close", null);
                         MainUI.taskBar.AddPopup(TaskBar.TaskbarType.SpyMissionSuccess, popupInfo);
                     }
-                    Level.races[spy.owner].currentResearchProject.researchPoints += num;
+                    Level.races[spy.owner].currentResearchProject.researchPoints += stolenPoints;
                 }
             }
 
@@ -906,31 +906,31 @@ namespace Predestination
             /// </summary>
             private void ExecuteStealMoney(Planet planet, Spying.Spy spy)
             {
-                float num = 5f;
+                float stealPercent = 5f;
                 if (planet.security < 75)
                 {
-                    num = 7.5f;
+                    stealPercent = 7.5f;
                 }
                 if (planet.security < 50)
                 {
-                    num = 10f;
+                    stealPercent = 10f;
                 }
                 if (planet.security < 25)
                 {
-                    num = 12.5f;
+                    stealPercent = 12.5f;
                 }
                 if (planet.security < 10)
                 {
-                    num = 15f;
+                    stealPercent = 15f;
                 }
-                int val = Math.Min(Level.races[planet.owner].spaceMoney, 5000);
-                int num2 = (int)((float)val / 100f * num);
+                int stealableMoney = Math.Min(Level.races[planet.owner].spaceMoney, 5000);
+                int stolenMoney = (int)((float)stealableMoney / 100f * stealPercent);
                 // A total under 100/share, or a negative balance, steals nothing and shows the
                 // empty-treasury message.
-                if (num2 > 0)
+                if (stolenMoney > 0)
                 {
-                    Level.races[spy.owner].spaceMoney += num2;
-                    Level.races[planet.owner].spaceMoney -= num2;
+                    Level.races[spy.owner].spaceMoney += stolenMoney;
+                    Level.races[planet.owner].spaceMoney -= stolenMoney;
                     if (MainUI.taskBar != null && spy.owner == Level.myRace)
                     {
                         MainUI.PopupInfo popupInfo = new MainUI.PopupInfo(MainUI.PopupInfo.PopupType.Basic);
@@ -943,7 +943,7 @@ namespace Predestination
                             " has successfully broken into the ",
                             Level.races[planet.owner].demonym,
                             " financial network and has stolen ",
-                            num2,
+                            stolenMoney,
                             " BC from their treasury."
                         }), 12f, true, 0.2f, 0.8f);
                         popupInfo.AddRightButton("Close", null);
@@ -988,60 +988,60 @@ namespace Predestination
             /// </summary>
             private void ExecuteSabotageComputers(Planet planet, Spying.Spy spy)
             {
-                int num = 0;
-                bool flag = false;
-                bool flag2 = false;
-                bool flag3 = false;
+                int target = 0;
+                bool hasFarms = false;
+                bool hasResearch = false;
+                bool hasFactories = false;
                 for (int i = 0; i < planet.infrastructure.Count; i++)
                 {
                     if (planet.infrastructure[i].building.foodPerHex > 0 || planet.infrastructure[i].building.foodPerTurn > 0)
                     {
-                        flag = true;
+                        hasFarms = true;
                     }
                     if (planet.infrastructure[i].building.metalPerTurn > 0 || planet.infrastructure[i].building.metalPerOreDeposit > 0)
                     {
-                        flag3 = true;
+                        hasFactories = true;
                     }
                 }
                 if (planet.researchPerTurn > 10f)
                 {
-                    flag2 = true;
+                    hasResearch = true;
                 }
-                if (!flag && !flag2 && !flag3)
+                if (!hasFarms && !hasResearch && !hasFactories)
                 {
                     return;
                 }
-                bool flag4 = false;
-                while (!flag4)
+                bool accepted = false;
+                while (!accepted)
                 {
-                    flag4 = true;
-                    double num2 = Shared.random.NextDouble();
-                    if (num2 < 0.33000001311302185)
+                    accepted = true;
+                    double roll = Shared.random.NextDouble();
+                    if (roll < 0.33000001311302185)
                     {
-                        num = 1;
+                        target = 1;
                     }
-                    else if (num2 < 0.6600000262260437)
+                    else if (roll < 0.6600000262260437)
                     {
-                        num = 2;
+                        target = 2;
                     }
                     else
                     {
-                        num = 3;
+                        target = 3;
                     }
-                    if (num == 1 && !flag)
+                    if (target == 1 && !hasFarms)
                     {
-                        flag4 = false;
+                        accepted = false;
                     }
-                    if (num == 2 && !flag3)
+                    if (target == 2 && !hasFactories)
                     {
-                        flag4 = false;
+                        accepted = false;
                     }
-                    if (num == 3 && !flag2)
+                    if (target == 3 && !hasResearch)
                     {
-                        flag4 = false;
+                        accepted = false;
                     }
                 }
-                if (num == 3)
+                if (target == 3)
                 {
                     // Research and factories stop for 10 turns, farms for only 5.
                     planet.pauseResearch = 10;
@@ -1056,7 +1056,7 @@ namespace Predestination
                         return;
                     }
                 }
-                else if (num == 2)
+                else if (target == 2)
                 {
                     planet.pauseFactories = 10;
                     planet.pauseFactoryReason = "a virus in the computer systems";
@@ -1071,7 +1071,7 @@ namespace Predestination
                         return;
                     }
                 }
-                else if (num == 1)
+                else if (target == 1)
                 {
                     planet.pauseFarms = 5;
                     if (MainUI.taskBar != null && spy.owner == Level.myRace)
@@ -1092,12 +1092,12 @@ namespace Predestination
             /// </summary>
             public int SimulateSuccessChance(Spying.Spy spy, Planet planet)
             {
-                int num4 = CalculateSpyDefenseRating(planet);
-                int num5 = CalculateSpyOffenseRating(spy, planet);
-                int num6 = baseChance + num5 - num4;
-                num6 = Math.Min(num6, 100);
-                num6 = Math.Max(num6, 0);
-                return num6;
+                int defense = CalculateSpyDefenseRating(planet);
+                int offense = CalculateSpyOffenseRating(spy, planet);
+                int chance = baseChance + offense - defense;
+                chance = Math.Min(chance, 100);
+                chance = Math.Max(chance, 0);
+                return chance;
             }
 
             /// <summary>
