@@ -732,14 +732,12 @@ namespace Predestination
                 });
                 // The spy dies 25% of the time, but the bombing below still goes ahead and is
                 // reported.
-                bool spyKilled = Shared.random.NextDouble() < 0.25;
-                if (spyKilled)
+                if (Shared.random.NextDouble() < 0.25)
                 {
                     planet.SpyKill(spy);
                     message += " Your spy was killed when the bombs went off.";
                 }
-                string bombingReport = planet.AutomaticBombing(bombs, true, true, spy.owner, incapacitate);
-                message = message + " \n \n " + bombingReport;
+                message = message + " \n \n " + planet.AutomaticBombing(bombs, true, true, spy.owner, incapacitate);
                 if (MainUI.taskBar != null && spy.owner == Level.myRace)
                 {
                     MainUI.PopupInfo popupInfo = new MainUI.PopupInfo(MainUI.PopupInfo.PopupType.Basic);
@@ -825,7 +823,7 @@ namespace Predestination
                         {
                             stealPercent = 15f;
                         }
-                        stolenPoints = (int)((float)Level.races[planet.owner].currentResearchProject.researchPointCost / 100f * stealPercent);
+                        stolenPoints = (int)(Level.races[planet.owner].currentResearchProject.researchPointCost / 100f * stealPercent);
                     }
                     else if (Level.races[spy.owner].currentResearchProject != null)
                     {
@@ -846,7 +844,7 @@ namespace Predestination
                         {
                             stealPercent = 15f;
                         }
-                        stolenPoints = (int)((float)Level.races[spy.owner].currentResearchProject.researchPointCost / 100f * stealPercent);
+                        stolenPoints = (int)(Level.races[spy.owner].currentResearchProject.researchPointCost / 100f * stealPercent);
                     }
                 }
                 // The stolen points are capped at what the thief's project still needs. Without a
@@ -924,7 +922,7 @@ namespace Predestination
                     stealPercent = 15f;
                 }
                 int stealableMoney = Math.Min(Level.races[planet.owner].spaceMoney, 5000);
-                int stolenMoney = (int)((float)stealableMoney / 100f * stealPercent);
+                int stolenMoney = (int)(stealableMoney / 100f * stealPercent);
                 // A total under 100/share, or a negative balance, steals nothing and shows the
                 // empty-treasury message.
                 if (stolenMoney > 0)
