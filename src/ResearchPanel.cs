@@ -125,7 +125,7 @@ namespace Predestination
             this.scrollright = new ColouredUIElement("scrolldown", -1000, -1000);
             this.scrollbar = new ColouredUIElement("scrollbar", -1000, -1000);
             this.scrollnotch = new ColouredUIElement("scrollnotch", -1000, -1000);
-            int num = this.eraHeight / 8;
+            int margin = this.eraHeight / 8;
             this.expandedPaneImage = new ColouredUIElement("", "Technology\\blank", "", 0, 0);
             this.expandedPaneImage.Move(this.bounds.Left, this.bounds.Bottom - this.expandedPaneImage.bounds.Height - 2);
             this.line = new ColouredUIElement("", "PlanetScreen\\Line White", "", 0, 0);
@@ -133,15 +133,15 @@ namespace Predestination
             // Provisional scroll limit; Refresh and ScrollPage recompute it from ydifference
             // before it is used for scrolling.
             this.scrollXMax = (int)(((float)this.bounds.Height - this.expandedPaneImage.bounds.Height) * 0.5f * this.fields[0].eras.Count / 1f);
-            ColouredUIElement colouredUIElement = new ColouredUIElement("Menus\\Research\\Field Button", 0, 0);
+            ColouredUIElement fieldButtonTemplate = new ColouredUIElement("Menus\\Research\\Field Button", 0, 0);
             this.fieldButtons = new List<ColouredUIElement>();
             Rectangle area;
             for (int i = 0; i < this.fields.Count; i++)
             {
-                ColouredUIElement colouredUIElement2 = new ColouredUIElement("Menus\\Research\\Field Button", this.bounds.Left + colouredUIElement.bounds.Width * i, this.line.bounds.Top - colouredUIElement.bounds.Height);
-                colouredUIElement2.AddText(14f, true, this.fields[i].name, Color.White, Color.White, true);
-                colouredUIElement2.mouseoverOnActivatedAndMouseover = true;
-                this.fieldButtons.Add(colouredUIElement2);
+                ColouredUIElement fieldButton = new ColouredUIElement("Menus\\Research\\Field Button", this.bounds.Left + fieldButtonTemplate.bounds.Width * i, this.line.bounds.Top - fieldButtonTemplate.bounds.Height);
+                fieldButton.AddText(14f, true, this.fields[i].name, Color.White, Color.White, true);
+                fieldButton.mouseoverOnActivatedAndMouseover = true;
+                this.fieldButtons.Add(fieldButton);
             }
             this.fieldImages = new List<Texture2D>();
             for (int j = 0; j < this.fields.Count; j++)
@@ -155,8 +155,8 @@ namespace Predestination
                     " Background.png"
                 })));
             }
-            this.techName = new Panel.Heading(16f, true, "", new Vector2((float)(this.expandedPaneImage.bounds.Right + num), (float)(this.expandedPaneImage.bounds.Y + num / 2)), 0f, Shared.CentreAxis.none, white, true);
-            area = new Rectangle(this.expandedPaneImage.bounds.Right + num, this.expandedPaneImage.bounds.Y + num + num / 2, this.bounds.Width - this.expandedPaneImage.bounds.Right - num * 4, this.expandedPaneImage.bounds.Height - num / 2);
+            this.techName = new Panel.Heading(16f, true, "", new Vector2((float)(this.expandedPaneImage.bounds.Right + margin), (float)(this.expandedPaneImage.bounds.Y + margin / 2)), 0f, Shared.CentreAxis.none, white, true);
+            area = new Rectangle(this.expandedPaneImage.bounds.Right + margin, this.expandedPaneImage.bounds.Y + margin + margin / 2, this.bounds.Width - this.expandedPaneImage.bounds.Right - margin * 4, this.expandedPaneImage.bounds.Height - margin / 2);
             this.techInfoBox = new Panel.TextBox(14f, false, "", area, Color.White, true, Shared.CentreAxis.bothAxes);
             this.fieldStars = new List<GalaxyBillboardHandler>();
             this.fieldStarsBlack = new List<GalaxyBillboardHandler>();
@@ -224,10 +224,10 @@ namespace Predestination
                 // Initialise.
                 this.fieldStars[i].Reset(ref this.starBillboard, 0.67f, new Random(123));
                 this.fieldStarsBlack[i].Reset(ref this.starBillboard, 0.67f, new Random(123));
-                List<Technology> list = new List<Technology>();
-                List<Texture2D> list2 = new List<Texture2D>();
-                List<float> list3 = new List<float>();
-                List<bool> list4 = new List<bool>();
+                List<Technology> techs = new List<Technology>();
+                List<Texture2D> images = new List<Texture2D>();
+                List<float> alphas = new List<float>();
+                List<bool> alphaIncreasings = new List<bool>();
                 for (int j = 0; j < this.fields[i].eras.Count; j++)
                 {
                     if (i == 0)
@@ -236,9 +236,9 @@ namespace Predestination
                         // per-era step as technology stars so headers stay level with their era.
                         // Only computed for field 0; all fields are assumed to share the era count
                         // of field 0.
-                        Vector3 position4 = new Vector3(85f * this.xdifference, (float)this.topleft.Y * 90f + (4f * this.ydifference + (float)j * 100f * this.ydifference), 0f);
-                        Vector3 vector = Shared.cameraGalaxy.Viewport.Project(position4, this.projection, this.viewMatrix, Matrix.Identity);
-                        this.eraButtonPos.Add(new Vector2((float)this.bounds.Center.X, vector.Y));
+                        Vector3 eraAnchor = new Vector3(85f * this.xdifference, (float)this.topleft.Y * 90f + (4f * this.ydifference + (float)j * 100f * this.ydifference), 0f);
+                        Vector3 projectedAnchor = Shared.cameraGalaxy.Viewport.Project(eraAnchor, this.projection, this.viewMatrix, Matrix.Identity);
+                        this.eraButtonPos.Add(new Vector2((float)this.bounds.Center.X, projectedAnchor.Y));
                     }
                     for (int k = 0; k < this.fields[i].eras[j].blocks.Count; k++)
                     {
@@ -247,78 +247,78 @@ namespace Predestination
                             if (this.fields[i].eras[j].blocks[k].technologies[l] != null)
                             {
                                 Technology technology = this.fields[i].eras[j].blocks[k].technologies[l];
-                                float num = (float)GameOptions.screenWidth / (float)GameOptions.screenHeight;
-                                float num2 = (float)GameOptions.screenHeight / (float)GameOptions.screenWidth;
+                                float aspectRatio = (float)GameOptions.screenWidth / (float)GameOptions.screenHeight;
+                                float inverseAspectRatio = (float)GameOptions.screenHeight / (float)GameOptions.screenWidth;
                                 // World position of a technology: column l steps 20 * xdifference
                                 // across, block k steps 20 * ydifference down within the era, era
                                 // j steps 100 * ydifference. With ydifference 1, block 2 of era 3
                                 // sits at Y 340 before the offsets below.
-                                Vector3 vector2 = new Vector3((float)l * 20f * this.xdifference, (float)k * 20f * this.ydifference + (float)j * 100f * this.ydifference, 0f);
-                                float num3 = (float)GameOptions.screenWidth / (float)MainUI.researchMenu.button.bounds.Right;
-                                vector2.Y += this.ydifference * 4f;
-                                vector2.X += this.xdifference * 1f;
-                                vector2.X += (float)this.bottomleft.X * 90f;
-                                vector2.Y += (float)this.bottomleft.Y * 90f;
+                                Vector3 starPosition = new Vector3((float)l * 20f * this.xdifference, (float)k * 20f * this.ydifference + (float)j * 100f * this.ydifference, 0f);
+                                float researchButtonScale = (float)GameOptions.screenWidth / (float)MainUI.researchMenu.button.bounds.Right;
+                                starPosition.Y += this.ydifference * 4f;
+                                starPosition.X += this.xdifference * 1f;
+                                starPosition.X += (float)this.bottomleft.X * 90f;
+                                starPosition.Y += (float)this.bottomleft.Y * 90f;
                                 // Star type picked by what the technology unlocks; modules beat
                                 // weapons, which beat buildings, because later assignments win.
-                                int num4 = 5;
+                                int starType = 5;
                                 if (technology.buildings != null && technology.buildings.Count > 0)
                                 {
-                                    num4 = 6;
+                                    starType = 6;
                                 }
                                 if (technology.weapons != null && technology.weapons.Count > 0)
                                 {
-                                    num4 = 1;
+                                    starType = 1;
                                 }
                                 if (technology.modules != null && technology.modules.Count > 0)
                                 {
-                                    num4 = 4;
+                                    starType = 4;
                                 }
-                                float num5 = 2f;
-                                float num6 = 1f;
+                                float starSize = 2f;
+                                float starAlpha = 1f;
                                 // Dimmer, smaller star for technologies still blocked by the tech
                                 // path and not yet owned.
                                 if (technology.researchPoints < technology.researchPointCost && technology.lockedByTechPath && !Level.races[Level.myRace].technology.Contains(technology))
                                 {
-                                    num6 = 0.5f;
-                                    num5 = 0.8f;
+                                    starAlpha = 0.5f;
+                                    starSize = 0.8f;
                                 }
-                                Star star = new Star(num4, vector2.X, vector2.Y, vector2.Z, num5, -1);
-                                Color c = new Color(star.starColour, num6);
+                                Star star = new Star(starType, starPosition.X, starPosition.Y, starPosition.Z, starSize, -1);
+                                Color c = new Color(star.starColour, starAlpha);
                                 // Later checks override earlier ones, so improvement beats
                                 // synergy, which beats race-locked, when several flags are set.
                                 if (technology.raceLocked)
                                 {
-                                    c = new Color(0.5f, 1f, 0.5f, num6 * 1.1f);
+                                    c = new Color(0.5f, 1f, 0.5f, starAlpha * 1.1f);
                                 }
                                 if (technology.synergy)
                                 {
-                                    c = new Color(1f, 0.5f, 1f, num6 * 1.1f);
+                                    c = new Color(1f, 0.5f, 1f, starAlpha * 1.1f);
                                 }
                                 if (technology.improvement)
                                 {
-                                    c = new Color(0.33f, 0.66f, 1f, num6 * 1.1f);
+                                    c = new Color(0.33f, 0.66f, 1f, starAlpha * 1.1f);
                                 }
                                 if (technology.effects.Contains("enableScientificVictory"))
                                 {
-                                    num5 *= 3f;
+                                    starSize *= 3f;
                                 }
                                 else if (technology.cantselectmanually && technology.researchPoints < technology.researchPointCost)
                                 {
-                                    num5 /= 2f;
+                                    starSize /= 2f;
                                 }
                                 if (technology.locked)
                                 {
-                                    this.fieldStars[i].Add(vector2, c, num5, 1f);
+                                    this.fieldStars[i].Add(starPosition, c, starSize, 1f);
                                 }
                                 else
                                 {
-                                    this.fieldStars[i].Add(vector2, c, num5 * 1.5f, 1f);
+                                    this.fieldStars[i].Add(starPosition, c, starSize * 1.5f, 1f);
                                 }
                                 if (technology.researchPoints < technology.researchPointCost && !technology.lockedByTechPath && !technology.cantselectmanually)
                                 {
                                     Color black = new Color(1f, 1f, 1f, 0.7f);
-                                    this.fieldStarsBlack[i].Add(vector2, black, num5 * 0.9f, 1f);
+                                    this.fieldStarsBlack[i].Add(starPosition, black, starSize * 0.9f, 1f);
                                 }
                                 // Texture, alpha and flag lists are only built on the first
                                 // refresh, so their per-field order must match the nested
@@ -326,41 +326,41 @@ namespace Predestination
                                 // lists rely on for indexing.
                                 if (firstTime)
                                 {
-                                    list.Add(technology);
+                                    techs.Add(technology);
                                     // A technology with no image of its own falls back to the
                                     // blank texture.
-                                    bool flag = System.IO.File.Exists("Content/UIimages/" + GameOptions.UIName + "/Technology/" + technology.name + ".png");
-                                    if (flag)
+                                    bool hasImage = System.IO.File.Exists("Content/UIimages/" + GameOptions.UIName + "/Technology/" + technology.name + ".png");
+                                    if (hasImage)
                                     {
                                         Texture2D item = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Technology\\" + technology.name + ".png");
-                                        list2.Add(item);
+                                        images.Add(item);
                                     }
                                     else
                                     {
                                         Texture2D item2 = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Technology\\blank.png");
-                                        list2.Add(item2);
+                                        images.Add(item2);
                                     }
-                                    list4.Add(false);
-                                    list3.Add(0f);
+                                    alphaIncreasings.Add(false);
+                                    alphas.Add(0f);
                                 }
-                                float num7 = 10f * Shared.uiScale;
-                                Vector3 vector3 = Shared.cameraGalaxy.Viewport.Project(vector2, this.projection, this.viewMatrix, Matrix.Identity);
-                                int x = (int)vector3.X;
-                                int y = (int)vector3.Y;
+                                float hitBoxScale = 10f * Shared.uiScale;
+                                Vector3 projectedStar = Shared.cameraGalaxy.Viewport.Project(starPosition, this.projection, this.viewMatrix, Matrix.Identity);
+                                int x = (int)projectedStar.X;
+                                int y = (int)projectedStar.Y;
                                 // Hit box is a square of side 10 * uiScale * 10 centred on the
                                 // projected star; at uiScale 1 that is 100 pixels, from centre
                                 // minus 50.
-                                technology.buttonBounds = new Rectangle(x - (int)(5f * num7), y - (int)(5f * num7), (int)(10f * num7), (int)(10f * num7));
+                                technology.buttonBounds = new Rectangle(x - (int)(5f * hitBoxScale), y - (int)(5f * hitBoxScale), (int)(10f * hitBoxScale), (int)(10f * hitBoxScale));
                             }
                         }
                     }
                 }
                 if (firstTime)
                 {
-                    this.techImages.Add(list2);
-                    this.techFields.Add(list);
-                    this.techAlphaIncreasings.Add(list4);
-                    this.techAlphas.Add(list3);
+                    this.techImages.Add(images);
+                    this.techFields.Add(techs);
+                    this.techAlphaIncreasings.Add(alphaIncreasings);
+                    this.techAlphas.Add(alphas);
                 }
                 this.fieldStars[i].Build(false, false);
                 this.fieldStarsBlack[i].subtractive = true;
@@ -422,11 +422,11 @@ namespace Predestination
                 this.mouseOverTechnologyInt = -1;
                 if (rectangle.Contains(x, y))
                 {
-                    // num counts technologies of the selected field in walk order so the hovered
+                    // techIndex counts technologies of the selected field in walk order so the hovered
                     // one indexes techAlphaIncreasings; it only advances on non-matching slots, so
                     // the index equals the count of technologies before the hit only when earlier
                     // slots did not match.
-                    int num = 0;
+                    int techIndex = 0;
                     for (int k = 0; k < this.fields[this.selectedFieldIndex].eras.Count; k++)
                     {
                         for (int l = 0; l < this.fields[this.selectedFieldIndex].eras[k].blocks.Count; l++)
@@ -439,11 +439,11 @@ namespace Predestination
                                     if (technology.buttonBounds.Contains(x, y))
                                     {
                                         this.mouseOverTechnology = technology;
-                                        this.mouseOverTechnologyInt = num;
+                                        this.mouseOverTechnologyInt = techIndex;
                                     }
                                     else
                                     {
-                                        num++;
+                                        techIndex++;
                                     }
                                 }
                             }
@@ -473,7 +473,7 @@ namespace Predestination
             {
                 this.techAlphaIncreasings[this.researchingTechField][this.researchingTechNumber] = true;
             }
-            float num2 = 0f;
+            float brightestAlpha = 0f;
             for (int i = 0; i < this.techAlphaIncreasings.Count; i++)
             {
                 for (int j = 0; j < this.techAlphaIncreasings[i].Count; j++)
@@ -498,15 +498,15 @@ namespace Predestination
                     {
                         this.techAlphas[i][j] = -0.12f;
                     }
-                    if (this.techAlphas[i][j] >= num2)
+                    if (this.techAlphas[i][j] >= brightestAlpha)
                     {
-                        num2 = this.techAlphas[i][j];
+                        brightestAlpha = this.techAlphas[i][j];
                     }
                 }
             }
             // The blank preview image shows through in proportion to how far the brightest preview
             // has faded out.
-            this.blankTechAlpha = 1f - num2;
+            this.blankTechAlpha = 1f - brightestAlpha;
             // Clears the remembered project once the race has no current research, so the
             // highlight does not linger.
             if (Level.races[Level.myRace].currentResearchProject == null)
@@ -527,7 +527,7 @@ namespace Predestination
             {
                 Initialise();
             }
-            bool flag = false;
+            bool dragged = false;
             if (this.scrolling && mouseup)
             {
                 this.scrolling = false;
@@ -541,13 +541,13 @@ namespace Predestination
                 // Dragging maps the cursor between the bottom of the up arrow and the top of the
                 // down arrow to the scroll range, inverted so the top of the bar gives scrollX =
                 // scrollXMax. Halfway gives scrollXMax / 2.
-                int num = this.scrollleft.bounds.Bottom;
-                int num2 = this.scrollright.bounds.Top;
-                y = Math.Max(y, num);
-                y = Math.Min(y, num2);
-                float num3 = (float)(y - num) / ((float)(num2 - num));
-                this.scrollX = (int)((float)this.scrollXMax * (1f - num3));
-                flag = true;
+                int barTop = this.scrollleft.bounds.Bottom;
+                int barBottom = this.scrollright.bounds.Top;
+                y = Math.Max(y, barTop);
+                y = Math.Min(y, barBottom);
+                float dragFraction = (float)(y - barTop) / ((float)(barBottom - barTop));
+                this.scrollX = (int)((float)this.scrollXMax * (1f - dragFraction));
+                dragged = true;
             }
             if (scrolldif != 0 && this.bounds.Contains(x, y))
             {
@@ -561,7 +561,7 @@ namespace Predestination
                     this.scrollX = this.scrollXMax;
                 }
             }
-            if (scrolldif != 0 || flag)
+            if (scrolldif != 0 || dragged)
             {
                 // The camera moves 0.15 world units per scroll unit; only the view matrix changes,
                 // so hit boxes are reprojected below.
@@ -569,7 +569,7 @@ namespace Predestination
                 this.viewMatrix = Matrix.Invert(Matrix.CreateTranslation(this.coordinates));
                 Shared.interactedWithMenu = true;
             }
-            bool flag2 = false;
+            bool fieldChanged = false;
             for (int i = 0; i < this.fieldButtons.Count; i++)
             {
                 // Greyed-out buttons and the already selected field are ignored, so the click
@@ -578,26 +578,26 @@ namespace Predestination
                 {
                     this.selectedFieldIndex = i;
                     Sound.Play("button clicked");
-                    flag2 = true;
+                    fieldChanged = true;
                 }
             }
             // Hit boxes and era header positions are only reprojected when the view or field
             // changed. treeList order is assumed to match techFields order for the field.
-            if (scrolldif != 0 || flag2 || flag)
+            if (scrolldif != 0 || fieldChanged || dragged)
             {
-                float num4 = Shared.uiScale * 10f;
+                float hitBoxScale = Shared.uiScale * 10f;
                 for (int j = 0; j < this.techFields[this.selectedFieldIndex].Count; j++)
                 {
-                    Vector3 vector = Shared.cameraGalaxy.Viewport.Project(this.stars[this.selectedFieldIndex].treeList[j], this.projection, this.viewMatrix, Matrix.Identity);
-                    int width = (int)vector.X;
-                    int num5 = (int)vector.Y;
-                    this.techFields[this.selectedFieldIndex][j].buttonBounds = new Rectangle((int)((float)width - 5f * num4), (int)((float)num5 - 5f * num4), (int)(10f * num4), (int)(10f * num4));
+                    Vector3 projectedStar = Shared.cameraGalaxy.Viewport.Project(this.stars[this.selectedFieldIndex].treeList[j], this.projection, this.viewMatrix, Matrix.Identity);
+                    int screenX = (int)projectedStar.X;
+                    int screenY = (int)projectedStar.Y;
+                    this.techFields[this.selectedFieldIndex][j].buttonBounds = new Rectangle((int)((float)screenX - 5f * hitBoxScale), (int)((float)screenY - 5f * hitBoxScale), (int)(10f * hitBoxScale), (int)(10f * hitBoxScale));
                 }
                 for (int k = 0; k < this.fields[0].eras.Count; k++)
                 {
-                    Vector3 position = new Vector3(85f * this.xdifference, (float)this.topleft.Y * 90f + (4f * this.ydifference + (float)k * 100f * this.ydifference), 0f);
-                    Vector3 vector2 = Shared.cameraGalaxy.Viewport.Project(position, this.projection, this.viewMatrix, Matrix.Identity);
-                    this.eraButtonPos[k] = new Vector2((float)this.bounds.Center.X, vector2.Y);
+                    Vector3 eraAnchor = new Vector3(85f * this.xdifference, (float)this.topleft.Y * 90f + (4f * this.ydifference + (float)k * 100f * this.ydifference), 0f);
+                    Vector3 projectedAnchor = Shared.cameraGalaxy.Viewport.Project(eraAnchor, this.projection, this.viewMatrix, Matrix.Identity);
+                    this.eraButtonPos[k] = new Vector2((float)this.bounds.Center.X, projectedAnchor.Y);
                 }
             }
         }
@@ -628,27 +628,27 @@ namespace Predestination
         /// </summary>
         public override void Draw(Color white, Color uiColour, float alpha)
         {
-            Color white2 = new Color(white, alpha);
-            Color black = new Color(uiColour, alpha);
+            Color fadedWhite = new Color(white, alpha);
+            Color fadedUiColour = new Color(uiColour, alpha);
             for (int i = 0; i < this.fieldButtons.Count; i++)
             {
                 this.fieldButtons[i].Draw(alpha, 0);
             }
-            SpriteBatchXNA.Draw(this.blankTechImage, this.expandedPaneImage.bounds, white2);
+            SpriteBatchXNA.Draw(this.blankTechImage, this.expandedPaneImage.bounds, fadedWhite);
             this.line.Draw(0.5f * alpha, 0);
             int x = this.bounds.Right - this.scrollleft.bounds.Width;
             int y = this.bounds.Y;
             this.scrollleft.bounds = new Rectangle(x, y, this.scrollleft.bounds.Width, this.scrollleft.bounds.Height);
             this.scrollright.bounds = new Rectangle(x, this.line.bounds.Top - this.scrollleft.bounds.Height, this.scrollleft.bounds.Width, this.scrollleft.bounds.Height);
             this.scrollbar.bounds = new Rectangle(x, this.scrollleft.bounds.Bottom, this.scrollleft.bounds.Width, this.scrollright.bounds.Top - this.scrollleft.bounds.Bottom);
-            int num = 40;
+            int notchHeight = 40;
             // Pixels of notch travel per scroll unit, with 40 pixels reserved for the notch
             // itself. A scrollXMax of zero, as with a single era, divides by zero here.
-            float num2 = (float)(this.scrollbar.bounds.Height - num) / (float)this.scrollXMax;
-            int num3 = (int)((float)this.scrollX * num2);
+            float notchPixelsPerScroll = (float)(this.scrollbar.bounds.Height - notchHeight) / (float)this.scrollXMax;
+            int notchOffset = (int)((float)this.scrollX * notchPixelsPerScroll);
             // The notch sits at the bottom of the bar when scrollX is 0 and rises as scrollX
             // grows, matching the inverted drag mapping.
-            this.scrollnotch.bounds = new Rectangle(this.scrollleft.bounds.Left, this.scrollright.bounds.Top - num3 - num, this.scrollleft.bounds.Width, num);
+            this.scrollnotch.bounds = new Rectangle(this.scrollleft.bounds.Left, this.scrollright.bounds.Top - notchOffset - notchHeight, this.scrollleft.bounds.Width, notchHeight);
             this.scrollbar.mouseoverOnActivated = true;
             this.scrollbar.activated = false;
             this.scrollleft.Draw(alpha, 0);
@@ -675,36 +675,36 @@ namespace Predestination
                                 // Links point to the next block of the same era, with the unlock
                                 // value as the slot index there; a technology in the last block
                                 // with unlocks would index past the block list.
-                                Technology technology2 = this.fields[this.selectedFieldIndex].eras[i].blocks[j + 1].technologies[technology.techUnlocks[l]];
-                                if (technology2 != null)
+                                Technology unlockedTech = this.fields[this.selectedFieldIndex].eras[i].blocks[j + 1].technologies[technology.techUnlocks[l]];
+                                if (unlockedTech != null)
                                 {
                                     Vector2 start = new Vector2((float)technology.buttonBounds.Center.X, (float)technology.buttonBounds.Center.Y);
-                                    Vector2 end = new Vector2((float)technology2.buttonBounds.Center.X, (float)technology2.buttonBounds.Center.Y);
-                                    Color black2 = Color.Transparent;
+                                    Vector2 end = new Vector2((float)unlockedTech.buttonBounds.Center.X, (float)unlockedTech.buttonBounds.Center.Y);
+                                    Color linkColour = Color.Transparent;
                                     // A link from a researched technology to an available
                                     // unresearched one is drawn twice, a faint base and a pulsing
                                     // wider line on top.
-                                    if (technology.researchPoints >= technology.researchPointCost && technology2.researchPoints < technology2.researchPointCost && !technology2.locked)
+                                    if (technology.researchPoints >= technology.researchPointCost && unlockedTech.researchPoints < unlockedTech.researchPointCost && !unlockedTech.locked)
                                     {
-                                        black2 = new Color(0.5f, 0.5f, 0.5f, 0.25f * alpha);
-                                        SpriteBatchXNA.DrawLine(start, end, black2, 4f);
-                                        black2 = new Color(1f, 1f, 1f, 0.5f * alpha * Shared.pulse);
-                                        SpriteBatchXNA.DrawLine(start, end, black2, 8f);
+                                        linkColour = new Color(0.5f, 0.5f, 0.5f, 0.25f * alpha);
+                                        SpriteBatchXNA.DrawLine(start, end, linkColour, 4f);
+                                        linkColour = new Color(1f, 1f, 1f, 0.5f * alpha * Shared.pulse);
+                                        SpriteBatchXNA.DrawLine(start, end, linkColour, 8f);
                                     }
-                                    else if (technology.researchPoints >= technology.researchPointCost && technology2.researchPoints >= technology2.researchPointCost)
+                                    else if (technology.researchPoints >= technology.researchPointCost && unlockedTech.researchPoints >= unlockedTech.researchPointCost)
                                     {
-                                        black2 = new Color(1f, 1f, 1f, 0.5f * alpha);
-                                        SpriteBatchXNA.DrawLine(start, end, black2, 6f);
+                                        linkColour = new Color(1f, 1f, 1f, 0.5f * alpha);
+                                        SpriteBatchXNA.DrawLine(start, end, linkColour, 6f);
                                     }
-                                    else if (technology2.lockedByTechPath)
+                                    else if (unlockedTech.lockedByTechPath)
                                     {
-                                        black2 = new Color(0.3f, 0.3f, 0.3f, 0.3f * alpha);
-                                        SpriteBatchXNA.DrawLine(start, end, black2, 4f);
+                                        linkColour = new Color(0.3f, 0.3f, 0.3f, 0.3f * alpha);
+                                        SpriteBatchXNA.DrawLine(start, end, linkColour, 4f);
                                     }
                                     else
                                     {
-                                        black2 = new Color(0.3f, 0.3f, 0.3f, 0.3f * alpha);
-                                        SpriteBatchXNA.DrawLine(start, end, black2, 4f);
+                                        linkColour = new Color(0.3f, 0.3f, 0.3f, 0.3f * alpha);
+                                        SpriteBatchXNA.DrawLine(start, end, linkColour, 4f);
                                     }
                                 }
                             }
@@ -724,57 +724,57 @@ namespace Predestination
             {
                 this.eraHeaderImage.Move((int)this.eraButtonPos[i].X, (int)this.eraButtonPos[i].Y);
                 this.eraHeaderImage.Centre();
-                this.eraHeaderImage.AddText(12f, true, this.fields[this.selectedFieldIndex].eras[i].name, white2, white2, true);
+                this.eraHeaderImage.AddText(12f, true, this.fields[this.selectedFieldIndex].eras[i].name, fadedWhite, fadedWhite, true);
                 this.eraHeaderImage.bounds = new Rectangle(0, this.eraHeaderImage.bounds.Y, this.bounds.Width - this.scrollleft.bounds.Width, this.eraHeaderImage.bounds.Height);
-                this.eraHeaderImage.Draw(white2, black, 0);
-                Color white3 = Color.White;
+                this.eraHeaderImage.Draw(fadedWhite, fadedUiColour, 0);
+                Color eraTint = Color.White;
                 // Era background tint is chosen by field position, with alpha rising 0.1 per era,
                 // so later eras appear brighter; fields past index 4 keep plain white.
                 if (this.selectedFieldIndex == 0)
                 {
-                    white3 = new Color(1f, 0.5f, 0.5f, (0.2f + 0.1f * (float)i) * alpha);
+                    eraTint = new Color(1f, 0.5f, 0.5f, (0.2f + 0.1f * (float)i) * alpha);
                 }
                 if (this.selectedFieldIndex == 1)
                 {
-                    white3 = new Color(0.8f, 0.8f, 0.5f, (0.2f + 0.1f * (float)i) * alpha);
+                    eraTint = new Color(0.8f, 0.8f, 0.5f, (0.2f + 0.1f * (float)i) * alpha);
                 }
                 if (this.selectedFieldIndex == 2)
                 {
-                    white3 = new Color(0.5f, 1f, 0.5f, (0.2f + 0.1f * (float)i) * alpha);
+                    eraTint = new Color(0.5f, 1f, 0.5f, (0.2f + 0.1f * (float)i) * alpha);
                 }
                 if (this.selectedFieldIndex == 3)
                 {
-                    white3 = new Color(0.5f, 0.5f, 1f, (0.2f + 0.1f * (float)i) * alpha);
+                    eraTint = new Color(0.5f, 0.5f, 1f, (0.2f + 0.1f * (float)i) * alpha);
                 }
                 if (this.selectedFieldIndex == 4)
                 {
-                    white3 = new Color(0.5f, 0.5f, 0.5f, (0.2f + 0.1f * (float)i) * alpha);
+                    eraTint = new Color(0.5f, 0.5f, 0.5f, (0.2f + 0.1f * (float)i) * alpha);
                 }
                 // Uniform scale is the smaller of the width and height ratios against 1920 by
                 // 1080, so the background keeps its aspect.
-                float num4 = (float)GameOptions.screenWidth / 1920f;
-                float num5 = (float)GameOptions.screenHeight / 1080f;
-                float num6 = num4;
-                if (num4 > num5)
+                float widthRatio = (float)GameOptions.screenWidth / 1920f;
+                float heightRatio = (float)GameOptions.screenHeight / 1080f;
+                float screenScale = widthRatio;
+                if (widthRatio > heightRatio)
                 {
-                    num6 = num5;
+                    screenScale = heightRatio;
                 }
-                float num7 = (float)(this.bounds.Width - this.scrollleft.bounds.Width);
-                float num8 = (float)eraSpacing;
-                float num9 = (float)this.fieldImages[this.selectedFieldIndex].Width * num6;
-                float num10 = (float)this.fieldImages[this.selectedFieldIndex].Height * num6;
+                float mapWidth = (float)(this.bounds.Width - this.scrollleft.bounds.Width);
+                float eraHeightF = (float)eraSpacing;
+                float backgroundWidth = (float)this.fieldImages[this.selectedFieldIndex].Width * screenScale;
+                float backgroundHeight = (float)this.fieldImages[this.selectedFieldIndex].Height * screenScale;
                 // The background is scaled to exactly one era high; if it is then narrower than
                 // the map area it is stretched to fill, otherwise the excess width is shifted off
                 // the left edge.
-                float num11 = num8 / num10;
-                num9 *= num11;
-                float num12 = num9 - num7;
-                if (num12 < 0f)
+                float fitScale = eraHeightF / backgroundHeight;
+                backgroundWidth *= fitScale;
+                float overflow = backgroundWidth - mapWidth;
+                if (overflow < 0f)
                 {
-                    num9 -= num12;
-                    num12 = 0f;
+                    backgroundWidth -= overflow;
+                    overflow = 0f;
                 }
-                SpriteBatchXNA.Draw(this.fieldImages[this.selectedFieldIndex], new Rectangle((int)((float)this.bounds.X - num12), this.eraHeaderImage.bounds.Y, (int)num9, eraSpacing), white3);
+                SpriteBatchXNA.Draw(this.fieldImages[this.selectedFieldIndex], new Rectangle((int)((float)this.bounds.X - overflow), this.eraHeaderImage.bounds.Y, (int)backgroundWidth, eraSpacing), eraTint);
                 for (int j = 0; j < this.fields[this.selectedFieldIndex].eras[i].blocks.Count; j++)
                 {
                     for (int k = 0; k < this.fields[this.selectedFieldIndex].eras[i].blocks[j].technologies.Length; k++)
@@ -782,39 +782,39 @@ namespace Predestination
                         if (this.fields[this.selectedFieldIndex].eras[i].blocks[j].technologies[k] != null)
                         {
                             Technology technology = this.fields[this.selectedFieldIndex].eras[i].blocks[j].technologies[k];
-                            int num13 = (int)(10f * Shared.uiScale);
-                            Rectangle area = new Rectangle(technology.buttonBounds.X - num13, technology.buttonBounds.Center.Y - num13 * 2, technology.buttonBounds.Width + num13 * 2, technology.buttonBounds.Height);
+                            int padding = (int)(10f * Shared.uiScale);
+                            Rectangle area = new Rectangle(technology.buttonBounds.X - padding, technology.buttonBounds.Center.Y - padding * 2, technology.buttonBounds.Width + padding * 2, technology.buttonBounds.Height);
                             Color col = new Color(1f, 1f, 1f, 1f * alpha);
                             if (technology.locked && technology.researchPoints < technology.researchPointCost)
                             {
                                 col = new Color(0.4f, 0.4f, 0.4f, 1f * alpha);
                             }
-                            int num14 = 10;
-                            int num15 = 3;
-                            int num16 = 0;
-                            bool flag = true;
+                            int fontSize = 10;
+                            int costLineOffset = 3;
+                            int extraLift = 0;
+                            bool showCost = true;
                             if (technology.effects.Contains("enableScientificVictory"))
                             {
-                                num14 = 14;
-                                num15 = 4;
-                                num16 = 1;
-                                flag = false;
+                                fontSize = 14;
+                                costLineOffset = 4;
+                                extraLift = 1;
+                                showCost = false;
                             }
                             // The first call only measures the wrapped name height, which is then
                             // used to lift the label above the star.
-                            float num17 = Shared.DrawTextInBox((float)num14, true, technology.name, area, col, Shared.CentreAxis.bothAxes, true, 1f, true, false);
-                            area.Y -= (int)num17;
-                            area.Y -= num13 * num16;
-                            Shared.DrawTextInBox((float)num14, true, technology.name, area, col, Shared.CentreAxis.xAxis, true);
+                            float nameHeight = Shared.DrawTextInBox((float)fontSize, true, technology.name, area, col, Shared.CentreAxis.bothAxes, true, 1f, true, false);
+                            area.Y -= (int)nameHeight;
+                            area.Y -= padding * extraLift;
+                            Shared.DrawTextInBox((float)fontSize, true, technology.name, area, col, Shared.CentreAxis.xAxis, true);
                             if (technology == Level.races[Level.myRace].currentResearchProject)
                             {
                                 Shared.DrawTextInBox(10f, true, technology.name, area, Shared.blue, Shared.CentreAxis.xAxis, true);
                             }
                             // Costs of 1 or less are not shown, nor is the cost of the scientific
                             // victory technology.
-                            if (technology.researchPointCost > 1 & flag)
+                            if (technology.researchPointCost > 1 & showCost)
                             {
-                                Shared.DrawText((float)num14, true, "(" + technology.researchPointCost + ")", new Vector2((float)technology.buttonBounds.Center.X, (float)(technology.buttonBounds.Center.Y + num13 * num15)), col, Shared.CentreAxis.bothAxes, true);
+                                Shared.DrawText((float)fontSize, true, "(" + technology.researchPointCost + ")", new Vector2((float)technology.buttonBounds.Center.X, (float)(technology.buttonBounds.Center.Y + padding * costLineOffset)), col, Shared.CentreAxis.bothAxes, true);
                             }
                         }
                     }
@@ -919,9 +919,9 @@ namespace Predestination
             GraphicsStates.SetState(GraphicsStates.State.DrawAlphaBlend);
             GraphicsStates.SetDepthState(GraphicsStates.DepthState.ReadOnWriteOn);
             GraphicsStates.SetCullMode(GraphicsStates.CullState.cullNoneSolid);
-            List<float> list = new List<float>();
-            List<object> list2 = new List<object>();
-            List<int> list3 = new List<int>();
+            List<float> previewAlphas = new List<float>();
+            List<object> previewItems = new List<object>();
+            List<int> previewKinds = new List<int>();
             for (int i = 0; i < this.techAlphas.Count; i++)
             {
                 for (int j = 0; j < this.techAlphas[i].Count; j++)
@@ -931,118 +931,118 @@ namespace Predestination
                         Technology technology = this.techFields[i][j];
                         for (int k = 0; k < technology.buildings.Count; k++)
                         {
-                            list.Add(this.techAlphas[i][j] * alpha);
-                            list2.Add(Building.Fetch(technology.buildings[k]));
-                            list3.Add(0);
+                            previewAlphas.Add(this.techAlphas[i][j] * alpha);
+                            previewItems.Add(Building.Fetch(technology.buildings[k]));
+                            previewKinds.Add(0);
                         }
                         if (technology.infrastructure != null)
                         {
-                            list.Add(this.techAlphas[i][j] * alpha);
-                            list2.Add(Building.Fetch(technology.infrastructure.building.name));
-                            list3.Add(0);
+                            previewAlphas.Add(this.techAlphas[i][j] * alpha);
+                            previewItems.Add(Building.Fetch(technology.infrastructure.building.name));
+                            previewKinds.Add(0);
                         }
                         if (technology.effects.Contains("enableExpeditionBiospheres") || technology.effects.Contains("enableCityBiospheres"))
                         {
-                            list.Add(this.techAlphas[i][j] * alpha);
-                            list2.Add("biosphere");
-                            list3.Add(2);
+                            previewAlphas.Add(this.techAlphas[i][j] * alpha);
+                            previewItems.Add("biosphere");
+                            previewKinds.Add(2);
                         }
                         if (technology.effects.Contains("enableBarrenBiospheres"))
                         {
-                            list.Add(this.techAlphas[i][j] * alpha);
-                            list2.Add("biospheregray");
-                            list3.Add(2);
+                            previewAlphas.Add(this.techAlphas[i][j] * alpha);
+                            previewItems.Add("biospheregray");
+                            previewKinds.Add(2);
                         }
                         if (technology.effects.Contains("enableMoltenBiospheres"))
                         {
-                            list.Add(this.techAlphas[i][j] * alpha);
-                            list2.Add("biospherered");
-                            list3.Add(2);
+                            previewAlphas.Add(this.techAlphas[i][j] * alpha);
+                            previewItems.Add("biospherered");
+                            previewKinds.Add(2);
                         }
                         if (technology.effects.Contains("enableToxicBiospheres"))
                         {
-                            list.Add(this.techAlphas[i][j] * alpha);
-                            list2.Add("biospherepurple");
-                            list3.Add(2);
+                            previewAlphas.Add(this.techAlphas[i][j] * alpha);
+                            previewItems.Add("biospherepurple");
+                            previewKinds.Add(2);
                         }
                         for (int l = 0; l < technology.weapons.Count; l++)
                         {
-                            list.Add(this.techAlphas[i][j] * alpha);
+                            previewAlphas.Add(this.techAlphas[i][j] * alpha);
                             // Falls back to the race's first ship part when no part matches the
                             // weapon; the last matching part wins.
-                            ModularShipPart modularShipPart = Race.raceModels[Level.races[Level.myRace].name].shipParts[0];
+                            ModularShipPart weaponPart = Race.raceModels[Level.races[Level.myRace].name].shipParts[0];
                             for (int m = 0; m < Race.raceModels[Level.races[Level.myRace].name].shipParts.Count; m++)
                             {
                                 if (Race.raceModels[Level.races[Level.myRace].name].shipParts[m].weapon == technology.weapons[l])
                                 {
-                                    modularShipPart = Race.raceModels[Level.races[Level.myRace].name].shipParts[m];
+                                    weaponPart = Race.raceModels[Level.races[Level.myRace].name].shipParts[m];
                                 }
                             }
-                            list2.Add(modularShipPart);
-                            list3.Add(1);
+                            previewItems.Add(weaponPart);
+                            previewKinds.Add(1);
                         }
                         for (int l = 0; l < technology.modules.Count; l++)
                         {
-                            list.Add(this.techAlphas[i][j] * alpha);
-                            ModularShipPart modularShipPart2 = Race.raceModels[Level.races[Level.myRace].name].shipParts[0];
+                            previewAlphas.Add(this.techAlphas[i][j] * alpha);
+                            ModularShipPart modulePart = Race.raceModels[Level.races[Level.myRace].name].shipParts[0];
                             for (int m = 0; m < Race.raceModels[Level.races[Level.myRace].name].shipParts.Count; m++)
                             {
                                 if (Race.raceModels[Level.races[Level.myRace].name].shipParts[m].module == technology.modules[l])
                                 {
-                                    modularShipPart2 = Race.raceModels[Level.races[Level.myRace].name].shipParts[m];
+                                    modulePart = Race.raceModels[Level.races[Level.myRace].name].shipParts[m];
                                 }
                             }
-                            list2.Add(modularShipPart2);
-                            list3.Add(1);
+                            previewItems.Add(modulePart);
+                            previewKinds.Add(1);
                         }
                     }
                 }
             }
-            for (int i = 0; i < Math.Min(list2.Count, 1); i++)
+            for (int i = 0; i < Math.Min(previewItems.Count, 1); i++)
             {
-                if (list3[i] == 0)
+                if (previewKinds[i] == 0)
                 {
-                    Building building = (Building)list2[i];
-                    Vector3 vector = new Vector3(0f, 30f + Shared.bounce * 120f, 0f);
-                    Shared.DrawBuilding2D((Camera)null, 1f * alpha * list[i], building, new Vector2((float)this.expandedPaneImage.bounds.Center.X, (float)this.expandedPaneImage.bounds.Center.Y), 3f, (Planet)null, 3f, vector);
+                    Building building = (Building)previewItems[i];
+                    Vector3 modelOffset = new Vector3(0f, 30f + Shared.bounce * 120f, 0f);
+                    Shared.DrawBuilding2D((Camera)null, 1f * alpha * previewAlphas[i], building, new Vector2((float)this.expandedPaneImage.bounds.Center.X, (float)this.expandedPaneImage.bounds.Center.Y), 3f, (Planet)null, 3f, modelOffset);
                 }
-                if (list3[i] == 1)
+                if (previewKinds[i] == 1)
                 {
-                    ModularShipPart modularShipPart3 = (ModularShipPart)list2[i];
+                    ModularShipPart shipPart = (ModularShipPart)previewItems[i];
                     ModularShip modularShip = new ModularShip();
-                    modularShip.hulls.Add(modularShipPart3);
+                    modularShip.hulls.Add(shipPart);
                     // The part's scale is set on the shared part object taken from the race
                     // models, not on a copy made here.
-                    modularShipPart3.partScale = new Vector3(0.4f, 0.4f, 0.4f);
+                    shipPart.partScale = new Vector3(0.4f, 0.4f, 0.4f);
                     Vector2 position = new Vector2((float)this.expandedPaneImage.bounds.Center.X, (float)(this.expandedPaneImage.bounds.Center.Y + (int)(this.expandedPaneImage.bounds.Height * 0.105f)));
-                    float num = (float)GameOptions.screenWidth / 1920f;
-                    float num2 = (float)GameOptions.screenHeight / 1080f;
+                    float widthRatio = (float)GameOptions.screenWidth / 1920f;
+                    float heightRatio = (float)GameOptions.screenHeight / 1080f;
                     // Ship parts are sized by the inverse of the larger screen ratio against 1920
                     // by 1080, keeping the preview the same visual size across resolutions.
-                    float num3 = Math.Max(num, num2);
-                    modularShip.Draw2D(null, position, new Vector3(180f + 180f * Shared.bounce, 0f, 0f), 0.061f, Ship.ShipState.Alive, list[i], 0, 1f / num3);
+                    float screenRatio = Math.Max(widthRatio, heightRatio);
+                    modularShip.Draw2D(null, position, new Vector3(180f + 180f * Shared.bounce, 0f, 0f), 0.061f, Ship.ShipState.Alive, previewAlphas[i], 0, 1f / screenRatio);
                 }
-                if (list3[i] == 2)
+                if (previewKinds[i] == 2)
                 {
                     float num4 = 6000f;
                     float num5 = 6000f;
                     float num6 = 1f;
-                    Vector3 vector2 = new Vector3(0f, 30f + Shared.bounce * 120f, 0f);
-                    if ((string)list2[i] == "biospheregray")
+                    Vector3 biosphereOffset = new Vector3(0f, 30f + Shared.bounce * 120f, 0f);
+                    if ((string)previewItems[i] == "biospheregray")
                     {
-                        Shared.DrawBuilding2D(Shared.cameraPlanet, 1f * alpha * list[i], 0.25f * alpha * list[i], Building.Fetch("Biosphere Metal"), Building.Fetch("Biosphere Glass Gray"), new Vector2((float)this.expandedPaneImage.bounds.Center.X, (float)this.expandedPaneImage.bounds.Center.Y), 3f, (Planet)null, 3f, vector2);
+                        Shared.DrawBuilding2D(Shared.cameraPlanet, 1f * alpha * previewAlphas[i], 0.25f * alpha * previewAlphas[i], Building.Fetch("Biosphere Metal"), Building.Fetch("Biosphere Glass Gray"), new Vector2((float)this.expandedPaneImage.bounds.Center.X, (float)this.expandedPaneImage.bounds.Center.Y), 3f, (Planet)null, 3f, biosphereOffset);
                     }
-                    else if ((string)list2[i] == "biospherepurple")
+                    else if ((string)previewItems[i] == "biospherepurple")
                     {
-                        Shared.DrawBuilding2D(Shared.cameraPlanet, 1f * alpha * list[i], 0.25f * alpha * list[i], Building.Fetch("Biosphere Metal"), Building.Fetch("Biosphere Glass Purple"), new Vector2((float)this.expandedPaneImage.bounds.Center.X, (float)this.expandedPaneImage.bounds.Center.Y), 3f, (Planet)null, 3f, vector2);
+                        Shared.DrawBuilding2D(Shared.cameraPlanet, 1f * alpha * previewAlphas[i], 0.25f * alpha * previewAlphas[i], Building.Fetch("Biosphere Metal"), Building.Fetch("Biosphere Glass Purple"), new Vector2((float)this.expandedPaneImage.bounds.Center.X, (float)this.expandedPaneImage.bounds.Center.Y), 3f, (Planet)null, 3f, biosphereOffset);
                     }
-                    else if ((string)list2[i] == "biospherered")
+                    else if ((string)previewItems[i] == "biospherered")
                     {
-                        Shared.DrawBuilding2D(Shared.cameraPlanet, 1f * alpha * list[i], 0.25f * alpha * list[i], Building.Fetch("Biosphere Metal"), Building.Fetch("Biosphere Glass Red"), new Vector2((float)this.expandedPaneImage.bounds.Center.X, (float)this.expandedPaneImage.bounds.Center.Y), 3f, (Planet)null, 3f, vector2);
+                        Shared.DrawBuilding2D(Shared.cameraPlanet, 1f * alpha * previewAlphas[i], 0.25f * alpha * previewAlphas[i], Building.Fetch("Biosphere Metal"), Building.Fetch("Biosphere Glass Red"), new Vector2((float)this.expandedPaneImage.bounds.Center.X, (float)this.expandedPaneImage.bounds.Center.Y), 3f, (Planet)null, 3f, biosphereOffset);
                     }
                     else
                     {
-                        Shared.DrawBuilding2D(Shared.cameraPlanet, 1f * alpha * list[i], 0.25f * alpha * list[i], Building.Fetch("Biosphere Metal"), Building.Fetch("Biosphere Glass"), new Vector2((float)this.expandedPaneImage.bounds.Center.X, (float)this.expandedPaneImage.bounds.Center.Y), 3f, (Planet)null, 3f, vector2);
+                        Shared.DrawBuilding2D(Shared.cameraPlanet, 1f * alpha * previewAlphas[i], 0.25f * alpha * previewAlphas[i], Building.Fetch("Biosphere Metal"), Building.Fetch("Biosphere Glass"), new Vector2((float)this.expandedPaneImage.bounds.Center.X, (float)this.expandedPaneImage.bounds.Center.Y), 3f, (Planet)null, 3f, biosphereOffset);
                     }
                 }
             }
