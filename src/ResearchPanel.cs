@@ -329,16 +329,13 @@ namespace Predestination
                                     techs.Add(technology);
                                     // A technology with no image of its own falls back to the
                                     // blank texture.
-                                    bool hasImage = System.IO.File.Exists("Content/UIimages/" + GameOptions.UIName + "/Technology/" + technology.name + ".png");
-                                    if (hasImage)
+                                    if (System.IO.File.Exists("Content/UIimages/" + GameOptions.UIName + "/Technology/" + technology.name + ".png"))
                                     {
-                                        Texture2D item = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Technology\\" + technology.name + ".png");
-                                        images.Add(item);
+                                        images.Add(Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Technology\\" + technology.name + ".png"));
                                     }
                                     else
                                     {
-                                        Texture2D item2 = Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Technology\\blank.png");
-                                        images.Add(item2);
+                                        images.Add(Shared.Content.Load<Texture2D>("UIimages\\" + GameOptions.UIName + "\\Technology\\blank.png"));
                                     }
                                     alphaIncreasings.Add(false);
                                     alphas.Add(0f);
@@ -760,13 +757,12 @@ namespace Predestination
                     screenScale = heightRatio;
                 }
                 float mapWidth = (float)(this.bounds.Width - this.scrollleft.bounds.Width);
-                float eraHeightF = (float)eraSpacing;
                 float backgroundWidth = (float)this.fieldImages[this.selectedFieldIndex].Width * screenScale;
                 float backgroundHeight = (float)this.fieldImages[this.selectedFieldIndex].Height * screenScale;
                 // The background is scaled to exactly one era high; if it is then narrower than
                 // the map area it is stretched to fill, otherwise the excess width is shifted off
                 // the left edge.
-                float fitScale = eraHeightF / backgroundHeight;
+                float fitScale = eraSpacing / backgroundHeight;
                 backgroundWidth *= fitScale;
                 float overflow = backgroundWidth - mapWidth;
                 if (overflow < 0f)
