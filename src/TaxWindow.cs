@@ -120,17 +120,17 @@ namespace Predestination
 			// Overrides the X set above: the panel is anchored 16 scaled pixels right of the
 			// research menu.
 			base.finalBounds.X = (int)((float)MainUI.researchMenu.bounds.Right + 16f * Shared.uiScale);
-			// num is one layout margin, 10 pixels scaled by uiScale.
-			int num = (int)(Shared.uiScale * 10f);
+			// margin is one layout margin, 10 pixels scaled by uiScale.
+			int margin = (int)(Shared.uiScale * 10f);
 			this.notchX = new int[11];
 			this.notchY = new int[11];
 			for (int i = 0; i < 11; i++)
 			{
-				float num2 = (float)i / 10f;
+				float fraction = (float)i / 10f;
 				// Eleven notches (0%..100% in 10% steps) linearly spaced between the right edge of
 				// the tax box plus 7 margin units and the screen's right edge minus 3 units. At i
 				// = 5 the notch is the midpoint of those two ends.
-				this.notchX[i] = (int)(((float)(base.finalBounds.X + num * 7 + this.taxBox.bounds.Width)) * (1f - num2) + (float)(GameOptions.screenWidth - num * 3) * num2);
+				this.notchX[i] = (int)(((float)(base.finalBounds.X + margin * 7 + this.taxBox.bounds.Width)) * (1f - fraction) + (float)(GameOptions.screenWidth - margin * 3) * fraction);
 				this.notchY[i] = base.finalBounds.Top + base.finalBounds.Height / 3;
 			}
 			this.dragArea = new Rectangle(this.notchX[0] - this.smallIconBox.bounds.Width, this.notchY[0] - this.smallIconBox.bounds.Height * 2, this.notchX[10] - this.notchX[0] + this.smallIconBox.bounds.Width * 2, this.smallIconBox.bounds.Height * 4);
@@ -141,17 +141,17 @@ namespace Predestination
 				this.notchX2[j] = this.notchX[j];
 				// The metal slider shares the same x notches and sits one box-plus-header height
 				// and two margins below the GDP slider.
-				this.notchY2[j] = this.notchY[j] + num * 2 + this.taxBox.bounds.Height + this.taxBoxHeader.bounds.Height;
+				this.notchY2[j] = this.notchY[j] + margin * 2 + this.taxBox.bounds.Height + this.taxBoxHeader.bounds.Height;
 			}
 			this.dragArea2 = new Rectangle(this.notchX2[0] - this.smallIconBox.bounds.Width, this.notchY2[0] - this.smallIconBox.bounds.Height * 2, this.notchX2[10] - this.notchX2[0] + this.smallIconBox.bounds.Width * 2, this.smallIconBox.bounds.Height * 4);
-			int num3 = base.finalBounds.X + (GameOptions.screenWidth - base.finalBounds.X) / 2 + num;
-			this.header = new ColouredUIElement("", "shipPanelHeader", "", num3, base.finalBounds.Y);
+			int headerX = base.finalBounds.X + (GameOptions.screenWidth - base.finalBounds.X) / 2 + margin;
+			this.header = new ColouredUIElement("", "shipPanelHeader", "", headerX, base.finalBounds.Y);
 			int num4 = (int)(Shared.uiScale * 16f);
 			this.header.Move(base.finalBounds.X + 2, base.finalBounds.Y + 2);
 			this.acceptButton = new ColouredUIElement("Menus\\Button", 0, 0);
-			this.acceptButton.Move(base.finalBounds.Left + (GameOptions.screenWidth - base.finalBounds.Left) / 2 - this.acceptButton.bounds.Width, this.header.bounds.Bottom - num - this.acceptButton.bounds.Height);
+			this.acceptButton.Move(base.finalBounds.Left + (GameOptions.screenWidth - base.finalBounds.Left) / 2 - this.acceptButton.bounds.Width, this.header.bounds.Bottom - margin - this.acceptButton.bounds.Height);
 			this.acceptButton.AddText(12f, true, "Accept", new Color(0.7f, 0.7f, 0.7f, 1f), Color.White);
-			this.closeButton = new ColouredUIElement("Menus\\Button", base.finalBounds.Left + (GameOptions.screenWidth - base.finalBounds.Left) / 2 + (int)(30f * Shared.uiScale), this.header.bounds.Bottom - num - this.acceptButton.bounds.Height);
+			this.closeButton = new ColouredUIElement("Menus\\Button", base.finalBounds.Left + (GameOptions.screenWidth - base.finalBounds.Left) / 2 + (int)(30f * Shared.uiScale), this.header.bounds.Bottom - margin - this.acceptButton.bounds.Height);
 			this.closeButton.AddText(12f, true, "Cancel", new Color(0.7f, 0.7f, 0.7f, 1f), Color.White);
 			base.activated = false;
 		}
@@ -230,24 +230,24 @@ namespace Predestination
 			int mouseY = MouseHandler.GetMouseY();
 			MouseHandler.GetMouseYDelta();
 			MouseHandler.GetMouseScrollDelta();
-			bool flag = MouseHandler.IsButtonPressed(MouseButton.LEFT);
-			bool flag2 = MouseHandler.IsButtonHeld(MouseButton.LEFT);
-			bool flag3 = MouseHandler.IsButtonReleased(MouseButton.LEFT);
-			bool flag4 = MouseHandler.IsButtonPressed(MouseButton.RIGHT);
-			bool flag5 = MouseHandler.IsButtonHeld(MouseButton.RIGHT);
+			bool leftPressed = MouseHandler.IsButtonPressed(MouseButton.LEFT);
+			bool leftHeld = MouseHandler.IsButtonHeld(MouseButton.LEFT);
+			bool leftReleased = MouseHandler.IsButtonReleased(MouseButton.LEFT);
+			bool rightPressed = MouseHandler.IsButtonPressed(MouseButton.RIGHT);
+			bool rightHeld = MouseHandler.IsButtonHeld(MouseButton.RIGHT);
 			// Any press or hold over the panel marks the menu as used, presumably so that clicks
 			// are not passed through to the galaxy view.
-			if (this.bounds.Contains(mouseX, mouseY) && (flag || flag2 || flag4 || flag5))
+			if (this.bounds.Contains(mouseX, mouseY) && (leftPressed || leftHeld || rightPressed || rightHeld))
 			{
 				Shared.interactedWithMenu = true;
 			}
 			// Both buttons act on release, not press. If the pointer were over both, Close would
 			// run twice, the second time after the originals were updated.
-			if (flag3 && this.closeButton.bounds.Contains(mouseX, mouseY))
+			if (leftReleased && this.closeButton.bounds.Contains(mouseX, mouseY))
 			{
 				this.Close();
 			}
-			if (flag3 && this.acceptButton.bounds.Contains(mouseX, mouseY))
+			if (leftReleased && this.acceptButton.bounds.Contains(mouseX, mouseY))
 			{
 				// Copying the selection into the originals before Close makes Close's restore
 				// write back the new rates, which is how Accept commits them.
@@ -258,47 +258,47 @@ namespace Predestination
 			// Dragging only responds inside dragArea, which extends one icon width past each end
 			// notch and two icon heights above and below, so the nearest-notch search always
 			// returns 0..10.
-			if (flag2 && this.dragArea.Contains(mouseX, mouseY))
+			if (leftHeld && this.dragArea.Contains(mouseX, mouseY))
 			{
-				int num = -1;
+				int nearestNotch = -1;
 				// float.MaxValue as the starting best distance, so the first notch always wins the
 				// comparison.
-				float num2 = 3.40282347E+38f;
+				float nearestDistance = 3.40282347E+38f;
 				for (int i = 0; i < 11; i++)
 				{
-					float num3 = Vector2.Distance(new Vector2((float)mouseX, (float)mouseY), new Vector2((float)this.notchX[i], (float)this.notchY[i]));
-					if (num3 < num2)
+					float distance = Vector2.Distance(new Vector2((float)mouseX, (float)mouseY), new Vector2((float)this.notchX[i], (float)this.notchY[i]));
+					if (distance < nearestDistance)
 					{
-						num2 = num3;
-						num = i;
+						nearestDistance = distance;
+						nearestNotch = i;
 					}
 				}
 				// Rates are always a multiple of 10 in 0..100 (notch index * 10). Recomputing only
 				// on a change avoids re-walking every planet each frame while the button is held.
-				if (num >= 0 && num * 10 != this.selectedTaxRate)
+				if (nearestNotch >= 0 && nearestNotch * 10 != this.selectedTaxRate)
 				{
-					this.selectedTaxRate = num * 10;
+					this.selectedTaxRate = nearestNotch * 10;
 					this.CheckMorale();
 				}
 			}
-			if (flag2 && this.dragArea2.Contains(mouseX, mouseY))
+			if (leftHeld && this.dragArea2.Contains(mouseX, mouseY))
 			{
-				int num4 = -1;
-				float num5 = 3.40282347E+38f;
+				int nearestNotch = -1;
+				float nearestDistance = 3.40282347E+38f;
 				for (int j = 0; j < 11; j++)
 				{
-					float num6 = Vector2.Distance(new Vector2((float)mouseX, (float)mouseY), new Vector2((float)this.notchX2[j], (float)this.notchY2[j]));
-					if (num6 < num5)
+					float distance = Vector2.Distance(new Vector2((float)mouseX, (float)mouseY), new Vector2((float)this.notchX2[j], (float)this.notchY2[j]));
+					if (distance < nearestDistance)
 					{
-						num5 = num6;
-						num4 = j;
+						nearestDistance = distance;
+						nearestNotch = j;
 					}
 				}
 				// The metal tax changes money per turn, so morale is rechecked too: CheckMorale
 				// rewrites both rates and refreshes income.
-				if (num4 >= 0 && num4 * 10 != this.selectedTaxRateMetal)
+				if (nearestNotch >= 0 && nearestNotch * 10 != this.selectedTaxRateMetal)
 				{
-					this.selectedTaxRateMetal = num4 * 10;
+					this.selectedTaxRateMetal = nearestNotch * 10;
 					this.CheckMetal();
 					this.CheckMorale();
 				}
@@ -334,10 +334,10 @@ namespace Predestination
 			}
 			// Alpha is the lower of the open/close transition and the caller's fade, so either one
 			// can hide the panel.
-			float num = Math.Min(base.transition, fadealpha);
-			Color c = new Color(white.ToVector4() * new Vector4(1f, 1f, 1f, num));
-			Color white2 = new Color(white.ToVector4() * new Vector4(1f, 0.5f, 0.5f, num));
-			Color col = new Color(uiColour.ToVector4() * new Vector4(1f, 1f, 1f, num));
+			float alpha = Math.Min(base.transition, fadealpha);
+			Color c = new Color(white.ToVector4() * new Vector4(1f, 1f, 1f, alpha));
+			Color redTint = new Color(white.ToVector4() * new Vector4(1f, 0.5f, 0.5f, alpha));
+			Color col = new Color(uiColour.ToVector4() * new Vector4(1f, 1f, 1f, alpha));
 			// Contents are drawn only once the open animation has finished; while animating, only
 			// the frame is drawn.
 			if (!base.animating)
@@ -345,23 +345,23 @@ namespace Predestination
 				this.header.Draw(c, col, 0);
 				this.closeButton.Draw(c, col, 0);
 				this.acceptButton.Draw(c, col, 0);
-				int num2 = (int)(Shared.uiScale * 10f);
+				int margin = (int)(Shared.uiScale * 10f);
 				Shared.DrawText(16f, true, "Empire Economy", new Vector2((float)GameOptions.screenWidth - ((float)GameOptions.screenWidth - base.finalBounds.X - 40f * Shared.uiScale) / 2f, (float)this.header.bounds.Y + Shared.uiScale * 34f), c, Shared.CentreAxis.bothAxes, true);
 				SpriteBatchXNA.DrawLine(new Vector2((float)this.notchX[0], (float)this.notchY[0]), new Vector2((float)this.notchX[10], (float)this.notchY[10]), Color.White, 2f);
 				for (int i = 0; i < 11; i++)
 				{
-					int num3 = num2;
+					int notchHalfHeight = margin;
 					if (i == 0 || i == 10)
 					{
-						num3 *= 2;
+						notchHalfHeight *= 2;
 					}
-					SpriteBatchXNA.DrawLine(new Vector2((float)this.notchX[i], (float)(this.notchY[i] - num3)), new Vector2((float)this.notchX[i], (float)(this.notchY[i] + num3)), Color.White, 2f);
+					SpriteBatchXNA.DrawLine(new Vector2((float)this.notchX[i], (float)(this.notchY[i] - notchHalfHeight)), new Vector2((float)this.notchX[i], (float)(this.notchY[i] + notchHalfHeight)), Color.White, 2f);
 				}
 				// The handle is drawn at the notch for the selected rate. selectedTaxRate / 10
 				// must stay in 0..10, or the notch array index overflows.
-				Rectangle rectangle = new Rectangle((int)((float)this.notchX[this.selectedTaxRate / 10] - (float)this.mediumIconBox.whiteImage.Width * 0.25f * Shared.uiScale), (int)((float)this.notchY[this.selectedTaxRate / 10] - (float)this.mediumIconBox.whiteImage.Height * 0.5f * Shared.uiScale), (int)((float)this.mediumIconBox.whiteImage.Width * 0.5f * Shared.uiScale), (int)((float)this.mediumIconBox.whiteImage.Height * Shared.uiScale));
-				SpriteBatchXNA.Draw(this.mediumIconBox.whiteImage, rectangle, Color.White);
-				this.taxBoxHeader.Move(this.notchX[0] - num2 * 4 - this.taxBox.bounds.Width, this.notchY[0] - this.taxBox.bounds.Height / 2 - this.taxBoxHeader.bounds.Height / 2);
+				Rectangle taxHandle = new Rectangle((int)((float)this.notchX[this.selectedTaxRate / 10] - (float)this.mediumIconBox.whiteImage.Width * 0.25f * Shared.uiScale), (int)((float)this.notchY[this.selectedTaxRate / 10] - (float)this.mediumIconBox.whiteImage.Height * 0.5f * Shared.uiScale), (int)((float)this.mediumIconBox.whiteImage.Width * 0.5f * Shared.uiScale), (int)((float)this.mediumIconBox.whiteImage.Height * Shared.uiScale));
+				SpriteBatchXNA.Draw(this.mediumIconBox.whiteImage, taxHandle, Color.White);
+				this.taxBoxHeader.Move(this.notchX[0] - margin * 4 - this.taxBox.bounds.Width, this.notchY[0] - this.taxBox.bounds.Height / 2 - this.taxBoxHeader.bounds.Height / 2);
 				this.taxBoxHeader.AddText(14f, false, "Tax Citizens:", Color.Gray, Color.White);
 				this.taxBoxHeader.Draw(Color.White, Color.White, 0);
 				this.taxBoxGDP.Move(this.taxBoxHeader.bounds.X, this.taxBoxHeader.bounds.Bottom);
@@ -370,23 +370,23 @@ namespace Predestination
 				SpriteBatchXNA.DrawLine(new Vector2((float)this.notchX2[0], (float)this.notchY2[0]), new Vector2((float)this.notchX2[10], (float)this.notchY2[10]), Color.White, 2f);
 				for (int j = 0; j < 11; j++)
 				{
-					int num4 = num2;
+					int notchHalfHeight = margin;
 					if (j == 0 || j == 10)
 					{
-						num4 *= 2;
+						notchHalfHeight *= 2;
 					}
-					SpriteBatchXNA.DrawLine(new Vector2((float)this.notchX2[j], (float)(this.notchY2[j] - num4)), new Vector2((float)this.notchX2[j], (float)(this.notchY2[j] + num4)), Color.White, 2f);
+					SpriteBatchXNA.DrawLine(new Vector2((float)this.notchX2[j], (float)(this.notchY2[j] - notchHalfHeight)), new Vector2((float)this.notchX2[j], (float)(this.notchY2[j] + notchHalfHeight)), Color.White, 2f);
 				}
-				Rectangle rectangle2 = new Rectangle((int)((float)this.notchX2[this.selectedTaxRateMetal / 10] - (float)this.mediumIconBox.whiteImage.Width * 0.25f * Shared.uiScale), (int)((float)this.notchY2[this.selectedTaxRateMetal / 10] - (float)this.mediumIconBox.whiteImage.Height * 0.5f * Shared.uiScale), (int)((float)this.mediumIconBox.whiteImage.Width * 0.5f * Shared.uiScale), (int)((float)this.mediumIconBox.whiteImage.Height * Shared.uiScale));
-				SpriteBatchXNA.Draw(this.mediumIconBox.whiteImage, rectangle2, Color.White);
-				this.taxBoxHeader.Move(this.notchX2[0] - num2 * 4 - this.taxBox.bounds.Width, this.notchY2[0] - this.taxBox.bounds.Height / 2 - this.taxBoxHeader.bounds.Height / 2);
+				Rectangle metalTaxHandle = new Rectangle((int)((float)this.notchX2[this.selectedTaxRateMetal / 10] - (float)this.mediumIconBox.whiteImage.Width * 0.25f * Shared.uiScale), (int)((float)this.notchY2[this.selectedTaxRateMetal / 10] - (float)this.mediumIconBox.whiteImage.Height * 0.5f * Shared.uiScale), (int)((float)this.mediumIconBox.whiteImage.Width * 0.5f * Shared.uiScale), (int)((float)this.mediumIconBox.whiteImage.Height * Shared.uiScale));
+				SpriteBatchXNA.Draw(this.mediumIconBox.whiteImage, metalTaxHandle, Color.White);
+				this.taxBoxHeader.Move(this.notchX2[0] - margin * 4 - this.taxBox.bounds.Width, this.notchY2[0] - this.taxBox.bounds.Height / 2 - this.taxBoxHeader.bounds.Height / 2);
 				this.taxBoxHeader.AddText(14f, false, "Tax Industry:", Color.Gray, Color.White);
 				this.taxBoxHeader.Draw(Color.White, Color.White, 0);
 				this.taxBoxMetal.Move(this.taxBoxHeader.bounds.X, this.taxBoxHeader.bounds.Bottom);
 				this.taxBoxMetal.AddText(14f, true, "-" + this.selectedTaxRateMetal + "% Metal", Color.Gray, Color.White);
 				this.taxBoxMetal.Draw(Color.White, Color.White, 0);
 				int spaceMoneyPerTurn = Level.races[Level.myRace].spaceMoneyPerTurn;
-				this.taxBoxHeader.Move(this.taxBoxMetal.bounds.X + this.taxBoxMetal.bounds.Width / 2, this.taxBoxMetal.bounds.Bottom + num2 * 4);
+				this.taxBoxHeader.Move(this.taxBoxMetal.bounds.X + this.taxBoxMetal.bounds.Width / 2, this.taxBoxMetal.bounds.Bottom + margin * 4);
 				this.taxBoxHeader.AddText(14f, false, "Tax Income:", Color.Gray, Color.White);
 				this.taxBoxHeader.Draw(Color.White, Color.White, 0);
 				this.taxBox.Move(this.taxBoxHeader.bounds.X, this.taxBoxHeader.bounds.Bottom);
@@ -398,39 +398,39 @@ namespace Predestination
 				// Displayed morale penalty is twice the GDP rate, less 10 when tax policies are
 				// enabled, floored at 0. For example, 30% with policies gives -50%. This differs
 				// from the one-for-one subtraction used in CheckMorale.
-				int num5 = this.selectedTaxRate * 2;
+				int moralePenalty = this.selectedTaxRate * 2;
 				if (Level.races[Level.myRace].enableTaxPolicies)
 				{
-					num5 -= 10;
+					moralePenalty -= 10;
 				}
-				if (num5 < 0)
+				if (moralePenalty < 0)
 				{
-					num5 = 0;
+					moralePenalty = 0;
 				}
-				string text = "-" + num5 + "%";
+				string moraleText = "-" + moralePenalty + "%";
 				// At zero the minus sign is dropped so the display reads "0%", not "-0%".
-				if (num5 <= 0)
+				if (moralePenalty <= 0)
 				{
-					text = num5 + "%";
+					moraleText = moralePenalty + "%";
 				}
-				this.taxBoxHeader.Move(this.taxBoxHeader.bounds.Right + num2 * 4, this.taxBoxHeader.bounds.Y);
+				this.taxBoxHeader.Move(this.taxBoxHeader.bounds.Right + margin * 4, this.taxBoxHeader.bounds.Y);
 				this.taxBoxHeader.AddText(14f, false, "Morale:", Color.Gray, Color.White);
 				this.taxBoxHeader.Draw(Color.White, Color.White, 0);
 				this.taxBox.Move(this.taxBoxHeader.bounds.X, this.taxBoxHeader.bounds.Bottom);
-				Shared.DrawTextInBox(14f, true, text, new Rectangle(this.taxBox.bounds.X, this.taxBox.bounds.Y, (int)((float)this.taxBox.bounds.Width * 0.75f), this.taxBox.bounds.Height), Color.White, Shared.CentreAxis.bothAxes, true);
+				Shared.DrawTextInBox(14f, true, moraleText, new Rectangle(this.taxBox.bounds.X, this.taxBox.bounds.Y, (int)((float)this.taxBox.bounds.Width * 0.75f), this.taxBox.bounds.Height), Color.White, Shared.CentreAxis.bothAxes, true);
 				this.taxBox.Draw(Color.White, Color.White, 0);
-				ColouredUIElement colouredUIElement = this.tick;
+				ColouredUIElement statusIcon = this.tick;
 				// Order matters: red overrides orange, which overrides the default tick.
 				if (this.numberOrange > 0)
 				{
-					colouredUIElement = this.exclaim;
+					statusIcon = this.exclaim;
 				}
 				if (this.numberRed > 0)
 				{
-					colouredUIElement = this.warning;
+					statusIcon = this.warning;
 				}
-				colouredUIElement.Move(this.taxBox.bounds.Center.X + this.tick.bounds.Width / 2, this.taxBox.bounds.Center.Y - this.tick.bounds.Height / 2);
-				colouredUIElement.Draw(Color.White, Color.White, 0);
+				statusIcon.Move(this.taxBox.bounds.Center.X + this.tick.bounds.Width / 2, this.taxBox.bounds.Center.Y - this.tick.bounds.Height / 2);
+				statusIcon.Draw(Color.White, Color.White, 0);
 			}
 			base.Draw(white, col);
 		}
@@ -449,8 +449,8 @@ namespace Predestination
 
 		public void CheckMorale()
 		{
-			// num is computed here but not used later in this method.
-			int num = this.selectedTaxRate / 10;
+			// selectedNotch is computed here but not used later in this method.
+			int selectedNotch = this.selectedTaxRate / 10;
 			// Both rates are pushed to the race before counting planets; the loop below reads
 			// taxFromGDP back from the race.
 			this.SetTaxRate((float)this.selectedTaxRate);
@@ -465,39 +465,39 @@ namespace Predestination
 					{
 						Planet planet = Level.galaxy.stars[i].planets[j];
 						List<Module> modules = Planet.WorkOutShipModulesAffectingPlanet(planet);
-						int num2 = planet.morale;
+						int projectedMorale = planet.morale;
 						// This read comes after SetTaxRate above, so taxFromGDP already equals
 						// selectedTaxRate, and the add-back cancels the subtraction below.
-						int num3 = Level.races[planet.owner].taxFromGDP;
+						int currentTaxEffect = Level.races[planet.owner].taxFromGDP;
 						if (Level.races[planet.owner].enableTaxPolicies)
 						{
-							num3 -= 10;
+							currentTaxEffect -= 10;
 						}
-						if (num3 < 0)
+						if (currentTaxEffect < 0)
 						{
-							num3 = 0;
+							currentTaxEffect = 0;
 						}
-						num2 += num3;
-						int num4 = this.selectedTaxRate;
+						projectedMorale += currentTaxEffect;
+						int selectedTaxEffect = this.selectedTaxRate;
 						if (Level.races[planet.owner].enableTaxPolicies)
 						{
-							num4 -= 10;
+							selectedTaxEffect -= 10;
 						}
-						if (num4 < 0)
+						if (selectedTaxEffect < 0)
 						{
-							num4 = 0;
+							selectedTaxEffect = 0;
 						}
 						// Stored morale already reflects the current GDP tax (added back above),
 						// so the projected value is stored morale + current effective tax -
 						// selected effective tax. Example: morale 80, current 30, selected 60,
 						// policies on: 80 + 20 - 50 = 50, which counts as orange but not red.
-						num2 -= num4;
+						projectedMorale -= selectedTaxEffect;
 						// Red is a subset of orange: any planet under 50 also counts under 100, so
 						// numberOrange >= numberRed always.
-						if (num2 < 100)
+						if (projectedMorale < 100)
 						{
 							this.numberOrange++;
-							if (num2 < 50)
+							if (projectedMorale < 50)
 							{
 								this.numberRed++;
 							}
