@@ -263,7 +263,7 @@ namespace Predestination
 				int nearestNotch = -1;
 				// float.MaxValue as the starting best distance, so the first notch always wins the
 				// comparison.
-				float nearestDistance = 3.40282347E+38f;
+				float nearestDistance = float.MaxValue;
 				for (int i = 0; i < 11; i++)
 				{
 					float distance = Vector2.Distance(new Vector2((float)mouseX, (float)mouseY), new Vector2((float)this.notchX[i], (float)this.notchY[i]));
@@ -284,7 +284,7 @@ namespace Predestination
 			if (leftHeld && this.dragArea2.Contains(mouseX, mouseY))
 			{
 				int nearestNotch = -1;
-				float nearestDistance = 3.40282347E+38f;
+				float nearestDistance = float.MaxValue;
 				for (int j = 0; j < 11; j++)
 				{
 					float distance = Vector2.Distance(new Vector2((float)mouseX, (float)mouseY), new Vector2((float)this.notchX2[j], (float)this.notchY2[j]));
@@ -443,8 +443,7 @@ namespace Predestination
 			this.metalTotal = Level.races[Level.myRace].metalPerTurnCache;
 			// Example: 250 metal per turn at 30% gives 75.0, truncated to 75. The result is cast
 			// down, never rounded up.
-			float num = (float)this.metalTotal * (float)this.selectedTaxRateMetal / 100f;
-			this.metalTax = (int)num;
+			this.metalTax = (int)((float)this.metalTotal * (float)this.selectedTaxRateMetal / 100f);
 		}
 
 		public void CheckMorale()
