@@ -1769,7 +1769,7 @@ namespace Predestination
         /// </summary>
         internal static bool CheckForColonyShipsAvailable(int starNumber, int race)
         {
-           bool flag = false;
+           bool found = false;
                 for (int loop = 0; loop < Level.fleets.Count; loop++)
                 {
                     if (Level.fleets[loop].owner == race)
@@ -1782,19 +1782,19 @@ namespace Predestination
                                         for (int modIndex = 0; modIndex < Level.fleets[loop].ships[shipIndex].modules.Count; modIndex++)
                                             if (Level.fleets[loop].ships[shipIndex].modules[modIndex].passiveEffect.Contains(Module.PassiveEffect.Colonists))
                                             {
-                                                flag = true;
+                                                found = true;
                                             }
                                 }
                             }
                                                             
                 }
-                return flag;
+                return found;
            
         }
 
         internal static bool CheckForSurveyShipsAvailable(int starNumber, int race)
         {
-            bool flag = false;
+            bool found = false;
                 for (int loop = 0; loop < Level.fleets.Count; loop++)
                 {
                     if (Level.fleets[loop].owner == race)
@@ -1806,18 +1806,18 @@ namespace Predestination
                                     if (Level.fleets[loop].startStar == starNumber || Level.fleets[loop].ships[shipIndex].ftlSpeedCap != 0)
                                         if (Level.fleets[loop].ships[shipIndex].IsSurveyShip())
                                         {
-                                            flag = true;
+                                            found = true;
                                         }
                                 }
                             }
                  
                 }
-            return flag;
+            return found;
         }
 
         internal static bool CheckForSpyShipsAvailable(int starNumber, int race)
         {
-            bool flag = false;
+            bool found = false;
                 for (int loop = 0; loop < Level.fleets.Count; loop++)
                 {
                     if (Level.fleets[loop].owner == race)
@@ -1829,13 +1829,13 @@ namespace Predestination
                                     if (Level.fleets[loop].startStar == starNumber || Level.fleets[loop].ships[shipIndex].ftlSpeedCap != 0)
                                         if (Level.fleets[loop].ships[shipIndex].IsSpyShip())
                                         {
-                                            flag = true;
+                                            found = true;
                                         }
                                 }
                             }
                    
                 }
-            return flag;
+            return found;
         }
 
         /// <summary>
@@ -1844,7 +1844,7 @@ namespace Predestination
         /// </summary>
         internal static bool CheckForShipsInOrbit(int starNumber, int race)
         {
-            bool flag = false;
+            bool found = false;
             for (int loop = 0; loop < Level.fleets.Count; loop++)
             {
                 if (Level.fleets[loop].moving == false)
@@ -1856,12 +1856,12 @@ namespace Predestination
                                 if (Level.fleets[loop].ships.Count > 0)
                                     if (Level.fleets[loop].startStar == starNumber)
                                     {
-                                        flag = true;
+                                        found = true;
                                     }
                             }
                 }
             }
-            return flag;
+            return found;
         }
 
         /// <summary>
@@ -1869,7 +1869,7 @@ namespace Predestination
         /// </summary>
         public static bool SurveyShipAlreadySentToPlanet(int starNumber, int selectedPlanet, int race)
         {
-            bool flag = false;
+            bool found = false;
             for (int loop = 0; loop < Level.fleets.Count; loop++)
             {
                 if (Level.fleets[loop].owner == race)
@@ -1878,15 +1878,15 @@ namespace Predestination
                         if (Level.fleets[loop].destinationStar == starNumber)
                             if (Level.fleets[loop].ships[shipIndex].scanOnArrival && Level.fleets[loop].ships[shipIndex].destinationPlanet == selectedPlanet)
                             {
-                                flag = true;
+                                found = true;
                             }
                 }
             }
-            return flag;
+            return found;
         }
         internal static bool SpyPodsAlreadySentToPlanet(int starNumber, int selectedPlanet, int race)
         {
-            bool flag = false;
+            bool found = false;
             for (int loop = 0; loop < Level.fleets.Count; loop++)
             {
                 if (Level.fleets[loop].owner == race)
@@ -1895,16 +1895,16 @@ namespace Predestination
                         if (Level.fleets[loop].destinationStar == starNumber)
                             if (Level.fleets[loop].ships[shipIndex].spyOnArrival && Level.fleets[loop].ships[shipIndex].destinationPlanet == selectedPlanet)
                             {
-                                flag = true;
+                                found = true;
                             }
                 }
             }
-            return flag;
+            return found;
         }
 
         public static bool ColonyShipAlreadySentToPlanet(int starNumber, int selectedPlanet, int race)
         {
-            bool flag = false;
+            bool found = false;
             for (int loop = 0; loop < Level.fleets.Count; loop++)
             {
                 if (Level.fleets[loop].owner == race)
@@ -1913,11 +1913,11 @@ namespace Predestination
                         if (Level.fleets[loop].destinationStar == starNumber)
                             if (Level.fleets[loop].ships[shipIndex].coloniseOnArrival && Level.fleets[loop].ships[shipIndex].destinationPlanet == selectedPlanet)
                             {
-                                flag = true;
+                                found = true;
                             }
                 }
             }
-            return flag;
+            return found;
         }
 
         /// <summary>
@@ -2048,7 +2048,7 @@ namespace Predestination
             if (planets[planetindex].foodRoll < organicRating)
             {
                 var shortfall = organicRating - planets[planetindex].foodRoll;
-                for (int num = 0; num < shortfall; num++)
+                for (int i = 0; i < shortfall; i++)
                 {
                     planets[planetindex].ExecuteEnrichSoil(true);
                 }
@@ -2060,7 +2060,7 @@ namespace Predestination
             if (planets[planetindex].mineralRoll < minminerals)
             {
                 var shortfall = minminerals - planets[planetindex].mineralRoll;
-                for (int num = 0; num < shortfall; num++)
+                for (int i = 0; i < shortfall; i++)
                 {
                     planets[planetindex].ExecuteSeismicExcavation(true);
                 }
@@ -2069,20 +2069,20 @@ namespace Predestination
 
         private void AddCoalToMinimum(int planetindex, int mincoal)
         {
-            int num = 0;
+            int coalDeposits = 0;
             for (int i = 0; i < planets[planetindex].deposits.Count; i++)
             {
                 if (planets[planetindex].deposits[i].type == Deposit.DepositType.Coal)
                 {
-                    num++;
+                    coalDeposits++;
                 }
             }
             // Only the shortfall is placed. For example, 2 coal deposits with a minimum of 6 adds
             // 4.
-            if (num < mincoal)
+            if (coalDeposits < mincoal)
             {
-                int num2 = mincoal - num;
-                for (int j = 0; j < num2; j++)
+                int shortfall = mincoal - coalDeposits;
+                for (int j = 0; j < shortfall; j++)
                 {
                     planets[planetindex].placeDeposit(Deposit.DepositType.Coal);
                 }
