@@ -886,37 +886,37 @@ public partial class PlanetScreen : GameScreen
     {
         if (globalWindow.selectedScout >= 0)
         {
-            int num = closestHexToMouse;
-            if (num > -1 && planet.map[num].isExplored[Level.myRace] == false)
+            int hex = closestHexToMouse;
+            if (hex > -1 && planet.map[hex].isExplored[Level.myRace] == false)
             {
 
-                int alreadyOnWayIndex = planet.CheckIfSurveyMissionSentToSquare(num);
-                int ourselvesAlready = planet.CheckIfSurveyMissionSentToSquare(num, globalWindow.selectedScout);
+                int alreadyOnWayIndex = planet.CheckIfSurveyMissionSentToSquare(hex);
+                int ourselvesAlready = planet.CheckIfSurveyMissionSentToSquare(hex, globalWindow.selectedScout);
                 if (ourselvesAlready >= 0)
                 {
                     // The area is centred on the existing mission's square, not the hovered hex,
                     // so cancelling shows exactly what would be dropped.
-                    List<int> list = Shared.RecursiveHexList(alreadyOnWayIndex, planet.numGridsx, planet.numGridsy, Level.races[Level.myRace].scoutArea, true);
-                        MergeHexColour(list, Colours.planetScoutLineDelete, 0.5f, true, false);
-                        MergeHexColour(list, Colours.planetScoutLineDelete, 0.25f, false, false);
+                    List<int> scoutHexes = Shared.RecursiveHexList(alreadyOnWayIndex, planet.numGridsx, planet.numGridsy, Level.races[Level.myRace].scoutArea, true);
+                        MergeHexColour(scoutHexes, Colours.planetScoutLineDelete, 0.5f, true, false);
+                        MergeHexColour(scoutHexes, Colours.planetScoutLineDelete, 0.25f, false, false);
 						MergeHexColour(alreadyOnWayIndex, Colours.planetScoutLineDelete, 0.5f, true);
                         MergeHexColour(alreadyOnWayIndex, Colours.planetScoutLineDelete, 0.35f, false);
                 }
                 else if (alreadyOnWayIndex >= 0)
                 {
-                    List<int> list = Shared.RecursiveHexList(num, planet.numGridsx, planet.numGridsy, Level.races[Level.myRace].scoutArea, true);
-                        MergeHexColour(list, Colours.planetScoutLine, 0.25f, true, false);
-                        MergeHexColour(list, Colours.planetScoutLine, 0.05f, false, false);
+                    List<int> scoutHexes = Shared.RecursiveHexList(hex, planet.numGridsx, planet.numGridsy, Level.races[Level.myRace].scoutArea, true);
+                        MergeHexColour(scoutHexes, Colours.planetScoutLine, 0.25f, true, false);
+                        MergeHexColour(scoutHexes, Colours.planetScoutLine, 0.05f, false, false);
 						MergeHexColour(alreadyOnWayIndex, Colours.planetScoutLine, 0.3f, true);
                         MergeHexColour(alreadyOnWayIndex, Colours.planetScoutLine, 0.15f, false);
                 }
                 else
                 {
-                    List<int> list = Shared.RecursiveHexList(num, planet.numGridsx, planet.numGridsy, Level.races[Level.myRace].scoutArea, true);
-                        MergeHexColour(list, Colours.planetScoutLine, 0.5f, true, false);
-                        MergeHexColour(list, Colours.planetScoutLine, 0.25f, false, false);
-						MergeHexColour(num, Colours.planetScoutLine, 0.5f, true);
-                        MergeHexColour(num, Colours.planetScoutLine, 0.35f, false);
+                    List<int> scoutHexes = Shared.RecursiveHexList(hex, planet.numGridsx, planet.numGridsy, Level.races[Level.myRace].scoutArea, true);
+                        MergeHexColour(scoutHexes, Colours.planetScoutLine, 0.5f, true, false);
+                        MergeHexColour(scoutHexes, Colours.planetScoutLine, 0.25f, false, false);
+						MergeHexColour(hex, Colours.planetScoutLine, 0.5f, true);
+                        MergeHexColour(hex, Colours.planetScoutLine, 0.35f, false);
                 }
             }
         }

@@ -91,7 +91,7 @@ namespace Predestination
 			this.leaderDismiss = new List<ColouredUIElement>();
 			this.leaderInfo = new List<ColouredUIElement>();
 			this.leaderAuto = new List<ColouredUIElement>();
-			int num;
+			int margin;
 			for (int l = 0; l < leaders.Count; l++)
 			{
 				this.leaderDismiss.Add(new ColouredUIElement("RadialMenus\\No Button", 0, 0));
@@ -139,7 +139,7 @@ namespace Predestination
 					}
 				}
 			}
-			num = (int)(10f * Shared.uiScale);
+			margin = (int)(10f * Shared.uiScale);
 			// The scroll mask copies the bounds of the fleet menu's first panel, so this window
 			// draws over that panel's area.
 			this.modulePanelMask.bounds = new Rectangle(MainUI.fleetMenu.panels[0].bounds.X, MainUI.fleetMenu.panels[0].bounds.Y, MainUI.fleetMenu.panels[0].bounds.Width, MainUI.fleetMenu.panels[0].bounds.Height);

@@ -1060,10 +1060,10 @@ namespace Predestination
             podWeapon.ammo = 1;
         }
 
-        public void StockPodAndZoom(int num)
+        public void StockPodAndZoom(int whichColony)
         {
             StockTroopPodsToOne();
-            PlanetScreen.instance.ZoomInToColony(num);
+            PlanetScreen.instance.ZoomInToColony(whichColony);
         }
 
         public void MoveRadialMenuBuilding(int buildingNumber)

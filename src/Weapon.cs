@@ -399,10 +399,10 @@ namespace Predestination
             
             for (int i = 0; i < split.Length; i++)
             {
-                float num = 0;
-                bool success = Single.TryParse(split[i], out num);
+                float value = 0;
+                bool success = Single.TryParse(split[i], out value);
             
-                bulletPattern[i] = num;
+                bulletPattern[i] = value;
             }
         }
         #endregion
