@@ -710,8 +710,7 @@ namespace Predestination
             //on the seed of the planet so it remains consistent throughout.
 
             Random texturePicker = new Random(planet.seed + (int)type);
-            int num = texturePicker.Next(0, colourMaps.Count);
-            return colourMaps[num];
+            return colourMaps[texturePicker.Next(0, colourMaps.Count)];
         }
 
         /// <summary>
