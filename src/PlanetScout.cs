@@ -49,8 +49,8 @@ namespace Predestination
             // trip that gets highlighted or deleted.
             for (int i = surveyMissions.Count - 1; i >= 0; i--)
             {
-                int sqsqs = surveyMissionSquare[i];
-                if (sqsqs == square)
+                int missionSquare = surveyMissionSquare[i];
+                if (missionSquare == square)
                 {
                     // Only trip 0 can be under way. When its recorded distance is shorter than the
                     // stretch from its start point to its target, it counts as moving and can be
