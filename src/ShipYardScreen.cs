@@ -2530,10 +2530,6 @@ namespace Predestination
                 Microsoft.Xna.Framework.Plane plane1 = new Microsoft.Xna.Framework.Plane(mpos.Translation, mpos.Translation + mpos.Left, mpos.Translation + mpos.Forward);
                 Vector3 intersectPoint = Shared.GetRayPlaneIntersectionPoint(bsr, plane1);
                 Vector3 pointPos = (intersectPoint - mpos.Translation);
-                Vector3 pointPosLeft = mpos.Translation + mpos.Left;
-                Vector3 pointPosForward = mpos.Translation + mpos.Forward;
-                float distanceToLeft = Shared.GetDistanceOfNearestPointToLine(mpos.Translation, pointPosLeft, intersectPoint);
-                float distanceToForward = Shared.GetDistanceOfNearestPointToLine(mpos.Translation, pointPosForward, intersectPoint);
                 // The cursor angle on the dial plane is measured from its components along two
                 // in-plane axes. Atan2 of the signed components covers the full circle, and the
                 // +90 matches the dial texture's zero.
@@ -2633,10 +2629,6 @@ namespace Predestination
                 Microsoft.Xna.Framework.Plane plane1 = new Microsoft.Xna.Framework.Plane(mpos.Translation, mpos.Translation + mpos.Left, mpos.Translation + mpos.Forward);
                 Vector3 intersectPoint = Shared.GetRayPlaneIntersectionPoint(bsr1, plane1);
                 Vector3 pointPos = (intersectPoint - mpos.Translation);
-                Vector3 pointPosLeft = mpos.Translation + mpos.Left;
-                Vector3 pointPosForward = mpos.Translation + mpos.Forward;
-                float distanceToLeft = Shared.GetDistanceOfNearestPointToLine(mpos.Translation, pointPosLeft, intersectPoint);
-                float distanceToForward = Shared.GetDistanceOfNearestPointToLine(mpos.Translation, pointPosForward, intersectPoint);
                 double deg2 = Math.Atan2(Vector3.Dot(pointPos, mpos.Forward), Vector3.Dot(pointPos, mpos.Left));
                 float degrees2 = MathHelper.ToDegrees((float)deg2) + 90; //add 90. This is just the way the circle is made.
 
@@ -2731,10 +2723,6 @@ namespace Predestination
                 Microsoft.Xna.Framework.Plane plane1 = new Microsoft.Xna.Framework.Plane(mpos.Translation, mpos.Translation + mpos.Left, mpos.Translation + mpos.Forward);
                 Vector3 intersectPoint = Shared.GetRayPlaneIntersectionPoint(bsr2, plane1);
                 Vector3 pointPos = (intersectPoint - mpos.Translation);
-                Vector3 pointPosLeft = mpos.Translation + mpos.Left;
-                Vector3 pointPosForward = mpos.Translation + mpos.Forward;
-                float distanceToLeft = Shared.GetDistanceOfNearestPointToLine(mpos.Translation, pointPosLeft, intersectPoint);
-                float distanceToForward = Shared.GetDistanceOfNearestPointToLine(mpos.Translation, pointPosForward, intersectPoint);
                 double deg2 = Math.Atan2(Vector3.Dot(pointPos, mpos.Forward), Vector3.Dot(pointPos, mpos.Left));
                 float degrees2 = MathHelper.ToDegrees((float)deg2) + 90; //add 90. This is just the way the circle is made.
 
