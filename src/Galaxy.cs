@@ -1765,22 +1765,8 @@ namespace Predestination
                     }
                 }
 
-                if (validPotentialSystems.Count > 0)
-                {
-                    potentialSystems.Add(validPotentialSystems[rand.Next(0, validPotentialSystems.Count)]);
-                    validPotentialSystems.Remove(potentialSystems[potentialSystems.Count - 1]);
-                }
-                if (validPotentialSystems.Count > 0)
-                {
-                    potentialSystems.Add(validPotentialSystems[rand.Next(0, validPotentialSystems.Count)]);
-                    validPotentialSystems.Remove(potentialSystems[potentialSystems.Count - 1]);
-                }
-                if (validPotentialSystems.Count > 0)
-                {
-                    potentialSystems.Add(validPotentialSystems[rand.Next(0, validPotentialSystems.Count)]);
-                    validPotentialSystems.Remove(potentialSystems[potentialSystems.Count - 1]);
-                }
-                if (validPotentialSystems.Count > 0)
+                // Up to four systems are picked, fewer when fewer are valid.
+                for (int pick = 0; pick < 4 && validPotentialSystems.Count > 0; pick++)
                 {
                     potentialSystems.Add(validPotentialSystems[rand.Next(0, validPotentialSystems.Count)]);
                     validPotentialSystems.Remove(potentialSystems[potentialSystems.Count - 1]);
