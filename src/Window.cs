@@ -261,28 +261,15 @@ namespace Predestination
                 float newHeight = originalBounds.Height * (float)percentageOfInitial + finalBounds.Height * (float)(1 - percentageOfInitial);
 
                 // The casts truncate, so intermediate rectangles can be a pixel short.
-                int difX = (int)newX - bounds.X;
-                int difY = (int)newY - bounds.Y;
+                MoveBy((int)newX - bounds.X, (int)newY - bounds.Y);
                 bounds = new Rectangle((int)newX, (int)newY, (int)newWidth, (int)newHeight);
-
-                foreach (ColouredUIElement element in elements)
-                {
-                    element.bounds.X += difX;
-                    element.bounds.Y += difY;
-                }
 
                 if (animTime <= 0)
                 {
                     animating = false;
 
                     // Snapping to finalBounds removes any truncation left by the last step.
-                    difX = finalBounds.X - bounds.X;
-                    difY = finalBounds.Y - bounds.Y;
-                    foreach (ColouredUIElement element in elements)
-                    {
-                        element.bounds.X += difX;
-                        element.bounds.Y += difY;
-                    }
+                    MoveBy(finalBounds.X - bounds.X, finalBounds.Y - bounds.Y);
 
                     bounds.X = finalBounds.X;
                     bounds.Y = finalBounds.Y;
