@@ -193,7 +193,10 @@ namespace Predestination
 							// The war threat is added only if the deal has some content. A deal
 							// with no demands or no offer is discarded further down anyway.
 							if (newDeal.itemsInOffer + newDeal.itemsInDemands > 0)
+							{
 								newDeal.demandCoercions.Add(new Diplomacy.Threat(Diplomacy.Threat.ThreatType.ThreatDeclareWar, race.number, indexofbestTarget, -1, null));
+								newDeal.EvaluateDeal(false, false);
+							}
 
 						}
 						else if (race.favour[indexofbestTarget] <= 50 && random <= 0.5)
@@ -535,6 +538,7 @@ namespace Predestination
 					}
 				}
 
+				deal.EvaluateDeal(false, false);
 				return deal;
 
 			}
@@ -557,6 +561,7 @@ namespace Predestination
 					}
 				}
 
+				deal.EvaluateDeal(false, false);
 				return deal;
 			}
 

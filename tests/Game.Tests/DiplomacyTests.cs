@@ -106,6 +106,37 @@ namespace Game.Tests
             });
         }
 
+        /// <summary>Gives every roll the same value.</summary>
+        class Fixed : System.Random { protected override double Sample() => 0.3; }
+
+        [Fact]
+        public void AnAIReadyForWarWithLowFavourQueuesATributeDemandBackedByAWarThreat()
+        {
+            game.Run(() =>
+            {
+                GalaxyTests.Create("2468", Galaxy.GalaxySize.Tiny);
+                int me = Level.myRace, ai = 1;
+                Race theirs = Level.races[ai];
+                theirs.metRaces[me] = true;
+                theirs.favour[me] = 25;
+                theirs.warCounter = 1;
+                theirs.galaxyAI.goal = GalaxyAI.AIGoal.Conquer;
+                theirs.leader.personality = PlanetAI.PlanetAIPersonality.Balanced;
+                Level.races[me].spaceMoney = 5000;
+                Level.turn = ai;
+                GalaxyAI.militaryFleetStrengthScore = Level.races.Select(r => r.number == ai ? 5000 : 100).ToList();
+                GalaxyAI.planetDefenseScore = Level.races.Select(r => new System.Collections.Generic.List<int> { 0 }).ToList();
+                Level.diplomacyQueue.Clear();
+                Shared.random = new Fixed();
+
+                // At favour 25 and a roll of 0.3 the AI demands money and threatens war.
+                Diplomacy.ExecuteSpontaneousAI(theirs);
+                Diplomacy.Event demand = Assert.Single(Level.diplomacyQueue);
+                Assert.True(demand.deal.demandSpaceMoney > 0);
+                Assert.Contains(demand.deal.demandCoercions, t => t.type == Diplomacy.Threat.ThreatType.ThreatDeclareWar);
+            });
+        }
+
         [Fact]
         public void MoneyIsWeighedAgainstThePoorerSidesTreasury()
         {
