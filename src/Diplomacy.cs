@@ -738,7 +738,7 @@ namespace Predestination
 			if (Level.races[initiator].attemptPeaceOverridePersistence == receiver || Level.races[receiver].attemptPeaceOverridePersistence == initiator)
 			{
 				// Someone mediated peace for them, so give the mediating race credit
-				int mediatingRace = Level.races[initiator].attemptPeaceOverrideMediator;
+				int mediatingRace = Level.races[initiator].attemptPeaceOverridePersistence == receiver ? Level.races[initiator].attemptPeaceOverrideMediator : Level.races[receiver].attemptPeaceOverrideMediator;
 				if (Level.races[mediatingRace].enablePeaceMediator)
 				{
 					Level.races[mediatingRace].DiplomaticPenalty(Diplomacy.MemoryEvent.MemoryEventType.PeaceMediator, 10, -1, 100);

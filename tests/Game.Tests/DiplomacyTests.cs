@@ -106,6 +106,24 @@ namespace Game.Tests
             });
         }
 
+        [Fact]
+        public void PeaceMadeAfterOnlyTheReceiverWasCoercedCreditsItsMediator()
+        {
+            game.Run(() =>
+            {
+                GalaxyTests.Create("2468", Galaxy.GalaxySize.Tiny);
+                int me = Level.myRace, ai = 1, mediator = 2;
+                Level.races[me].attemptPeaceOverrideMediator = -1;
+                Level.races[ai].attemptPeaceOverridePersistence = me;
+                Level.races[ai].attemptPeaceOverrideMediator = mediator;
+                Level.races[mediator].enablePeaceMediator = true;
+
+                typeof(Diplomacy).GetMethod("MakePeace", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { me, ai });
+                Assert.Contains(Level.races[mediator].memoryEvents, m => m.typeOfEvent == Diplomacy.MemoryEvent.MemoryEventType.PeaceMediator);
+                Assert.Equal(-1, Level.races[ai].attemptPeaceOverridePersistence);
+            });
+        }
+
         /// <summary>Gives every roll the same value.</summary>
         class Fixed : System.Random { protected override double Sample() => 0.3; }
 
