@@ -151,12 +151,6 @@ namespace Predestination
             this.strategicResourceCancelMe = null;
             this.strategicResourceCancel = null;
             this.race = raceID;
-            // When this race has a galaxy AI, its treasury is overwritten with 2000 every time the
-            // window is activated or refreshed.
-            if (Level.races[this.race].galaxyAI != null)
-            {
-                Level.races[this.race].spaceMoney = 2000;
-            }
             this.mouseoveredStrategicResource = -1;
             this.otherRace = otherRaceID;
             // Shows this race's side as seen by the player; it is true only when the partner is

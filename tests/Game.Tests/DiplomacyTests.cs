@@ -156,6 +156,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void OpeningTradeWithAnAIOffersFromItsOwnTreasuryAndLeavesItAsItIs()
+        {
+            game.Run(() =>
+            {
+                GalaxyTests.Create("2468", Galaxy.GalaxySize.Tiny);
+                int me = Level.myRace, ai = 1;
+                Race theirs = Level.races[ai];
+                theirs.spaceMoney = 7000;
+                DiplomacyScreen.instance.Activate(me, ai, null);
+                Assert.Equal(7000, theirs.spaceMoney);
+                Assert.Equal(7000 - theirs.spaceMoneyPerTurn, DiplomacyScreen.instance.enemyOptions.tradeWindow.spaceMoneyAvailable);
+            });
+        }
+
+        [Fact]
         public void MoneyIsWeighedAgainstThePoorerSidesTreasury()
         {
             game.Run(() =>
