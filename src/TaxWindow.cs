@@ -174,7 +174,7 @@ namespace Predestination
 			}
 			if (Game1.galaxyScreen.shipInfoWindow != null && (Game1.galaxyScreen.shipInfoWindow.background.activated || Game1.galaxyScreen.shipInfoWindow.background.animating))
 			{
-				Game1.galaxyScreen.shipWindow.CloseSilently(GameOptions.timerWindowAnimationFrames);
+				Game1.galaxyScreen.shipInfoWindow.CloseSilently(GameOptions.timerWindowAnimationFrames);
 			}
 			if (Game1.galaxyScreen.systemWindow != null && (Game1.galaxyScreen.systemWindow.activated || Game1.galaxyScreen.systemWindow.animating))
 			{

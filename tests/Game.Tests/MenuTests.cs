@@ -73,5 +73,26 @@ namespace Game.Tests
                 }
             });
         }
+
+        [Fact]
+        public void OpeningTheTaxWindowClosesAnOpenShipInfoWindow()
+        {
+            game.Run(() =>
+            {
+                GalaxyTests.Create("1357", Galaxy.GalaxySize.Tiny);
+                ShipDetailInfoWindow info = Game1.galaxyScreen.shipInfoWindow;
+                info.background.activated = true;
+                try
+                {
+                    MainUI.taxWindow.Open();
+                    Assert.True(info.isClosing);
+                }
+                finally
+                {
+                    MainUI.taxWindow.Close();
+                    info.CloseInstantly();
+                }
+            });
+        }
     }
 }
