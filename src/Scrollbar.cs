@@ -61,8 +61,8 @@ namespace Predestination
         }
 
         /// <summary>
-        /// Reuses the last list height; forceReset only matters when the type changed, though the
-        /// rebuild still happens only if the height differs.
+        /// Reuses the last list height; any type other than NoChange forces the rebuild, even at
+        /// the same height.
         /// </summary>
         public void BuildScrollbar(bool resetPositionToZero, ScrollbarType changeType = ScrollbarType.NoChange)
         {
@@ -91,9 +91,9 @@ namespace Predestination
         public void RebuildScrollbarHeight(int y, bool forceReset = false)
         {
             int newListHeight = y;
-            // Layout is only recomputed when the height changes, or on each debug D4 press so
-            // layout edits can be seen live.
-            if (listHeight != newListHeight || ((GameOptions.CHEAT_DEBUG_MODE_ENABLED && KeyboardHandler.IsKeyPressed(Microsoft.Xna.Framework.Input.Keys.D4))))
+            // Layout is only recomputed when forced, when the height changes, or on each debug D4
+            // press so layout edits can be seen live.
+            if (forceReset || listHeight != newListHeight || ((GameOptions.CHEAT_DEBUG_MODE_ENABLED && KeyboardHandler.IsKeyPressed(Microsoft.Xna.Framework.Input.Keys.D4))))
             {
                 listHeight = newListHeight;
 

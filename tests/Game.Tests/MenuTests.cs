@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Predestination;
 using Xunit;
@@ -92,6 +93,23 @@ namespace Game.Tests
                     MainUI.taxWindow.Close();
                     info.CloseInstantly();
                 }
+            });
+        }
+
+        static Rectangle ScrollUp(Scrollbar bar) =>
+            ((ColouredUIElement)typeof(Scrollbar).GetField("scrollup", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar)).bounds;
+
+        [Fact]
+        public void ChangingTheScrollbarTypeMovesItsArrowsAtTheSameListHeight()
+        {
+            game.Run(() =>
+            {
+                ColouredUIElement mask = new ColouredUIElement("FleetCombat\\scrollbar", 100, 100, 400, 300);
+                Scrollbar bar = new Scrollbar(mask, 0, Scrollbar.ScrollbarType.LeftWithAngle);
+                bar.RebuildScrollbarHeight(1000);
+                Assert.True(ScrollUp(bar).X < mask.bounds.Center.X);
+                bar.BuildScrollbar(true, Scrollbar.ScrollbarType.RightWithAngle);
+                Assert.True(ScrollUp(bar).X > mask.bounds.Center.X);
             });
         }
     }
