@@ -181,8 +181,8 @@ namespace Predestination
                 //scrollup is altered to account for the hideaway angle
                 if (this.scrollbarType == ScrollbarType.LeftWithTopAndBottomAngle)
                 {
-                    scrollup.bounds = new Rectangle((rightWidth) - scrollup.bounds.Width, modulePanelMask.bounds.Top + scrollup.bounds.Height, scrollup.bounds.Width, scrollup.bounds.Height);
-                    scrolldown.bounds = new Rectangle((rightWidth) - scrollup.bounds.Width, modulePanelMask.bounds.Top + activeAreaHeight, scrolldown.bounds.Width, scrolldown.bounds.Height); 
+                    scrollup.bounds = new Rectangle(modulePanelMask.bounds.Left - scrollbarHardOffsetX, modulePanelMask.bounds.Top + scrollup.bounds.Height, scrollup.bounds.Width, scrollup.bounds.Height);
+                    scrolldown.bounds = new Rectangle(modulePanelMask.bounds.Left - scrollbarHardOffsetX, modulePanelMask.bounds.Top + activeAreaHeight, scrolldown.bounds.Width, scrolldown.bounds.Height); 
                 }
 
 

@@ -112,5 +112,17 @@ namespace Game.Tests
                 Assert.True(ScrollUp(bar).X > mask.bounds.Center.X);
             });
         }
+
+        [Fact]
+        public void TheLeftScrollbarWithTopAndBottomAnglesSitsAtThePanelsLeftSide()
+        {
+            game.Run(() =>
+            {
+                ColouredUIElement mask = new ColouredUIElement("FleetCombat\\scrollbar", 100, 100, 400, 300);
+                Scrollbar bar = new Scrollbar(mask, 0, Scrollbar.ScrollbarType.LeftWithTopAndBottomAngle);
+                bar.RebuildScrollbarHeight(1000);
+                Assert.True(ScrollUp(bar).X < mask.bounds.Center.X);
+            });
+        }
     }
 }
