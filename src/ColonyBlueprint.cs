@@ -172,13 +172,15 @@ namespace Predestination
 
         /// <summary>
         /// Returns true when every layout building stands, by name, on its hex in the colony. Extra
-        /// colony buildings do not matter. Each hexIndex must be a valid index into
-        /// col.buildingHexes.
+        /// colony buildings do not matter. Buildings with hexIndex -1 have no placement and are
+        /// skipped.
         /// </summary>
         public bool IsUpToDate(Colony col)
         {
             foreach (Building b in blueprintBuildings)
             {
+                if (b.hexIndex == -1)
+                    continue;
                 if (col.buildingHexes[b.hexIndex].building == null)
                     return false;
                 if (col.buildingHexes[b.hexIndex].building.name != b.name)

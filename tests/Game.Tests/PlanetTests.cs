@@ -150,6 +150,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ABlueprintWithAnUnplacedBuildingIsUpToDateOnTheCityItWasTakenFrom()
+        {
+            game.Run(() =>
+            {
+                Create();
+                Colony colony = Level.galaxy.stars[Me.homeSystem].planets[Me.homePlanet].colonies[0];
+                List<Building> buildings = colony.BuildingList();
+                // Fresh from the building list: hexIndex -1, no placement
+                buildings.Add(Building.Fetch("Storage Depot").Clone());
+                ColonyBlueprint blueprint = new ColonyBlueprint("Home");
+                blueprint.SetBuildingList(buildings);
+                Assert.True(blueprint.IsUpToDate(colony));
+            });
+        }
+
+        [Fact]
         public void AColonyShipsCityLandsWhereClickedAndUsesUpTheShip()
         {
             Planet target = null;
