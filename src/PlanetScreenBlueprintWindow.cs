@@ -247,6 +247,7 @@ namespace Predestination
             if (click && modulePanelMask.Contains(x, y) && !PlanetScreen.instance.zooming)
             {
                 ColonyBlueprint blueprintApplied = null;
+                ColonyBlueprint blueprintDeleted = null;
 
                 if (modulePanelMask.Contains(x, y))
                 {
@@ -254,10 +255,15 @@ namespace Predestination
                     {
                         ColonyBlueprint blueprint = (ColonyBlueprint)blueprintButtonsCustom[i].tag;
 
-                        // The update strip sits inside the custom button's bounds, so it is tested
-                        // first. The else keeps a click on the strip from also applying the
-                        // blueprint.
-                        if (blueprintUpdateButtons[i].bounds.Contains(x, y))
+                        // The delete icon and the update strip sit inside the custom button's
+                        // bounds, so they are tested first. The else keeps a click on either from
+                        // also applying the blueprint.
+                        if (blueprintDeleteButtons[i].bounds.Contains(x, y))
+                        {
+                            if (click && !blueprintDeleteButtons[i].grayedOut)
+                                blueprintDeleted = blueprint;
+                        }
+                        else if (blueprintUpdateButtons[i].bounds.Contains(x, y))
                         {
                             if (click && !blueprintUpdateButtons[i].grayedOut)
                             {
@@ -285,6 +291,9 @@ namespace Predestination
                     if (saveBlueprintButton.Contains(x, y))
                         OpenSaveNewBlueprintAsDialog(colony);
                 }
+
+                if (blueprintDeleted != null)
+                    DeleteBlueprint(blueprintDeleted);
 
                 if (blueprintApplied != null)
                 {
@@ -341,6 +350,19 @@ namespace Predestination
             }
 
             return base.HandleInput(click, clickRelease, rightclick, rightmousedown, leftmousedown, x, y, xdif, ydif);
+        }
+
+        void DeleteBlueprint(ColonyBlueprint blueprint)
+        {
+            // Cities using the blueprint keep their buildings and switch to no blueprint.
+            Level.races[Level.myRace].GetBlueprints().Remove(blueprint);
+            for (int i = 0; i < Level.galaxy.stars.Count; i++)
+                for (int j = 0; j < Level.galaxy.stars[i].planets.Count; j++)
+                    if (Level.galaxy.stars[i].planets[j].owner == Level.myRace)
+                        foreach (Colony other in Level.galaxy.stars[i].planets[j].colonies)
+                            if (other.blueprint == blueprint)
+                                other.BreakFromBlueprint();
+            Refresh();
         }
 
         void OpenOverwriteBlueprintDialog(ColonyBlueprint blueprint)

@@ -166,6 +166,36 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AClickOnAPlayerBlueprintsDeleteIconDeletesItAndFreesTheCityUsingIt()
+        {
+            ColonyBlueprint mine = null;
+            Colony colony = null;
+            game.Run(() =>
+            {
+                Create();
+                Me.enableColonyBlueprints = true;
+                colony = Level.galaxy.stars[Me.homeSystem].planets[Me.homePlanet].colonies[0];
+                mine = new ColonyBlueprint("Mine");
+                mine.SetBuildingList(colony.BuildingList());
+                Me.AddBlueprint(mine);
+                colony.blueprint = mine;
+                OpenHomeCity();
+            });
+            game.Frames(30);
+            game.Run(() => Click(PlanetScreen.instance.colonyWindow.blueprintTab.bounds.Center.X, PlanetScreen.instance.colonyWindow.blueprintTab.bounds.Center.Y));
+            // The window lays out its buttons as it draws.
+            game.Frames(1);
+            game.Run(() =>
+            {
+                PlanetScreenBlueprintWindow window = PlanetScreen.instance.colonyWindow.blueprintWindow;
+                Rectangle delete = window.blueprintDeleteButtons[window.blueprintButtonsCustom.FindIndex(b => b.tag == mine)].bounds;
+                Click(delete.Center.X, delete.Center.Y);
+                Assert.DoesNotContain(mine, Me.blueprintList);
+                Assert.Null(colony.blueprint);
+            });
+        }
+
+        [Fact]
         public void AColonyShipsCityLandsWhereClickedAndUsesUpTheShip()
         {
             Planet target = null;
