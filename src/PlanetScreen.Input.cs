@@ -406,9 +406,9 @@ public partial class PlanetScreen : GameScreen
                 {
                     int inf = int.Parse(radialMenuResult.Replace("Upgrade Road", ""));
                     List<int> roadIndices = planet.GetRoadIndices(inf);
-                    // Upgrade chain is Road, Railway, UnderGround, Teleporter. A type outside that
-                    // chain falls back to Road.
-                    Road.RoadType newType = Road.RoadType.Road;
+                    // Upgrade chain is Road, Railway, UnderGround, Teleporter. A Teleporter, the end
+                    // of the chain, or a type outside it is left as it is, unpaid.
+                    Road.RoadType newType = planet.roads[inf].type;
                     if (planet.roads[inf].type == Road.RoadType.Road)
                     {
                         newType = Road.RoadType.Railway;
@@ -423,7 +423,7 @@ public partial class PlanetScreen : GameScreen
                     }
                     Road newRoad3 = new Road(newType, 0, 0, false);
                     Road oldRoad = new Road(planet.roads[inf].type, 0, 0, false);
-                    for (int i = 0; i < roadIndices.Count; i++)
+                    for (int i = 0; i < roadIndices.Count && newType != oldRoad.type; i++)
                     {
                         planet.roads[roadIndices[i]].hp = newRoad3.hp;
                         planet.roads[roadIndices[i]].type = newType;
