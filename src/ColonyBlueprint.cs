@@ -145,6 +145,8 @@ namespace Predestination
             if (this.undeletable)
                 return;
 
+            // A copy is walked, so a layout given its own list keeps its buildings through the Clear.
+            buildingList = new List<Building>(buildingList);
             this.blueprintBuildings.Clear();
             this.buildCost = 0;
 

@@ -166,6 +166,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnEmpiresFirstAutoBlueprintsKeepTheirBuildings()
+        {
+            game.Run(() =>
+            {
+                Create();
+                // As before the race's first refresh, when the blueprint tech arrives
+                Me.farmingBlueprint = null;
+                Me.RefreshBlueprints();
+                Assert.NotEmpty(Me.farmingBlueprint.blueprintBuildings);
+            });
+        }
+
+        [Fact]
         public void AClickOnAPlayerBlueprintsDeleteIconDeletesItAndFreesTheCityUsingIt()
         {
             ColonyBlueprint mine = null;
