@@ -1456,7 +1456,7 @@ namespace Predestination
                 if (weapon.effect[x] == Weapon.WeaponSpecialEffect.ShieldPiercing)
                 {
                     //Modulated Shields reference
-                    if (Level.races[owner].enableShieldModulation)
+                    if (attacker != null && Level.races[attacker.owner].enableShieldModulation)
                     {
                         piercedDamage = weapon.effectStrength[x] / 100 * damage;
                         damage -= piercedDamage;

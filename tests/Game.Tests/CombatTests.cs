@@ -55,6 +55,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AShieldPiercingHitPassesTheShieldWhenTheAttackersRaceHasShieldModulation()
+        {
+            game.Run(() =>
+            {
+                Ship target = StartWithWarship().ships[0];
+                Ship attacker = target.Clone();
+                attacker.owner = Level.races.FindIndex(r => r.galaxyAI != null && !r.revenant);
+                Level.races[attacker.owner].enableShieldModulation = true;
+                Assert.False(Level.races[target.owner].enableShieldModulation);
+                Weapon massDriver = attacker.weapons.First(w => w.type == Weapon.WeaponType.Projectile);
+                massDriver.effect.Add(Weapon.WeaponSpecialEffect.ShieldPiercing);
+                massDriver.effectChance.Add(1);
+                massDriver.effectStrength.Add(100);
+                Shield rear = Assert.Single(target.GetShieldByAngle(0));
+                float shieldHP = rear.currentHP, armour = target.armour;
+
+                target.Attack(attacker, massDriver, 0, 0, false, false, false);
+                Assert.Equal(shieldHP, rear.currentHP);
+                Assert.True(target.armour < armour);
+            });
+        }
+
+        [Fact]
         public void ARevenantAttackFleetHasShipsForASmallAndALargeStrength()
         {
             game.Run(() =>
