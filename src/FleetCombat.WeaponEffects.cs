@@ -506,19 +506,18 @@ namespace Predestination
                         bool shieldsGripping = false;
 
                         // Boarding and other contact effects need the shield facing the attacker
-                        // to be down; shieldsGripping stays true only if that ship has shields and
-                        // every shield on that side has zero HP left.
+                        // to be down; shieldsGripping becomes true if any shield on that side
+                        // still has HP left.
                         if (weapon.requiresShieldDown)
                         {
                             if (target.shields != null && target.shields.Count > 0)
                             {
-                                shieldsGripping = true;
                                 float attackAngle = CalculateAngleOfAttack(attacker, target);
                                 List<Shield> shields = target.GetShieldByAngle(attackAngle);
                                 for (int k = 0; k < shields.Count; k++)
                                 {
                                     if (shields[k].currentHP > 0)
-                                        shieldsGripping = false;
+                                        shieldsGripping = true;
                                 }
                             }
                             if (shieldsGripping)
@@ -812,13 +811,12 @@ namespace Predestination
                         {
                             if (defender.shields != null && defender.shields.Count > 0)
                             {
-                                shieldsGripping = true;
                                 float attackAngle = CalculateAngleOfAttack(attacker, defender);
                                 List<Shield> shields = defender.GetShieldByAngle(attackAngle);
                                 for (int j = 0; j < shields.Count; j++)
                                 {
                                     if (shields[j].currentHP > 0)
-                                        shieldsGripping = false;
+                                        shieldsGripping = true;
                                 }
                             }
                         }

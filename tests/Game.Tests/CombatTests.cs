@@ -78,6 +78,39 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AShieldDownOnlyEffectIsStoppedByAFacingShieldAndLandsOnceTheShieldsAreDown()
+        {
+            game.Run(() =>
+            {
+                Fleet mine = StartWithWarship();
+                int enemy = Level.races.FindIndex(r => r.galaxyAI != null && !r.revenant);
+                string designs = System.IO.Path.Combine(Shared.Content.RootDirectory, "Races/Renegades/DefaultShipDesigns/");
+                Ship raider = new Ship(ModularShip.Load(designs + "War Cruiser.ship", Level.races[enemy].name), enemy);
+                Shared.SwitchToFleetCombat(new List<Ship> { raider }, mine.ships, mine.startStar);
+            });
+            for (int i = 0; i < 600 && !game.Run(() => FleetCombat.instance.loaded); i++) game.Frames(1);
+            game.Run(() =>
+            {
+                FleetCombat combat = FleetCombat.instance;
+                Ship warship = combat.attackingFleet.ships[0], raider = combat.defendingFleet.ships[0];
+                Weapon boarding = new Weapon { requiresShieldDown = true };
+                boarding.effect.Add(Weapon.WeaponSpecialEffect.Propulsion);
+                boarding.effectChance.Add(0);
+                boarding.effectStrength.Add(3);
+                var effects = typeof(FleetCombat).GetMethod("ProcessWeaponSpecialEffects", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+                Assert.NotEmpty(raider.shields);
+                effects.Invoke(combat, new object[] { warship, new System.Random(1), boarding, new List<Ship> { raider } });
+                Assert.Equal(0, raider.paralyzed);
+                raider.shields.ForEach(s => s.currentHP = 0);
+                effects.Invoke(combat, new object[] { warship, new System.Random(1), boarding, new List<Ship> { raider } });
+                Assert.Equal(3, raider.paralyzed);
+                Shared.CloseFleetCombat(combat.attackingFleet, combat.defendingFleet, null, combat.ships, null);
+            });
+            game.Frames(2);
+        }
+
+        [Fact]
         public void ARevenantAttackFleetHasShipsForASmallAndALargeStrength()
         {
             game.Run(() =>
