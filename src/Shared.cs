@@ -1177,8 +1177,9 @@ namespace Predestination {
                 int startSquareColumn = startSquare / numGridsx;
 
                 // Neighbour order from HexList is 0 left, 1 top-left, 2 top-right, 3 right, 4
-                // bottom-right, 5 bottom-left. The facing is added modulo 6.
-                int[] neightbourHoodArray = HexList(startSquare, numGridsx, numGridsy, wrap);
+                // bottom-right, 5 bottom-left. The facing is added modulo 6. Neighbours across the
+                // grid's edge are left unclamped, so their branches end at the checks above.
+                int[] neightbourHoodArray = HexList(startSquare, numGridsx, numGridsy, wrap, false);
 
                 if (arc == Weapon.WeaponArc.Forward) {
                     // Forward and Backward spread to the two side hexes only on the first step.
@@ -1239,9 +1240,9 @@ namespace Predestination {
         /// Returns the six neighbour indices of a row-major offset-hex grid in the order left,
         /// top-left, top-right, right, bottom-right, bottom-left. Neighbours that do not exist end
         /// up clamped to 0 or to the last index rather than -1, so callers always get an index that
-        /// is in range.
+        /// is in range. With clamp false they are returned as -1 or past the last index instead.
         /// </summary>
-        public static int[] HexList(int startSquare, int numGridsx, int numGridsy, bool wrap = false) {
+        public static int[] HexList(int startSquare, int numGridsx, int numGridsy, bool wrap = false, bool clamp = true) {
             int startSquareMain = startSquare;
             int startSquareRow = startSquare % numGridsx;
             // Despite the name, this is the row index. Even rows are shifted left, so (row + 1) %
@@ -1347,6 +1348,9 @@ namespace Predestination {
                 }
             }
 
+            if (!clamp) {
+                return new int[] { neightbourLeft, neightbourTopLeft, neightbourTopRight, neightbourRight, neightbourBottomRight, neightbourBottomLeft };
+            }
             // Clamping happens after the -1 markers are set, so a dropped neighbour becomes index
             // 0 and a neighbour past the end becomes the last index.
             if (neightbourLeft < 0) {

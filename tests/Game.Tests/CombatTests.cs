@@ -78,6 +78,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AWeaponArcFromTheGridEdgeStopsAtTheEdge()
+        {
+            game.Run(() =>
+            {
+                // Forward arcs, as FleetCombat works out a weapon's reach: facing top-left from the
+                // top row, and bottom-right from the bottom row of a 10 x 10 grid.
+                Assert.Equal(new List<int> { 4, 5 }, Shared.RecursiveHexList(5, 10, 10, 2, Weapon.WeaponArc.Forward, 1));
+                Assert.Equal(new List<int> { 95, 96 }, Shared.RecursiveHexList(95, 10, 10, 2, Weapon.WeaponArc.Forward, 4));
+            });
+        }
+
+        [Fact]
         public void AShieldDownOnlyEffectIsStoppedByAFacingShieldAndLandsOnceTheShieldsAreDown()
         {
             game.Run(() =>
