@@ -1458,7 +1458,7 @@ namespace Predestination
                     //Modulated Shields reference
                     if (attacker != null && Level.races[attacker.owner].enableShieldModulation)
                     {
-                        piercedDamage = weapon.effectStrength[x] / 100 * damage;
+                        piercedDamage = weapon.effectStrength[x] / 100f * damage;
                         damage -= piercedDamage;
                     }
                 }

@@ -74,6 +74,12 @@ namespace Game.Tests
                 target.Attack(attacker, massDriver, 0, 0, false, false, false);
                 Assert.Equal(shieldHP, rear.currentHP);
                 Assert.True(target.armour < armour);
+
+                // A strength of 50 sends half of the hit past the shield.
+                massDriver.effectStrength[0] = 50;
+                armour = target.armour;
+                target.Attack(attacker, massDriver, 0, 0, false, false, false);
+                Assert.True(target.armour < armour);
             });
         }
 
