@@ -66,7 +66,7 @@ namespace Predestination
 				files.AddRange(fileNames);
 			}
 			
-			if (Level.singleplayerMission.realMission)
+			if (Level.singleplayerMission != null && Level.singleplayerMission.realMission)
 			{
 					string sourceDir = Path.Combine(Level.singleplayerMission.directory, "Ship Designs/" + directoryToLook + "/DefaultShipDesigns/");
 					if (Directory.Exists(sourceDir))

@@ -67,6 +67,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ShipDesignsLoadWhenNoMissionIsSet()
+        {
+            game.Run(() =>
+            {
+                GalaxyTests.Create("4242", Galaxy.GalaxySize.Tiny);
+                SingleplayerMission mission = Level.singleplayerMission;
+                Level.singleplayerMission = null;
+                try { Level.races[Level.myRace].LoadShipDesignList(-1); }
+                finally { Level.singleplayerMission = mission; }
+                Assert.Contains(Level.races[Level.myRace].shipDesigns, s => s.name == "Science Vessel");
+            });
+        }
+
+        [Fact]
         public void DesignCostAndValidityFollowItsParts()
         {
             game.Run(() =>
