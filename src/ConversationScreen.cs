@@ -819,7 +819,7 @@ namespace Predestination
                     if(thisMessage.responses.Count > 0 && !selectedResponse)
                     {
                         pausedWaitingForResponses = true;
-                        slideshowText[whichImage - 1] = "DELETED END TEXT";
+                        if(whichImage > 0) slideshowText[whichImage - 1] = "DELETED END TEXT";
                     }
                     else
                     {

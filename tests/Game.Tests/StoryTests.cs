@@ -87,6 +87,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AConversationWhoseFirstSlideOffersRepliesWaitsForOne()
+        {
+            ConversationScreen talk = null;
+            game.Run(() =>
+            {
+                string dir = Path.Combine(GameOptions.GetSaveDirectory(), "Conversations") + "/";
+                Directory.CreateDirectory(dir);
+                File.WriteAllText(dir + "Offer.txt", "image = [%race%]\neffect = [race]\ntext = Join us?\nnew response = Yes\n");
+                SingleplayerMission mission = SingleplayerMission.LoadMission(SingleplayerMission.missions.Single(m => m.name == "First Steps").directory);
+                GalaxyTests.Create("31337", Galaxy.GalaxySize.Tiny);
+                talk = new ConversationScreen(Level.myRace, dir, "Offer.txt", mission.voicePath + "Conversations/", mission.imagePath, mission);
+                Program.game.screenManager.AddScreen(talk, null);
+            });
+            Until(() => talk.pausedWaitingForResponses);
+            game.Run(() => Program.game.screenManager.RemoveScreen(talk));
+        }
+
+        [Fact]
         public void AChallengeMapPlaysItsStartSequenceOnceThenOpensOnItsFirstStage()
         {
             game.Run(() =>
