@@ -1455,8 +1455,8 @@ namespace Predestination
             {
                 if (weapon.effect[x] == Weapon.WeaponSpecialEffect.ShieldPiercing)
                 {
-                    //Modulated Shields reference
-                    if (attacker != null && Level.races[attacker.owner].enableShieldModulation)
+                    //Modulated Shields reference: the attacker's race, or this ship's own for hits with no attacker (plasma web)
+                    if (Level.races[attacker != null ? attacker.owner : owner].enableShieldModulation)
                     {
                         piercedDamage = weapon.effectStrength[x] / 100f * damage;
                         damage -= piercedDamage;
