@@ -152,6 +152,7 @@ namespace Game.Tests
                 Diplomacy.Event demand = Assert.Single(Level.diplomacyQueue);
                 Assert.True(demand.deal.demandSpaceMoney > 0);
                 Assert.Contains(demand.deal.demandCoercions, t => t.type == Diplomacy.Threat.ThreatType.ThreatDeclareWar);
+                Shared.random = Level.random;
             });
         }
 

@@ -100,21 +100,7 @@ namespace Game.Tests
             ((ColouredUIElement)typeof(Scrollbar).GetField("scrollup", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar)).bounds;
 
         [Fact]
-        public void ChangingTheScrollbarTypeMovesItsArrowsAtTheSameListHeight()
-        {
-            game.Run(() =>
-            {
-                ColouredUIElement mask = new ColouredUIElement("FleetCombat\\scrollbar", 100, 100, 400, 300);
-                Scrollbar bar = new Scrollbar(mask, 0, Scrollbar.ScrollbarType.LeftWithAngle);
-                bar.RebuildScrollbarHeight(1000);
-                Assert.True(ScrollUp(bar).X < mask.bounds.Center.X);
-                bar.BuildScrollbar(true, Scrollbar.ScrollbarType.RightWithAngle);
-                Assert.True(ScrollUp(bar).X > mask.bounds.Center.X);
-            });
-        }
-
-        [Fact]
-        public void TheLeftScrollbarWithTopAndBottomAnglesSitsAtThePanelsLeftSide()
+        public void AScrollbarsArrowsSitOnTheSideItsTypeNamesAndMoveWhenTheTypeChanges()
         {
             game.Run(() =>
             {
@@ -122,6 +108,9 @@ namespace Game.Tests
                 Scrollbar bar = new Scrollbar(mask, 0, Scrollbar.ScrollbarType.LeftWithTopAndBottomAngle);
                 bar.RebuildScrollbarHeight(1000);
                 Assert.True(ScrollUp(bar).X < mask.bounds.Center.X);
+                // A new type at the same list height rebuilds the layout.
+                bar.BuildScrollbar(true, Scrollbar.ScrollbarType.RightWithAngle);
+                Assert.True(ScrollUp(bar).X > mask.bounds.Center.X);
             });
         }
     }
